@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Section title for a buff category in the shop.
+/// </summary>
+public class BuffShopItemHeader : MonoBehaviour
+{
+	public UILabel _header;
+
+	internal void Init(BuffCategory buffCategory)
+	{
+		if ((bool)_header && (bool)BuffManager.Instance)
+		{
+			_header.text = BuffManager.Instance.GetCategoryLocalization(buffCategory);
+		}
+	}
+}

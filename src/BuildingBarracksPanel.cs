@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members; only the type is present here.
+/// </summary>
+public class BuildingBarracksPanel : MonoBehaviour
+{
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BuyRumButton : MonoBehaviour
+{
+    public int Amount;
+
+    void OnClick()
+    {
+        GameManager.Instance.AddRum(Amount, true);
+    }
+}

@@ -1,0 +1,10 @@
+public enum PowerupCategory
+{
+	Offensive,
+	Defensive,
+	Gang,
+	/// <summary>
+	/// NONE sits last at 3; an unset field reads as Offensive.
+	/// </summary>
+	NONE
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds an id for the scene it is placed in.
+/// </summary>
+public class SceneScript : MonoBehaviour {
+
+    public int sceneId;
+}

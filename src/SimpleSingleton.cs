@@ -1,0 +1,34 @@
+using UnityEngine;
+
+/// <summary>
+/// Singleton is a concept which guarantees that there is only one instance of the chosen class in the application’s running lifetime. 
+/// </summary>
+public class SimpleSingleton<T> : MonoBehaviour where T: MonoBehaviour
+{
+	private static T m_instance;
+
+	/// <summary>
+	/// Creates a persistent host object on first access if none is set.
+	/// </summary>
+	public static T Instance
+	{
+		get
+		{
+			if (SimpleSingleton<T>.m_instance == null)
+			{
+				var go = new GameObject();
+				SimpleSingleton<T>.m_instance = go.AddComponent<T>();
+				go.name = "[Singleton] " + typeof(T).ToString();
+				DontDestroyOnLoad(go);
+			}
+			return SimpleSingleton<T>.m_instance;
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		// Clearing on quit stops access during shutdown from building a new instance.
+		SimpleSingleton<T>.m_instance = null;
+		Destroy(this);
+	}
+}

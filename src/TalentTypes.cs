@@ -1,0 +1,30 @@
+public enum TalentTypes
+{
+	/// <summary>
+	/// NONE is 0 and the default; GUNPOWDER is the last value, 23.
+	/// </summary>
+	NONE,
+	HEALTH,
+	DAMAGE,
+	SPEED,
+	BUCKSHOT,
+	TRUE_SHOT,
+	QUICKEN,
+	SNIPER,
+	SMASH,
+	STUN,
+	WEAPON_TRAINING,
+	ARMORED,
+	GROGSHOT,
+	SHIELD_OTHERS,
+	AND_GROG_FOR_ALL,
+	TACTICIAN,
+	ZOMBIE_POWDER,
+	CURSED_SOIL,
+	FEAST_OF_SOULS,
+	FEAST_OF_VITALITY,
+	FRUIT_BASKET,
+	IRONBEARD,
+	BOMBSUIT,
+	GUNPOWDER
+}

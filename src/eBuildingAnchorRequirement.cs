@@ -1,0 +1,9 @@
+public enum eBuildingAnchorRequirement
+{
+	/// <summary>
+	/// NONE is 0 and the default, and it is neither WATER nor GROUND.
+	/// </summary>
+	NONE,
+	WATER,
+	GROUND
+}

@@ -1,0 +1,19 @@
+public enum eBuildingRequirementType
+{
+	/// <summary>
+	/// NONE is 0 and the default; IMPOSSIBLE is the last value, 12.
+	/// </summary>
+	NONE,
+	MANSION_LEVEL,
+	PLAYER_LEVEL,
+	SHIPYARD_LEVEL,
+	BARRACKS_LEVEL,
+	ARCHER_TOWER_LEVEL,
+	CANNON_TOWER_LEVEL,
+	VOODOO_TOWER_LEVEL,
+	ANTI_AIR_TOWER_LEVEL,
+	MAX_AMOUNT,
+	MAX_AMOUNT_BY_MANSION_LEVEL,
+	BRANCHING_BUILDING,
+	IMPOSSIBLE
+}

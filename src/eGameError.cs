@@ -1,0 +1,14 @@
+public enum eGameError
+{
+	/// <summary>
+	/// ERROR_NONE is 0, so a default eGameError means no error.
+	/// </summary>
+	ERROR_NONE,
+	ERROR_OUT_OF_TROOPS,
+	ERROR_OUT_OF_PLASMA,
+	ERROR_OUT_OF_TITANIUM,
+	ERROR_OUT_OF_COLD_FUSION,
+	ERROR_POPULATION_CAP_UNITS,
+	ERROR_POPULATION_CAP_SHIPS,
+	ERROR_QUEUE_FULL
+}
