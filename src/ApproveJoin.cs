@@ -12,7 +12,7 @@ public class ApproveJoin : MonoBehaviour
 	{
 		if(ParentPanel)
 		{
-			ParentPanel.AcceptJoin(PlayerId);
+			ParentPanel.AcceptJoin(PlayerId, null);
 		}
 	}
 }

@@ -212,13 +212,13 @@ public class BaseSoldierAI : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// On FRIEND and FRIEND_STRONGHOLD levels every unit counts as defensive. Elsewhere only
+	/// On PLAYER_STRONGHOLD and FRIEND_STRONGHOLD levels every unit counts as defensive. Elsewhere only
 	/// enemies do.
 	/// </summary>
 	public bool isDefensiveUnit {
 		get {
 			if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null) {
-				if (GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND 
+				if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD 
 				    || GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND_STRONGHOLD) { // enemies also get the defensive buff in their stronghold level
 					return true;
 				}
@@ -377,10 +377,10 @@ public class BaseSoldierAI : MonoBehaviour {
 			if(!(this is AirUnitAI)){
 				cap.isTrigger = true;
 			}
-			// All unit colliders are disabled on FRIEND levels. This assumes GameManager.Instance
+			// All unit colliders are disabled on PLAYER_STRONGHOLD levels. This assumes GameManager.Instance
 			// is already set when Awake runs.
 			if (GameManager.Instance.CurrentLevel != null) {
-				if (GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND) {
+				if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD) {
 					cap.enabled = false;
 				}
 			}
@@ -922,7 +922,7 @@ public class BaseSoldierAI : MonoBehaviour {
 				continue;
 			}
 			
-			if (isDefensiveUnit && (other.GetCurrentState() == SquadMemberAI.State.STATE_IDLE)) { // don't attack when idle, only attack running
+			if (isDefensiveUnit && (other.GetCurrentState() == SquadMemberAI.States.Idle)) { // don't attack when idle, only attack running
 				continue;
 			}
 
@@ -1241,7 +1241,7 @@ public class BaseSoldierAI : MonoBehaviour {
 		}
 
 		if (stunParticleResource == null){
-			ResourceRequest request = Resources.LoadAsync("Particles/StunParticleUnit");
+			ResourceRequest request = UnityEngine.Resources.LoadAsync("Particles/StunParticleUnit");
 			yield return request;
 			stunParticleResource = request.asset;
 		}

@@ -449,7 +449,7 @@ public class BaseTribePanel : MonoBehaviour
 		Cache.Remove(PlayerId);
 	}
 	
-	internal string GetString(JALROTIA_JSONObject j, string key) { return j.GetString(key, string.Empty); }
+	internal string GetString(JALROTIA_JSONObject j, string key, string fallback = "") { return j.GetString(key, fallback); }
 	
 	/// <summary>
 	/// A leader can kick anyone below leader; an officer only members and veterans. Nobody may act

@@ -539,7 +539,7 @@ public class BattleCardButton : MonoBehaviour
 
             if (_parent)
             {
-                _parent.DragStart((_playerCard), string.Empty, string.Empty);
+                _parent.DragStart((_playerCard), string.Empty, string.Empty, null);
             }
         }
     }

@@ -15,7 +15,7 @@ public class BattleEndXPBar : MonoBehaviour
 	public void Fill()
 	{
 		// With no leader the bar is cleared and no animation or sound starts.
-		if(LeaderManager.Instance.Leader == UnitTypes.INVALID)
+		if(LeaderManager.Instance.Leader == UnitTypes.NONE)
 		{
 			xpSlider.value = 0;
 			xpLabel.text = string.Empty;

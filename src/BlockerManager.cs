@@ -64,9 +64,9 @@ public class BlockerManager : MonoBehaviour {
     }
 
     public int GetUnlockedGridsAmount() {
-        // Only counts on the player's own DEFEND level. Visiting a stronghold or another player's
+        // Only counts on the player's own stronghold. Visiting a stronghold or another player's
         // base reports 0.
-        if( GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId) {
+        if( GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId) {
             return PlayerUnBlockedGrids;
         }
         return 0;
@@ -191,14 +191,14 @@ public class BlockerManager : MonoBehaviour {
     }
     /// <summary>
     /// UnlockedSkullGrids is reset before loading, because OnDataReceived rebuilds it through
-    /// AddUnBlockedGrid. Levels other than DEFEND and the two stronghold types load no saved
+    /// AddUnBlockedGrid. Levels other than the three stronghold types load no saved
     /// sections and only apply auto-unlocks.
     /// </summary>
     void LevelLoaded( LevelData levelData ) {
         BlockersReceived = false;
         GridBlocker.HighlightRunning = false;
         UnlockedSkullGrids = 0;
-        if(levelData.LevelType == LevelType.DEFEND) {
+        if(levelData.LevelType == LevelType.PLAYER_STRONGHOLD) {
             LoadData(GameManager.Instance.PlayerId);
         } else if(levelData.LevelType == LevelType.ENEMY_STRONGHOLD || levelData.LevelType == LevelType.FRIEND_STRONGHOLD) {
             LoadData(levelData.PlayerId);
@@ -246,7 +246,7 @@ public class BlockerManager : MonoBehaviour {
         grid.Reset();
 
         if(GameManager.Instance && GameManager.Instance.CurrentLevel != null) {
-            if( GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId  ) {
+            if( GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId  ) {
                 // The mission counter is rebuilt only for the player's own base, because
                 // AddUnBlockedGrid only increments it there.
                 PlayerUnBlockedGrids = 0;
@@ -291,13 +291,13 @@ public class BlockerManager : MonoBehaviour {
         CheckForAutoUnlock();
         // The free-area scan starts only on the player's own base. It still waits until buildings
         // have loaded as well.
-        if( GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId  ) {
+        if( GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId  ) {
             RequestInitFreeAreas();
         }
     }
 
     void OnBuildingsLoaded(bool bEnemyColony) {
-        if(GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId) {
+        if(GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId) {
             buildingsLoaded = true;
             RequestInitFreeAreas();
         }
@@ -305,8 +305,8 @@ public class BlockerManager : MonoBehaviour {
 
     public void SaveToBackend(string gridId, bool unlock)
     {
-        // Unlocks are persisted only on DEFEND levels. Changes in other level types stay local.
-        if (GameManager.Instance.CurrentLevel.LevelType != LevelType.DEFEND)
+        // Unlocks are persisted only on PLAYER_STRONGHOLD levels. Changes in other level types stay local.
+        if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
         {
             return;   
         }
@@ -354,7 +354,7 @@ public class BlockerManager : MonoBehaviour {
             m_UnBlockedGridBlockers.Add(Grid);
             // The mission count follows the blocker list, not the ID list. Auto-unlocks pass
             // countForMission false and are not counted.
-            if( countForMission && GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId ) {
+            if( countForMission && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId ) {
                 PlayerUnBlockedGrids++;
             }
         }
@@ -384,7 +384,7 @@ public class BlockerManager : MonoBehaviour {
         }
         if(m_UnBlockedGridBlockers.Contains(Grid)) {
             m_UnBlockedGridBlockers.Remove(Grid);
-            if( countForMission && GameManager.Instance.CurrentLevel.LevelType == LevelType.DEFEND && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId ) {
+            if( countForMission && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId ) {
                 PlayerUnBlockedGrids--;
             }
         }

@@ -90,7 +90,7 @@ public class BuffShopItem : MonoBehaviour
 		if ((bool)BuffManager.Instance)
 		{
 			_inUse = BuffManager.Instance.GetBuffStatusByID(inPlayer: true, _buffID);
-			if (BuffManager.Instance.GetBuffStat(_buffID, out staticBuff))
+			if (BuffManager.Instance.GetBuffStat(_buffID, ref staticBuff))
 			{
 				_currency = staticBuff.currency;
 				_duration = (int)staticBuff.duration;

@@ -42,7 +42,7 @@ public class BuildBuildingButton : MonoBehaviour
                 component.enabled = false;
                 component.UpdateColor(true);
             }
-            else if (BuildingManager.Instance.CanBuild(this.buildingType))
+            else if (BuildingManager.Instance.CanBuild(this.buildingType, 0))
             {
                 if (BuildingManager.Instance.CanAfford(this.buildingType, 1))
                 {
@@ -147,8 +147,8 @@ public class BuildBuildingButton : MonoBehaviour
 
                     ToolKit.DropToGround(ref pos);
                     // A fresh building starts at full hitpoints and full shield for its type.
-                    int num = building.Hitpoints = (building.maxHitpoints = BuildingManager.Instance.GetBuildingHitPointsMax(this.buildingType));
-                    int num2 = building.shieldHitPoints = (building.maxShieldHitPoints = BuildingManager.Instance.GetBuildingShieldHitPointsMax(this.buildingType));
+                    int num = building.Hitpoints = (building.maxHitpoints = BuildingManager.Instance.GetBuildingHitPointsMax(this.buildingType, 1));
+                    int num2 = building.shieldHitPoints = (building.maxShieldHitPoints = BuildingManager.Instance.GetBuildingShieldHitPointsMax(this.buildingType, 1));
                     // Only a negative gold balance discards the building; zero gold still places
                     // it.
                     if (DeltaDNA.Singleton<GameManager>.Instance.GetGoldAmount() >= 0)

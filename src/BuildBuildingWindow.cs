@@ -339,8 +339,8 @@ public class BuildBuildingWindow : MonoBehaviour
     /// </summary>
     int SortByPriority(BuildingBaseData x, BuildingBaseData y)
     {
-        bool canBuildX = BuildingManager.Instance.CanBuild(x.BuildingType);
-        bool canBuildY = BuildingManager.Instance.CanBuild(y.BuildingType);
+        bool canBuildX = BuildingManager.Instance.CanBuild(x.BuildingType, 0);
+        bool canBuildY = BuildingManager.Instance.CanBuild(y.BuildingType, 0);
         if (canBuildX == canBuildY)
             return x.Priority - y.Priority;
         else if (!canBuildX)

@@ -49,7 +49,7 @@ public class BuildSpecialButton : MonoBehaviour {
         int         specialCost;
         string      notAffordableString     = string.Empty;
         // CanBuild fills notAffordableString with the reason when the building cannot be built.
-        bool        affordable              = BuildingManager.Instance.CanBuild(buildingType, 0, ref notAffordableString);
+        bool        affordable              = BuildingManager.Instance.CanBuild(buildingType, 0, ref notAffordableString, true);
         PriceData   priceData               = BuildingManager.Instance.GetPriceForLevel(buildingType, 1);
         priceData.TryGetPrice(InGameCurrency.RUM, out rumCost);
         priceData.TryGetPrice(InGameCurrency.GOLD, out goldCost);

@@ -530,7 +530,7 @@ public class Building : TouchableObject
 	private void InitRangeIndicator()
 	{
 		// Range indicators exist only in the own base and friend strongholds.
-		if (BuildingManager.Instance == null || (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.COC_DEFAULT &&  DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.FRIEND_STRONGHOLD))
+		if (BuildingManager.Instance == null || (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD &&  DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.FRIEND_STRONGHOLD))
 		{
 			return;
 		}
@@ -1018,7 +1018,7 @@ public class Building : TouchableObject
 
 	public void UpdateBars(bool force = false)
 	{
-		if (DeltaDNA.Singleton<GameManager>.Instance && DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel != null && (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType == LevelType.COC_DEFAULT))
+		if (DeltaDNA.Singleton<GameManager>.Instance && DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel != null && (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD))
 		{
 			if (Upgrading)
 			{
@@ -1243,7 +1243,7 @@ public class Building : TouchableObject
 		if (!Upgrading)
 			return;
 
-		if (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.COC_DEFAULT)
+		if (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 			return;
 
 		if (constructionBar == null && constructionBarScript == null)
@@ -1423,7 +1423,7 @@ public class Building : TouchableObject
 		if (GUIManager.Instance == null)
 			return;
 
-		if (GUIManager.Instance.GetCurrentLevelType() != LevelType.COC_DEFAULT)
+		if (GUIManager.Instance.GetCurrentLevelType() != LevelType.PLAYER_STRONGHOLD)
 			return;
 
 		if (this.data != null && this.data.ActiveRaidMission != null)
@@ -1497,7 +1497,7 @@ public class Building : TouchableObject
 		if (GUIManager.Instance == null)
 			return;
 
-		if (GUIManager.Instance.GetCurrentLevelType() != LevelType.COC_DEFAULT)
+		if (GUIManager.Instance.GetCurrentLevelType() != LevelType.PLAYER_STRONGHOLD)
 			return;
 
 		if (BuildingManager.IsMadAlchemist(this.buildingType) && (UnitManager.Instance.IsAnyConsumableBeingBrewed() || UnitManager.Instance.IsAnyConsumableBeingUpgraded()))
@@ -1812,7 +1812,7 @@ public class Building : TouchableObject
 					{
 						if(buildingType == eBuildingType.GOLD_STORAGE)
 						{
-							PirateEventCreator.FirstTimeExperience(PirateEventCreator.FTETutorialName.BoostStorages);
+							PirateEventCreator.FirstTimeExperience(24); // "Instantly Finish upgrade (optional)"
 						}
 					}
 					break;
@@ -2055,7 +2055,7 @@ public class Building : TouchableObject
 
 	public virtual void UpdateData(bool bImportant = true, bool bForceFull = false )
 	{
-		if(DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel == null || DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.COC_DEFAULT)
+		if(DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel == null || DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 		{
 			return;
 		}
@@ -3111,7 +3111,7 @@ public class Building : TouchableObject
 
 		if(this._aiCollider != null && DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel != null )
 		{
-			if( DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType == LevelType.COC_DEFAULT ||
+			if( DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD ||
 				DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType == LevelType.FRIEND_STRONGHOLD)
 			{
 				// The AI collider stays off outside attacks. AttackStarted turns it back on.

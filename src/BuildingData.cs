@@ -235,7 +235,7 @@ public class BuildingData
 			return;
 		}
 		TimeSpan raidTimeLeft = GetRaidTimeLeft();
-		int num = NetworkManager.Instance.TimeToSkulls(raidTimeLeft.TotalMinutes);
+		int num = NetworkManager.Instance.TimeToSkulls(raidTimeLeft.TotalMinutes, false);
 		if (GameManager.Instance.Skulls >= num)
 		{
 			PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.RaidCampRaid, num, true, this.activeRaidMission.data.Name);

@@ -132,7 +132,7 @@ public class BuildingInfoHitpoints : MonoBehaviour
             		//Don't display this for other bases
             		if (GameManager.Instance != null && BuffManager.Instance != null && 
                         GameManager.Instance.CurrentLevel != null &&
-                        GameManager.Instance.CurrentLevel.LevelType == eLevelTypes.PLAYER && 
+                        GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && 
                         GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId)
                     {
                 		// Each buff amount is a multiplier, so the -1 turns it into a bonus that
@@ -164,7 +164,7 @@ public class BuildingInfoHitpoints : MonoBehaviour
             		
             		//Don't display this for other bases
                     if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null &&
-                        GameManager.Instance.CurrentLevel.LevelType == eLevelTypes.PLAYER && 
+                        GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && 
                         GameManager.Instance.CurrentLevel.PlayerId == GameManager.Instance.PlayerId)
                     {
                 		if (BuildingManager.IsWall(building.buildingType) || BuildingManager.IsWallCorner(building.buildingType))

@@ -1,13 +1,10 @@
-using Com.SyraTia.SocialHub;
 using DeltaDNA;
-using SyraTia.QCM;
 using ICSharpCode.SharpZipLib.Zip;
 using P31RestKit.UrlRequest;
 using P31RestKit.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI.iCore;
 using UnityEngine;
 
 public class BuildingMadAlchemist : MonoBehaviour
@@ -217,7 +214,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 		RightUIGrid = RightGrid.GetComponentInChildren<UIGrid>();
 		InitCategories();
 		// The flag stops Init from starting a second polling loop once one has set it.
-		if (!UpdateCoroutineRunning && GUIManager.Instance.GetCurrentLevelType() == PanelContainer.LevelType.MainMenu)
+		if (!UpdateCoroutineRunning && GUIManager.Instance.GetCurrentLevelType() == LevelType.PLAYER_STRONGHOLD)
 		{
 			StartCoroutine(UpdateCoroutine());
 		}
@@ -314,7 +311,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 
 	private void OnEnable()
 	{
-		if (GUIManager.Instance.GetCurrentLevelType() == PanelContainer.LevelType.MainMenu)
+		if (GUIManager.Instance.GetCurrentLevelType() == LevelType.PLAYER_STRONGHOLD)
 		{
 			StartCoroutine(UpdateCoroutine());
 		}
@@ -328,7 +325,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			// Brew or upgrade progress takes over the top area only on the main menu and only
 			// while the gang tab is not shown. Otherwise the header or the gang request panel is
 			// shown.
-			if ((UnitManager.Instance.IsAnyConsumableBeingBrewed() || UnitManager.Instance.IsAnyConsumableBeingUpgraded()) && GUIManager.Instance.GetCurrentLevelType() == PanelContainer.LevelType.MainMenu && !_gangConsumablesActive)
+			if ((UnitManager.Instance.IsAnyConsumableBeingBrewed() || UnitManager.Instance.IsAnyConsumableBeingUpgraded()) && GUIManager.Instance.GetCurrentLevelType() == LevelType.PLAYER_STRONGHOLD && !_gangConsumablesActive)
 			{
 				HideGangTopPanel();
 				// The icon, fill colour and cancel button are set only when the progress panel
@@ -506,7 +503,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			ProgressFillSprite.fillAmount = fillAmount2;
 		}
 		ProgressDurationLbl.text = ToolKit.GetTimeAsString(timeSpan);
-		int num2 = NetworkManager.Instance.TimeToSkulls(timeSpan.TotalMinutes);
+		int num2 = NetworkManager.Instance.TimeToSkulls(timeSpan.TotalMinutes, false);
 		// A skip cost below one skull is shown as free.
 		if (num2 < 1)
 		{

@@ -3882,10 +3882,10 @@ public class BuildingManager : MonoBehaviour
 					JALROTIA_JSONObject unitqueuevar = unitqueue.list[k];
 					if (unitqueuevar == null)
 						continue;
-					eCardName type = unitqueuevar.GetEnum<eCardName>("unit_type");
-					if (type != eCardName.NONE)
+					eCardName unitType = unitqueuevar.GetEnum<eCardName>("unit_type");
+					if (unitType != eCardName.NONE)
 					{
-						chosenUnits.Add(type);
+						chosenUnits.Add(unitType);
 					}
 				}
 	

@@ -116,9 +116,9 @@ public class BuildingMansion : Building
 	}
 
 	internal void ShowMissionIndicator(bool show) {
-		// Only tutorial levels, or no loaded level at all, get the marker; any other level type
+		// Only the player's stronghold, or no loaded level at all, gets the marker; any other level type
 		// returns before showing or hiding.
-		if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType != LevelType.Tutorial) {
+		if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD) {
 			return;
 		}
 		

@@ -446,7 +446,7 @@ public class BuildingMenu : MonoBehaviour
                     NGUITools.SetActive(findScript._constructionTimeLabel.gameObject, false);
             }
 
-            if (GameManager.Instance.Faction == Faction.PIRATES) findScript.Name = Language.Get(storeItems[i].localizationKey, "Store");
+            if (GameManager.Instance.Faction == Faction.HUMANS) findScript.Name = Language.Get(storeItems[i].localizationKey, "Store");
             else findScript.Name = Language.Get(storeItems[i].localizationKey + "_ALIEN", "Store");
 
             PurchaseManager.StoreInfo si = new PurchaseManager.StoreInfo();
@@ -466,7 +466,7 @@ public class BuildingMenu : MonoBehaviour
                 findScript._icon.atlas = _blackMarketAtlas;
                 findScript.SetIconSprite(GetSprite(storeItems[i].localizationKey));
             }
-            if (GameManager.Instance.Faction == Faction.PIRATES) findScript.Info = Language.Get(storeItems[i].localizationKey + "_DESC", "Store");
+            if (GameManager.Instance.Faction == Faction.HUMANS) findScript.Info = Language.Get(storeItems[i].localizationKey + "_DESC", "Store");
             else findScript.Info = Language.Get(storeItems[i].localizationKey + "_DESC_ALIEN", "Store");
 
             if (storeCategory == StoreCategory.PREMIUM_CURRENCY)

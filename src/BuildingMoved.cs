@@ -262,7 +262,7 @@ public class BuildingMoved : MonoBehaviour {
 			if (!b) {
 				continue;
 			}
-			b.Highlight(canPlace ? Building.HighlightStatus.BLUE : Building.HighlightStatus.RED);
+			b.Highlight(canPlace ? Building.HighlightStatus.GREEN : Building.HighlightStatus.RED);
 		}
 	}
 

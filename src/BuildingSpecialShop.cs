@@ -52,7 +52,7 @@ public class BuildingSpecialShop : Building {
             }
         }
         // set the collider
-        if (GameManager.Instance.CurrentLevel.LevelType != eLevelType.STRONGHOLD) {
+        if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD) {
             cachedCollider.enabled = false;
             friendBuilding = true;
         } else {
@@ -65,7 +65,7 @@ public class BuildingSpecialShop : Building {
     /// hasn't seen, and the level is the stronghold.
     /// </summary>
     protected override void Update () {
-        if (!specialIndicatorVisible() && GameManager.Instance.CurrentLevel.LevelType == eLevelType.STRONGHOLD
+        if (!specialIndicatorVisible() && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD
             && GameManager.Instance.isEventRunning && !GameManager.Instance.eventSeen)
         {
             ShowSpecialIndicator(true);
@@ -86,7 +86,7 @@ public class BuildingSpecialShop : Building {
 
     internal void ShowSpecialIndicator(bool show) {
         // Indicators exist only in the stronghold; elsewhere both showing and hiding are skipped.
-        if (GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != eLevelType.STRONGHOLD) {
+        if (GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD) {
             return;
         }
         if (show) {

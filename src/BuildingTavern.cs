@@ -11,8 +11,8 @@ public class BuildingTavern : Building
 	{
 		base.Start();
 
-		// The card marker is only set up in tutorial levels once every main tutorial is done.
-		if (GameManager.Instance.CurrentLevel.LevelType == LevelType.Tutorial && !TutorialsManager.Instance.AnyMainTutorialsLeftToDo()) {
+		// The card marker is only set up in the player's stronghold once every main tutorial is done.
+		if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD && !TutorialsManager.Instance.AnyMainTutorialsLeftToDo()) {
 			StartCoroutine(WaitForLoaded());
 		}
 	}

@@ -70,7 +70,7 @@ public class BuildingUnitHiring : Building
 	    // any level.
 	    if (GameManager.Instance == null ||
 	        GameManager.Instance.CurrentLevel == null ||
-	        GameManager.Instance.CurrentLevel.LevelType != LevelLoader.LevelType.BASE)
+	        GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 	    {
 	        return;
 	    }

@@ -184,10 +184,10 @@ public class BuildingWallCorner : BuildingWall
             yield break;
         }
 
-        yield return StartCoroutine(BuildingManager.Instance.CheckEnoughResources(eBuildingType.WALL_CORNER));
+        yield return StartCoroutine(BuildingManager.Instance.CheckEnoughResources(eBuildingType.WALL_CORNER, 1));
         yield return new WaitForEndOfFrame();
 
-        if (!canBuild || !BuildingManager.Instance.CanAfford(eBuildingType.WALL_CORNER))
+        if (!canBuild || !BuildingManager.Instance.CanAfford(eBuildingType.WALL_CORNER, 1))
         {
             yield break;
         }
@@ -227,7 +227,7 @@ public class BuildingWallCorner : BuildingWall
             yield break;
         }
 
-        building.Hitpoints = building.maxHitpoints = BuildingManager.Instance.GetBuildingHitPointsMax(buildingType);
+        building.Hitpoints = building.maxHitpoints = BuildingManager.Instance.GetBuildingHitPointsMax(buildingType, 1);
         BuildingManager.Instance.MoveBuilding(building);
         building.MoveTo(centerPos);
         BuildingManager.Instance.ShowPlacementGrid(true);

@@ -32,7 +32,7 @@ public class CardManager
             return;
 
         // The faction decides which atlas set is searched for the card art.
-        if(DeltaDNA.Singleton<GameManager>.Instance.Faction == eFaction.HUMAN)
+        if(DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
         {
             SetHumanCardSprite(name, sprite);
         }

@@ -9,7 +9,7 @@ public class CarpenterSleepingParticle : MonoBehaviour
     {
         // Outside the base level the effect is turned off at once and StartSleep will not turn it
         // on.
-        if (GameManager.Instance.CurrentLevel.LevelType != LevelLoader.LevelType.BASE)
+        if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
         {
             StopSleep();
         }
@@ -20,7 +20,7 @@ public class CarpenterSleepingParticle : MonoBehaviour
     /// </summary>
     public void StartSleep()
     {
-        if (GameManager.Instance.CurrentLevel.LevelType != LevelLoader.LevelType.BASE)
+        if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
         {
             return;
         }

@@ -140,7 +140,7 @@ public class ChestOpeningCard : MonoBehaviour
 				_cardUIBase.SetMutiplierNumber (_cardBase.Amount);
 		
 				// Legendary and any rarity ranked above it get the extra effect.
-				if (card.Rarity >= CardRarity.LEGENDARY)
+				if (card.Rarity >= eCardRarity.LEGENDARY)
 						card_details_panel.AddLegendaryFx (0.4f);
 		}
 

@@ -82,7 +82,7 @@ public class CollectGold : TouchableObject
 			{
 				// AddGold returns what was actually added, which can be less than requested, so
 				// only that amount is shown and counted for missions.
-				int collectedGold = DeltaDNA.Singleton<GameManager>.Instance.AddGold(ownerBuilding.RequestCollect());
+				int collectedGold = DeltaDNA.Singleton<GameManager>.Instance.AddGold(ownerBuilding.RequestCollect(), false);
 	            AudioManager.sharedInstance.PlaySound("SFX/pick_up_money");
 				// Don't destroy right away or this wont work
 				StartCoroutine(MoveCoin());

@@ -84,7 +84,7 @@ public class CollectRum : TouchableObject
             if (!BuildingManager.Instance.AreRumStoragesFull())
             {
                 // Only the amount AddRum actually stored is displayed and counted below.
-                int collectedPlasma = DeltaDNA.Singleton<GameManager>.Instance.AddRum(ownerBuilding.RequestCollect());
+                int collectedPlasma = DeltaDNA.Singleton<GameManager>.Instance.AddRum(ownerBuilding.RequestCollect(), false);
                 // Don't destroy right away or this wont work
                 StartCoroutine(MoveCoin());
 

@@ -241,7 +241,7 @@ public class DailyMissionItem : MissionItem {
 			// "_ALIEN" variant.
 			if(currentDailyMission.QuestType == MissionManager.QuestTypes.DESTROY_BUILDINGS_WITH_LEADER)
 			{
-				if(currentDailyMission.Unit == UnitType.None)
+				if(currentDailyMission.Unit == UnitTypes.NONE)
 				{
 					str1 += "_NONE";
 				}
@@ -295,7 +295,7 @@ public class DailyMissionItem : MissionItem {
 
 			if(currentDailyMission.QuestType == MissionManager.QuestTypes.DESTROY_BUILDINGS_WITH_LEADER)
 			{
-				if(currentDailyMission.Unit == UnitType.None)
+				if(currentDailyMission.Unit == UnitTypes.NONE)
 				{
 					str2 += "_NONE";
 				}
@@ -364,7 +364,7 @@ public class DailyMissionItem : MissionItem {
 			}
 			else 	if(currentDailyMission.QuestType == MissionManager.QuestTypes.DESTROY_BUILDINGS)
 			{
-				if(currentDailyMission.Building == PB.PBBuildingType.NONE)
+				if(currentDailyMission.Building == eBuildingType.NONE)
 				{
 					// An empty building name leaves a double space, which is collapsed.
 					str = str.Replace("{Y}","").Replace("  "," ");

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DataFormats;
 
 /// <summary>
 /// One-shot trap that deals area explosive damage once, then is removed through the base Activated.

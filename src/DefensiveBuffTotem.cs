@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DataFormats;
 
 /// <summary>
 /// Raises the hit points of every building in range by 500, once, on its first Update.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using DataFormats;
 
 /// <summary>
 /// Base class for hidden defences. They stay invisible while an enemy is visiting, then trigger
@@ -179,7 +178,7 @@ public class DefensiveBuilding : Building
 		return bLevel==null?0:bLevel.triggerRange;
 	}
 	
-	protected int GetDamage(DataFormats.UnitTypes unitType)
+	protected int GetDamage(UnitTypes unitType)
 	{
 		// Buff is reset on every call so that buffs from earlier calls do not pile up. Its value
 		// is not used in the returned damage.

@@ -3,13 +3,13 @@ using System.Collections;
 
 /// <summary>
 /// Sizes the trigger sphere to the parent defence's trigger range. Triggers stay off in
-/// match-making and friend strongholds until an attack starts.
+/// enemy and friend strongholds until an attack starts.
 /// </summary>
 public class DefensiveBuildingCollider : MonoBehaviour
 {
 	private void Start()
 	{
-	    bool bEnabled = DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.MATCH_MAKING_BATTLE
+	    bool bEnabled = DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.ENEMY_STRONGHOLD
 		    && DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.FRIEND_STRONGHOLD;
 		SetCollidersEnabled(bEnabled);
 

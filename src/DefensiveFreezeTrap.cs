@@ -1,5 +1,4 @@
 using UnityEngine;
-using DataFormats;
 
 /// <summary>
 /// Stuns every player unit within range for StunTime seconds, then removes itself.

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using DataFormats;
 
 public class DefensiveMine : DefensiveBuilding
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DataFormats;
 
 /// <summary>
 /// Slows units inside the pit, sinks them by Depth and stops them attacking. It counts overlaps per

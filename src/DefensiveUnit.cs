@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DataFormats;
 
 /// <summary>
 /// Spawns a dormant defender squad that starts its AI only when a player unit comes within range.
@@ -99,7 +98,7 @@ public class DefensiveUnit : DefensiveBuilding
 				m_DefenderSquad.AddMember(squadAI);
 
 				// Replay stats data.
-				squadAI.LoadStats(UnitToSpawn, 1);
+				squadAI.LoadStats(UnitToSpawn, 1, false);
 				if (ReplayManager.Instance.IsRecording())
 				{
 					// Spawn events are recorded only while the replay timer runs, so early spawns

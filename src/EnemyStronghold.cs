@@ -50,7 +50,7 @@ public class EnemyStronghold : MonoBehaviour
 			if (GameManager.Instance != null && GameManager.Instance.Faction == Faction.ALIENS)
 				text = "ALIENS_LEVEL7_TIP";
 
-			TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN : eTutorialGuide.HUMAN, text);
+			TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, text);
 		}
 	}
 

@@ -54,7 +54,7 @@ public class EventAI : TappableAnimal {
 
 		// Only the player's own home base gets the creature, so visiting or attacking other bases
 		// never spawns it.
-		if ( GameManager.Instance.CurrentLevel.LevelType != GameManager.LevelType.SINGLEPLAYER_HOMEBASE ) {
+		if ( GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD ) {
 			Destroy( gameObject );
 			return;
 		}

@@ -32,7 +32,7 @@ public class FTUE_End : TutorialBase
             return false;
         }
         
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.EMPTY)
+        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
         {
             return false;
         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using PirateEvents;
 
 /// <summary>
 /// Tutorial that drives the first attack. Run is polled repeatedly and dispatches on
@@ -103,13 +102,13 @@ public class FTUE_FirstAttack : TutorialBase
             return false;
         }
 
-        // Checked before the rookery panel check and checked again below; both must pass.
+        // Checked before the open-panel check and checked again below; both must pass.
         if (!TutorialsManager.Instance.InPlayerStronghold())
         {
             return false;
         }
 
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.ROOKERY)
+        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
         {
             return false;
         }
@@ -192,7 +191,7 @@ public class FTUE_FirstAttack : TutorialBase
             // The reply arrives later through OnFtueCardReceived. Until it does, squadCard is
             // still null when the healing price is read below.
             NetworkManager.Instance.RequestImmediate(new UrlRequest (
-                "/cardsystem/ftue/" + DeltaDNA.GameManager.Instance.PlayerId,
+                "/cardsystem/ftue/" + GameManager.Instance.PlayerId,
                 new System.Collections.Hashtable() { { "data", items.ToString() } },
                 OnFtueCardReceived
             ));
@@ -279,10 +278,10 @@ public class FTUE_FirstAttack : TutorialBase
     void UseSomeRum()
     {
         string tutName = "ALIEN_TUTORIAL_10";
-        if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
             tutName = "HUMAN_TUTORIAL_10";
 
-        SpeechResult result = ShowSpeechBubble(tutName, showGuide: true, guideType: TutorialGuideBase.GetFactionTutorialType());
+        SpeechResult result = ShowSpeechBubble(tutName, guide: TutorialGuideBase.GetFactionTutorialType());
         if (result == SpeechResult.SHOW_BUBBLE) {
 
             var name = "240_FTUE_HUMAN_WHITMORE_REPAIR";
@@ -302,17 +301,17 @@ public class FTUE_FirstAttack : TutorialBase
             // reply had nothing usable.
             PlayerCard squad = CardManager.GetPlayerCard(eCardName.SQUAD1);
             if (squad == null)
-                CardManager.AddCardToPlayer(eCardName.SQUAD1);
+                CardManager.AddCardToPlayer(eCardName.SQUAD1, 1);
         }
     }
 
     void BeforeOpenHangar()
     {
         string tutName = "ALIEN_OPEN_HANGAR";
-        if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
             tutName = "HUMAN_OPEN_HANGAR";
 
-        ShowSpeechBubble(tutName, guideType: TutorialGuideBase.GetFactionTutorialType());
+        ShowSpeechBubble(tutName, guide: TutorialGuideBase.GetFactionTutorialType());
     }
     
     void HealCard()
@@ -424,17 +423,17 @@ public class FTUE_FirstAttack : TutorialBase
         if (CurrentDisplayedStep < CurrentTutorialStep)
             CurrentDisplayedStep = CurrentTutorialStep;
 
-        // Moves on only once the rookery is back. Meanwhile the production screen is closed here
+        // Moves on only once no panel is open. Meanwhile the production screen is closed here
         // and the battle menu is enabled.
-        if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.ROOKERY)
+        if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE)
             AdvanceStep();
         if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.PRODUCTION_SCREEN)
         {
             GUIManager.Instance.HideCurrentInGamePanel();
-            // Cleared together with hiding the panel, so no building remains selected when the
-            // previous window comes back.
+            // Cleared together with hiding the panel, so no building remains selected; the previous
+            // window is not brought back.
             BuildingManager.Instance.activeBuilding = null;
-            GUIManager.Instance.RestorePreviousWindow(showTray: false);
+            GUIManager.Instance.RestorePreviousWindow(shouldRestore: false);
             HUDElement.Unlock(eHUDElement.BATTLE_MENU, true);
             HUDElement.ShowElement(eHUDElement.BATTLE_MENU, true);
         }
@@ -444,14 +443,14 @@ public class FTUE_FirstAttack : TutorialBase
     {
         string tutName = "ALIEN_TUTORIAL_11";
         string highlightName = "scallywag_spawn_05";
-        if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             tutName = "HUMAN_TUTORIAL_11";
             highlightName = "scallywag_spawn_05";
         }
         // While the bubble is showing, the background is hidden so the battle menu and friends
         // buttons can be seen and pressed.
-        SpeechResult result = ShowSpeechBubble(tutName, highlightName: highlightName, guideType: TutorialGuideBase.GetFactionTutorialType());
+        SpeechResult result = ShowSpeechBubble(tutName, guide: TutorialGuideBase.GetFactionTutorialType());
         if (result == SpeechResult.SHOW_BUBBLE)
         {
             if (TutorialsManager.Instance.GuideScreen)
@@ -481,13 +480,13 @@ public class FTUE_FirstAttack : TutorialBase
     {
         string tutName = "ALIEN_ASSEMBLE_SQUAD";
         string highlightName = "scallywag_spawn_05";
-        if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             tutName = "HUMAN_ASSEMBLE_SQUAD";
             highlightName = "scallywag_spawn_05";
         }
 
-        SpeechResult result = ShowSpeechBubble(tutName, highlightName: highlightName, guideType: TutorialGuideBase.GetFactionTutorialType());
+        SpeechResult result = ShowSpeechBubble(tutName, guide: TutorialGuideBase.GetFactionTutorialType());
         if (result == SpeechResult.SHOW_BUBBLE)
         {
             var name = "320_FTUE_HUMAN_WHITMORE_SQUAD_SELECT";
@@ -507,7 +506,7 @@ public class FTUE_FirstAttack : TutorialBase
         {
             GUIManager.Instance.HideCurrentInGamePanel();
             BuildingManager.Instance.activeBuilding = null;
-            GUIManager.Instance.RestorePreviousWindow(showTray: false);
+            GUIManager.Instance.RestorePreviousWindow(shouldRestore: false);
         }
 
         // The prompt waits until the HUD panel is active, because the button it highlights belongs
@@ -760,7 +759,7 @@ public class FTUE_FirstAttack : TutorialBase
                 // The camera goes to the mansion type of the player's own faction, while the drag
                 // target highlighted below is the other faction's mansion.
                 Building building = null;
-                if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+                if (GameManager.Instance.Faction == Faction.HUMANS)
                     building = Building.GetBuilding(eBuildingType.MANSION);
                 else
                     building = Building.GetBuilding(eBuildingType.MANSION_ALIEN);
@@ -773,7 +772,7 @@ public class FTUE_FirstAttack : TutorialBase
 
             toHighlight.Clear();
             toHighlight.element = eHLElement.BUILDING;
-            if (DeltaDNA.GameManager.Instance.Faction == Faction.HUMANS)
+            if (GameManager.Instance.Faction == Faction.HUMANS)
                 toHighlight.buildingType = eBuildingType.MANSION_ALIEN;
             else
                 toHighlight.buildingType = eBuildingType.MANSION;

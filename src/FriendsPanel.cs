@@ -259,7 +259,7 @@ public class FriendsPanel : MonoBehaviour
 	void OpenSearchPlayers(GameObject go)
 	{
 		if (SocialHubMenu.Instance)
-			SocialHubMenu.Instance.SearchPlayer();
+			SocialHubMenu.Instance.SearchPlayer(go);
 		
 	}
 }

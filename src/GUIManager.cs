@@ -1975,7 +1975,7 @@ public class GUIManager : MonoBehaviour
 
 	public UIPanel ShowTutorialEnemy()
 	{
-		if (GameManager.Instance != null && GameManager.Instance.Faction == FactionCode.ALIEN)
+		if (GameManager.Instance != null && GameManager.Instance.Faction == Faction.ALIENS)
 		{
 			return ShowPanel("GUI/Tutorial/Tutorial_Alien");
 		}
@@ -2614,7 +2614,7 @@ public class GUIManager : MonoBehaviour
 			var loadTime = Time.realtimeSinceStartup - Loader.StartupTime;
 			Debug.Log("Game start took " + loadTime + " seconds");
 
-			PirateEventCreator.FirstTimeExperience((int)PirateEventCreator.FTUEPoints.AFTER_FIRST_MENU);
+			PirateEventCreator.FirstTimeExperience(4); // "Loading Tutorial Island finished"
 		}
 		else
 		{
@@ -2625,7 +2625,7 @@ public class GUIManager : MonoBehaviour
 
 			if(TutorialsManager.Instance && TutorialsManager.Instance.AnyMainTutorialsLeftToDo() && TutorialsManager.Instance.GetCurrentRunningTutorial() == TutorialsManager.Tutorial.FTUE_FirstAttack && GameManager.Instance.IsInPvE())
 			{
-				PirateEventCreator.FirstTimeExperience((int)PirateEventCreator.FTUEPoints.STARTED_FIRST_ATTACK);
+				PirateEventCreator.FirstTimeExperience(35); // "Loading First PvE Map done"
 			}
 		}
 
@@ -2888,6 +2888,42 @@ public class GUIManager : MonoBehaviour
 					okDialog.OnCloseClicked += OnCloseClicked;
 			}
 		}
+		return dialog;
+	}
+
+	/// <summary>
+	/// OK dialog whose OK button then opens the given window.
+	/// </summary>
+	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, PanelContainer.ContainerID panelToOpen)
+	{
+		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
+		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
+		if (okDialog)
+			okDialog.SetPanelToOpen(panelToOpen);
+		return dialog;
+	}
+
+	/// <summary>
+	/// OK dialog with one or two buttons.
+	/// </summary>
+	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, GUIDialog.DialogType dialogType)
+	{
+		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
+		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
+		if (okDialog)
+			okDialog.SetDialogType(dialogType);
+		return dialog;
+	}
+
+	/// <summary>
+	/// OK dialog shown in the given skin.
+	/// </summary>
+	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, GUIDialog.DialogSkin dialogSkin)
+	{
+		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
+		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
+		if (okDialog)
+			okDialog.SetSkin(dialogSkin);
 		return dialog;
 	}
 
@@ -3339,22 +3375,22 @@ public class GUIManager : MonoBehaviour
 				{
 					if (dialog.GoldNeeded > 0)
 					{
-						PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.Gold, dialog.SkullsNeeded);
+						PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.Gold, dialog.SkullsNeeded, false, string.Empty);
 						// SkullsNeeded / 100, multiplied by 100 again, is logged as a whole
 						// percentage, so 250 skulls logs "250 %".
 						float fTitY = (float)dialog.SkullsNeeded / 100.0f;
 						PirateEventCreator.ExchangeSkulls(InGameCurrency.GOLD, dialog.GoldNeeded, dialog.SkullsNeeded,
 							string.Format("{0:0} %", fTitY * 100));
-						GameManager.Instance.AddGold(dialog.GoldNeeded);
+						GameManager.Instance.AddGold(dialog.GoldNeeded, true);
 					}
 
 					if (dialog.RumNeeded > 0)
 					{
-						PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.Rum, dialog.SkullsNeeded);
+						PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.Rum, dialog.SkullsNeeded, false, string.Empty);
 						float fTitY = (float)dialog.SkullsNeeded / 100.0f;
 						PirateEventCreator.ExchangeSkulls(InGameCurrency.RUM, dialog.RumNeeded, dialog.SkullsNeeded,
 							string.Format("{0:0} %", fTitY * 100));
-						GameManager.Instance.AddRum(dialog.RumNeeded);
+						GameManager.Instance.AddRum(dialog.RumNeeded, true);
 					}
 
 					if (dialog.GoldNeeded > 0 || dialog.RumNeeded > 0)

@@ -3878,7 +3878,7 @@ public class GameManager : Singleton<GameManager>
 
         if (requestedLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
-            ReplayManager.Instance.StopRecording();
+            ReplayManager.Instance.StopRecording(false);
             ShowPossibleLevelUp();
             drawsReceived = false;
             NetworkManager.Instance.SecureRequest(new DailyRewardDrawsRequest(Singleton<GameManager>.Instance.PlayerId, OnDrawsReceived));

@@ -120,7 +120,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         {
             Dictionary<UnitTypes, Dictionary<UpgradeType, int>> upgrades;
             
-            if (GameManager.Instance.CurrentLevel.LevelType == LevelType.BUILD)
+            if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
                Debug.Log(name + ": Spawning defenders using PlayerUpgrades"); 
                upgrades = UnitManager.Instance.PlayerUpgrades;

@@ -80,9 +80,9 @@ public class GangConsumableIndicatorHandler : MonoBehaviour
     }
     internal bool ShowIndicator(PowerupType powerUp, string name)
     {
-        // Indicators show only in FORT levels and never during a replay; a false return leaves the
+        // Indicators show only in PLAYER_STRONGHOLD levels and never during a replay; a false return leaves the
         // saved state unchanged.
-        if (GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != DeltaDNA.LevelType.FORT || ReplayManager.Instance.IsReplaying())
+        if (GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD || ReplayManager.Instance.IsReplaying())
         {
             return false;
         }
@@ -135,7 +135,7 @@ public class GangConsumableIndicatorHandler : MonoBehaviour
         _visible = false;
         // _visible is cleared before the level check, so the indicator is not restored later even
         // when hiding is skipped.
-        if (GUIManager.Instance == null || GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != DeltaDNA.LevelType.FORT)
+        if (GUIManager.Instance == null || GameManager.Instance == null || GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
         {
             return;
         }

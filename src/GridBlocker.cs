@@ -634,7 +634,7 @@ public class GridBlocker : TouchableObject
         if (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel == null) {
 			return;
 		}
-		if (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelTypes.STRONGHOLD) {
+		if (DeltaDNA.Singleton<GameManager>.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD) {
 			return;
 		}
         if(UICamera.isOverUI)
@@ -745,7 +745,7 @@ public class GridBlocker : TouchableObject
             }
             else
             {
-                PirateEventCreator.SkullSpecific(blocked ? PirateEventCreator.SkullUseTarget.UnlockAreaSkull : PirateEventCreator.SkullUseTarget.LockAreaSkull, price, true, string.Empty);
+                PirateEventCreator.SkullSpecific(blocked ? PirateEventCreator.SkullUseTarget.GridBlockerUnlocked : PirateEventCreator.SkullUseTarget.GridBlockerLocked, price, true, string.Empty);
                 // Skulls are taken before the grid state changes; when there are too few, nothing
                 // changes.
                 DeltaDNA.Singleton<GameManager>.Instance.Skulls -= price;

@@ -900,7 +900,7 @@ public class HUDPanel : MonoBehaviour
                     }
                 }
 
-                if (RaidManager.Instance._attackType == RaidManager.AttackType.NORMAL)
+                if (RaidManager.Instance._attackType == RaidManager.AttackType.REGULAR_PVP_BATTLE)
                 {
                     if (NGUITools.GetActive(availableRumLabel))
                     {
@@ -1036,7 +1036,7 @@ public class HUDPanel : MonoBehaviour
             return; //BuildingManager has been destroyed
         }
 
-        if (GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != LevelType.HOME_BASE){
+        if (GameManager.Instance.CurrentLevel == null || GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD){
             return;
         }
 
@@ -1437,8 +1437,8 @@ public class HUDPanel : MonoBehaviour
 
     private void UpdateLeader()
     {
-        // INVALID means no leader is available. The else branch shows the "no leader" state.
-        if (LeaderManager.Instance.Leader != UnitTypes.INVALID)
+        // NONE means no leader is available. The else branch shows the "no leader" state.
+        if (LeaderManager.Instance.Leader != UnitTypes.NONE)
         { // he's available for the stronghold?
             if (!!leader_xpLabel && NGUITools.GetActive(leader_xpLabel.gameObject))
             { // set the level
@@ -1495,7 +1495,7 @@ public class HUDPanel : MonoBehaviour
                 bool showLeaderLevelUpButton =  LeaderManager.Instance.GetLeaderByUnit(LeaderManager.Instance.Leader).RemainingSkillpoint > 0;
                 // The level-up button shows only in the home base, even when skill points are
                 // left.
-                if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType != LevelType.HOME_BASE)
+                if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
                 {
                     showLeaderLevelUpButton = false;
                 }
@@ -1684,7 +1684,7 @@ public class HUDPanel : MonoBehaviour
         int rum = 0;
         // Gold and rum count only in normal raids. Brawl matches show their own points, and
         // notoriety is read in both.
-        if (RaidManager.Instance._attackType == RaidManager.AttackType.NORMAL)
+        if (RaidManager.Instance._attackType == RaidManager.AttackType.REGULAR_PVP_BATTLE)
         {
             gold = json.HasField("gold") ? (int)json["gold"].n : 0;
             rum = json.HasField("rum") ? (int)json["rum"].n : 0;
@@ -1703,7 +1703,7 @@ public class HUDPanel : MonoBehaviour
 
         StringBuilder sb = new StringBuilder();
 
-        if (RaidManager.Instance._attackType == RaidManager.AttackType.NORMAL)
+        if (RaidManager.Instance._attackType == RaidManager.AttackType.REGULAR_PVP_BATTLE)
         {
             if (_pbLootGold != null)
                 _pbLootGold.SetActive(true);
@@ -1886,7 +1886,7 @@ public class HUDPanel : MonoBehaviour
 
         CombatTroopDisplay leaderDisplay = _pbLeader.GetComponent<CombatTroopDisplay>();
 
-        if (leaderDisplay && defaultLeader != UnitTypes.INVALID)
+        if (leaderDisplay && defaultLeader != UnitTypes.NONE)
         {
             leaderDisplay._icon.spriteName = um.GetRoundUnitSprite(defaultLeader);
             index++;

@@ -227,12 +227,12 @@ public class JalrotiaDailyRewardScreen : MonoBehaviour
 				
 			case JALROTIADailyReward.RewardType.Titanium:
 				ui.MakeTitanium(reward.Amount);
-				GameManager.Instance.AddGold(reward.Amount);
+				GameManager.Instance.AddGold(reward.Amount, false);
 				break;
 				
 			case JALROTIADailyReward.RewardType.Plasma:
 				ui.MakePlasma(reward.Amount);
-				GameManager.Instance.AddRum(reward.Amount);
+				GameManager.Instance.AddRum(reward.Amount, false);
 				break;
 			}
 		}

@@ -1,7 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 
-using UI;
-
 using UnityEngine;
 using UnityEngine.UI;
 

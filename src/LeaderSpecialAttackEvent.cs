@@ -38,9 +38,9 @@ public class LeaderSpecialAttackEvent : ReplayEvent
 			return;
 		}
 
-		// TALENTS_INVALID means there is nothing to spawn. It logs an error and stops before the
+		// NONE means there is nothing to spawn. It logs an error and stops before the
 		// switch.
-		if (m_values.talent == TalentTypes.TALENTS_INVALID)
+		if (m_values.talent == TalentTypes.NONE)
 		{
 			Debug.LogError("No talent to instantiate");
 			return;

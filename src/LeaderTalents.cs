@@ -570,7 +570,7 @@ public class LeaderTalents : LeaderStatsBase
     {
       // Analytics events are sent before skulls are deducted, and both use the same price.
       GameManager.Instance.LeaderResets++;
-      PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.LeaderTalentReset, skulls);
+      PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.LeaderTalentReset, skulls, false, LeaderManager.Instance.Leader.ToString());
       PirateEventCreator.CurrencyUse(InGameCurrency.SKULLS, skulls, "Reset leader points for " + LeaderManager.Instance.Leader.ToString());
       GameManager.Instance.Skulls -= skulls;
 

@@ -39,7 +39,7 @@ public class MansionFlag : MonoBehaviour
             return;
         }
 
-        if ( DeltaDNA.Singleton<GameManager>.Instance.Country == AttackerCountry.NONE )
+        if ( DeltaDNA.Singleton<GameManager>.Instance.Country == COUNTRY.NONE )
         {
             return;
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Code.Scripts;
-using Code.Scripts.Singletons;
 using UnityEngine;
 
 public class MeshMerger : MonoBehaviour

@@ -120,7 +120,7 @@ public abstract class MissionItem : MonoBehaviour
 
 		// Pirates use "Mission_" plus the name as given; other factions swap in the mapped alien
 		// name.
-		if(DeltaDNA.Singleton<GameManager>.Instance.Faction == eFaction.PIRATE)
+		if(DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 			return missionImgStr;
 
 		// Unknown names log a warning and fall back to the pirate image name.

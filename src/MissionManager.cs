@@ -587,8 +587,8 @@ public class MissionManager : MonoBehaviour
 		PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.DailyMissionSwap, SWAP_SKULL_COST, false, _currentActiveTimedQuest.QuestType.ToString());
 		PirateEventCreator.DailyMissionSwap(_currentActiveTimedQuest);
 
-		// The skull cost is cast to uint. Nothing here checks that the player has enough skulls.
-		GameManager.Instance.Skulls = GameManager.Instance.Skulls - (uint)SWAP_SKULL_COST;
+		// Nothing here checks that the player has enough skulls.
+		GameManager.Instance.Skulls = GameManager.Instance.Skulls - SWAP_SKULL_COST;
 
 		RefreshCurrentActiveTimedQuest();
 
@@ -1100,7 +1100,7 @@ public class MissionManager : MonoBehaviour
 				continue;
 			}
 					
-			if (quest.BuildingRequiredTypeForUnlock != eBuildingType.None) 
+			if (quest.BuildingRequiredTypeForUnlock != eBuildingType.NONE) 
 			{
 				int buildingLvl = BuildingManager.Instance.GetBuildingLevel (quest.BuildingRequiredTypeForUnlock);
 					

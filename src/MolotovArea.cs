@@ -117,7 +117,7 @@ public class MolotovArea : MonoBehaviour
 						continue;
 
 					if (ToolKit.SqrDistance2D(m_targetPos, buildings[i].cachedTransform.position) <= SQRrange)
-						buildings[i].Takehit( (int)(2.0f * damagePerSec * step), m_instigator );
+						buildings[i].Takehit( (int)(2.0f * damagePerSec * step), m_instigator, eWeaponTypes.NONE );
 				}
 			}
 

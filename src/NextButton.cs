@@ -114,7 +114,7 @@ public class NextButton : MonoBehaviour
 		int iAmount = GameManager.Instance.GetRumAmount();
 		if (iAmount < this.priceForNext)
 		{
-			UIPanel panel = GUIManager.Instance.ShowNotEnoughResourcesDialog(Item.ItemType.RUM, this.priceForNext - iAmount);
+			UIPanel panel = GUIManager.Instance.ShowNotEnoughResourcesDialog(0, this.priceForNext - iAmount);
 			while (GUIManager.Instance.NotEnoughDialogOpen)
 			{
 				yield return null;
@@ -145,7 +145,7 @@ public class NextButton : MonoBehaviour
 	{
 		// Normal raids ask the target endpoint. Brawl matches first check that brawl combat is
 		// enabled on the server.
-		if (RaidManager.Instance._attackType == RaidManager.AttackType.NORMAL)
+		if (RaidManager.Instance._attackType == RaidManager.AttackType.REGULAR_PVP_BATTLE)
 		{
 			this._targetReqId = NetworkManager.Instance.SecureRequest(new UrlRequest("/target/" + GameManager.Instance.PlayerId, null, new Action<string>(this.OnRandomTargetReceived), false, 0));
 		}

@@ -233,7 +233,7 @@ public class NotificationManager : MonoBehaviour
     private void CreateCollecPlasmatNotification()
     {
         List<Building> buildingList = new List<Building>();
-        if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             buildingList = Building.GetAllBuildingsByType(eBuildingType.DISTILLERY);
         }
@@ -268,7 +268,7 @@ public class NotificationManager : MonoBehaviour
     private void CreateCollectTitaniumNotification()
     {
         List<Building> buildingList = new List<Building>();
-        if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             buildingList = Building.GetAllBuildingsByType(eBuildingType.RAID_CAMP);
         }
@@ -299,7 +299,7 @@ public class NotificationManager : MonoBehaviour
     {
         TimeSpan squadTime = new TimeSpan();
         List<Building> buildingList = new List<Building>(); 
-        if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             buildingList = Building.GetAllBuildingsByType(eBuildingType.BASIC_BARRACKS);
         }
@@ -431,7 +431,7 @@ public class NotificationManager : MonoBehaviour
             // 129600 - 36000 = 93600 for the second.
             if ((int)(timeBetweenNow.TotalSeconds) < GetDaysInSeconds(1f))
             {
-                if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+                if (GameManager.Instance.Faction == Faction.HUMANS)
                 {
                     Instance.Schedule(GetDaysInSeconds(1f) - (int)(timeBetweenNow.TotalSeconds), Language.Get("NOTIFICATION_BATTLE_1_HUMAN", "Notifications"),
                         "COME_BACK_BATTLE", 1);
@@ -447,7 +447,7 @@ public class NotificationManager : MonoBehaviour
             // both reminders, and one between 1 and 1.5 days old schedules only the second.
             if((int)(timeBetweenNow.TotalSeconds) < GetDaysInSeconds(1.5f))
             {
-                if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+                if (GameManager.Instance.Faction == Faction.HUMANS)
                 {
                     Instance.Schedule(GetDaysInSeconds(1.5f) - (int)(timeBetweenNow.TotalSeconds), Language.Get("NOTIFICATION_BATTLE_2_HUMAN", "Notifications"),
                         "COME_BACK_BATTLE",1);
@@ -472,7 +472,7 @@ public class NotificationManager : MonoBehaviour
         //If the player have immunity, add notification
         if (immunityTimeSpan > TimeSpan.Zero)
         {
-            if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+            if (GameManager.Instance.Faction == Faction.HUMANS)
             {
                 // Fires 30 minutes (1800 seconds) before the shield ends. With less than 30
                 // minutes of immunity left the delay comes out negative.
@@ -500,7 +500,7 @@ public class NotificationManager : MonoBehaviour
     private void CreatePlayerReturnNotifications()
     {
         // Get local string text
-        if ((int)GameManager.Instance.Faction == (int)ePlayerTypes.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             Schedule(GetDaysInSeconds(1f), Language.Get("NOTIFICATION_COME_BACK_1_HUMAN", "Notifications"), "COME_BACK", 1);
             Schedule(GetDaysInSeconds(1.5f), Language.Get("NOTIFICATION_COME_BACK_2_HUMAN", "Notifications"), "COME_BACK", 1);

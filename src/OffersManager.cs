@@ -374,10 +374,10 @@ public class OffersManager : MonoBehaviour
 				// Adds only the missing amount, so resources end at exactly their maximum; a
 				// player already over the maximum would get a negative add.
 				int goldToFilUp = GameManager.Instance.GetGoldAmountMax() - GameManager.Instance.GetGoldAmount();
-				GameManager.Instance.AddGold(goldToFilUp);
+				GameManager.Instance.AddGold(goldToFilUp, true);
 				
 				int rumToFillUp = GameManager.Instance.GetRumAmountMax() - GameManager.Instance.GetRumAmount();
-				GameManager.Instance.AddRum(rumToFillUp);
+				GameManager.Instance.AddRum(rumToFillUp, true);
 				break;
 			case RewardType.BUILDING_UPGRADE:
 				OffersManager.Instance.AddFreeBuildingUpgradeToken(_building);
@@ -416,7 +416,7 @@ public class OffersManager : MonoBehaviour
 				break;
 			case RewardType.IMMUNITY:
 				// Unlike the boost, the shield duration is passed through without scaling.
-				GameManager.Instance.AddShield(_duration);
+				GameManager.Instance.AddShield(_duration, true, 0);
 				break;
 			case RewardType.CHEST:
 				ChestManager.PurchaseChest(_chest);
@@ -902,7 +902,7 @@ public class OffersManager : MonoBehaviour
 			return;
 		}
 		
-		if (GameManager.Instance.CurrentLevel.LevelType != eLevelType.COLONY)
+		if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 		{
 			return;
 		}

@@ -350,18 +350,18 @@ public class PanelConquered : MonoBehaviour
             {
                 PlayerPrefs.SetInt("FTUE_LEVEL2_DEFEAT", 1);
                 string guideKey = GameManager.Instance.Faction.ToString() + "_LEVEL2_DEFEAT";
-                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIENS : eTutorialGuide.HUMANS, guideKey, false, null, false);
+                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, guideKey, false, null, false);
             }
             else if (RaidManager.LastCampaignId == "CAMPAIGN1_MISSION4" && BuildingManager.Instance.GetAmountOfBuilding(eBuildingType.BASIC_BARRACKS, true) == 1)
             {
                 string guideKey = GameManager.Instance.Faction.ToString() + "_LEVEL4_DEFEAT";
-                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIENS : eTutorialGuide.HUMANS, guideKey, false, null, false);
+                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, guideKey, false, null, false);
             }
             else if (RaidManager.LastCampaignId == "CAMPAIGN1_MISSION7" && !PlayerPrefs.HasKey("FTUE_LEVEL7_DEFEAT"))
             {
                 PlayerPrefs.SetInt("FTUE_LEVEL7_DEFEAT", 1);
                 string guideKey = GameManager.Instance.Faction.ToString() + "_LEVEL7_DEFEAT";
-                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIENS : eTutorialGuide.HUMANS, guideKey, false, null, false);
+                TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, guideKey, false, null, false);
             }
         }
 
@@ -475,7 +475,7 @@ public class PanelConquered : MonoBehaviour
     }
     
     /// <summary>
-    /// Rum is shown only in PVE. A brawl match hides rum and shows brawl points read from
+    /// Rum is shown only in regular battles. A brawl match hides rum and shows brawl points read from
     /// RaidManager, so the rum argument is unused there. The ad button is only turned on here,
     /// never off.
     /// </summary>
@@ -486,7 +486,7 @@ public class PanelConquered : MonoBehaviour
             _goldLabel.text = gold.ToString();
         }
 
-        if (RaidManager.Instance._attackType == RaidManager.AttackType.PVE)
+        if (RaidManager.Instance._attackType == RaidManager.AttackType.REGULAR_PVP_BATTLE)
         {
             if (_rumLabel)
             {

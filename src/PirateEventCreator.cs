@@ -1839,7 +1839,7 @@ public class PirateEventCreator : MonoBehaviour
 			}
 		}
 
-        if (LeaderManager.Instance.Leader != UnitTypes.UNDEFINED)
+        if (LeaderManager.Instance.Leader != UnitTypes.NONE)
         {
             //This part describes the leaders bonus when visiting other peoplestrongholds
             Hashtable leaderStuff = new Hashtable();
@@ -2094,12 +2094,12 @@ public class PirateEventCreator : MonoBehaviour
 
 	public static EMEvent LocalNotification( string type )
 	{
-		return new EMEvent( "Local notification", "Type", type );
+		return new EMEvent( "Local notification", "Type", type, new Hashtable() );
 	}
 
 	public static EMEvent PushNotification( string type )
 	{
-		return new EMEvent( "Push notification", "Type", type );
+		return new EMEvent( "Push notification", "Type", type, new Hashtable() );
 	}
 
 	public static EMEvent VisitFriendStronghold( int friendLevel, int typeOfFriend )
@@ -3583,7 +3583,7 @@ public class PirateEventCreator : MonoBehaviour
 	private static void AddLeader(System.Collections.Hashtable data)
 	{
 		if (data != null && !data.ContainsKey("Leader"))
-			data.Add("Leader", LeaderManager.Instance.Leader == UnitTypes.UNDEFINED ? 0 : 1);
+			data.Add("Leader", LeaderManager.Instance.Leader == UnitTypes.NONE ? 0 : 1);
 	}
 
 	private static void AddLeaderType(System.Collections.Hashtable data)

@@ -27,7 +27,7 @@ public class PrefabLoaderBuildings : PrefabLoader
 				yield return null;
 				// Faction must be read after loading finishes; alien prefabs also take an "_alien"
 				// suffix.
-				if (Singleton<GameManager>.Instance.Faction == Faction.ALIEN_HIVE) {
+				if (Singleton<GameManager>.Instance.Faction == Faction.ALIENS) {
 						PrefabLocation = PrefabLocation.Replace ("Slots/", "Slots/Aliens/");
 						PrefabLocation += "_alien";
 				} else {

@@ -530,7 +530,7 @@ public class ProductionScreen : MonoBehaviour
 				{
 					// The skull price comes from the minutes left on the current item. A price of
 					// zero or less is shown as free.
-					int instantFinishSkullPrice = NetworkManager.Instance.TimeToSkulls(queueTime.TotalMinutes);
+					int instantFinishSkullPrice = NetworkManager.Instance.TimeToSkulls(queueTime.TotalMinutes, false);
 					sb.Length = 0;
 					if(instantFinishSkullPrice > 0)
 					{
@@ -1085,7 +1085,7 @@ public class ProductionScreen : MonoBehaviour
 	/// </summary>
 	public void DequeueProductClicked(eCardName type)
 	{
-		if( eCardName.None != type )
+		if( eCardName.NONE != type )
 		{
 			var countryBuff = BuffManager.Instance.GetCurrentCountryBuff();
 			var price = CardManager.GetHealingPrice(type);
@@ -1124,7 +1124,7 @@ public class ProductionScreen : MonoBehaviour
 
 	void DequeueProduct(eCardName type)
 	{
-		if( eCardName.None != type )
+		if( eCardName.NONE != type )
 		{
 			// Building data is saved only when the removal succeeds.
 			if(!_currentBuilding.Data.RemoveFromQueue( type ))
@@ -1145,13 +1145,13 @@ public class ProductionScreen : MonoBehaviour
 
 	public void EnqueueProductClicked(eCardName type)
 	{
-		if(type != eCardName.None)
+		if(type != eCardName.NONE)
 			StartCoroutine(EnqueueUnit( type ));
 	}
 
 	IEnumerator EnqueueUnit(eCardName type)
 	{
-		if(type == eCardName.None) yield break;
+		if(type == eCardName.NONE) yield break;
 
 		GameManager gameManager = DeltaDNA.Singleton<GameManager>.Instance;
 		GUIManager guiManager = GUIManager.Instance;
@@ -1205,7 +1205,7 @@ public class ProductionScreen : MonoBehaviour
 			{
 				List <Building> hangars = new List <Building> ();
 
-				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == DefenseType.ATTACK)
+				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 				{
 					hangars = Building.GetAllBuildingsByType(eBuildingType.BASIC_BARRACKS);
 				}

@@ -94,9 +94,9 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         {
             NGUITools.SetActive(this.upgradeButton, false);
         }
-        // On SD screens the menu is parented under a new object scaled by 1.25. OnDestroy removes
+        // On SMALL screens the menu is parented under a new object scaled by 1.25. OnDestroy removes
         // this parent, so the parent must only be made when that check will match.
-        if (QualitySetter.Instance != (UnityEngine.Object) null && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.ScreenSize.SD)
+        if (QualitySetter.Instance != (UnityEngine.Object) null && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.DeviceScreenSize.SMALL)
         {
             var gameObject = new GameObject("Radial Menu Parent");
             if (this.transform != (UnityEngine.Object) null)
@@ -130,7 +130,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         {
             UIEventListener.Get(this.barIcon).onClick -= this.OpenCardGame;
         }
-        if ((bool) QualitySetter.Instance && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.ScreenSize.SD && (bool) this.transform.parent)
+        if ((bool) QualitySetter.Instance && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.DeviceScreenSize.SMALL && (bool) this.transform.parent)
         {
             GameObject.Destroy(this.transform.parent.gameObject);
         }
@@ -179,7 +179,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             }
             else if (this._building.buildingType == eBuildingType.BRAWL_MERMAID)
             {
-                if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+                if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
                 {
                     // The division shown is the league level plus 1, with 1 as the lowest. At home
                     // it uses the player's league; elsewhere it uses the statue level.
@@ -207,7 +207,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         }
         if ((bool) this.cancelButton)
         {
-            if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+            if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
                 bool flag = false;
                 if (TutorialsManager.Instance != (UnityEngine.Object) null)
@@ -235,7 +235,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         if ((bool) this.TavernUnits)
         {
-            if (this._building != (UnityEngine.Object) null && BuildingManager.IsTavern(this._building.buildingType) && GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+            if (this._building != (UnityEngine.Object) null && BuildingManager.IsTavern(this._building.buildingType) && GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
                 if (!this.TavernUnits.activeInHierarchy)
                 {
@@ -287,7 +287,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         if ((bool) this.infoButton)
         {
-            if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+            if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
                 var component = this.infoButton.GetComponentInChildren<UISprite>();
                 bool flag1 = false;
@@ -355,7 +355,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitSpecialButtons()
     {
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             NGUITools.SetActive(this.brawlButton, this._building.buildingType == eBuildingType.BRAWL_MERMAID);
             NGUITools.SetActive(this.specialShopButton, this._building.buildingType == eBuildingType.SPECIAL_SHOP);
@@ -424,7 +424,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitMoveButton()
     {
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             bool active = this._building.CanMove();
             NGUITools.SetActive(this.moveButton, active);
@@ -440,7 +440,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitMoveRowButton()
     {
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             NGUITools.SetActive(this.moveRowButton, this._building.CanMove());
         }
@@ -458,7 +458,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         if (this.destroyButton != (UnityEngine.Object) null && this._building != (UnityEngine.Object) null)
         {
-            if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+            if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
                 var buildingCategoryFor = BuildingManager.Instance.GetBuildingCategoryFor(this._building.buildingType);
                 bool active = buildingCategoryFor == eBuildingCategory.DEFENSIVE || buildingCategoryFor == eBuildingCategory.NONE;
@@ -481,7 +481,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitUpgradePrice()
     {
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             int buildingMaxLevel = BuildingManager.Instance.GetBuildingMaxLevel(this._building.buildingType);
             if (this._building.Level >= buildingMaxLevel)
@@ -653,7 +653,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             NGUITools.SetActive(this.barIcon, false);
             return;
         }
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             // The bar shows one activity in this priority order: construction, barracks training,
             // raid, consumable upgrade, brewing, unit upgrade, then the tavern card timer. Each
@@ -1026,7 +1026,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitUnitButtons()
     {
-        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_HOME)
+        if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
         {
             var list = BuildingManager.Instance.GetHirableUnitsForBuilding(this._building.buildingType).ToList();
             var list2 = BuildingManager.Instance.GetHirableUnitsForBuilding(this._building.buildingType, this._building.Level).ToList();

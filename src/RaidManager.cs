@@ -1893,8 +1893,8 @@ public class RaidManager : MonoBehaviour
 
         int gold = (int) ((m_iCollectedGold + m_iGoldFromChests) * battleEndPercentBonus / 100.0f);
         int rum = (int) (m_iCollectedRum * battleEndPercentBonus / 100.0f);
-        GameManager.Instance.AddGold(gold);
-        GameManager.Instance.AddRum(rum);
+        GameManager.Instance.AddGold(gold, false);
+        GameManager.Instance.AddRum(rum, false);
         _adLootReceived = true;
 
         onBattleAdSeen(gold, rum, 0);

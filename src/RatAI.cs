@@ -40,9 +40,9 @@ public class RatAI : TappableAnimal
 	public override void Start()
 	{
 		base.Start();
-		// Rats only roam the main battle map; on any other level the object removes itself before
+		// Rats only roam the player's own base; on any other level the object removes itself before
 		// any setup runs.
-		if (GameManager.Instance.CurrentLevel.LevelType != DeltaDNA.LevelType.MAIN_BATTLE)
+		if (GameManager.Instance.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 		{
 			Destroy(this.gameObject);
 			return;

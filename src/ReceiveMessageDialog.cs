@@ -54,7 +54,7 @@ public class ReceiveMessageDialog : MonoBehaviour {
 
 		// The gift building is removed through BuildingManager only on the player's own home base;
 		// elsewhere only its game object is destroyed.
-		if ( parentBuilding != null && GameManager.Instance.CurrentLevel.LevelType == GameManager.LevelType.SINGLEPLAYER_HOMEBASE ) {
+		if ( parentBuilding != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD ) {
 			BuildingManager.Instance.DestroyBuilding( parentBuilding );
 		} else {
 			Debug.LogWarning( name + ": RemoveGift() failed" );

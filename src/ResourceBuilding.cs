@@ -67,7 +67,7 @@ public class ResourceBuilding : Building
 		// Outside the home base nothing is produced and the boost particle is not updated.
 		if (gameManager == null ||
 			gameManager.CurrentLevel == null ||
-			gameManager.CurrentLevel.LevelType != LevelType.HomeBase)
+			gameManager.CurrentLevel.LevelType != LevelType.PLAYER_STRONGHOLD)
 			return;
 
 		// update particles

@@ -66,7 +66,7 @@ public class RewardPanel : MonoBehaviour
         if (!_button)
             return;
 
-        GUIManager.Instance.RestorePreviousWindow();
+        GUIManager.Instance.RestorePreviousWindow(true);
 
         var d = new EventDelegate(NextCard);
         // Checked first so that re-enabling the panel does not add a second NextCard handler.
@@ -93,8 +93,8 @@ public class RewardPanel : MonoBehaviour
 
         // Currencies are credited as soon as the panel opens, before any card is revealed. Medals
         // are not credited here, only counted in the achievement totals below.
-        GameManager.Instance.AddGold(m_titanium);
-        GameManager.Instance.AddRum(m_plasma);
+        GameManager.Instance.AddGold(m_titanium, false);
+        GameManager.Instance.AddRum(m_plasma, false);
         GameManager.Instance.AddSkulls(m_coldFusion);
 
         SetChest(chest);

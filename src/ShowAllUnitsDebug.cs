@@ -57,7 +57,7 @@ public class ShowAllUnitsDebug : MonoBehaviour
 
 			for(int i = 0; i < unitTypes.Length; ++i) {
 
-				prefab = uMan.GetPrefabForUnitType(unitTypes[i], isAlien);
+				prefab = uMan.GetPrefabForUnitType(unitTypes[i], isAlien) as GameObject;
 				if(prefab == null)
 				{
 					// A missing prefab is logged and skipped without advancing the grid position.

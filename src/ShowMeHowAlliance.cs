@@ -43,7 +43,7 @@ public class ShowMeHowAlliance : ShowMeHowBase
 			case 1:
 				// Any panel opening counts as reaching the hub, so the highlight is cleared and
 				// the next frame aborts through default.
-				if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.Unknown)
+				if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 				{
 					ClearHighlights();
 					AdvanceStep();

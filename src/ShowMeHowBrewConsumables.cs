@@ -145,7 +145,7 @@ public class ShowMeHowBrewConsumables : ShowMeHowBase
 						Abort();
 					}
 				}
-				else if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.Unknown)
+				else if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 				{
 					Abort();
 				}

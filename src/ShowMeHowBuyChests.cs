@@ -36,7 +36,7 @@ public class ShowMeHowBuyChests : ShowMeHowBase
 			case 1:
 				// Any open panel is taken as the shop, and the next frame ends the guide through
 				// default.
-				if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.Unknown)
+				if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 				{
 					ClearHighlights();
 					AdvanceStep();

@@ -87,7 +87,7 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 						AdvanceStep();
 					}
 				}
-				else if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.Unknown)
+				else if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 				{
 					Abort();
 				}
@@ -174,7 +174,7 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 				if (shopTab.selectedLeader == _leaderType)
 				{
 					ClearHighlights();
-					if (LeaderManager.Instance.GetLeaderBuyState(_leaderType) == LeaderState.UNLOCKED)
+					if (LeaderManager.Instance.GetLeaderBuyState(_leaderType) == BuyStates.UNLOCKED)
 					{
 						// An already unlocked leader skips from 7 to 10, the switch button, past
 						// the unlock steps.
@@ -208,7 +208,7 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 				UpdatePanels();
 				CheckIfOutOfTab();
 
-				if (LeaderManager.Instance.GetLeaderBuyState(_leaderType) == LeaderState.UNLOCKED)
+				if (LeaderManager.Instance.GetLeaderBuyState(_leaderType) == BuyStates.UNLOCKED)
 				{
 					ClearHighlights();
 					AdvanceStep();

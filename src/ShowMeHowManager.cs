@@ -247,7 +247,7 @@ public class ShowMeHowManager : MonoBehaviour
 		{
 			// The NONE check comes before GetLeaderByUnit, so the lookup only runs when a leader
 			// is chosen.
-			return LeaderManager.Instance && (LeaderManager.Leaders)LeaderManager.Instance.Leader != LeaderManager.Leaders.NONE &&
+			return LeaderManager.Instance && LeaderManager.Instance.Leader != UnitTypes.NONE &&
                 LeaderManager.Instance.GetLeaderByUnit(LeaderManager.Instance.Leader).RemainingSkillpoint > 0;
 		}
 	}
@@ -444,7 +444,7 @@ public class ShowMeHowManager : MonoBehaviour
                 // If the quest needs a specific leader other than the active one, the player is
                 // sent to change leader first. A quest with no leader requirement goes straight to
                 // a raid.
-                if(mission.Unit != LeaderManager.Instance.Leader && mission.Unit != LeaderManager.Leaders.NONE)
+                if(mission.Unit != LeaderManager.Instance.Leader && mission.Unit != UnitTypes.NONE)
                     return ShowMeHow.ChangeLeader;
                 else
                     return ShowMeHow.RaidPvP;

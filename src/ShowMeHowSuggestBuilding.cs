@@ -46,9 +46,9 @@ public class ShowMeHowSuggestBuilding : ShowMeHowBase
 		{
 		case 0:
 			// An unbuilt type takes priority. The upgrade path is used only when this returns
-			// NOT_BUILDING.
+			// NONE.
 			_buildingType = ShowMeHowManager.Instance.RandomUnbuildBuilding;
-			if (_buildingType != eBuildingType.NOT_BUILDING)
+			if (_buildingType != eBuildingType.NONE)
 			{
 				_buildingCategory = BuildingManager.Instance.GetBuildingShopCategoryFor(_buildingType);
 				AdvanceStep();
@@ -70,7 +70,7 @@ public class ShowMeHowSuggestBuilding : ShowMeHowBase
 		default:
 			// The choice made in step 0 is kept in the fields, so every later step follows the
 			// same path.
-			if (_buildingType != eBuildingType.NOT_BUILDING)
+			if (_buildingType != eBuildingType.NONE)
 			{
 				NewBuilding();
 			}

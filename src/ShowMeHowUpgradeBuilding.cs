@@ -25,7 +25,7 @@ public class ShowMeHowUpgradeBuilding : ShowMeHowBase
 	public override void Run()
 	{
 		// The guide stays idle, without aborting, until a building type has been assigned.
-		if (_buildingType == eBuildingType.NOT_BUILDING)
+		if (_buildingType == eBuildingType.NONE)
 		{
 			return;
 		}

@@ -175,7 +175,7 @@ public class SimpleTooltip : MonoBehaviour
 
         // Only these two consumables substitute an effect amount for {X} and a duration for {Y}.
         // Other descriptions keep their placeholders as written.
-        if (type == PowerupType.PlasmaForge || type == PowerupType.GangBottleOfGrog)
+        if (type == PowerupType.BottleOfGrog || type == PowerupType.GangBottleOfGrog)
         {
             description = description.Replace("{X}", UnitManager.Instance.GetConsumableEffect(type).ToString()).Replace("{Y}", UnitManager.Instance.GetConsumableDuration(type).ToString());
         }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
+using UnityEngine.SocialPlatforms;
 
 public class SocialManager : MonoBehaviour {
 

@@ -214,7 +214,7 @@ public class SpecialStoreTab : MonoBehaviour
                 }
             }
 
-            if (item.currency == StoreCurrency.HARD)
+            if (item.currency == StoreCurrency.SKULLS)
             {
                 if (item.Price)
                 {

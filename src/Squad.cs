@@ -1313,9 +1313,9 @@ public class Squad : MonoBehaviour
             }
 
             // A defensive unit is always sent back to FindPath. Any other unit is only re-pathed
-            // when it is already busy; units that are uninitialised, waiting or already finding a
-            // path are left alone.
-            if (member.isDefensiveUnit || (member.GetCurrentState() != SquadMemberAI.States.NotInitialized &&
+            // when it is already busy; units that are idle (uninitialised ones report idle), waiting
+            // or already finding a path are left alone.
+            if (member.isDefensiveUnit || (member.GetCurrentState() != SquadMemberAI.States.Idle &&
                 member.GetCurrentState() != SquadMemberAI.States.WaitForOrders &&
                 member.GetCurrentState() != SquadMemberAI.States.FindPath))
             {

@@ -169,7 +169,7 @@ public class SquadBuilder : MonoBehaviour {
                 int attachLevel;
                 int type, level;
                 type = level = attachLevel = storageLevel;
-                GameObject prefab = UnitManager.Instance.GetPrefabForUnitType(unitTypes[i], GameManager.Instance.IsAlien(), type);
+                GameObject prefab = UnitManager.Instance.GetPrefabForUnitType(unitTypes[i], GameManager.Instance.IsAlien(), type) as GameObject;
                 if (prefab) {
                     // Spawned far outside the play area and then deactivated, so stored units are
                     // neither seen nor simulated until used.

@@ -477,7 +477,7 @@ public class SquadManager : MonoBehaviour {
         }
         if (GameManager.Instance.CurrentLevel == null)
             return;
-        if (GameManager.Instance.CurrentLevel.LevelType == LevelData.LEVEL_TYPE.TUTORIAL)
+        if (GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             return;
 
         // Only the release flag is reset here; the click flag waits for LateUpdate.
@@ -594,7 +594,7 @@ public class SquadManager : MonoBehaviour {
 				continue;
 
 			// Members still dropping in are skipped so taps do not select them before landing.
-			if (unit.GetCurrentState() == eCharacterState.Dropping) // ignore dropping squad members
+			if (unit.GetCurrentState() == SquadMemberAI.States.Dropping) // ignore dropping squad members
 				continue;
 
 			float curSqDist = ToolKit.SqrDistance2D(position, unit.cachedTransform.position);
@@ -776,7 +776,7 @@ public class SquadManager : MonoBehaviour {
             if (squad)
                 squad.Retreat();
         }
-		SquadBuilder.ResetAll();
+		SquadBuilder.ResetAll(false);
 
 		if (RaidManager.Instance)
 			RaidManager.Instance.BulletTime(false);

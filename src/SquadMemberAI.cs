@@ -13,7 +13,11 @@ public class SquadMemberAI : BaseSoldierAI
 		Attack,
 		Retreat,
 		SpecialAttack,
-		WaitForOrders
+		WaitForOrders,
+		/// <summary>
+		/// Still dropping in; no state is registered for it, so no member enters it yet.
+		/// </summary>
+		Dropping
 	}
 	
 	protected Squad m_Squad;
@@ -422,7 +426,7 @@ public class SquadMemberAI : BaseSoldierAI
 				LeaderManager.Instance.SetLeaderRespawnTime();
 			}
 
-			if (m_Squad != null && m_Squad.cardName != CardName.NONE)
+			if (m_Squad != null && m_Squad.cardName != eCardName.NONE)
 			{
 				PlayerCard tempCard = CardManager.GetPlayerCard(m_Squad.cardName);
 				if (tempCard != null)

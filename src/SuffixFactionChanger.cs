@@ -50,7 +50,7 @@ public class SuffixFactionChanger : MonoBehaviour
         {
             m_update = true;
         }
-		else if(GameManager.Instance.Faction == GameManager.eFaction.HUMAN)
+		else if(GameManager.Instance.Faction == Faction.HUMANS)
 		{
 			m_update = true;
 		}

@@ -50,8 +50,8 @@ public class TappableAnimal : TouchableObject
 		{
 			AudioManager.sharedInstance.PlaySound(this.PoofSound, true);
 		}
-		// NONE_DO_NOT_SET means no mission stat is increased.
-		if (this.StatType != MissionManager.StatsTypes.NONE_DO_NOT_SET)
+		// NONE means no mission stat is increased.
+		if (this.StatType != MissionManager.StatsTypes.NONE)
 		{
 			MissionManager.Instance.IncStat(this.StatType, 1);
 		}

@@ -579,7 +579,7 @@ public class TopLists : BaseTribePanel
                         if ( _selectedCategory == TopListType.FACTION || _selectedCategory == TopListType.COUNTRY )
                             itemScript.InitAttackButton( player.name, player.rank );
                         else
-                            itemScript.InitAttackButton( player.name );
+                            itemScript.InitAttackButton( player.name, 0 );
 
                         itemScript.SetInfoButtonVisibility( _individualSelected );
                         UpdatePlayerItem( player, itemScript );

@@ -73,7 +73,7 @@ public class TrainUnit : MonoBehaviour {
 			delay = 0.5f;
 			// Time.time makes the first unit train on the same frame as the press.
 			timeToAddNext = Time.time;
-            PirateEventCreator.FirstTimeExperience(FtueID.TrainedATroop);
+            PirateEventCreator.FirstTimeExperience(29);
 		}
 	}
 

@@ -197,7 +197,7 @@ public class TrainingQueue
         UnitManager.Instance.InvalidatePopulation();
 		CardManager.HealCard(eUnitCardName);
 		SpawnedUnitType = eUnitCardName;
-        PirateEventCreator.TrainUnit("UNIT_TYPE_LAND", eUnitCardName.ToString(), false);
+        PirateEventCreator.TrainUnit("UNIT_TYPE_LAND", eUnitCardName.ToString(), false, 0, 0);
 
 		// Get rid of the current unit from the queue
 		queueFirstItem.amount--;

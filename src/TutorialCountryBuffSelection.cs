@@ -26,7 +26,7 @@ public class TutorialCountryBuffSelection : TutorialBase
 	public override bool IsReadyToStart()
 	{
 		if(TutorialsManager.Instance == null || GUIManager.Instance == null) return false;
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.GAME) return false;
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE) return false;
 		if (!TutorialsManager.Instance.InPlayerStronghold() || !TutorialsManager.Instance.ReadyToStartBuildingBase() ) return false;
 		if(!TutorialsManager.Instance.IsTutorialComplete( TutorialsManager.Tutorial.FTUE_End ) ) return false;
 		if(GameManager.Instance.Country != COUNTRY.COUNTRYLESS) return false;
@@ -110,7 +110,7 @@ public class TutorialCountryBuffSelection : TutorialBase
 					// updated.
 					if (!BacktrackedStep)
 					{
-						if( GameManager.Instance.Faction == FACTION.HUMAN )
+						if( GameManager.Instance.Faction == Faction.HUMANS )
 						{
 							TutorialsManager.Instance.ShowTutorialGuide( "HUMAN_COUNTRY_TUTORIAL_01");
 						}
@@ -137,7 +137,7 @@ public class TutorialCountryBuffSelection : TutorialBase
 					correctBuilding = false;
 					toHighlight.Clear();
 					toHighlight.element = eHLElement.BUILDING;
-					if( GameManager.Instance.Faction == FACTION.HUMAN )
+					if( GameManager.Instance.Faction == Faction.HUMANS )
 					{
 						toHighlight.buildingType = eBuildingType.MANSION;
 					}
@@ -155,7 +155,7 @@ public class TutorialCountryBuffSelection : TutorialBase
 				{
 					AdvanceStep();
 				}
-				else if(GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.GAME)
+				else if(GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE)
 				{
 					// Back in the game view means the radial menu was closed, so the earlier
 					// prompt has to apply again.

@@ -44,7 +44,7 @@ public class TutorialEaster : TutorialBase
             return(false);
 
         // Starts only when no in-game panel is open, so the guide does not cover another window.
-        if (GUIManager.Instance.CurrentInGamePanelID == GUIManager.PanelID.None)
+        if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE)
             return(true);
 
         return(false);

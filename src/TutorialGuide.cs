@@ -373,7 +373,7 @@ public class TutorialGuideBase : MonoBehaviour
 	internal static eTutorialGuide GetFactionTutorialType() 
 	{
 		eTutorialGuide type = eTutorialGuide.HUMAN_FACTION;
-		if(Singleton<GameManager>.Instance.Faction == global::Faction.ALIENS) type = eTutorialGuide.ALIEN_FACTION;
+		if(DeltaDNA.Singleton<GameManager>.Instance.Faction == global::Faction.ALIENS) type = eTutorialGuide.ALIEN_FACTION;
 
 		return type;
 	}

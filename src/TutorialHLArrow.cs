@@ -306,7 +306,7 @@ public class TutorialHLArrow : MonoBehaviour
 					}
 					break;
 				case eHighlightBehaviour.ONLY_IF_NO_WINDOW_VISIBLE:
-					if( GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None )
+					if( GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE )
 					{
 						if( PointerObject.alpha > 0 )
 						{

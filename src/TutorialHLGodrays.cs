@@ -74,7 +74,7 @@ public class TutorialHLGodrays : MonoBehaviour
 				break;
 				// Hidden whenever any panel other than the game view is open.
 				case eHighlightBehaviour.ONLY_IF_NO_WINDOW_VISIBLE:	
-					if( GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.GAME )
+					if( GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE )
 					{
 						if(OnScreenPointer.alpha > 0)OnScreenPointer.alpha = 0;
 					}

@@ -124,7 +124,7 @@ public class TutorialRifleTower : TutorialBase
 					//Display Dialog and animate the guide into the right part of the screen
 					if (CurrentDisplayedStep < CurrentTutorialStep)
 					{
-                        if (DeltaDNA.Singleton<GameManager>.Instance.Faction == eFaction.HUMAN)
+                        if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
                         {
                             TutorialsManager.Instance.ShowTutorialGuide("TUTORIAL_MORTUGA_1", false, "victory_cheering");
                         }

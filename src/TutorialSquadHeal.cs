@@ -75,7 +75,7 @@ public class TutorialSquadHeal : TutorialBase
 			{
 				if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.COLONY_CONQUERED && CardManager.IsDamagedCard())
 				{
-					if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.Pirate)
+					if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 					{
 						TutorialsManager.Instance.ShowTutorialGuide("HUMAN_SQUAD_HEAL_1", false, null, false);
 					}
@@ -104,7 +104,7 @@ public class TutorialSquadHeal : TutorialBase
 				this.correctBuilding = false;
 				this.toHighlight.Clear();
 				this.toHighlight.element = eHLElement.BUILDING;
-				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.Pirate)
+				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 				{
 					this.toHighlight.buildingType = eBuildingType.BASIC_BARRACKS;
 				}
@@ -113,9 +113,9 @@ public class TutorialSquadHeal : TutorialBase
 					this.toHighlight.buildingType = eBuildingType.BASIC_BARRACKS_ALIEN;
 				}
 				TutorialsManager.Instance.HighlightElement(ref this.toHighlight, true);
-				// The Pirate faction gets the HUMAN text keys and every other faction gets the
+				// The HUMANS faction gets the HUMAN text keys and every other faction gets the
 				// ALIEN keys, matching the barracks type chosen just above.
-				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.Pirate)
+				if (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 				{
 					TutorialsManager.Instance.ShowTutorialGuide("HUMAN_SQUAD_HEAL_2", false, null, false);
 				}

@@ -44,7 +44,7 @@ public class TutorialStPatrick : TutorialBase
             return false;
 
         // Waits until no in-game panel is open so the guide does not overlap another window.
-        if (GUIManager.Instance.CurrentInGamePanelID != GUIManager.PanelID.None)
+        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
             return false;
 
         return true;

@@ -24,7 +24,7 @@ public class TutorialTipBadAttacker : TutorialBase
 		{
 			return false;
 		}
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NULL)
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}

@@ -24,7 +24,7 @@ public class TutorialTipBadDefender : TutorialBase
 		{
 			return false;
 		}
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NULL)
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}
@@ -56,7 +56,7 @@ public class TutorialTipBadDefender : TutorialBase
 		}
 		// Any open in-game panel aborts the tip, as well as a higher-priority tutorial. Opening a
 		// panel in the middle of the guide ends the tip instead of pausing it.
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NULL)
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			this.Abort();
 		}

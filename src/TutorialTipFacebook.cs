@@ -26,7 +26,7 @@ public class TutorialTipFacebook : TutorialBase
 		{
 			return false;
 		}
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NULL)
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}

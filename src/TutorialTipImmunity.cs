@@ -193,7 +193,7 @@ public class TutorialTipImmunity : TutorialBase
         // The alien key is the default; only the human faction swaps it.
         string msg = "ALIEN_TUTORIAL_IMMUNITY_01";
 
-        if (GameManager.Instance.Faction == eFaction.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
 			msg = "HUMAN_TUTORIAL_IMMUNITY_01";
         }
@@ -220,7 +220,7 @@ public class TutorialTipImmunity : TutorialBase
     {
         string msg = "ALIEN_TUTORIAL_IMMUNITY_02";
 
-        if (GameManager.Instance.Faction == eFaction.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
             msg = "HUMAN_TUTORIAL_IMMUNITY_02";
         }
@@ -355,7 +355,7 @@ public class TutorialTipImmunity : TutorialBase
 
 		string msg = "ALIEN_TUTORIAL_IMMUNITY_03";
         
-        if (GameManager.Instance.Faction == eFaction.HUMAN)
+        if (GameManager.Instance.Faction == Faction.HUMANS)
         {
 			msg = "HUMAN_TUTORIAL_IMMUNITY_03";
         }

@@ -213,7 +213,7 @@ public class TutorialTipLeaderDied : TutorialBase
 					}
 				}
 				//the player we opened a different window may be
-				else if(!TutorialsManager.Instance.InPlayerStronghold() || !correct || GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.None)
+				else if(!TutorialsManager.Instance.InPlayerStronghold() || !correct || GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE)
 				{
 					// Closing the menu or picking another building drops back to step 3 so the
 					// lounge is highlighted again.

@@ -39,7 +39,7 @@ public class TutorialTipRegrowForest: TutorialBase
 			return false;
 		}
 		
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}

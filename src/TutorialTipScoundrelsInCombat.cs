@@ -82,9 +82,9 @@ public class TutorialTipScoundrelsInCombat : TutorialBase
 					//since we're updating the tutorial every frame
 					else if(CurrentDisplayedStep < CurrentTutorialStep)
 					{
-						// The Spirit faction gets one message; every other faction gets the alien
+						// The HUMANS faction gets one message; every other faction gets the alien
 						// one.
-						if(DeltaDNA.Singleton<GameManager>.Instance.Faction == eFaction.Spirit)
+						if(DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS)
 						{
 							TutorialsManager.Instance.ShowTutorialGuide("TIP_SCOUNDREL_FIRST");
 						}

@@ -38,7 +38,7 @@ public class TutorialTipWorseAttacker : TutorialBase
 			return false;
 		}
 		
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}

@@ -38,7 +38,7 @@ public class TutorialTipWorseDefender : TutorialBase
 			return false;
 		}
 		
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}
@@ -86,7 +86,7 @@ public class TutorialTipWorseDefender : TutorialBase
 		}
 		// The guide is shown through ShowTutorialGuide; if that makes CurrentInGamePanelID other
 		// than None, this aborts too.
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			Abort();
 		}

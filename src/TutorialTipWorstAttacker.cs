@@ -37,7 +37,7 @@ public class TutorialTipWorstAttacker : TutorialBase
 			return false;
 		}
 		
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}

@@ -39,7 +39,7 @@ public class TutorialTipWorstDefender : TutorialBase
 			return false;
 		}
 		
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			return false;
 		}
@@ -86,7 +86,7 @@ public class TutorialTipWorstDefender : TutorialBase
 		{
 			Abort();
 		}
-		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.None)
+		if(GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
 		{
 			Abort();
 		}

@@ -8,8 +8,8 @@ public class UISpriteColorFactionChanger : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
-		// Any faction other than DEFENDERS gets AlienColor. The object must carry a UISprite.
-		if(GameManager.Instance.Faction == Faction.DEFENDERS)
+		// Any faction other than HUMANS gets AlienColor. The object must carry a UISprite.
+		if(GameManager.Instance.Faction == Faction.HUMANS)
 		{
 			GetComponent<UISprite>().color = HumanColor;
 		}

@@ -272,7 +272,7 @@ public class UnitManager : MonoBehaviour
 		{
 			// Polling pauses while a request is in flight, outside the hub, or without a player
 			// id.
-			while (requestingGangConsumableData || GUIManager.Instance.GetCurrentLevelType() != LevelType.HUB || (DeltaDNA.Singleton<GameManager>.Instance && string.IsNullOrEmpty(DeltaDNA.Singleton<GameManager>.Instance.PlayerId)))
+			while (requestingGangConsumableData || GUIManager.Instance.GetCurrentLevelType() != LevelType.PLAYER_STRONGHOLD || (DeltaDNA.Singleton<GameManager>.Instance && string.IsNullOrEmpty(DeltaDNA.Singleton<GameManager>.Instance.PlayerId)))
 			{
 				yield return gangConsumablePollWait;
 			}
@@ -2126,7 +2126,7 @@ public class UnitManager : MonoBehaviour
 						// Cancelling refunds half the upgrade cost in rum, rounded down, e.g. 125
 						// gives 62.
 						int rumCost = Mathf.FloorToInt((upgradedStats.upgradeCost * 0.5f));
-						DeltaDNA.Singleton<GameManager>.Instance.AddRum(rumCost);
+						DeltaDNA.Singleton<GameManager>.Instance.AddRum(rumCost, false);
 					}
 
 					if (onConsumableUpgradeFinished != null)

@@ -92,7 +92,7 @@ public class UpgradeBuildingButton : MonoBehaviour {
 		}
 		
 		// This overwrites the level check result; msg may keep the max-amount text.
-		okToUpgrade = BuildingManager.Instance.CanBuild(buildingType, level + 1, ref msg);
+		okToUpgrade = BuildingManager.Instance.CanBuild(buildingType, level + 1, ref msg, true);
 		
 		if (okToUpgrade)
 		{

@@ -49,7 +49,7 @@ public class WatchAdButton2 : MonoBehaviour
         // button.
         if(_reward == AdController.RewardType.BATTLE_END_BONUS)
         {
-            PirateEventCreator.FirstTimeExperience(PirateEventCreator.FTE.BATTLE_END_AD);
+            PirateEventCreator.FirstTimeExperience(38);
         }
     }
 }

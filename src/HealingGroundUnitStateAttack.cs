@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/**
+ * Custom FSM state of a walking healer healing its target while it stays wounded, alive and in range
+ */
+[System.Serializable]
+public class HealingGroundUnitStateAttack : FSMState <SquadMemberAI, SquadMemberAI.States>
+{
+    public override SquadMemberAI.States	StateID {
+        get	{ return SquadMemberAI.States.Attack; }
+    }
+    #region FSM functionality
+
+    public override void Enter ()
+    {
+        if (!entity)
+            return;
+
+        entity.StopCurrentPath(true);
+        entity.InitAttack();
+    }
+
+    public override void Execute (float deltaTime)
+    {
+        if (!entity)
+            return;
+
+        // IsTargetValid of a healer fails once the ally is dead or fully healed.
+        if (!entity.IsTargetValid() || !entity.IsInAttackRange())
+            entity.ChangeState(SquadMemberAI.States.FindPath);
+    }
+
+    public override void Exit ()
+    {
+        if (entity)
+            entity.StopAttack();
+    }
+    #endregion
+}

@@ -1,0 +1,141 @@
+using UnityEngine;
+using DeltaDNA;
+
+/// <summary>
+/// Has the player hire a first batch of scallywags at the barracks. A player whose first attack
+/// tutorial already hired them is done at once.
+/// </summary>
+public class TutorialHiringFirstBatchOfScallywags : TutorialBase
+{
+	/// <summary>
+	/// Size of the first batch; the same count the first attack asks for.
+	/// </summary>
+	public const int BatchSize = 5;
+
+	public TutorialHiringFirstBatchOfScallywags() : base()
+	{
+	}
+
+	public override int GetPriority()
+	{
+		return 9900;
+	}
+
+	public override TutorialsManager.Tutorial GetTutorialType()
+	{
+		return TutorialsManager.Tutorial.HiringFirstBatchOfScallywags;
+	}
+
+	private static eBuildingType Barracks
+	{
+		get { return BuildingManager.GetCorrectBuildingType(eBuildingType.BASIC_BARRACKS); }
+	}
+
+	public override bool AllowBuildingRadialMenu(Building building)
+	{
+		return building != null && BuildingManager.IsBarracks(building.buildingType);
+	}
+
+	public override bool AllowUnitHiring(UnitTypes type)
+	{
+		return type == UnitTypes.SCALLYWAG || type == UnitTypes.NONE;
+	}
+
+	public override bool IsReadyToStart()
+	{
+		if (TutorialsManager.Instance == null || GUIManager.Instance == null || UnitManager.Instance == null)
+			return false;
+
+		if (!TutorialsManager.Instance.InPlayerStronghold())
+			return false;
+
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
+			return false;
+
+		return UnitManager.Instance.IsDataLoadedFromBackend();
+	}
+
+	public override bool IsComplete()
+	{
+		if (CurrentTutorialStep >= 3)
+			return true;
+
+		if (TutorialsManager.Instance != null && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_FirstAttack))
+			return true;
+
+		return UnitManager.Instance != null && UnitManager.Instance.GetNumberOfUnitsReadyAndInQueue(UnitTypes.SCALLYWAG) >= BatchSize;
+	}
+
+	public override void PrepareFirstRun()
+	{
+		StartDelay = 0.5f;
+		StartTime = Time.time;
+		ShouldAbort = false;
+		CurrentTutorialStep = 0;
+	}
+
+	public override void CheckForAbort()
+	{
+		if (!TutorialsManager.Instance.InPlayerStronghold())
+			Abort();
+	}
+
+	public override void Run()
+	{
+		CheckForAbort();
+		if (Time.time < AllowRunFromTime)
+			return;
+
+		switch (CurrentTutorialStep)
+		{
+			case 0:
+			{
+				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_HIRE_SCALLYWAGS";
+				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				break;
+			}
+
+			case 1:
+			{
+				// Open the barracks.
+				if (CurrentDisplayedStep < CurrentTutorialStep)
+				{
+					CurrentDisplayedStep = CurrentTutorialStep;
+					toHighlight.Clear();
+					toHighlight.element = eHLElement.BUILDING;
+					toHighlight.buildingType = Barracks;
+					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					if (RtsCamera.instance)
+					{
+						Building building = Building.GetBuilding(Barracks);
+						if (building)
+							RtsCamera.instance.JumpTo(building.cachedTransform.position);
+					}
+				}
+				else if (RadialMenu.current && RadialMenu.current.IsBuildingOfType(Barracks))
+				{
+					AdvanceStep();
+				}
+				break;
+			}
+
+			case 2:
+			{
+				// Hire until the batch is ready or queued.
+				if (CurrentDisplayedStep < CurrentTutorialStep)
+				{
+					CurrentDisplayedStep = CurrentTutorialStep;
+					toHighlight.Clear();
+					toHighlight.element = eHLElement.QUICK_HIRE_UNIT_BUTTON;
+					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+				}
+
+				if (UnitManager.Instance.GetNumberOfUnitsReadyAndInQueue(UnitTypes.SCALLYWAG) >= BatchSize)
+					AdvanceStep();
+				else if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE)
+					BacktrackStep();
+				break;
+			}
+		}
+	}
+}

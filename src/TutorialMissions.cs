@@ -1,0 +1,111 @@
+using UnityEngine;
+using DeltaDNA;
+
+/// <summary>
+/// Points the player at the missions indicator; opening the missions panel and closing it again
+/// finishes it.
+/// </summary>
+public class TutorialMissions : TutorialBase
+{
+	private enum Steps
+	{
+		INTRO = 0,
+		OPEN_MISSIONS = 1,
+		CLOSE_MISSIONS = 2,
+		END = 3
+	}
+
+	public TutorialMissions() : base()
+	{
+	}
+
+	public override int GetPriority()
+	{
+		return 9700;
+	}
+
+	public override TutorialsManager.Tutorial GetTutorialType()
+	{
+		return TutorialsManager.Tutorial.Missions;
+	}
+
+	public override bool IsReadyToStart()
+	{
+		if (TutorialsManager.Instance == null || GUIManager.Instance == null)
+			return false;
+
+		if (!TutorialsManager.Instance.InPlayerStronghold())
+			return false;
+
+		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
+			return false;
+
+		return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.ConstructingTavern);
+	}
+
+	public override bool IsComplete()
+	{
+		return CurrentTutorialStep > (int) Steps.END;
+	}
+
+	public override void PrepareFirstRun()
+	{
+		StartDelay = 0.5f;
+		StartTime = Time.time;
+		ShouldAbort = false;
+		CurrentTutorialStep = 0;
+	}
+
+	public override void CheckForAbort()
+	{
+		if (!TutorialsManager.Instance.InPlayerStronghold())
+			Abort();
+	}
+
+	public override void Run()
+	{
+		CheckForAbort();
+		if (Time.time < AllowRunFromTime)
+			return;
+
+		switch (CurrentTutorialStep)
+		{
+			case (int) Steps.INTRO:
+			{
+				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_MISSIONS";
+				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				break;
+			}
+
+			case (int) Steps.OPEN_MISSIONS:
+			{
+				if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.MISSIONS_PANEL)
+				{
+					AdvanceStep();
+				}
+				else if (CurrentDisplayedStep < CurrentTutorialStep)
+				{
+					CurrentDisplayedStep = CurrentTutorialStep;
+					toHighlight.Clear();
+					toHighlight.element = eHLElement.MISSION_INDICATOR;
+					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+				}
+				break;
+			}
+
+			case (int) Steps.CLOSE_MISSIONS:
+			{
+				if (CurrentDisplayedStep < CurrentTutorialStep)
+					CurrentDisplayedStep = CurrentTutorialStep;
+
+				if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.MISSIONS_PANEL)
+					AdvanceStep();
+				break;
+			}
+
+			case (int) Steps.END:
+				AdvanceStep(1);
+				break;
+		}
+	}
+}
