@@ -147,7 +147,7 @@ public class GameManager : Singleton<GameManager>
         get { return fDownTime; }
     }
 
-    internal PlayerData playerData;
+    internal PlayerData playerData = new PlayerData();
     internal string _newlyRequestedName;
     private System.Collections.Generic.Dictionary<int, XPLevelData> xpLevels;
     private System.Collections.Generic.Dictionary<StoreCategory, List<StoreData>> storeDatas = new Dictionary<StoreCategory, List<StoreData>>();
@@ -985,15 +985,9 @@ public class GameManager : Singleton<GameManager>
     void OnNetworkAuthenticated()
     {
         xpLevels = new Dictionary<int, XPLevelData>();
-        LoadXPLevels();
         Debug.Log("OnNetworkAuthenticated:LoadPlayerData()");
         LoadPlayerData();
-        Debug.Log("OnNetworkAuthenticated:CheckXPLevel()");
-        CheckXPLevel();
-        Debug.Log("OnNetworkAuthenticated:LoadStoreData()");
-        LoadStoreData();
-        Debug.Log("OnNetworkAuthenticated:LoadEventData()");
-        LoadEventData();
+        StartCoroutine(LoadAfterPlayerData());
         StartCoroutine(StartGameLoop());
         if (!checkingFriendInvites)
         {
@@ -1003,6 +997,22 @@ public class GameManager : Singleton<GameManager>
         StartCoroutine(UpdateChatMessages());
         Language._miscData = LocalGame.GameParameters;
         Debug.Log("OnNetworkAuthenticated:OnNetworkAuthenticated() ended");
+    }
+
+    // The XP levels and the level check read the player's data, which arrives with its own request.
+    IEnumerator LoadAfterPlayerData()
+    {
+        while (!PlayerLoaded)
+        {
+            yield return null;
+        }
+        LoadXPLevels();
+        Debug.Log("OnNetworkAuthenticated:CheckXPLevel()");
+        CheckXPLevel();
+        Debug.Log("OnNetworkAuthenticated:LoadStoreData()");
+        LoadStoreData();
+        Debug.Log("OnNetworkAuthenticated:LoadEventData()");
+        LoadEventData();
     }
 
     void Start()

@@ -1,5 +1,7 @@
 // Stands in for the scenes of the Unity project, which are not shipped: each builder creates the
 // root objects of one scene the game loads by name, with the game's own components on them.
+using System;
+using System.IO;
 using UnityEngine;
 
 public static class Scenes
@@ -13,6 +15,16 @@ public static class Scenes
 		Host.RegisterScene("Management", BuildManagement);
 		Host.RegisterScene("Human_Stronghold", BuildStronghold);
 		Host.RegisterScene("Alien_Stronghold", BuildStronghold);
+		Host.PrefabResolver = PrefabOf;
+	}
+
+	// Prefabs are not shipped either: one named after a component of the game's carries that component.
+	static Action<GameObject> PrefabOf(string path)
+	{
+		Type type = typeof(GameManager).Assembly.GetType(Path.GetFileNameWithoutExtension(path));
+		if (type == null || type.IsAbstract || !typeof(MonoBehaviour).IsAssignableFrom(type))
+			return null;
+		return go => go.AddComponent(type);
 	}
 
 	// Objects are built inactive, so that Awake runs once their fields are set, as in a loaded scene.
@@ -56,7 +68,9 @@ public static class Scenes
 	{
 		new GameObject("GameDataManager").AddComponent<GameDataManager>();
 		new GameObject("NetworkManager").AddComponent<NetworkManager>();
-		new GameObject("GameManager").AddComponent<GameManager>();
+		GameObject game = new GameObject("GameManager");
+		game.AddComponent<DontDestroyOnLoad>();
+		game.AddComponent<GameManager>();
 		new GameObject("TutorialsManager").AddComponent<TutorialsManager>();
 		new GameObject("UnitManager").AddComponent<UnitManager>();
 		new GameObject("BuildingManager").AddComponent<BuildingManager>();

@@ -24,6 +24,8 @@ namespace UnityEngine
 		/// GameObject outside the scene on which build adds the game's components and children (no messages run);
 		/// Instantiate copies it. Paths without a builder give an empty placeholder.</summary>
 		public static void RegisterPrefab(string path, Action<GameObject> build) { s_Prefabs[path.ToLowerInvariant()] = build; Resources.ClearCache(); }
+		/// <summary>Asked for the builder of a prefab path that has none registered (null: an empty placeholder).</summary>
+		public static Func<string, Action<GameObject>> PrefabResolver;
 		static readonly System.Collections.Generic.Dictionary<string, Action<GameObject>> s_Prefabs = new System.Collections.Generic.Dictionary<string, Action<GameObject>>();
 		internal static Action<GameObject> FindPrefab(string path)
 		{
@@ -32,7 +34,7 @@ namespace UnityEngine
 			if (s_Prefabs.TryGetValue(p, out b)) return b;
 			string file = System.IO.Path.GetFileNameWithoutExtension(p);
 			foreach (var kv in s_Prefabs) if (System.IO.Path.GetFileNameWithoutExtension(kv.Key) == file) return kv.Value;
-			return null;
+			return PrefabResolver != null ? PrefabResolver(path) : null;
 		}
 		/// <summary>True once Application.Quit was called.</summary>
 		public static bool Quitting { get { return Application.s_Quitting; } }
@@ -73,6 +75,7 @@ namespace UnityEngine
 			Application.s_LoadedLevelName = "";
 			Resources.ClearCache();
 			s_Prefabs.Clear();
+			PrefabResolver = null;
 			PlayerPrefs.Flush();
 			PlayerPrefs.Reload();
 			Input.Reset();
