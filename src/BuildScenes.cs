@@ -30,7 +30,11 @@ public class BuildScenes
 	}
 
 	public List<string> scenes = new List<string> { "Loader", "Management", "Human_Stronghold", "Alien_Stronghold" };
-	public List<AssetBundleData> allAssetBundles = new List<AssetBundleData>();
+	public List<AssetBundleData> allAssetBundles = new List<AssetBundleData>
+	{
+		new AssetBundleData { bundleName = "human_stronghold", levelName = "Human_Stronghold", sharedBundleName = "buildings" },
+		new AssetBundleData { bundleName = "alien_stronghold", levelName = "Alien_Stronghold", sharedBundleName = "buildings" }
+	};
 
 	public int GetIndexOfLevel(string levelName)
 	{

@@ -1354,6 +1354,11 @@ public class Squad : MonoBehaviour
             return;
         }
         GameObject obj = GameObject.Instantiate(res) as GameObject;
+        m_Button = obj.GetComponent<SquadButton>();
+        if (m_Button)
+        {
+            m_Button.m_Squad = this;
+        }
         Transform tform = obj.transform;
         grid.AddChild(tform);
         tform.localScale = Vector3.one;

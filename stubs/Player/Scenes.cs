@@ -2,6 +2,7 @@
 // root objects of one scene the game loads by name, with the game's own components on them.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -18,13 +19,76 @@ public static class Scenes
 		Host.PrefabResolver = PrefabOf;
 	}
 
-	// Prefabs are not shipped either: one named after a component of the game's carries that component.
+	// Prefabs are not shipped either. One named after a component of the game's carries that
+	// component; a building's (named after its type) carries the building component of its type. Their
+	// widget and object fields get a child of their own, as the prefab's children would be.
 	static Action<GameObject> PrefabOf(string path)
 	{
-		Type type = typeof(GameManager).Assembly.GetType(Path.GetFileNameWithoutExtension(path));
+		string name = Path.GetFileNameWithoutExtension(path);
+		Type type = typeof(GameManager).Assembly.GetType(name, false, true);
+		bool building = type == null;
+		if (building)
+			type = BuildingComponent(name);
 		if (type == null || type.IsAbstract || !typeof(MonoBehaviour).IsAssignableFrom(type))
 			return null;
-		return go => go.AddComponent(type);
+		return go =>
+		{
+			if (building)
+				go.AddComponent<BoxCollider>();
+			Component component = go.AddComponent(type);
+			FillFields(component);
+			if (building)
+				((Building)component).buildingType = (eBuildingType)Enum.Parse(typeof(eBuildingType), name.Replace("_1x1", ""), true);
+		};
+	}
+
+	static Type BuildingComponent(string typeName)
+	{
+		eBuildingType type;
+		if (!Enum.TryParse(typeName.Replace("_1x1", ""), true, out type) || type == eBuildingType.NONE || type == eBuildingType.MAX)
+			return null;
+		switch (type.ToString().Replace("_ALIEN", ""))
+		{
+			case "MANSION": return typeof(BuildingMansion);
+			case "BASIC_BARRACKS": return typeof(BuildingUnitHiring);
+			case "TAVERN": return typeof(BuildingTavern);
+			case "DISTILLERY": return typeof(BuildingDistillery);
+			case "RAID_CAMP": return typeof(BuildingRaidCamp);
+			case "RUM_STORAGE": return typeof(BuildingRumStorage);
+			case "BLACKSMITH": return typeof(BuildingBlacksmith);
+			case "MAD_ALCHEMIST": return typeof(BuildingMadAlchemist);
+			case "SHIELD_GENERATOR": return typeof(BuildingShieldGenerator);
+			case "SPECIAL_SHOP": return typeof(BuildingSpecialShop);
+			case "GIFT_BARREL": return typeof(BuildingGiftBarrel);
+			case "WALL": return typeof(BuildingWall);
+			case "WALL_CORNER": return typeof(BuildingWallCorner);
+			case "RIFLE_TOWER": return typeof(RifleTower);
+			case "CANNON_TOWER": case "ROCKET_LAUNCHER": case "ANTI_AIR_TOWER": case "VOODOO_TOWER": return typeof(DefensiveBuilding);
+			case "MINE": return typeof(DefensiveMine);
+			case "BOMB_O_CLOCK": return typeof(DefensiveBombOClock);
+			case "BUFF_TOTEM": return typeof(DefensiveBuffTotem);
+			case "TARPIT": return typeof(DefensiveTarPit);
+			default: return typeof(Building);
+		}
+	}
+
+	static void FillFields(Component component)
+	{
+		for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), false);
+				Type ft = field.FieldType;
+				bool widget = ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract
+					&& (ft.Assembly == typeof(GameObject).Assembly || ft.Name.StartsWith("UI") || ft.Name.StartsWith("Tween")));
+				if (!serialized || !widget || field.GetValue(component) as UnityEngine.Object != null)
+					continue;
+				GameObject child = new GameObject(field.Name);
+				child.transform.parent = component.transform;
+				field.SetValue(component, ft == typeof(GameObject) ? (object)child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+			}
+		}
 	}
 
 	// Objects are built inactive, so that Awake runs once their fields are set, as in a loaded scene.
@@ -86,8 +150,23 @@ public static class Scenes
 		new GameObject("PirateEventCreator").AddComponent<PirateEventCreator>();
 	}
 
+	// The spots where a new base gets the buildings every base must have, and the tutorial's first ones.
+	static readonly eBuildingType[] DefaultSpots =
+	{
+		eBuildingType.MANSION, eBuildingType.CARPENTER, eBuildingType.DISTILLERY, eBuildingType.RAID_CAMP,
+		eBuildingType.BASIC_BARRACKS, eBuildingType.GOLD_STORAGE, eBuildingType.BLACKSMITH, eBuildingType.RIFLE_TOWER,
+		eBuildingType.SPECIAL_SHOP
+	};
+
 	static void BuildStronghold()
 	{
 		new GameObject("SceneOrigin").AddComponent<SceneScript>();
+		for (int i = 0; i < DefaultSpots.Length; i++)
+		{
+			GameObject spot = Inactive("Default " + DefaultSpots[i]);
+			spot.transform.position = new Vector3(-40f + 20f * (i % 5), 0f, -20f + 20f * (i / 5));
+			spot.AddComponent<DefaultBuildingLocation>().BuildingType = DefaultSpots[i];
+			spot.SetActive(true);
+		}
 	}
 }
