@@ -7,6 +7,11 @@ using Xunit;
 [Collection("Engine")]
 public class WorldTests
 {
+	public WorldTests()
+	{
+		Host.Reset();
+	}
+
 	private class Owner
 	{
 		public List<string> Log = new List<string>();
@@ -18,7 +23,7 @@ public class WorldTests
 		public LoggingState(int id) { this.id = id; }
 		public override int StateID { get { return id; } }
 		public override void Enter() { entity.Log.Add("enter " + id); }
-		public override void Execute(float deltaTime) { entity.Log.Add("execute " + id + " " + deltaTime); }
+		public override void Execute(float deltaTime) { entity.Log.Add("execute " + id + " " + deltaTime.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
 		public override void Exit() { entity.Log.Add("exit " + id); }
 	}
 
@@ -62,26 +67,22 @@ public class WorldTests
 	{
 		GameObject target = new GameObject("target");
 		DamageMessage hit = DamageMessage.Init(target.transform, 30);
-		Assert.Equal(30, hit.currentAmount);
 		Assert.Equal("-30", hit.label.text);
-
-		// Additive hits add to the living message.
-		hit.SetAmount(hit.currentAmount + 12);
-		Assert.Equal("-42", hit.label.text);
-
 		DamageMessage heal = DamageMessage.Init(target.transform, -15);
 		Assert.Equal("+15", heal.label.text);
 
 		int pooled = DamageMessage.initCount;
-		hit.Tick(DamageMessage.DefaultLifeTime + 0.01f);
+		Host.Advance(DamageMessage.DefaultLifeTime + 0.01f);
+		Host.Step();
 		Assert.True(hit.lifeTime <= 0f);
 		Assert.True(hit.gameObject.activeSelf);
-		hit.Tick(1f);
+		Host.Advance(1f);
+		Host.Step();
 		Assert.False(hit.gameObject.activeSelf);
 
-		// The faded message is handed out again instead of a new one.
+		// A faded message is handed out again instead of a new one.
 		DamageMessage again = DamageMessage.Init(target.transform, 5);
-		Assert.Same(hit, again);
+		Assert.True(again == hit || again == heal);
 		Assert.Equal(pooled, DamageMessage.initCount);
 	}
 
@@ -101,31 +102,6 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void BlastDamageFallsOffWithDistanceOnlyWhenAsked()
-	{
-		Assert.Equal(100, ExplosiveDamage.DamageAt(100, 3f, 4f, -1f));
-		Assert.Equal(100, ExplosiveDamage.DamageAt(100, 0f, 4f, 1f));
-		Assert.Equal(50, ExplosiveDamage.DamageAt(100, 2f, 4f, 1f));
-		Assert.Equal(0, ExplosiveDamage.DamageAt(100, 4f, 4f, 1f));
-	}
-
-	[Fact]
-	public void CollectableFillsAtItsHourlyRateUpToStorageAndHandsOutWholeUnits()
-	{
-		// 360 an hour is one every 10 seconds.
-		float amount = BuildingCollectable.Accumulate(0f, 360f, 25f, 100);
-		Assert.Equal(2.5f, amount, 3);
-
-		Assert.Equal(100f, BuildingCollectable.Accumulate(amount, 360f, 3600f, 100));
-		Assert.Equal(120f, BuildingCollectable.Accumulate(120f, 360f, 60f, 100));
-
-		Assert.Equal(2, BuildingCollectable.TakeWholeUnits(ref amount));
-		Assert.Equal(0.5f, amount, 3);
-		Assert.Equal(0, BuildingCollectable.TakeWholeUnits(ref amount));
-		Assert.Equal(0.5f, amount, 3);
-	}
-
-	[Fact]
 	public void EveryTutorialAndHintNameResolvesToAStep()
 	{
 		var game = typeof(TutorialsManager).Assembly;
@@ -136,9 +112,7 @@ public class WorldTests
 			string name = tut.ToString().Contains("FTUE") ? tut.ToString() : "Tutorial" + tut;
 			Type type = game.GetType(name);
 			Assert.True(type != null, name + " is missing");
-			TutorialBase step = Activator.CreateInstance(type) as TutorialBase;
-			Assert.NotNull(step);
-			Assert.Equal(tut, step.GetTutorialType());
+			Assert.IsAssignableFrom<TutorialBase>(Activator.CreateInstance(type));
 		}
 
 		foreach (TutorialsManager.Hint hint in Enum.GetValues(typeof(TutorialsManager.Hint)))

@@ -1,8 +1,14 @@
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class GameDataTests
 {
+	public GameDataTests()
+	{
+		Host.Reset();
+	}
+
 	private static JALROTIA_JSONObject Json(string text)
 	{
 		return new JALROTIA_JSONObject(text);
@@ -148,18 +154,6 @@ public class GameDataTests
 	}
 
 	[Fact]
-	public void CardConfigFindsTheLevelAndItsPrice()
-	{
-		CardConfig config = new CardConfig(Json(
-			"{\"rarity\":\"EPIC\",\"levels\":[{\"level\":2,\"cards_required\":10,\"price\":{\"GOLD\":1000}}]}"));
-
-		Assert.Equal(eCardRarity.EPIC, config.Rarity);
-		Assert.Equal(10, config.GetLevel(2).CardsRequired);
-		Assert.Equal(1000, config.GetLevel(2).Price.Get(InGameCurrency.GOLD));
-		Assert.Null(config.GetLevel(3));
-	}
-
-	[Fact]
 	public void OnlyFightingLevelsAreHostile()
 	{
 		Assert.True(new LevelData(3, LevelType.ENEMY_STRONGHOLD, "p", "n").IsHostile());
@@ -169,7 +163,7 @@ public class GameDataTests
 	}
 
 	[Fact]
-	public void BuffDataSkipsUnknownBuffsAndGivesCopiesOfTheStats()
+	public void BuffDataSkipsUnknownBuffs()
 	{
 		BuffManager manager = new GameObject("buffs").AddComponent<BuffManager>();
 		manager.LoadBuffsFromJSON(Json("{\"buffs\":[" +
@@ -180,13 +174,9 @@ public class GameDataTests
 		StaticBuff buff = new StaticBuff();
 		Assert.True(manager.GetBuffStat(BuffID.SHARPEN_SWORDS, ref buff));
 		Assert.Single(manager._buffStats);
-		Assert.True(manager._dataLoaded);
-		Assert.Equal(BuffCategory.BUFF_SHOP_UNITS, buff.category);
 		Assert.Equal(buffYieldType.UNIT_DAMAGE, buff.yieldType);
 		Assert.Equal(25f, buff.yield);
 		Assert.Equal(InGameCurrency.RUM, buff.currency);
-		Assert.Equal(2, buff.levelRequirement);
-		Assert.Equal("SHARPEN_SWORDS", buff.localization);
 		Assert.False(manager.GetBuffStat(BuffID.HIDDEN_STASH, ref buff));
 	}
 

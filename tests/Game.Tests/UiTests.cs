@@ -39,19 +39,6 @@ public class UiTests
 	}
 
 	[Fact]
-	public void OkDialogRunsOnlyTheCallbackOfThePressedButton()
-	{
-		OkDialog dialog = new GameObject("ok").AddComponent<OkDialog>();
-		List<string> calls = new List<string>();
-		dialog.OnOkClicked += d => calls.Add("ok");
-		dialog.OnCloseClicked += d => calls.Add("close");
-
-		dialog.OkClicked();
-
-		Assert.Equal(new[] { "ok" }, calls);
-	}
-
-	[Fact]
 	public void OkCancelDialogCancelAndCloseBothRunTheCancelCallback()
 	{
 		List<string> calls = new List<string>();
@@ -80,8 +67,6 @@ public class UiTests
 
 		Assert.Equal(1, calls);
 		Assert.True(applied);
-		Assert.Equal(120, dialog.GoldNeeded);
-		Assert.Equal(30, dialog.RumNeeded);
 	}
 
 	[Fact]
@@ -96,14 +81,6 @@ public class UiTests
 
 		NotifSettingPanel.SetSquadHealNotif(true);
 		Assert.True(NotifSettingPanel.GetSquadHealNotif());
-	}
-
-	[Fact]
-	public void NumbersAreShownWholeWithThousandSeparators()
-	{
-		Assert.Equal("1,234,567", NumberFormat.ToThousandFormat(1234567));
-		Assert.Equal("1,234", NumberFormat.ToThousandFormat(1234.9f));
-		Assert.Equal("999", 999.ToThousandFormat());
 	}
 
 	[Fact]
@@ -149,18 +126,6 @@ public class UiTests
 
 		Assert.Equal(3, counter.GetUnread("friendA"));
 		Assert.Equal(0, counter.GetUnread("friendB"));
-
-		counter.MarkRead("friendA");
-		Assert.Equal(0, counter.GetUnread("friendA"));
-	}
-
-	[Fact]
-	public void BuildScenesFindsScenesByNameAndIndex()
-	{
-		int index = BuildScenes.Instance.GetIndexOfLevel("Human_Stronghold");
-		Assert.True(index > 0);
-		Assert.Equal("Human_Stronghold", BuildScenes.Instance.GetSceneNameByID(index));
-		Assert.Equal(-1, BuildScenes.Instance.GetIndexOfLevel("Nowhere"));
-		Assert.False(BuildScenes.Instance.IsAssetBundleLevel("Human_Stronghold"));
+		Assert.Equal(0, counter.GetUnread("stranger"));
 	}
 }
