@@ -1,6 +1,7 @@
 // Stands in for the scenes of the Unity project, which are not shipped: each builder creates the
 // root objects of one scene the game loads by name, with the game's own components on them.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -25,7 +26,9 @@ public static class Scenes
 	static Action<GameObject> PrefabOf(string path)
 	{
 		string name = Path.GetFileNameWithoutExtension(path);
-		Type type = typeof(GameManager).Assembly.GetType(name, false, true);
+		Type type;
+		if (!NamedPrefabs.TryGetValue(name, out type))
+			type = typeof(GameManager).Assembly.GetType(name, false, true);
 		bool building = type == null;
 		if (building)
 			type = BuildingComponent(name);
@@ -35,12 +38,28 @@ public static class Scenes
 		{
 			if (building)
 				go.AddComponent<BoxCollider>();
+			else if (path.StartsWith("GUI/") && type != typeof(UIPanel))
+				go.AddComponent<UIPanel>();
 			Component component = go.AddComponent(type);
 			FillFields(component);
 			if (building)
 				((Building)component).buildingType = (eBuildingType)Enum.Parse(typeof(eBuildingType), name.Replace("_1x1", ""), true);
 		};
 	}
+
+	// Prefabs whose name is not the name of the component they carry.
+	static readonly Dictionary<string, Type> NamedPrefabs = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
+	{
+		{ "BattleAhoi", typeof(BattleAhoiMenu) },
+		{ "CardStoreScreen", typeof(CardStorePanel) },
+		{ "CardDetailsWindow", typeof(CardDetailsPanel) },
+		{ "DonateConsumablesDialog", typeof(DonateConsumable) },
+		{ "BlacksmithScreen", typeof(BuildingBlacksmithPanel) },
+		{ "SettingsWindow", typeof(SettingsScreen) },
+		{ "SocialHub", typeof(SocialHubMenu) },
+		{ "SpecialShop", typeof(SpecialShopWindow) },
+		{ "Toplists", typeof(TopLists) },
+	};
 
 	static Type BuildingComponent(string typeName)
 	{
@@ -123,9 +142,23 @@ public static class Scenes
 		manager.uiCamera = cam;
 		manager.uiAnchor = anchor;
 		manager.indicatorPanel = indicatorPanel;
+		Host.RegisterPrefab("GUI/Panels/HUD", BuildHud);
+		GameObject hud = (GameObject)Resources.Load("GUI/Panels/HUD");
+		manager.panels = new[] { new PanelContainer { ID = PanelContainer.ContainerID.HUD, panel = hud.GetComponent<UIPanel>() } };
+		manager.ingamepanels = new PanelContainer[0];
+		manager.newPanels = new NewPanelContainer[0];
 		gui.SetActive(true);
 
 		new GameObject("Loader").AddComponent<Loader>();
+	}
+
+	// The HUD's card store button shows the pack's sprite.
+	static void BuildHud(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		HUDPanel hud = go.AddComponent<HUDPanel>();
+		FillFields(hud);
+		hud.cardStoreButton.AddComponent<UISprite>();
 	}
 
 	static void BuildManagement()
@@ -148,6 +181,15 @@ public static class Scenes
 		music.AddComponent<MusicManager>();
 		new GameObject("QualitySetter").AddComponent<QualitySetter>();
 		new GameObject("PirateEventCreator").AddComponent<PirateEventCreator>();
+		new GameObject("OffersManager").AddComponent<OffersManager>();
+		new GameObject("LeaderManager").AddComponent<LeaderManager>();
+		new GameObject("PurchaseManager").AddComponent<PurchaseManager>();
+		new GameObject("RaidManager").AddComponent<RaidManager>();
+		new GameObject("SquadManager").AddComponent<SquadManager>();
+		new GameObject("ShowMeHowManager").AddComponent<ShowMeHowManager>();
+		new GameObject("TouchManager").AddComponent<TouchManager>();
+		new GameObject("ParticleManager").AddComponent<ParticleManager>();
+		new GameObject("BtnEffectManager").AddComponent<BtnEffectManager>();
 	}
 
 	// The spots where a new base gets the buildings every base must have, and the tutorial's first ones.

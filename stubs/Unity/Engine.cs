@@ -101,7 +101,33 @@ namespace UnityEngine
 		internal static Component CreateComponent(Type type)
 		{
 			if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) throw new ArgumentException("AddComponent asking for invalid type " + type);
-			return (Component)Activator.CreateInstance(type, true);
+			Component c = (Component)Activator.CreateInstance(type, true);
+			if (c is MonoBehaviour) InitSerializedFields(c, 0);
+			return c;
+		}
+
+		// As Unity's serializer does for a new script: serialized strings, arrays, lists and
+		// serializable classes start empty instead of null.
+		static void InitSerializedFields(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.GetValue(o) != null) continue;
+					if (f.IsPublic ? (f.Attributes & System.Reflection.FieldAttributes.NotSerialized) != 0 : !f.IsDefined(typeof(SerializeField), false)) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (depth < 3 && ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object v = Activator.CreateInstance(ft);
+						f.SetValue(o, v);
+						InitSerializedFields(v, depth + 1);
+					}
+				}
+			}
 		}
 
 		internal static void ComponentAdded(Component c)
@@ -496,8 +522,9 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			foreach (GameObject g in s_Objects.ToList()) if (!g.m_Destroyed && g.transform.m_Parent == null) DestroyNow(g);
-			s_Objects.Clear(); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_DestroyQueue.Clear(); s_TimedDestroy.Clear(); s_Tickers.Clear(); s_SceneLoads.Clear();
+			// Loaded assets outlive the scenes, as in a player: only the scenes' objects go.
+			foreach (GameObject g in s_Objects.ToList()) if (!g.m_Destroyed && !g.m_IsAsset && g.transform.m_Parent == null) DestroyNow(g);
+			s_Objects.RemoveAll(g => g.m_Destroyed || !g.m_IsAsset); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_DestroyQueue.Clear(); s_TimedDestroy.Clear(); s_Tickers.Clear(); s_SceneLoads.Clear();
 			s_Scenes.Clear(); s_BuildScenes.Clear();
 			s_FixedAccum = 0;
 		}

@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// A player on a device of its own, against a server stand-in of its own: starts the game as the
+/// player does ("Loader" and on) and runs frames until the stronghold is up. A veteran is a player
+/// whose tutorials were completed through TutorialsManager and who started again.
+/// </summary>
+internal sealed class GameSession : IDisposable
+{
+	internal readonly GameServer.Server Server;
+	private readonly string dataFile = Path.Combine(Path.GetTempPath(), "session-" + Guid.NewGuid().ToString("N") + ".json");
+
+	internal GameSession(bool veteran = false)
+	{
+		Host.Reset();
+		LoadConfigDataRequest.dataLoaded = false;
+		Server = GameServer.Server.Start(0, dataFile);
+		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "device-" + Guid.NewGuid().ToString("N"));
+		NetworkManager.SERVER_URL = Server.Url;
+		Start();
+		if (!veteran)
+			return;
+		foreach (TutorialsManager.Tutorial tutorial in Enum.GetValues(typeof(TutorialsManager.Tutorial)))
+		{
+			string name = tutorial.ToString();
+			Type type = typeof(TutorialsManager).Assembly.GetType(name.Contains("FTUE") ? name : "Tutorial" + name);
+			if (type != null && !TutorialsManager.Instance.IsTutorialComplete(tutorial))
+				TutorialsManager.Instance.CompleteTutorial((TutorialBase)Activator.CreateInstance(type));
+		}
+		Restart();
+	}
+
+	/// <summary>Starts the game again on the same device, as after closing the app.</summary>
+	internal void Restart()
+	{
+		EngineCollection.StepUntil(() => QueueEmpty());
+		Start();
+	}
+
+	private static void Start()
+	{
+		Host.Reset();
+		Scenes.Register(NetworkManager.SERVER_URL);
+		Host.LoadFirstScene("Loader");
+		// A new player's tutorial starts; a veteran's game waits for a tip's moment, or has none left.
+		EngineCollection.StepUntil(() => TutorialsManager.Instance != null && TutorialsManager.Instance.m_ProgressLoaded
+			&& (TutorialsManager.Instance.CurrentMode == TutorialsManager.Mode.IN_TUTORIAL
+				|| !TutorialsManager.Instance.AnyMainTutorialsLeftToDo())
+			&& BuildingManager.Instance.GetBuildingLevel(eBuildingType.MANSION) > 0);
+	}
+
+	/// <summary>Runs frames until the game has sent every request and had its answer.</summary>
+	internal void Settle()
+	{
+		EngineCollection.StepUntil(() => QueueEmpty());
+	}
+
+	// The requests the game still has to send or to hear back from.
+	private static bool QueueEmpty()
+	{
+		FieldInfo queue = typeof(NetworkManager).GetField("m_NetworkQueue", BindingFlags.Instance | BindingFlags.NonPublic);
+		return ((ICollection)queue.GetValue(NetworkManager.Instance)).Count == 0;
+	}
+
+	public void Dispose()
+	{
+		Host.Reset();
+		LoadConfigDataRequest.dataLoaded = false;
+		Server.Stop();
+		File.Delete(dataFile);
+	}
+}
