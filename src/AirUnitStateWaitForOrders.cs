@@ -1,33 +1,13 @@
 using UnityEngine;
 
 /**
- * Custom FSM state of an air unit hovering in place until its squad gets new orders
+ * Custom FSM state of an air unit hovering in place until its squad gets new orders; unlike a
+ * walking unit it has no obstacle avoidance to reset on leaving
  */
 [System.Serializable]
-public class AirUnitStateWaitForOrders : FSMState <SquadMemberAI, SquadMemberAI.States>
+public class AirUnitStateWaitForOrders : StateWaitForOrders
 {
-    public override SquadMemberAI.States	StateID {
-        get	{ return SquadMemberAI.States.WaitForOrders; }
-    }
-    #region FSM functionality
-
-    public override void Enter ()
-    {
-        if (!entity)
-            return;
-
-        if (!entity.IsCheering())
-            entity.PlayIdle();
-
-        entity.StopCurrentPath(true);
-    }
-
-    public override void Execute (float deltaTime)
-    {
-    }
-
     public override void Exit ()
     {
     }
-    #endregion
 }

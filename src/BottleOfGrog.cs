@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// Healing consumable: every player unit inside the area is healed in half-second ticks for the
 /// effect duration (the recorded duration in a replay).
 /// </summary>
-public class BottleOfGrog : PlaceableItem
+public class BottleOfGrog : AreaPlaceableItem
 {
 	int healing;
 	float duration;
@@ -25,16 +25,7 @@ public class BottleOfGrog : PlaceableItem
 		duration = replaying ? durationForReplay : UnitManager.Instance.GetConsumableDuration(PowerupType.BottleOfGrog);
 		source = position;
 
-		Object particleResource = Resources.Load("Particles/GrogParticleArea");
-		if (particleResource)
-		{
-			GameObject particle = Instantiate(particleResource, position, Quaternion.identity) as GameObject;
-			if (particle)
-				Destroy(particle, duration);
-		}
-
-		if (!string.IsNullOrEmpty(_placementSound) && AudioManager.sharedInstance != null)
-			AudioManager.sharedInstance.PlaySound(_placementSound, true);
+		ShowArea("Particles/GrogParticleArea", position, duration);
 
 		StartCoroutine(HealTimer());
 	}

@@ -160,6 +160,7 @@ public class BuildBuildingButton : MonoBehaviour
                         building.Data.Position = building.cachedTransform.position;
                         building.Data.Rotation = building.cachedTransform.rotation;
                         building.UpdateData();
+                        BuildingManager.Instance.AddBuildingDataToBackEnd(building.Data);
                         GameObject godRays = UnityEngine.Object.Instantiate(Resources.Load("Particles/GodRays/GodRays_BuildingConstruction")) as GameObject;
                         godRays.transform.parent = building.transform;
                         godRays.transform.localPosition = Vector3.zero;

@@ -4157,6 +4157,8 @@ public class Building : TouchableObject
 		}
 		
 		EndUpgrading();
+		// The data leaves the upgrade first: the refund saves the storages' data, this one included.
+		UpdateData();
 		// The refund uses the price of the level that was being upgraded to.
 		PriceData price = BuildingManager.Instance.GetPriceForLevel(buildingType, m_Level + 1);
 		BuildingManager.Instance.Refund(price);

@@ -847,7 +847,7 @@ public class BuildingManager : MonoBehaviour
 	        if (data.GoldAmount > 0)
 	        {
 				int preGold = gold;
-	            gold = data.RemoveGold(gold);
+	            gold = data.RemoveGold(-gold);
 				if (preGold != gold)
 		            SetBuildingData(data);
 				if (gold <= 0)
@@ -863,7 +863,7 @@ public class BuildingManager : MonoBehaviour
 		        if (d.GoldAmount > 0)
 		        {
 					int preGold = gold;
-		            gold = d.RemoveGold(gold);
+		            gold = d.RemoveGold(-gold);
 					if (preGold != gold)
 			            SetBuildingData(d);
 					if (gold <= 0)
@@ -948,7 +948,7 @@ public class BuildingManager : MonoBehaviour
             if (data.RumAmount > 0)
             {
                 int remainder = rum;
-                rum = data.RemoveRum(rum);
+                rum = data.RemoveRum(-rum);
                 if (remainder != rum)
 				    SetBuildingData(data);
                 if (rum <= 0)
@@ -964,7 +964,7 @@ public class BuildingManager : MonoBehaviour
                 if (bd.RumAmount > 0)
                 {
                     int remainder = rum;
-                    rum = bd.RemoveRum(rum);
+                    rum = bd.RemoveRum(-rum);
                     if (remainder != rum)
 			            SetBuildingData(bd);
                     if (rum <= 0)

@@ -1,45 +1,21 @@
-using System;
 using UnityEngine;
 
 /// <summary>
 /// Demote button of a gang member: sends the demotion through the parent panel.
 /// </summary>
-public class DemoteMember : MonoBehaviour
+public class DemoteMember : MemberActionButton
 {
-	public BaseTribePanel ParentPanel;
-	public string PlayerId;
-	public string TribeId;
 	// Name of the rank the member gets.
 	public string nextRank;
 
-	// Called once the server has answered, so the panel shows the new ranks.
-	internal Action RefreshCallback;
-
-	void OnClick()
+	protected override string ActionName
 	{
-		if (ParentPanel == null || string.IsNullOrEmpty(PlayerId) || string.IsNullOrEmpty(TribeId))
-		{
-			return;
-		}
-		Debug.Log(name + ": demoting " + PlayerId + " to " + nextRank);
-		ParentPanel.DemoteMember(PlayerId, TribeId, OnResponse);
+		get { return "demotion"; }
 	}
 
-	void OnResponse(string data)
+	protected override void Send()
 	{
-		JALROTIA_JSONObject json = new JALROTIA_JSONObject(data, -2, false, false);
-		if (json && json.HasField("error"))
-		{
-			Debug.LogWarning(name + ": demotion of " + PlayerId + " failed: " + json["error"].str);
-		}
-		// The reply can come after the button was destroyed.
-		if (this == null)
-		{
-			return;
-		}
-		if (RefreshCallback != null)
-		{
-			RefreshCallback();
-		}
+		Debug.Log(name + ": demoting " + PlayerId + " to " + nextRank);
+		ParentPanel.DemoteMember(PlayerId, TribeId, OnResponse);
 	}
 }

@@ -4,12 +4,9 @@ using UnityEngine;
 /// Resource bar at the top of the shop: the player's gold, rum and skulls, each with a "+" button
 /// that opens the shop page selling it (gold and rum: currency, skulls: skulls).
 /// </summary>
-public class DynamicPurchaseBar : MonoBehaviour
+public class DynamicPurchaseBar : ResourceCountBar
 {
 	public BuildingMenu menu;
-	public UILabel goldLabel;
-	public UILabel rumLabel;
-	public UILabel skullsLabel;
 	public GameObject goldAddButton;
 	public GameObject rumAddButton;
 	public GameObject skullsAddButton;
@@ -27,27 +24,6 @@ public class DynamicPurchaseBar : MonoBehaviour
 		if (skullsAddButton)
 		{
 			UIEventListener.Get(skullsAddButton).onClick += OnSkullsAddClicked;
-		}
-	}
-
-	void Update()
-	{
-		GameManager game = GameManager.Instance;
-		if (game == null)
-		{
-			return;
-		}
-		if (goldLabel)
-		{
-			goldLabel.text = NumberFormat.ToThousandFormat(game.GetGoldAmount());
-		}
-		if (rumLabel)
-		{
-			rumLabel.text = NumberFormat.ToThousandFormat(game.GetRumAmount());
-		}
-		if (skullsLabel)
-		{
-			skullsLabel.text = NumberFormat.ToThousandFormat(game.Skulls);
 		}
 	}
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// The player's units inside the area go berserk for the effect duration: they deal the effect's
 /// extra damage share and take the special effect's extra damage share. It wears off afterwards.
 /// </summary>
-public class EnragePotion : PlaceableItem
+public class EnragePotion : AreaPlaceableItem
 {
 	List<BaseSoldierAI> enraged = new List<BaseSoldierAI>();
 
@@ -36,16 +36,7 @@ public class EnragePotion : PlaceableItem
 			enraged.Add(unit);
 		}
 
-		Object particleResource = Resources.Load("Particles/EnrageParticleArea");
-		if (particleResource)
-		{
-			GameObject particle = Instantiate(particleResource, position, Quaternion.identity) as GameObject;
-			if (particle)
-				Destroy(particle, duration);
-		}
-
-		if (!string.IsNullOrEmpty(_placementSound) && AudioManager.sharedInstance != null)
-			AudioManager.sharedInstance.PlaySound(_placementSound, true);
+		ShowArea("Particles/EnrageParticleArea", position, duration);
 
 		StartCoroutine(WearOff(duration));
 	}

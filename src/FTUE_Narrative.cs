@@ -5,7 +5,7 @@ using DeltaDNA;
 /// The opening story: the guide greets the new captain, the player picks a name, and the guide
 /// speaks again using it. Completing it ends the fresh beginning.
 /// </summary>
-public class FTUE_Narrative : TutorialBase
+public class FTUE_Narrative : StrongholdTutorial
 {
     private enum BasicTutorialSteps
     {
@@ -33,22 +33,7 @@ public class FTUE_Narrative : TutorialBase
 
     public override bool IsReadyToStart()
     {
-        if (TutorialsManager.Instance == null || GUIManager.Instance == null)
-        {
-            return false;
-        }
-
-        if (!TutorialsManager.Instance.InPlayerStronghold())
-        {
-            return false;
-        }
-
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-        {
-            return false;
-        }
-
-        return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction);
+        return IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction);
     }
 
     public override bool IsComplete()
@@ -86,12 +71,6 @@ public class FTUE_Narrative : TutorialBase
             case (int) BasicTutorialSteps.GREET_BY_NAME: Speak("_TUTORIAL_03"); break;
             case (int) BasicTutorialSteps.END: AdvanceStep(1); break;
         }
-    }
-
-    private void Speak(string key)
-    {
-        string prefix = DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN";
-        ShowSpeechBubble(prefix + key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Hands out the end-of-tutorial chest: the guide announces it, the last reward part is claimed
 /// and the tutorial complete window opens; closing the window finishes the step.
 /// </summary>
-public class FTUE_Reward : TutorialBase
+public class FTUE_Reward : StrongholdTutorial
 {
     private enum BasicTutorialSteps
     {
@@ -32,22 +32,7 @@ public class FTUE_Reward : TutorialBase
 
     public override bool IsReadyToStart()
     {
-        if (TutorialsManager.Instance == null || GUIManager.Instance == null)
-        {
-            return false;
-        }
-
-        if (!TutorialsManager.Instance.InPlayerStronghold())
-        {
-            return false;
-        }
-
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-        {
-            return false;
-        }
-
-        return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Tavern);
+        return IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Tavern);
     }
 
     public override bool IsComplete()
@@ -86,8 +71,7 @@ public class FTUE_Reward : TutorialBase
 
     private void Announce()
     {
-        string key = (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_TUTORIAL_16";
-        ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+        Speak("_TUTORIAL_16");
     }
 
     /// <summary>

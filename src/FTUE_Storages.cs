@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Builds the economy: the player buys and places a gold storage from the construction menu, then
 /// upgrades the distillery to level 2. Finishing it claims tutorial reward part 1.
 /// </summary>
-public class FTUE_Storages : TutorialBase
+public class FTUE_Storages : StrongholdTutorial
 {
     private enum BasicTutorialSteps
     {
@@ -60,22 +60,7 @@ public class FTUE_Storages : TutorialBase
 
     public override bool IsReadyToStart()
     {
-        if (TutorialsManager.Instance == null || GUIManager.Instance == null || BuildingManager.Instance == null)
-        {
-            return false;
-        }
-
-        if (!TutorialsManager.Instance.InPlayerStronghold())
-        {
-            return false;
-        }
-
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-        {
-            return false;
-        }
-
-        return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Narrative);
+        return BuildingManager.Instance != null && IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Narrative);
     }
 
     public override bool IsComplete()
@@ -139,15 +124,5 @@ public class FTUE_Storages : TutorialBase
             case (int) BasicTutorialSteps.UPGRADE_DISTILLERY: UpgradeBuilding(Distillery, DistilleryLevel); break;
             case (int) BasicTutorialSteps.END: AdvanceStep(1); break;
         }
-    }
-
-    private static string FactionKey(string key)
-    {
-        return (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + key;
-    }
-
-    private void Speak(string key)
-    {
-        ShowSpeechBubble(FactionKey(key), false, null, TutorialGuideBase.GetFactionTutorialType(), false);
     }
 }

@@ -6,7 +6,7 @@ using DeltaDNA;
 /// construction menu, where the crew's weapons are researched. Finishing it claims tutorial
 /// reward part 3.
 /// </summary>
-public class FTUE_Tavern : TutorialBase
+public class FTUE_Tavern : StrongholdTutorial
 {
     private enum BasicTutorialSteps
     {
@@ -51,22 +51,7 @@ public class FTUE_Tavern : TutorialBase
 
     public override bool IsReadyToStart()
     {
-        if (TutorialsManager.Instance == null || GUIManager.Instance == null || BuildingManager.Instance == null)
-        {
-            return false;
-        }
-
-        if (!TutorialsManager.Instance.InPlayerStronghold())
-        {
-            return false;
-        }
-
-        if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-        {
-            return false;
-        }
-
-        return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_FirstAttack);
+        return BuildingManager.Instance != null && IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_FirstAttack);
     }
 
     public override bool IsComplete()
@@ -118,15 +103,5 @@ public class FTUE_Tavern : TutorialBase
             case (int) BasicTutorialSteps.PLACE_BUILDING: PlaceBuilding(Blacksmith); break;
             case (int) BasicTutorialSteps.END: AdvanceStep(1); break;
         }
-    }
-
-    private static string FactionKey(string key)
-    {
-        return (DeltaDNA.Singleton<GameManager>.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + key;
-    }
-
-    private void Speak(string key)
-    {
-        ShowSpeechBubble(FactionKey(key), false, null, TutorialGuideBase.GetFactionTutorialType(), false);
     }
 }

@@ -255,6 +255,7 @@ public class GoogleStore : BaseStore
             return;
         }
         pendingTransaction = purchase;
+        GoogleIAB.consumeProduct(purchase.productId);
         
         receipt = purchase.originalJson;
         if (!StringExtensions.IsBase64String(receipt))

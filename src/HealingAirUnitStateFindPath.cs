@@ -4,29 +4,9 @@ using UnityEngine;
  * Custom FSM state of a flying healer picking the weakest wounded ally (or the squad's ground target) and flying to it
  */
 [System.Serializable]
-public class HealingAirUnitStateFindPath : FSMState <SquadMemberAI, SquadMemberAI.States>
+public class HealingAirUnitStateFindPath : StateFindPath
 {
-    public override SquadMemberAI.States	StateID {
-        get	{ return SquadMemberAI.States.FindPath; }
-    }
-    #region FSM functionality
-
-    public override void Enter ()
-    {
-        Plan();
-    }
-
-    public override void Execute (float deltaTime)
-    {
-        Plan();
-    }
-
-    public override void Exit ()
-    {
-    }
-    #endregion
-
-    private void Plan()
+    protected override void Plan()
     {
         HealingAirUnitAI healer = entity as HealingAirUnitAI;
         if (!healer || healer.GetCurrentState() != StateID)

@@ -4,22 +4,8 @@ using UnityEngine;
  * Custom FSM state of a walking healer healing its target while it stays wounded, alive and in range
  */
 [System.Serializable]
-public class HealingGroundUnitStateAttack : FSMState <SquadMemberAI, SquadMemberAI.States>
+public class HealingGroundUnitStateAttack : StateAttack
 {
-    public override SquadMemberAI.States	StateID {
-        get	{ return SquadMemberAI.States.Attack; }
-    }
-    #region FSM functionality
-
-    public override void Enter ()
-    {
-        if (!entity)
-            return;
-
-        entity.StopCurrentPath(true);
-        entity.InitAttack();
-    }
-
     public override void Execute (float deltaTime)
     {
         if (!entity)
@@ -29,11 +15,4 @@ public class HealingGroundUnitStateAttack : FSMState <SquadMemberAI, SquadMember
         if (!entity.IsTargetValid() || !entity.IsInAttackRange())
             entity.ChangeState(SquadMemberAI.States.FindPath);
     }
-
-    public override void Exit ()
-    {
-        if (entity)
-            entity.StopAttack();
-    }
-    #endregion
 }

@@ -4,32 +4,12 @@ using UnityEngine;
  * Custom FSM state of a walking healer choosing whom to heal: the weakest wounded ally in range, else it keeps up with its squad
  */
 [System.Serializable]
-public class HealingGroundUnitStateFindPath : FSMState <SquadMemberAI, SquadMemberAI.States>
+public class HealingGroundUnitStateFindPath : StateFindPath
 {
-    public override SquadMemberAI.States	StateID {
-        get	{ return SquadMemberAI.States.FindPath; }
-    }
-    #region FSM functionality
-
-    public override void Enter ()
-    {
-        Plan();
-    }
-
-    public override void Execute (float deltaTime)
-    {
-        Plan();
-    }
-
-    public override void Exit ()
-    {
-    }
-    #endregion
-
     /// <summary>
     /// With nobody to heal and the squad reached, the healer stays here and looks again next update.
     /// </summary>
-    private void Plan()
+    protected override void Plan()
     {
         HealingGroundUnitAI healer = entity as HealingGroundUnitAI;
         if (!healer || healer.GetCurrentState() != StateID)

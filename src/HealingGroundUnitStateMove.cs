@@ -1,52 +1,13 @@
 using UnityEngine;
 
 /**
- * Custom FSM state of a walking healer on its way to its target
+ * Custom FSM state of a walking healer on its way to its target; without a target it looks for one again
  */
 [System.Serializable]
-public class HealingGroundUnitStateMove : FSMState <SquadMemberAI, SquadMemberAI.States>
+public class HealingGroundUnitStateMove : StateMove
 {
-    public override SquadMemberAI.States	StateID {
-        get	{ return SquadMemberAI.States.Move; }
-    }
-
-    public const float RetargetInterval = 1f;
-    private float sinceRetarget;
-
-    #region FSM functionality
-
-    public override void Enter ()
+    protected override SquadMemberAI.States NoTargetState
     {
-        sinceRetarget = 0f;
-        if (entity)
-            entity.PlayWalk();
+        get { return SquadMemberAI.States.FindPath; }
     }
-
-    public override void Execute (float deltaTime)
-    {
-        HealingGroundUnitAI healer = entity as HealingGroundUnitAI;
-        if (!healer)
-            return;
-
-        if (!healer.IsTargetValid())
-        {
-            healer.ChangeState(SquadMemberAI.States.FindPath);
-            return;
-        }
-
-        if (healer.IsInAttackRange())
-        {
-            healer.ChangeState(SquadMemberAI.States.Attack);
-            return;
-        }
-
-        sinceRetarget += deltaTime;
-        if (healer.NearTarget() || sinceRetarget >= RetargetInterval)
-            healer.ChangeState(SquadMemberAI.States.FindPath);
-    }
-
-    public override void Exit ()
-    {
-    }
-    #endregion
 }

@@ -3,29 +3,10 @@ using System.Collections;
 /// <summary>
 /// Saves the player's missions sent as JSON in "data".
 /// </summary>
-internal class MissionSaveRequest : BaseRequest
+internal class MissionSaveRequest : QueuedRequest
 {
 	internal MissionSaveRequest(string playerId, Hashtable form, System.Action<string> onReady = null, bool blocker = false)
+		: base("/missions/" + playerId, form, onReady, blocker, "data")
 	{
-		this.url = "/missions/" + playerId;
-		this.form = form;
-		this.blocker = blocker;
-		this.AddChecksum("data");
-		this.OnReady = (System.Action<string>)System.Delegate.Combine(this.OnReady, onReady);
-		this.DebugPrint();
-	}
-
-	internal override int Execute()
-	{
-		return NetworkManager.Instance.NetworkQueue(this.url, this.form, new System.Action<string>(this.OnResponse), this.blocker, false, 0);
-	}
-
-	protected override void OnResponse(string data)
-	{
-		base.OnResponse(data);
-		if (this.OnReady != null)
-		{
-			this.OnReady(data);
-		}
 	}
 }

@@ -192,7 +192,8 @@ public class ReplayRecord
 				Debug.LogError("Replay load failed. Unknown event " + eventJson.Print());
 				return false;
 			}
-			ReplayEvent replayEvent = (ReplayEvent)Activator.CreateInstance(type, eventJson);
+			// An array, so the event's JSON constructor is called (the JSON object also converts to bool).
+			ReplayEvent replayEvent = (ReplayEvent)Activator.CreateInstance(type, new object[] { eventJson });
 			replayEvent.m_Record = this;
 			m_Events.Add(replayEvent);
 		}

@@ -62,10 +62,8 @@ public class SpawnBuildingEvent : ReplayEvent
 		obj.AddField("K", m_ObjectKey);
 		obj.AddField("B", m_Type.ToString());
 		obj.AddField("L", m_Level);
-		obj.AddField("X", m_Position.x);
-		obj.AddField("Y", m_Position.y);
-		obj.AddField("Z", m_Position.z);
-		obj.AddField("R", m_Rotation.eulerAngles.y);
+		ReplayPlacement.SavePosition(obj, m_Position);
+		ReplayPlacement.SaveRotation(obj, m_Rotation);
 		return obj;
 	}
 
@@ -80,11 +78,8 @@ public class SpawnBuildingEvent : ReplayEvent
 		if (!string.IsNullOrEmpty(type))
 			ToolKit.TryParseEnum(ref m_Type, type);
 		m_Level = obj.HasField("L") ? (int)obj["L"].n : 1;
-		m_Position = new Vector3(
-			obj.HasField("X") ? obj["X"].n : 0f,
-			obj.HasField("Y") ? obj["Y"].n : 0f,
-			obj.HasField("Z") ? obj["Z"].n : 0f);
-		m_Rotation = Quaternion.Euler(0f, obj.HasField("R") ? obj["R"].n : 0f, 0f);
+		m_Position = ReplayPlacement.LoadPosition(obj);
+		m_Rotation = ReplayPlacement.LoadRotation(obj);
 		return m_Type != eBuildingType.NONE;
 	}
 

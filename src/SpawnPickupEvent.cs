@@ -53,9 +53,7 @@ public class SpawnPickupEvent : ReplayEvent
 		obj.AddField("K", m_ObjectKey);
 		obj.AddField("L", m_ItemLevel);
 		obj.AddField("R", m_Resource);
-		obj.AddField("X", m_Position.x);
-		obj.AddField("Y", m_Position.y);
-		obj.AddField("Z", m_Position.z);
+		ReplayPlacement.SavePosition(obj, m_Position);
 		return obj;
 	}
 
@@ -67,10 +65,7 @@ public class SpawnPickupEvent : ReplayEvent
 		m_ObjectKey = obj.HasField("K") ? (int)obj["K"].n : -1;
 		m_ItemLevel = obj.HasField("L") ? (int)obj["L"].n : 1;
 		m_Resource = obj.HasField("R") ? obj["R"].str : TreasureResource;
-		m_Position = new Vector3(
-			obj.HasField("X") ? obj["X"].n : 0f,
-			obj.HasField("Y") ? obj["Y"].n : 0f,
-			obj.HasField("Z") ? obj["Z"].n : 0f);
+		m_Position = ReplayPlacement.LoadPosition(obj);
 		return true;
 	}
 

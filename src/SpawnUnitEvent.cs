@@ -70,10 +70,8 @@ public class SpawnUnitEvent : ReplayEvent
 		obj.AddField("D", m_DamageUpgrade);
 		obj.AddField("S", m_Speed);
 		obj.AddField("HP", m_Hitpoints);
-		obj.AddField("X", m_Position.x);
-		obj.AddField("Y", m_Position.y);
-		obj.AddField("Z", m_Position.z);
-		obj.AddField("R", m_Rotation.eulerAngles.y);
+		ReplayPlacement.SavePosition(obj, m_Position);
+		ReplayPlacement.SaveRotation(obj, m_Rotation);
 		return obj;
 	}
 
@@ -92,11 +90,8 @@ public class SpawnUnitEvent : ReplayEvent
 		m_DamageUpgrade = obj.HasField("D") ? (int)obj["D"].n : 0;
 		m_Speed = obj.HasField("S") ? obj["S"].n : 2.5f;
 		m_Hitpoints = obj.HasField("HP") ? (int)obj["HP"].n : 400;
-		m_Position = new Vector3(
-			obj.HasField("X") ? obj["X"].n : 0f,
-			obj.HasField("Y") ? obj["Y"].n : 0f,
-			obj.HasField("Z") ? obj["Z"].n : 0f);
-		m_Rotation = Quaternion.Euler(0f, obj.HasField("R") ? obj["R"].n : 0f, 0f);
+		m_Position = ReplayPlacement.LoadPosition(obj);
+		m_Rotation = ReplayPlacement.LoadRotation(obj);
 		return m_Type != UnitTypes.NONE;
 	}
 

@@ -30,9 +30,9 @@ public class StateMove : FSMState <SquadMemberAI, SquadMemberAI.States>
         if (!entity)
             return;
 
-        if (!entity.IsTargetValid())
+        if (!HasTarget())
         {
-            entity.ChangeState(SquadMemberAI.States.Idle);
+            entity.ChangeState(NoTargetState);
             return;
         }
 
@@ -53,4 +53,20 @@ public class StateMove : FSMState <SquadMemberAI, SquadMemberAI.States>
     {
     }
     #endregion
+
+    /// <summary>
+    /// Whether the unit still has a target to move to.
+    /// </summary>
+    protected virtual bool HasTarget()
+    {
+        return entity.IsTargetValid();
+    }
+
+    /// <summary>
+    /// The state the unit goes to once its target is gone.
+    /// </summary>
+    protected virtual SquadMemberAI.States NoTargetState
+    {
+        get { return SquadMemberAI.States.Idle; }
+    }
 }

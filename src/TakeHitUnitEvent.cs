@@ -4,22 +4,16 @@ using UnityEngine;
 /// Recorded hit on a unit; playback deals the same damage as a replay hit. A killing hit is
 /// recorded as 99999.
 /// </summary>
-public class TakeHitUnitEvent : ReplayEvent
+public class TakeHitUnitEvent : TakeHitEvent
 {
-	private int m_ObjectKey;
-	private int m_Damage;
-	private eWeaponTypes m_Weapon;
-
 	public TakeHitUnitEvent(GameObject gameObject, int damage, eWeaponTypes weapon)
+		: base(gameObject, damage, weapon)
 	{
-		m_ObjectKey = m_Record.GetIndexByObject(gameObject);
-		m_Damage = damage;
-		m_Weapon = weapon;
 	}
 
 	public TakeHitUnitEvent(JALROTIA_JSONObject obj)
+		: base(obj)
 	{
-		Load(obj);
 	}
 
 	public override void Execute()
@@ -33,47 +27,5 @@ public class TakeHitUnitEvent : ReplayEvent
 		}
 
 		unit.Takehit(m_Damage, m_Weapon, null, true, true);
-	}
-
-	public override JALROTIA_JSONObject Save()
-	{
-		JALROTIA_JSONObject obj = base.Save();
-		obj.AddField("K", m_ObjectKey);
-		obj.AddField("D", m_Damage);
-		obj.AddField("W", (int)m_Weapon);
-		return obj;
-	}
-
-	public override bool Load(JALROTIA_JSONObject obj)
-	{
-		if (!base.Load(obj))
-			return false;
-
-		m_ObjectKey = obj.HasField("K") ? (int)obj["K"].n : -1;
-		m_Damage = obj.HasField("D") ? (int)obj["D"].n : 0;
-		m_Weapon = obj.HasField("W") ? (eWeaponTypes)(int)obj["W"].n : eWeaponTypes.NONE;
-		return true;
-	}
-
-	/// <summary>
-	/// Hits on the same unit with the same weapon within 0.5 seconds add up into the earlier one;
-	/// a killing hit is never merged.
-	/// </summary>
-	public override bool MergeTo(ReplayEvent _other)
-	{
-		TakeHitUnitEvent other = _other as TakeHitUnitEvent;
-		if (other == null || other.m_ObjectKey != m_ObjectKey || other.m_Weapon != m_Weapon)
-			return false;
-
-		if (Mathf.Abs(other.m_Time - m_Time) > 0.5f || m_Damage >= 99999 || other.m_Damage >= 99999)
-			return false;
-
-		other.m_Damage += m_Damage;
-		return true;
-	}
-
-	public override string DebugPrint()
-	{
-		return GetType() + " Idx " + m_ObjectKey + " Damage " + m_Damage + " Weapon " + m_Weapon;
 	}
 }

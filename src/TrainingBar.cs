@@ -5,29 +5,16 @@ using UnityEngine;
 /// Bar over the barracks while units train (the unit being trained) or over the blacksmith while
 /// a unit upgrade runs. The time text is rebuilt when the shown unit of time ticks over.
 /// </summary>
-public class TrainingBar : BaseBar
+public class TrainingBar : TrainingPanelBar
 {
 	private TimeSpan updateCheck;
 
 	public TrainingBar(Building building) : base(building)
 	{
-		if (GUIManager.Instance == null)
-		{
-			return;
-		}
-		bar = GUIManager.Instance.AddTrainingBar();
-		if (bar == null || bar.gameObject == null)
-		{
-			return;
-		}
-		barScript = bar.gameObject.GetComponent<ConstructionBar>();
 		if (barScript == null)
 		{
-			UnityEngine.Object.Destroy(bar.gameObject);
-			bar = null;
 			return;
 		}
-		barScript.Reset();
 		ConstructionBarFinish finish = barScript.gameObject.GetComponentInChildren<ConstructionBarFinish>();
 		if (finish)
 		{

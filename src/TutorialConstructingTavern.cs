@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Guides the player through buying and placing the tavern from the construction menu. A player
 /// who already has a tavern is done at once; the Show Me How tutorial follows it.
 /// </summary>
-public class TutorialConstructingTavern : TutorialBase
+public class TutorialConstructingTavern : StrongholdTutorial
 {
 	private enum Steps
 	{
@@ -48,16 +48,8 @@ public class TutorialConstructingTavern : TutorialBase
 
 	public override bool IsReadyToStart()
 	{
-		if (TutorialsManager.Instance == null || GUIManager.Instance == null || BuildingManager.Instance == null)
-			return false;
-
-		if (!TutorialsManager.Instance.InPlayerStronghold() || !TutorialsManager.Instance.ReadyToStartBuildingBase())
-			return false;
-
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-			return false;
-
-		return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End);
+		return BuildingManager.Instance != null && IsStrongholdIdle() && TutorialsManager.Instance.ReadyToStartBuildingBase()
+			&& TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End);
 	}
 
 	public override bool IsComplete()
@@ -71,20 +63,14 @@ public class TutorialConstructingTavern : TutorialBase
 
 	public override void PrepareFirstRun()
 	{
-		StartDelay = 0.5f;
-		StartTime = Time.time;
-		ShouldAbort = false;
-		CurrentTutorialStep = 0;
+		PrepareDelayedStart();
 		EnsureEnoughResources(BuildingManager.Instance.GetPriceForLevel(Tavern, 1));
 	}
 
 	public override void CheckForAbort()
 	{
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-		{
-			Abort();
+		if (AbortOutsideStronghold())
 			GUIManager.Instance.HideReminderMessage();
-		}
 	}
 
 	public override void Run()
@@ -97,8 +83,7 @@ public class TutorialConstructingTavern : TutorialBase
 		{
 			case (int) Steps.INTRO:
 			{
-				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_CONSTRUCT_TAVERN";
-				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				Speak("_CONSTRUCT_TAVERN");
 				break;
 			}
 			case (int) Steps.OPEN_CONSTRUCTION_MENU: GoToConstructionMenu(Tavern); break;

@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Sends the player from the map to the first evil pirate camp and back home after the raid. A
 /// player whose first attack tutorial already raided it is done at once.
 /// </summary>
-public class TutorialFirstEvilPirateCampRaid : TutorialBase
+public class TutorialFirstEvilPirateCampRaid : StrongholdTutorial
 {
 	public TutorialFirstEvilPirateCampRaid() : base()
 	{
@@ -33,16 +33,7 @@ public class TutorialFirstEvilPirateCampRaid : TutorialBase
 
 	public override bool IsReadyToStart()
 	{
-		if (TutorialsManager.Instance == null || GUIManager.Instance == null)
-			return false;
-
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			return false;
-
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-			return false;
-
-		return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.HiringFirstBatchOfScallywags);
+		return IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.HiringFirstBatchOfScallywags);
 	}
 
 	public override bool IsComplete()
@@ -55,10 +46,7 @@ public class TutorialFirstEvilPirateCampRaid : TutorialBase
 
 	public override void PrepareFirstRun()
 	{
-		StartDelay = 0.5f;
-		StartTime = Time.time;
-		ShouldAbort = false;
-		CurrentTutorialStep = 0;
+		PrepareDelayedStart();
 		HUDElement.Unlock(eHUDElement.BATTLE_MENU, true);
 		HUDElement.ShowElement(eHUDElement.BATTLE_MENU, true);
 	}
@@ -73,8 +61,7 @@ public class TutorialFirstEvilPirateCampRaid : TutorialBase
 		{
 			case 0:
 			{
-				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_FIRST_RAID";
-				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				Speak("_FIRST_RAID");
 				break;
 			}
 

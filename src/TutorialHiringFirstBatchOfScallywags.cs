@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Has the player hire a first batch of scallywags at the barracks. A player whose first attack
 /// tutorial already hired them is done at once.
 /// </summary>
-public class TutorialHiringFirstBatchOfScallywags : TutorialBase
+public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 {
 	/// <summary>
 	/// Size of the first batch; the same count the first attack asks for.
@@ -43,16 +43,7 @@ public class TutorialHiringFirstBatchOfScallywags : TutorialBase
 
 	public override bool IsReadyToStart()
 	{
-		if (TutorialsManager.Instance == null || GUIManager.Instance == null || UnitManager.Instance == null)
-			return false;
-
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			return false;
-
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-			return false;
-
-		return UnitManager.Instance.IsDataLoadedFromBackend();
+		return UnitManager.Instance != null && IsStrongholdIdle() && UnitManager.Instance.IsDataLoadedFromBackend();
 	}
 
 	public override bool IsComplete()
@@ -68,16 +59,12 @@ public class TutorialHiringFirstBatchOfScallywags : TutorialBase
 
 	public override void PrepareFirstRun()
 	{
-		StartDelay = 0.5f;
-		StartTime = Time.time;
-		ShouldAbort = false;
-		CurrentTutorialStep = 0;
+		PrepareDelayedStart();
 	}
 
 	public override void CheckForAbort()
 	{
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			Abort();
+		AbortOutsideStronghold();
 	}
 
 	public override void Run()
@@ -90,8 +77,7 @@ public class TutorialHiringFirstBatchOfScallywags : TutorialBase
 		{
 			case 0:
 			{
-				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_HIRE_SCALLYWAGS";
-				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				Speak("_HIRE_SCALLYWAGS");
 				break;
 			}
 

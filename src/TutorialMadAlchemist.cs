@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Once the Mad Alchemist stands, shows the player how to open it and brew a consumable: select
 /// the building, open its info window, press a brew button.
 /// </summary>
-public class TutorialMadAlchemist : TutorialBase
+public class TutorialMadAlchemist : StrongholdTutorial
 {
 	private enum Steps
 	{
@@ -42,16 +42,7 @@ public class TutorialMadAlchemist : TutorialBase
 
 	public override bool IsReadyToStart()
 	{
-		if (TutorialsManager.Instance == null || GUIManager.Instance == null)
-			return false;
-
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			return false;
-
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-			return false;
-
-		return TutorialsManager.Instance.IsBuildingConstructed(Alchemist);
+		return IsStrongholdIdle() && TutorialsManager.Instance.IsBuildingConstructed(Alchemist);
 	}
 
 	public override bool IsComplete()
@@ -61,16 +52,12 @@ public class TutorialMadAlchemist : TutorialBase
 
 	public override void PrepareFirstRun()
 	{
-		StartDelay = 0.5f;
-		StartTime = Time.time;
-		ShouldAbort = false;
-		CurrentTutorialStep = 0;
+		PrepareDelayedStart();
 	}
 
 	public override void CheckForAbort()
 	{
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			Abort();
+		AbortOutsideStronghold();
 	}
 
 	public override void Run()

@@ -5,7 +5,7 @@ using DeltaDNA;
 /// Points the player at the missions indicator; opening the missions panel and closing it again
 /// finishes it.
 /// </summary>
-public class TutorialMissions : TutorialBase
+public class TutorialMissions : StrongholdTutorial
 {
 	private enum Steps
 	{
@@ -31,16 +31,7 @@ public class TutorialMissions : TutorialBase
 
 	public override bool IsReadyToStart()
 	{
-		if (TutorialsManager.Instance == null || GUIManager.Instance == null)
-			return false;
-
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			return false;
-
-		if (GUIManager.Instance.CurrentInGamePanelID != PanelContainer.ContainerID.NONE)
-			return false;
-
-		return TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.ConstructingTavern);
+		return IsStrongholdIdle() && TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.ConstructingTavern);
 	}
 
 	public override bool IsComplete()
@@ -50,16 +41,12 @@ public class TutorialMissions : TutorialBase
 
 	public override void PrepareFirstRun()
 	{
-		StartDelay = 0.5f;
-		StartTime = Time.time;
-		ShouldAbort = false;
-		CurrentTutorialStep = 0;
+		PrepareDelayedStart();
 	}
 
 	public override void CheckForAbort()
 	{
-		if (!TutorialsManager.Instance.InPlayerStronghold())
-			Abort();
+		AbortOutsideStronghold();
 	}
 
 	public override void Run()
@@ -72,8 +59,7 @@ public class TutorialMissions : TutorialBase
 		{
 			case (int) Steps.INTRO:
 			{
-				string key = (GameManager.Instance.Faction == Faction.HUMANS ? "HUMAN" : "ALIEN") + "_MISSIONS";
-				ShowSpeechBubble(key, false, null, TutorialGuideBase.GetFactionTutorialType(), false);
+				Speak("_MISSIONS");
 				break;
 			}
 

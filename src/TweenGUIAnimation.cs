@@ -5,10 +5,9 @@ using UnityEngine;
 /// Window animation made of the UITweeners under the window: forward when it opens, reverse when
 /// it closes; after the reverse the close event runs and the window is destroyed.
 /// </summary>
-public class TweenGUIAnimation : MonoBehaviour
+public class TweenGUIAnimation : TweenedWindow
 {
 	private Action<GameObject> _closeEvent;
-	private bool _closing;
 
 	public void SetCloseEvent(Action<GameObject> closeEvent)
 	{
@@ -17,29 +16,12 @@ public class TweenGUIAnimation : MonoBehaviour
 
 	void Start()
 	{
-		UITweener[] tweens = GetComponentsInChildren<UITweener>(true);
-		for (int i = 0; i < tweens.Length; i++)
-		{
-			tweens[i].ResetToBeginning();
-			tweens[i].PlayForward();
-		}
+		PlayTweensForward();
 	}
 
-	public void PlayReverse()
+	protected override void CloseAfter(float seconds)
 	{
-		if (_closing)
-		{
-			return;
-		}
-		_closing = true;
-		float longest = 0f;
-		UITweener[] tweens = GetComponentsInChildren<UITweener>(true);
-		for (int i = 0; i < tweens.Length; i++)
-		{
-			tweens[i].PlayReverse();
-			longest = Mathf.Max(longest, tweens[i].duration + tweens[i].delay);
-		}
-		Invoke("Closed", longest);
+		Invoke("Closed", seconds);
 	}
 
 	private void Closed()

@@ -3,29 +3,10 @@ using System.Collections;
 /// <summary>
 /// Stores a finished unit upgrade level ({type, unit, level} in "data").
 /// </summary>
-internal class UpgradeAddRequest : BaseRequest
+internal class UpgradeAddRequest : QueuedRequest
 {
 	internal UpgradeAddRequest(string playerId, Hashtable form, System.Action<string> onReady = null, bool blocker = false)
+		: base("/upgrades/" + playerId, form, onReady, blocker, "data")
 	{
-		this.url = "/upgrades/" + playerId;
-		this.form = form;
-		this.blocker = blocker;
-		this.AddChecksum("data");
-		this.OnReady = (System.Action<string>)System.Delegate.Combine(this.OnReady, onReady);
-		this.DebugPrint();
-	}
-
-	internal override int Execute()
-	{
-		return NetworkManager.Instance.NetworkQueue(this.url, this.form, new System.Action<string>(this.OnResponse), this.blocker, false, 0);
-	}
-
-	protected override void OnResponse(string data)
-	{
-		base.OnResponse(data);
-		if (this.OnReady != null)
-		{
-			this.OnReady(data);
-		}
 	}
 }

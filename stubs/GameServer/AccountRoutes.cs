@@ -102,7 +102,7 @@ public sealed partial class Server
 			["name"] = "",
 			["gold"] = 1000,
 			["rum"] = 1000,
-			["skulls"] = 50,
+			["skulls"] = 100,
 			["pearls"] = 0,
 			["xplevel"] = 1,
 			["xp"] = 0,

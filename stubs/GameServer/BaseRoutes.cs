@@ -25,7 +25,7 @@ public sealed partial class Server
 
 	/// <summary>
 	/// POST /buildings adds a building to the player in "id" (answering the stored building);
-	/// POST /buildings/&lt;building id&gt; replaces one, the owner in "plrId".
+	/// POST /buildings/&lt;building id&gt; replaces one the owner in "plrId" has.
 	/// </summary>
 	private object SaveBuilding(Call call)
 	{
@@ -42,6 +42,8 @@ public sealed partial class Server
 		JObject buildings = Map(owner, "buildings");
 		if (call.Args.Length == 0 && buildings[buildingId] != null)
 			return Error("building exists");
+		if (call.Args.Length > 0 && buildings[buildingId] == null)
+			return Error("no such building");
 		building["_id"] = buildingId;
 		buildings[buildingId] = building;
 		return building;

@@ -64,7 +64,7 @@ public sealed partial class Server
 		return new JObject { ["target"] = target["playerid"], ["name"] = target["name"] ?? "" };
 	}
 
-	/// <summary>1 to start; -3 the target has a shield; -4 the target is online; 0 a bad key or target.</summary>
+	/// <summary>1 to start (the attacker's shield ends); -3 the target has a shield; -4 the target is online; 0 a bad key or target.</summary>
 	private object BeginAttack(Call call)
 	{
 		string pid = call.Arg(0);
@@ -78,6 +78,8 @@ public sealed partial class Server
 			return new JObject { ["result"] = -3 };
 		if (IsActive(record))
 			return new JObject { ["result"] = -4 };
+		// Attacking ends the attacker's own shield.
+		store.Record(pid).Remove("shield");
 		return new JObject { ["result"] = 1 };
 	}
 

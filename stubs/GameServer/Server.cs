@@ -138,21 +138,21 @@ public sealed partial class Server : IDisposable
 		string token = call?.NewToken ?? call?.Token;
 		if (string.IsNullOrEmpty(token))
 			token = Store.NewId();
-		response.AddHeader("X-CS-AUTH", "success=" + token);
-		string cookie = request.Headers["COOKIE"];
-		response.AddHeader("SET-COOKIE", string.IsNullOrEmpty(cookie) ? "session=" + token : cookie);
-		response.StatusCode = 200;
-		response.ContentType = "application/json; charset=utf-8";
-		byte[] bytes = Encoding.UTF8.GetBytes(body);
-		response.ContentLength64 = bytes.Length;
 		try
 		{
+			response.AddHeader("X-CS-AUTH", "success=" + token);
+			string cookie = request.Headers["COOKIE"];
+			response.AddHeader("SET-COOKIE", string.IsNullOrEmpty(cookie) ? "session=" + token : cookie);
+			response.StatusCode = 200;
+			response.ContentType = "application/json; charset=utf-8";
+			byte[] bytes = Encoding.UTF8.GetBytes(body);
+			response.ContentLength64 = bytes.Length;
 			response.OutputStream.Write(bytes, 0, bytes.Length);
 			response.Close();
 		}
 		catch (Exception)
 		{
-			// The client went away.
+			// The client went away, or the server was stopped.
 		}
 	}
 

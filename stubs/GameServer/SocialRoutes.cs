@@ -309,7 +309,7 @@ public sealed partial class Server
 
 	/// <summary>
 	/// The gang actions: requestjoin (joins at once when invited, else applies), acceptjoin,
-	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers).
+	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers; not the name).
 	/// </summary>
 	private object ModifyTribe(Call call)
 	{
@@ -400,15 +400,12 @@ public sealed partial class Server
 				string editor = call.F("id").Length > 0 ? call.F("id") : pid;
 				if (RoleRank(RoleOf(editor)) < RoleRank("OFFICER"))
 					return Error("not allowed");
-				string newName = ((string)call.D("name") ?? (string)tribe["name"]).Trim();
-				if (!string.Equals(newName, (string)tribe["name"], StringComparison.OrdinalIgnoreCase) && !TribeNameFree(newName))
-					return Error("name taken");
+				// The name stays as founded: the client's edit form has no name box (its "name" is the panel's).
 				foreach (string field in TribeFields)
 				{
 					if (call.D(field) != null && field != "name")
 						tribe[field] = call.D(field).DeepClone();
 				}
-				tribe["name"] = newName;
 				return new JObject { ["tribe"] = tid };
 		}
 		return Error("unknown action");
@@ -619,8 +616,9 @@ public sealed partial class Server
 		if (me == null || !int.TryParse(call.Arg(1), out int index))
 			return new JObject { ["players"] = new JArray() };
 		List<JObject> ranked = RankedPlayers(me, call.Arg(2));
-		int from = direction < 0 ? Math.Max(0, index - 10) : Math.Max(0, index);
-		int count = direction < 0 ? index - from : 10;
+		// The index is the 1-based rank at the edge shown: before it come ranks index-10 .. index-1, after it index+1 ..
+		int from = direction < 0 ? Math.Max(0, index - 11) : Math.Max(0, index);
+		int count = direction < 0 ? index - 1 - from : 10;
 		return new JObject { ["players"] = new JArray(ranked.Skip(from).Take(Math.Max(0, count))) };
 	}
 }

@@ -18,6 +18,24 @@ public static class Scenes
 		Host.RegisterScene("Human_Stronghold", BuildStronghold);
 		Host.RegisterScene("Alien_Stronghold", BuildStronghold);
 		Host.PrefabResolver = PrefabOf;
+		// The message pop-up animates itself in and out; its button has a label.
+		Host.RegisterPrefab("GUI/Panels/ImportantMessage", go =>
+		{
+			go.AddComponent<UIPanel>();
+			go.AddComponent<PanelAnimation>();
+			ImportantMessage message = go.AddComponent<ImportantMessage>();
+			FillFields(message);
+			new GameObject("Label").AddComponent<UILabel>().transform.parent = message.showMeHowButton.transform;
+		});
+		Host.RegisterPrefab("Misc/Plane_Rigged", BuildRiggedPlane);
+	}
+
+	// The plane under a moved building is a skinned mesh rigged to its own root.
+	static void BuildRiggedPlane(GameObject go)
+	{
+		SkinnedMeshRenderer renderer = go.AddComponent<SkinnedMeshRenderer>();
+		renderer.rootBone = go.transform;
+		renderer.sharedMesh = new Mesh();
 	}
 
 	// Prefabs are not shipped either. One named after a component of the game's carries that
@@ -43,7 +61,13 @@ public static class Scenes
 			Component component = go.AddComponent(type);
 			FillFields(component);
 			if (building)
+			{
 				((Building)component).buildingType = (eBuildingType)Enum.Parse(typeof(eBuildingType), name.Replace("_1x1", ""), true);
+				// Traps have no construction phase; every other building is built by a carpenter.
+				((Building)component).buildable = !(component is DefensiveMine || component is DefensiveBombOClock);
+				// Its level models are blank prefabs of their own.
+				((Building)component).levelPrefabsString = new[] { name + "_Model" };
+			}
 		};
 	}
 
@@ -52,13 +76,18 @@ public static class Scenes
 	{
 		{ "BattleAhoi", typeof(BattleAhoiMenu) },
 		{ "CardStoreScreen", typeof(CardStorePanel) },
+		{ "ChestOpeningPanel", typeof(RewardPanel) },
+		{ "Collectible", typeof(CollectResource) },
 		{ "CardDetailsWindow", typeof(CardDetailsPanel) },
 		{ "DonateConsumablesDialog", typeof(DonateConsumable) },
+		{ "MissionsPanel", typeof(RecommendationUI) },
+		{ "Panel - Conquered", typeof(PanelConquered) },
 		{ "BlacksmithScreen", typeof(BuildingBlacksmithPanel) },
 		{ "SettingsWindow", typeof(SettingsScreen) },
 		{ "SocialHub", typeof(SocialHubMenu) },
 		{ "SpecialShop", typeof(SpecialShopWindow) },
 		{ "Toplists", typeof(TopLists) },
+		{ "TooltipBig", typeof(SimpleTooltip) },
 	};
 
 	static Type BuildingComponent(string typeName)
@@ -71,6 +100,7 @@ public static class Scenes
 			case "MANSION": return typeof(BuildingMansion);
 			case "BASIC_BARRACKS": return typeof(BuildingUnitHiring);
 			case "TAVERN": return typeof(BuildingTavern);
+			case "CARPENTER": return typeof(BuildingConstructionDronePad);
 			case "DISTILLERY": return typeof(BuildingDistillery);
 			case "RAID_CAMP": return typeof(BuildingRaidCamp);
 			case "RUM_STORAGE": return typeof(BuildingRumStorage);
@@ -159,6 +189,9 @@ public static class Scenes
 		HUDPanel hud = go.AddComponent<HUDPanel>();
 		FillFields(hud);
 		hud.cardStoreButton.AddComponent<UISprite>();
+		// The shield's time left shows days, hours, minutes and seconds on labels of their own.
+		for (int i = 0; i < 4; i++)
+			hud.immunityTimeLabels.Add(NGUITools.AddChild(hud.immunityTimeLabelRoot).AddComponent<UILabel>());
 	}
 
 	static void BuildManagement()
@@ -168,6 +201,7 @@ public static class Scenes
 		GameObject game = new GameObject("GameManager");
 		game.AddComponent<DontDestroyOnLoad>();
 		game.AddComponent<GameManager>();
+		game.AddComponent<FuseboxxAppParameters>();
 		new GameObject("TutorialsManager").AddComponent<TutorialsManager>();
 		new GameObject("UnitManager").AddComponent<UnitManager>();
 		new GameObject("BuildingManager").AddComponent<BuildingManager>();
@@ -203,6 +237,10 @@ public static class Scenes
 	static void BuildStronghold()
 	{
 		new GameObject("SceneOrigin").AddComponent<SceneScript>();
+		// The island's ground, its top one unit above the water.
+		GameObject ground = new GameObject("Ground");
+		ground.layer = LayerMask.NameToLayer("Ground");
+		ground.AddComponent<BoxCollider>().size = new Vector3(1000f, 2f, 1000f);
 		for (int i = 0; i < DefaultSpots.Length; i++)
 		{
 			GameObject spot = Inactive("Default " + DefaultSpots[i]);

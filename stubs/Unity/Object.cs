@@ -73,7 +73,14 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type, false).ToArray(); }
+		// The array's element type is the type asked for, as the engine's is (callers cast it to T[]).
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			Object[] found = Engine.FindObjects(type, false).ToArray();
+			Object[] typed = type != null && typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Length) : new Object[found.Length];
+			Array.Copy(found, typed, found.Length);
+			return typed;
+		}
 	}
 
 	public class ScriptableObject : Object { }

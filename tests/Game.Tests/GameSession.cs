@@ -44,6 +44,7 @@ internal sealed class GameSession : IDisposable
 	private static void Start()
 	{
 		Host.Reset();
+		ResourceManager.Clear();
 		Scenes.Register(NetworkManager.SERVER_URL);
 		Host.LoadFirstScene("Loader");
 		// A new player's tutorial starts; a veteran's game waits for a tip's moment, or has none left.
