@@ -2896,11 +2896,7 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, PanelContainer.ContainerID panelToOpen)
 	{
-		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
-		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
-		if (okDialog)
-			okDialog.SetPanelToOpen(panelToOpen);
-		return dialog;
+		return ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked, okDialog => okDialog.SetPanelToOpen(panelToOpen));
 	}
 
 	/// <summary>
@@ -2908,11 +2904,7 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, GUIDialog.DialogType dialogType)
 	{
-		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
-		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
-		if (okDialog)
-			okDialog.SetDialogType(dialogType);
-		return dialog;
+		return ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked, okDialog => okDialog.SetDialogType(dialogType));
 	}
 
 	/// <summary>
@@ -2920,10 +2912,15 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, GUIDialog.DialogSkin dialogSkin)
 	{
+		return ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked, okDialog => okDialog.SetSkin(dialogSkin));
+	}
+
+	private UIPanel ShowOkDialog(string titleText, string messageText, string buttonText, Action<OkDialog> OnOkClicked, Action<OkDialog> OnCloseClicked, Action<OkDialog> setUp)
+	{
 		UIPanel dialog = ShowOkDialog(titleText, messageText, buttonText, OnOkClicked, OnCloseClicked);
 		OkDialog okDialog = dialog ? dialog.GetComponent<OkDialog>() : null;
 		if (okDialog)
-			okDialog.SetSkin(dialogSkin);
+			setUp(okDialog);
 		return dialog;
 	}
 

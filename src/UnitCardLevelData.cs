@@ -120,44 +120,32 @@ public class UnitCardLevelData : CardLevelData
 
 	public float GetRange()
 	{
-		float range = 0f;
-		foreach (UnitCardItem item in _items)
-		{
-			UnitLevelStat stat = GetStat(item);
-			if (stat != null && range < stat.attackRange)
-			{
-				range = stat.attackRange;
-			}
-		}
-		return range;
+		return GetHighest(stat => stat.attackRange);
 	}
 
 	public float GetAttackSpeed()
 	{
-		float speed = 0f;
-		foreach (UnitCardItem item in _items)
-		{
-			UnitLevelStat stat = GetStat(item);
-			if (stat != null && speed < stat.attackSpeed)
-			{
-				speed = stat.attackSpeed;
-			}
-		}
-		return speed;
+		return GetHighest(stat => stat.attackSpeed);
 	}
 
 	public float GetMovementSpeed()
 	{
-		float speed = 0f;
+		return GetHighest(stat => stat.walkSpeed);
+	}
+
+	// The highest value of the card's units, 0 when none has stats.
+	private float GetHighest(System.Func<UnitLevelStat, float> value)
+	{
+		float highest = 0f;
 		foreach (UnitCardItem item in _items)
 		{
 			UnitLevelStat stat = GetStat(item);
-			if (stat != null && speed < stat.walkSpeed)
+			if (stat != null && highest < value(stat))
 			{
-				speed = stat.walkSpeed;
+				highest = value(stat);
 			}
 		}
-		return speed;
+		return highest;
 	}
 
 	private static UnitLevelStat GetStat(UnitCardItem item)
