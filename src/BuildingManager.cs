@@ -3600,7 +3600,7 @@ public class BuildingManager : MonoBehaviour
 	{
 		populatedBuildingsFlags = BuildingsFlags.None;
 		// Reference equality with dataList is what marks this as the player's own base. Only then
-		// are limited unit buildings skipped and faction types corrected. Other bases instead drop
+		// is one of each limited building kept and faction types corrected. Other bases instead drop
 		// gifts and keep their stored types.
 		bool doCardSwaps = dataList == buildings; // if true then its own building and we should use our cards	
 		if (json == null)
@@ -3648,8 +3648,11 @@ public class BuildingManager : MonoBehaviour
 				case eBuildingType.TAVERN_ALIEN:
 				case eBuildingType.SPECIAL_SHOP:
 				case eBuildingType.BRAWL_MERMAID:
+					// One of each: a repeated record is skipped.
+					if (limitedBuildings.Contains(type))
+						continue;
 					limitedBuildings.Add(type);
-					continue;
+					break;
 				}
 				type = GetCorrectBuildingType(type);
 			}
@@ -4681,7 +4684,7 @@ public class BuildingManager : MonoBehaviour
             LevelData levelData = GameManager.Instance.CurrentLevel;
             if (levelData != null && levelData.LevelType == LevelType.FRIEND_STRONGHOLD)
             {
-                string scene = BuildScenes.Instance.GetSceneNameByID(levelData.LevelIdx).ToLower();
+                string scene = Application.loadedLevelName.ToLower();
                 // alien scene?
                 if (scene.Contains("alien"))
                 {

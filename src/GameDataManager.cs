@@ -34,7 +34,7 @@ public class GameDataManager : MonoBehaviour
 		ToolKit.DontDestroyOnLoad(gameObject);
 
 		LoadData();
-		// FirstRun is true only on the very first start of the app (or after a reset).
+		// FirstRun is true only on the very first start of the app.
 		SetData(FIRST_RUN, PlayerPrefs.HasKey(FIRST_RUN) ? "false" : "true");
 		SaveData();
 	}
@@ -79,15 +79,11 @@ public class GameDataManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Forgets every flag, stored ones too, and starts over as on a first run.
+	/// Drops what is held in memory and reads the stored flags back, as each game start does.
 	/// </summary>
 	public void ResetData()
 	{
-		foreach (string key in m_Data.Keys)
-			PlayerPrefs.DeleteKey(key);
-		m_Data.Clear();
-		SetData(FIRST_RUN, "true");
-		SaveData();
+		LoadData();
 	}
 
 	private void LoadData()

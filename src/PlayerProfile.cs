@@ -306,8 +306,9 @@ public class PlayerProfile : BaseTribePanel
 			gangInfoDone = true;
 			CheckRudder();
 			JALROTIA_JSONObject json = new JALROTIA_JSONObject(data);
-			// The invited flag is parsed, but only the readiness flag affects the UI here.
+			// A player not invited yet can be invited.
 			bool invited = json.HasField("invited") && json["invited"].b;
+			NGUITools.SetActive(playerInviteButton, !invited);
 		}
 	}
 

@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -9,7 +8,6 @@ using UnityEngine;
 public class UpgradePowerupButton : UIButton
 {
 	private BuyPowerupPanel ParentPanel;
-	private bool _upgrading;
 
 	private void Awake()
 	{
@@ -27,7 +25,7 @@ public class UpgradePowerupButton : UIButton
 
 	protected override void OnClick()
 	{
-		if (!ParentPanel || _upgrading)
+		if (!ParentPanel)
 		{
 			return;
 		}
@@ -41,32 +39,6 @@ public class UpgradePowerupButton : UIButton
 			ParentPanel.SetConfirmUpgradeMode();
 			return;
 		}
-		StartCoroutine(Upgrade());
-	}
-
-	private IEnumerator Upgrade()
-	{
-		_upgrading = true;
-		PowerupType type = ParentPanel.powerupType;
-		int price = UnitManager.Instance.GetConsumableUpgradePrice(type);
-		if (GameManager.Instance.GetRumAmount() < price)
-		{
-			UIPanel panel = GUIManager.Instance.ShowNotEnoughResourcesDialog(0, price - GameManager.Instance.GetRumAmount());
-			while (GUIManager.Instance.NotEnoughDialogOpen)
-			{
-				yield return null;
-			}
-			if (panel)
-			{
-				Destroy(panel.gameObject);
-			}
-		}
-		// Rum is taken only once the upgrade has really started.
-		if (GameManager.Instance.GetRumAmount() >= price && UnitManager.Instance.StartUpgradingConsumable(type))
-		{
-			GameManager.Instance.RemoveRum(price);
-		}
-		ParentPanel.Refresh();
-		_upgrading = false;
+		ParentPanel.UpgradePowerup();
 	}
 }

@@ -24,6 +24,7 @@ public sealed partial class Server
 		On("POST", "/buffs/remove", c => { RemoveWhere(List(c.Arg(0), "buffs"), b => (string)b["buffid"] == (string)c.D("buffid")); return null; });
 		On("GET", "/gang_consumable/poll", PollDonations);
 		On("POST", "/gang_consumable/request", RequestDonation);
+		On("POST", "/gang_consumable/donate", Donate);
 		On("GET", "/gang_consumable/all", c => new JArray(store.Donations.Properties().Select(p => p.Value).Where(d => (string)d["tribe"] == c.Arg(0)).Select(d => d.DeepClone())));
 		On("GET", "/gang_consumable/id", c => store.Donations[c.Arg(0)]?.DeepClone() ?? Error("no such donation"));
 		On("GET", "/gang_consumable/can_donate", c => CanDonate(c.Arg(0)) ? "true" : "false");
@@ -141,7 +142,7 @@ public sealed partial class Server
 		if (record == null || string.IsNullOrEmpty(tid) || store.Tribes[tid] == null)
 			return Error("not in a gang");
 		string id = Store.NewId();
-		JObject donation = new JObject { ["_id"] = id, ["requester"] = pid, ["tribe"] = tid, ["created"] = Now(), ["sent"] = new JArray() };
+		JObject donation = new JObject { ["_id"] = id, ["requester"] = pid, ["tribe"] = tid, ["sent"] = Now(), ["donations"] = new JArray() };
 		store.Donations[id] = donation;
 		record["donation_request_time"] = Now();
 		AddChat(TribeChat(tid), pid, (string)record["name"], "", tid, "donation", id);
@@ -149,12 +150,27 @@ public sealed partial class Server
 	}
 
 	// Donations one request can take.
-	private const int DonationSlots = 5;
+	private const int DonationSlots = 3;
 
 	/// <summary>A request can take gifts while it has free slots.</summary>
 	private bool CanDonate(string donationId)
 	{
-		return store.Donations[donationId] is JObject donation && ((JArray)donation["sent"]).Count < DonationSlots;
+		return store.Donations[donationId] is JObject donation && ((JArray)donation["donations"]).Count < DonationSlots;
+	}
+
+	/// <summary>A gang mate gives one consumable to a request: once per player, not to his own, while it has room.</summary>
+	private object Donate(Call call)
+	{
+		string pid = call.Arg(0);
+		JObject record = store.Record(pid);
+		string id = (string)call.D("donation") ?? "";
+		if (record == null || store.Donations[id] is not JObject donation || !CanDonate(id))
+			return Error("cannot donate");
+		JArray donations = (JArray)donation["donations"];
+		if ((string)donation["requester"] == pid || (string)record["tribe"] != (string)donation["tribe"] || donations.Any(d => (string)d["sender"] == pid))
+			return Error("cannot donate");
+		donations.Add(new JObject { ["sender"] = pid, ["type"] = call.D("type")?.DeepClone(), ["player_name"] = record["name"]?.DeepClone(), ["message_id"] = id, ["received"] = false });
+		return null;
 	}
 
 	/// <summary>Donations others sent to this player's requests, each handed over once.</summary>
@@ -163,11 +179,11 @@ public sealed partial class Server
 		JArray result = new JArray();
 		foreach (JObject donation in store.Donations.Properties().Select(p => p.Value).OfType<JObject>().Where(d => (string)d["requester"] == call.Arg(0)))
 		{
-			foreach (JObject sent in ((JArray)donation["sent"]).OfType<JObject>().Where(s => !(bool)s["received"]))
+			foreach (JObject sent in ((JArray)donation["donations"]).OfType<JObject>().Where(s => !(bool)s["received"]))
 			{
 				sent["received"] = true;
 				store.Dirty = true;
-				result.Add(new JObject { ["consumable_type"] = sent["consumable_type"], ["player_name"] = sent["player_name"], ["message_id"] = sent["message_id"] });
+				result.Add(new JObject { ["consumable_type"] = sent["type"], ["player_name"] = sent["player_name"], ["message_id"] = sent["message_id"] });
 			}
 		}
 		return result;

@@ -290,6 +290,7 @@ public sealed partial class Server
 		foreach (JObject other in store.Tribes.Properties().Select(p => (JObject)p.Value))
 			RemoveWhere((JArray)other["applications"], a => (string)a == pid);
 		RemoveWhere(Invitations(pid), t => (string)t == tid);
+		RemoveWhere(Store.List((JObject)store.Tribes[tid], "invited"), i => (string)i == pid);
 		AddChat(TribeChat(tid), pid, (string)record["name"], "", tid, "joined");
 	}
 
@@ -299,6 +300,10 @@ public sealed partial class Server
 			return Error("no such gang or player");
 		if (!Invitations(pid).Any(t => (string)t == tid))
 			Invitations(pid).Add(tid);
+		// The gang keeps whom it invited: the player's accepting and clearing his invitation reach the server in either order.
+		JArray invited = Store.List((JObject)store.Tribes[tid], "invited");
+		if (!invited.Any(i => (string)i == pid))
+			invited.Add(pid);
 		return null;
 	}
 
@@ -336,7 +341,7 @@ public sealed partial class Server
 					return Error("already in a gang");
 				bool invited = Invitations(pid).Any(t => (string)t == tid);
 				bool applied = applications.Any(a => (string)a == pid);
-				if (action == "acceptjoin" && !invited && !applied)
+				if (action == "acceptjoin" && !invited && !applied && !Store.List(tribe, "invited").Any(i => (string)i == pid))
 					return Error("no application");
 				if (members.Count >= GangSize)
 					return Error("gang full");
@@ -356,6 +361,7 @@ public sealed partial class Server
 			case "rejectjoin":
 				RemoveWhere(applications, a => (string)a == pid);
 				RemoveWhere(Invitations(pid), t => (string)t == tid);
+				RemoveWhere(Store.List(tribe, "invited"), i => (string)i == pid);
 				return new JObject { ["tribe"] = tid };
 			case "leave":
 				if (member == null)

@@ -28,6 +28,13 @@ public static class Scenes
 			new GameObject("Label").AddComponent<UILabel>().transform.parent = message.showMeHowButton.transform;
 		});
 		Host.RegisterPrefab("Misc/Plane_Rigged", BuildRiggedPlane);
+		Host.RegisterPrefab("GUI/Panels/Panel - Conquered", BuildConqueredPanel);
+		// A card's face; a dead squad's card dims the widget it sits on.
+		Host.RegisterPrefab("GUI/Panels/Cards/CardBase", go =>
+		{
+			go.AddComponent<UIWidget>();
+			FillFields(go.AddComponent<CardUIBase>());
+		});
 	}
 
 	// The plane under a moved building is a skinned mesh rigged to its own root.
@@ -44,6 +51,8 @@ public static class Scenes
 	static Action<GameObject> PrefabOf(string path)
 	{
 		string name = Path.GetFileNameWithoutExtension(path);
+		if (path.Contains("/Characters/") || path.Contains("/Leaders/"))
+			return BuildSoldier;
 		Type type;
 		if (!NamedPrefabs.TryGetValue(name, out type))
 			type = typeof(GameManager).Assembly.GetType(name, false, true);
@@ -71,6 +80,50 @@ public static class Scenes
 		};
 	}
 
+	// A raid's result panel: its loot and damage sections animate in; the stars and percentage sit
+	// under the loot, damaged cards fill the damage section's grid.
+	static void BuildConqueredPanel(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		PanelConquered panel = go.AddComponent<PanelConquered>();
+		FillFields(panel);
+		panel.NoDamageLabel.AddComponent<UILabel>();
+		Child(panel.Stage2, "Loot").AddComponent<PanelAnimation>();
+		Child(panel.Stage2, "DamageInfo").AddComponent<PanelAnimation>();
+		Child(panel.Stage2, "DamageInfo/content/ScrollView/Grid").AddComponent<UIGrid>();
+		foreach (string star in new[] { "One", "Two", "Three" })
+			Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/" + star).AddComponent<UISprite>();
+		Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/PercentLabel").AddComponent<UILabel>();
+	}
+
+	// The object at a path of names under a root, made where missing.
+	public static GameObject Child(GameObject root, string path)
+	{
+		Transform parent = root.transform;
+		foreach (string name in path.Split('/'))
+		{
+			Transform child = parent.FindChild(name);
+			if (child == null)
+			{
+				child = new GameObject(name).transform;
+				child.parent = parent;
+			}
+			parent = child;
+		}
+		return parent.gameObject;
+	}
+
+	// A unit's model: the soldier AI the game drives it with, walking on its nav agent, its body a
+	// capsule, and its animations.
+	static void BuildSoldier(GameObject go)
+	{
+		go.AddComponent<NavMeshAgent>();
+		go.AddComponent<CapsuleCollider>();
+		go.AddComponent<Animation>();
+		go.AddComponent<SquadMemberAI>();
+		go.AddComponent<SoldierAnimations>();
+	}
+
 	// Prefabs whose name is not the name of the component they carry.
 	static readonly Dictionary<string, Type> NamedPrefabs = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
 	{
@@ -81,6 +134,7 @@ public static class Scenes
 		{ "CardDetailsWindow", typeof(CardDetailsPanel) },
 		{ "DonateConsumablesDialog", typeof(DonateConsumable) },
 		{ "MissionsPanel", typeof(RecommendationUI) },
+		{ "OffersWindow", typeof(UIPanel) }, // its own script is not among the game's sources
 		{ "Panel - Conquered", typeof(PanelConquered) },
 		{ "BlacksmithScreen", typeof(BuildingBlacksmithPanel) },
 		{ "SettingsWindow", typeof(SettingsScreen) },
@@ -105,7 +159,6 @@ public static class Scenes
 			case "RAID_CAMP": return typeof(BuildingRaidCamp);
 			case "RUM_STORAGE": return typeof(BuildingRumStorage);
 			case "BLACKSMITH": return typeof(BuildingBlacksmith);
-			case "MAD_ALCHEMIST": return typeof(BuildingMadAlchemist);
 			case "SHIELD_GENERATOR": return typeof(BuildingShieldGenerator);
 			case "SPECIAL_SHOP": return typeof(BuildingSpecialShop);
 			case "GIFT_BARREL": return typeof(BuildingGiftBarrel);
@@ -213,7 +266,8 @@ public static class Scenes
 		GameObject music = new GameObject("MusicManager");
 		music.AddComponent<AudioSource>();
 		music.AddComponent<MusicManager>();
-		new GameObject("QualitySetter").AddComponent<QualitySetter>();
+		// The atlases that card art and icons are looked up in.
+		FillFields(new GameObject("QualitySetter").AddComponent<QualitySetter>());
 		new GameObject("PirateEventCreator").AddComponent<PirateEventCreator>();
 		new GameObject("OffersManager").AddComponent<OffersManager>();
 		new GameObject("LeaderManager").AddComponent<LeaderManager>();
@@ -221,7 +275,9 @@ public static class Scenes
 		new GameObject("RaidManager").AddComponent<RaidManager>();
 		new GameObject("SquadManager").AddComponent<SquadManager>();
 		new GameObject("ShowMeHowManager").AddComponent<ShowMeHowManager>();
-		new GameObject("TouchManager").AddComponent<TouchManager>();
+		GameObject touch = new GameObject("TouchManager");
+		touch.AddComponent<TouchManager>();
+		touch.AddComponent<Spawner>();
 		new GameObject("ParticleManager").AddComponent<ParticleManager>();
 		new GameObject("BtnEffectManager").AddComponent<BtnEffectManager>();
 	}
@@ -237,6 +293,13 @@ public static class Scenes
 	static void BuildStronghold()
 	{
 		new GameObject("SceneOrigin").AddComponent<SceneScript>();
+		// The island's camera, which the player moves about: above the beach, looking at the base.
+		GameObject camera = Inactive("Main Camera");
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0f, 40f, -60f);
+		camera.AddComponent<Camera>();
+		camera.AddComponent<RtsCamera>();
+		camera.SetActive(true);
 		// The island's ground, its top one unit above the water.
 		GameObject ground = new GameObject("Ground");
 		ground.layer = LayerMask.NameToLayer("Ground");
@@ -248,5 +311,36 @@ public static class Scenes
 			spot.AddComponent<DefaultBuildingLocation>().BuildingType = DefaultSpots[i];
 			spot.SetActive(true);
 		}
+		// The beach where attackers land, in front of the base: its corners are its "Vertex" children.
+		GameObject zone = Inactive("SpawnZone");
+		zone.layer = LayerMask.NameToLayer("SpawnZone");
+		zone.transform.position = new Vector3(0f, 1f, -45f);
+		zone.AddComponent<MeshRenderer>();
+		zone.AddComponent<BoxCollider>().size = new Vector3(100f, 0.1f, 10f);
+		Vector3[] corners = { new Vector3(-50f, 0f, -5f), new Vector3(-50f, 0f, 5f), new Vector3(50f, 0f, 5f), new Vector3(50f, 0f, -5f) };
+		for (int i = 0; i < corners.Length; i++)
+		{
+			GameObject vertex = new GameObject("Vertex " + i);
+			vertex.transform.parent = zone.transform;
+			vertex.transform.localPosition = corners[i];
+		}
+		zone.AddComponent<SpawnZone>();
+		zone.SetActive(true);
+		// The rig that shows a consumable's strike (no cut scene of its own here).
+		new GameObject("SpaceWeaponCamera").AddComponent<SpaceWeaponCamera>();
+		// The land: the start area opens by itself, the north strip beyond it is bought.
+		Blocker("START", true, new string[0], new AreaSubGrid(new Vector2(0f, 0f), 62, 37));
+		Blocker("NORTH", false, new[] { "START" }, new AreaSubGrid(new Vector2(0f, 37f), 62, 6));
+	}
+
+	static void Blocker(string id, bool autoUnlock, string[] unlockAfterAny, AreaSubGrid area)
+	{
+		GridBlocker blocker = new GameObject("Blocker " + id).AddComponent<GridBlocker>();
+		blocker.UniqueID = id;
+		blocker.autoUnlock = autoUnlock;
+		blocker.UnlockDependancyALL = new string[0];
+		blocker.UnlockDependancyANY = unlockAfterAny;
+		blocker.UnlockTargets = new List<GameObject>();
+		blocker.subGrids = new[] { area };
 	}
 }

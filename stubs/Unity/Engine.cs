@@ -447,6 +447,8 @@ namespace UnityEngine
 			RunTickers();
 			RunInvokes();
 			RunCoroutines(false);
+			// Behaviours enabled during Update start on that frame, before the LateUpdates.
+			RunStarts();
 			CallAll("LateUpdate", true);
 			ProcessDestroys();
 			s_InEndOfFrame = true;

@@ -420,7 +420,7 @@ public class ArmyJobTests
 	}
 
 	// Healing the battle deck (SquadSelectionScreen.HealAllCards → barracks queue → UnitManager.InstantHealBattleUnit → /cardsystem/card_healed/).
-	// A new player: his barracks stands on its default spot (a veteran's does not come back, see the report).
+	// A new player: his barracks stands on its default spot.
 	[Fact]
 	public void DamagedSquadInTheDeckIsHealedAndTheServerKeepsItHealed()
 	{
@@ -468,6 +468,309 @@ public class ArmyJobTests
 			Assert.True(LeaderManager.Instance.isLeaderAlive(UnitTypes.LEADER_WALKER_LE_PLANC));
 			Reopen(s);
 			Assert.True(LeaderManager.Instance.isLeaderAlive(UnitTypes.LEADER_WALKER_LE_PLANC));
+		}
+	}
+
+	// A raid cost the squad two men (the battle's end sends the damage).
+	private static void Damage(GameSession s, eCardName card)
+	{
+		CardManager.GetPlayerCard(card).AddDamage(UnitTypes.SCALLYWAG, 2);
+		CardManager.SendDamagedCards();
+		s.Settle();
+	}
+
+	// The main barracks' data, once the stronghold's buildings have spawned.
+	private static BuildingData Barracks()
+	{
+		EngineCollection.StepUntil(() => BuildingManager.mainBarracks != null);
+		return BuildingManager.mainBarracks.Data;
+	}
+
+	// The barracks' production screen as its prefab holds it: the queue grid and its item template.
+	private static ProductionScreen BarracksScreen()
+	{
+		Barracks();
+		GameObject root = new GameObject("ProductionScreen");
+		root.SetActive(false);
+		ProductionScreen screen = root.AddComponent<ProductionScreen>();
+		screen.productionQueueGrid = new GameObject("Queue").AddComponent<UIGrid>();
+		screen.productQueueItem = new GameObject("QueueItem");
+		ProductItem item = screen.productQueueItem.AddComponent<ProductItem>();
+		item.CardUIBase = new GameObject("Card").AddComponent<CardUIBase>();
+		item.CardUIBase.transform.parent = item.transform;
+		screen.productQueueItem.AddComponent<ProductQueueUnit>();
+		screen.productQueueItem.AddComponent<TweenAlpha>().enabled = false;
+		root.SetActive(true);
+		Host.Step();
+		return screen;
+	}
+
+	// A damaged squad queued for healing at the barracks (ProductionScreen.EnqueueProductClicked → BuildingData.QueueUnit),
+	// kept with the barracks, then finished at once (InstantFinishQueueClicked → UnitManager.InstantHireUnitsFrom → /cardsystem/card_healed/).
+	[Fact]
+	public void SquadQueuedAtTheBarracksIsKeptAndFinishedForSkulls()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			GiveCards(s, "SQUAD1", 1);
+			Damage(s, eCardName.SQUAD1);
+			int rum = GameManager.Instance.GetRumAmount();
+			int price = 0;
+			CardManager.GetHealingPrice(eCardName.SQUAD1).TryGetPrice(InGameCurrency.RUM, out price);
+			BarracksScreen().EnqueueProductClicked(eCardName.SQUAD1);
+			s.Settle();
+			Assert.True(Barracks().IsTraining(eCardName.SQUAD1));
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+
+			Reopen(s);
+			Assert.True(Barracks().IsTraining(eCardName.SQUAD1));
+			int skulls = GameManager.Instance.Skulls;
+			BarracksScreen().InstantFinishQueueClicked();
+			EngineCollection.StepUntil(() => !Barracks().IsTraining(eCardName.SQUAD1));
+			s.Settle();
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+
+			Reopen(s);
+			Assert.False(Barracks().IsTraining(eCardName.SQUAD1));
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+		}
+	}
+
+	// Healing a squad is refused without its rum; a queued one can be taken out again (DequeueProductClicked, confirmed).
+	[Fact]
+	public void SquadHealIsRefusedWithoutTheRumAndCanBeDequeued()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			GiveCards(s, "SQUAD1", 1);
+			Damage(s, eCardName.SQUAD1);
+			ProductionScreen screen = BarracksScreen();
+			GameManager.Instance.RemoveRum(GameManager.Instance.GetRumAmount());
+			screen.EnqueueProductClicked(eCardName.SQUAD1);
+			Host.Step();
+			Assert.False(Barracks().IsTraining(eCardName.SQUAD1));
+
+			GameManager.Instance.AddRum(1000, false);
+			screen.EnqueueProductClicked(eCardName.SQUAD1);
+			s.Settle();
+			Assert.True(Barracks().IsTraining(eCardName.SQUAD1));
+			screen.DequeueProductClicked(eCardName.SQUAD1);
+			Object.FindObjectOfType<OkCancelDialog>().OkClicked();
+			s.Settle();
+			Assert.False(Barracks().IsTraining(eCardName.SQUAD1));
+			Reopen(s);
+			Assert.False(Barracks().IsTraining(eCardName.SQUAD1));
+			Assert.True(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+		}
+	}
+
+	// Finishes a building's construction or upgrade at once, with the building panel's finish button (skulls).
+	private static void FinishNow(GameSession s, Building building)
+	{
+		BuildingInfoPanel panel = ((GameObject)Object.Instantiate(Resources.Load("GUI/Panels/BuildingInfoPanel"))).GetComponent<BuildingInfoPanel>();
+		panel.ParentBuilding = building;
+		panel.FinishUpgrade(null);
+		s.Settle();
+		Object.Destroy(panel.gameObject);
+	}
+
+	// The mansion raised to level 2, then a Mad Alchemist bought in the building menu and placed (the HUD's
+	// place button), each finished at once.
+	private static Building BuildMadAlchemist(GameSession s)
+	{
+		BaseJobTests.Spawned(s);
+		GameManager.Instance.Skulls = 5000;
+		int rum = GameManager.Instance.GetRumAmount();
+		Building mansion = Building.AllInstances.First(b => b != null && b.buildingType == eBuildingType.MANSION);
+		BuildingManager.Instance.PayBuilding(eBuildingType.MANSION, 2);
+		mansion.BeginUpgrading();
+		// Rum outside the storages would move into the grown mansion with a save racing its new level.
+		GameManager.Instance.RemoveRum(rum);
+		s.Settle();
+		FinishNow(s, mansion);
+		GameManager.Instance.AddRum(rum, false);
+		GameManager.Instance.AddGold(500, true);
+
+		Building alchemist = BaseJobTests.Build(s, eBuildingType.MAD_ALCHEMIST);
+		FinishNow(s, alchemist);
+		Assert.Equal(1, BuildingManager.Instance.GetBuildingLevel(eBuildingType.MAD_ALCHEMIST));
+		return alchemist;
+	}
+
+	// A consumable's panel in the Mad Alchemist as its prefab holds it: the brew button, the upgrade button, the effect labels.
+	private static BuyPowerupPanel PowerupPanel(PowerupType type)
+	{
+		GameObject root = new GameObject("BuyPowerupPanel");
+		BuyPowerupPanel panel = root.AddComponent<BuyPowerupPanel>();
+		panel.powerupType = type;
+		foreach (string name in new[] { "Buy", "Upgrade", "Effect" })
+			new GameObject(name).transform.parent = root.transform;
+		GameObject brew = new GameObject("Brew");
+		brew.transform.parent = root.transform.FindChild("Buy");
+		brew.AddComponent<BuyPowerupButton>();
+		GameObject upgrade = new GameObject("UpgradeButton");
+		upgrade.transform.parent = root.transform.FindChild("Upgrade");
+		upgrade.AddComponent<UpgradePowerupButton>();
+		new GameObject("EffectUpgradeDiff").AddComponent<UILabel>().transform.parent = root.transform.FindChild("Effect");
+		panel.Init();
+		return panel;
+	}
+
+	// Brewing at the Mad Alchemist (BuyPowerupButton.OnClick → BuyPowerupPanel.BuyPowerup → UnitManager.StartBrewingConsumable
+	// → /brewing_consumables/), then finished at once (BuildingMadAlchemist.InstaFinishClicked → /powerups/purchased/).
+	[Fact]
+	public void BrewedConsumableIsPaidKeptAndFinishedForSkulls()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			BuildMadAlchemist(s);
+			int rum = GameManager.Instance.GetRumAmount();
+			UICamera.Notify(PowerupPanel(PowerupType.BottleOfGrog).GetComponentInChildren<BuyPowerupButton>().gameObject, "OnClick", null);
+			s.Settle();
+			Assert.True(UnitManager.Instance.isBrewingConsumable(PowerupType.BottleOfGrog));
+			Assert.Equal(rum - 100, GameManager.Instance.GetRumAmount());
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.isBrewingConsumable(PowerupType.BottleOfGrog));
+			Assert.Equal("BottleOfGrog", (string)Saved(s)["brewing_consumables"][0]["type"]);
+			int skulls = GameManager.Instance.Skulls;
+			new GameObject("MadAlchemist").AddComponent<BuildingMadAlchemist>().InstaFinishClicked();
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.Equal(1, (int)Saved(s)["powerups"]["BOTTLEOFGROG"]["count"]);
+
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+		}
+	}
+
+	// A consumable upgrade (UpgradePowerupButton: first tap shows the gain, the second starts it → /consumable_upgrades/),
+	// kept, then cancelled in the Mad Alchemist (CancelUpgradeClicked, confirmed).
+	[Fact]
+	public void ConsumableUpgradeIsKeptAndCanBeCancelled()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			BuildMadAlchemist(s);
+			GameObject upgrade = PowerupPanel(PowerupType.BottleOfGrog).GetComponentInChildren<UpgradePowerupButton>().gameObject;
+			UICamera.Notify(upgrade, "OnClick", null);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			UICamera.Notify(upgrade, "OnClick", null);
+			s.Settle();
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			// Nothing is brewed while an upgrade runs.
+			Assert.False(UnitManager.Instance.StartBrewingConsumable(PowerupType.BottleOfGrog));
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			new GameObject("MadAlchemist").AddComponent<BuildingMadAlchemist>().CancelUpgradeClicked();
+			Object.FindObjectOfType<OkDialog>().OkClicked();
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			Assert.Empty((JArray)Saved(s)["consumable_upgrades"]);
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+		}
+	}
+
+	// A call to the server stand-in's own route (what another device or the server's side of a gang would do).
+	private static void Post(GameSession s, string path, string id, JObject data)
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			Dictionary<string, string> form = new Dictionary<string, string> { ["id"] = id, ["playerid"] = id, ["data"] = data.ToString() };
+			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+		}
+	}
+
+	// Plays on another device from now on (another process: the game's cache of answers starts empty).
+	private static void Play(GameSession s, string device)
+	{
+		((System.Collections.IDictionary)typeof(Cache).GetField("s_Entries", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
+		System.Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
+		s.Restart();
+		s.Settle();
+	}
+
+	// A player new on this device goes through his tutorials (as GameSession's veteran does) and starts again.
+	private static void PlayAsVeteran(GameSession s, string device)
+	{
+		Play(s, device);
+		GameSession.CompleteTutorials();
+		Play(s, device);
+	}
+
+	// The Mad Alchemist's panel as its prefab holds it (category grids, background, the gang request button), opened on the building.
+	private static BuildingMadAlchemist AlchemistPanel(Building alchemist)
+	{
+		GameObject root = new GameObject("MadAlchemistPanel");
+		foreach (string path in new[] { "Left/Contents/PanelLeft/Grid", "Right/Contents/PanelRight/Grid", "Background" })
+		{
+			Transform parent = root.transform;
+			foreach (string name in path.Split('/'))
+			{
+				Transform child = parent.FindChild(name) ?? new GameObject(name).transform;
+				child.parent = parent;
+				parent = child;
+			}
+		}
+		BuildingMadAlchemist panel = root.AddComponent<BuildingMadAlchemist>();
+		panel.RequestDonationButton = new GameObject("RequestDonation");
+		panel.ParentBuilding = alchemist;
+		return panel;
+	}
+
+	// Asking the gang for consumables at the Mad Alchemist (request button → UnitManager.CanRequestConsumable → /gang_consumable/request/),
+	// once per cooldown; a gang mate taps Donate on the request in the gang chat (TribeChatDonation.OnDonateClicked →
+	// GUIManager.ShowConsumableDonation → the donation dialog).
+	[Fact]
+	public void GangMateSeesTheConsumableRequestAndOpensTheDonation()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			BuildMadAlchemist(s);
+			string me = GameManager.Instance.PlayerId;
+			Post(s, "/tribes", me, new JObject { ["name"] = "Brewers" });
+			Reopen(s);
+			string tribe = GameManager.Instance.TribeId;
+			Assert.NotEqual(string.Empty, tribe);
+
+			Building alchemist = null;
+			EngineCollection.StepUntil(() => (alchemist = Building.AllInstances.FirstOrDefault(b => b != null && b.buildingType == eBuildingType.MAD_ALCHEMIST)) != null);
+			BuildingMadAlchemist panel = AlchemistPanel(alchemist);
+			UICamera.Click(panel.RequestDonationButton);
+			s.Settle();
+			// A second ask waits for the cooldown.
+			UICamera.Click(panel.RequestDonationButton);
+			s.Settle();
+			JObject donations = (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["donations"];
+			JProperty request = Assert.Single(donations.Properties());
+			Assert.Equal(me, (string)request.Value["requester"]);
+			Assert.Equal(tribe, (string)request.Value["tribe"]);
+
+			// A gang mate on his own device sees the request in the gang chat and taps Donate.
+			PlayAsVeteran(s, "device-" + System.Guid.NewGuid().ToString("N"));
+			string mate = GameManager.Instance.PlayerId;
+			Post(s, "/tribes/" + tribe + "/invite", mate, new JObject());
+			Post(s, "/tribes/" + tribe, mate, new JObject { ["action"] = "acceptjoin", ["playerid"] = mate });
+			Reopen(s);
+			TribeChatHandler chat = new GameObject("TribeChat").AddComponent<TribeChatHandler>();
+			GameObject entry = new GameObject("DonationRequest");
+			entry.SetActive(false);
+			TribeChatDonation item = entry.AddComponent<TribeChatDonation>();
+			item.DonateButton = new GameObject("Donate");
+			item.DonatedLabel = new GameObject("Donated").AddComponent<UILabel>();
+			item.RankLabel = new GameObject("Rank").AddComponent<UILabel>();
+			entry.SetActive(true);
+			Host.Step();
+			item.Init(me, tribe, request.Name, chat);
+			EngineCollection.StepUntil(() => item.DonateButton.activeSelf);
+			UICamera.Click(item.DonateButton);
+			EngineCollection.StepUntil(() => Object.FindObjectOfType<DonateConsumable>() != null);
+			Assert.NotNull(Object.FindObjectOfType<DonateConsumable>());
+			Assert.False(item.DonateButton.activeSelf);
 		}
 	}
 

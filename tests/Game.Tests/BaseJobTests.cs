@@ -1,9 +1,11 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The player's jobs in his own stronghold: building, upgrading, finishing or cancelling an upgrade
-// and collecting, through the game's own handlers against the server stand-in.
+// The player's jobs in his own stronghold: building, upgrading, finishing or cancelling an upgrade,
+// moving or removing a building, unlocking land and collecting, through the game's own handlers
+// against the server stand-in.
 [Collection("Engine")]
 public class BaseJobTests
 {
@@ -17,7 +19,7 @@ public class BaseJobTests
 		return s;
 	}
 
-	private static void Spawned(GameSession s)
+	internal static void Spawned(GameSession s)
 	{
 		EngineCollection.StepUntil(() => global::Building.AllInstances.Count(b => b != null) >= BuildingManager.Instance.dataList.Count);
 		s.Settle();
@@ -39,7 +41,7 @@ public class BaseJobTests
 	}
 
 	// Taps the build button of a type in the building menu, then the HUD's place button.
-	private static Building Build(GameSession s, eBuildingType type)
+	internal static Building Build(GameSession s, eBuildingType type)
 	{
 		BuildBuildingButton button = new GameObject("BuildBuildingButton").AddComponent<BuildBuildingButton>();
 		button.buildingType = type;
@@ -64,6 +66,20 @@ public class BaseJobTests
 	private static Building Find(eBuildingType type)
 	{
 		return global::Building.AllInstances.First(b => b != null && b.buildingType == type);
+	}
+
+	// Taps the collect button over a building holding the given amount.
+	private static void Collect(Building building, float amount)
+	{
+		building.Data.ItemAmount = amount;
+		EngineCollection.StepUntil(() => Object.FindObjectsOfType<CollectResource>().Any(c => c.OwnerBuilding == building));
+		UICamera.Click(Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding == building).gameObject);
+	}
+
+	// The players as the server keeps them.
+	private static JObject Players(GameSession s)
+	{
+		return (JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["players"];
 	}
 
 	// A panel of the game's, made from its prefab as the GUI makes it.
@@ -229,6 +245,148 @@ public class BaseJobTests
 			Reopen(s);
 			Assert.False(Find(eBuildingType.MANSION).Upgrading);
 			Assert.Equal(gold - 500, Game.GetGoldAmount());
+		}
+	}
+
+	[Fact]
+	public void MovingABuildingKeepsItsNewSpotAndRemovingItTakesItOffTheServer()
+	{
+		using (GameSession s = Veteran())
+		{
+			// Held, the barracks is dragged to a free spot and placed there.
+			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			string id = barracks.Data.Id;
+			barracks.StartMove();
+			barracks.MoveTo(new Vector3(10f, 5f, 20f));
+			Place(s);
+			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.Equal(new Vector3(10.5f, 1f, 20.5f), barracks.cachedTransform.position);
+			JObject kept = (JObject)Players(s)[Game.PlayerId]["buildings"][id]["position"];
+			Assert.Equal(10.5f, (float)kept["x"]);
+			Assert.Equal(20.5f, (float)kept["z"]);
+
+			// Held again, the HUD's destroy button takes it down.
+			barracks.StartMove();
+			GameObject destroy = HUDPanel.instance.destroyBuildingButton.gameObject;
+			if (destroy.GetComponent<DestroyBuilding>() == null)
+				destroy.AddComponent<DestroyBuilding>();
+			EngineCollection.StepUntil(() => destroy.activeInHierarchy);
+			UICamera.Click(destroy);
+			s.Settle();
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Id == id);
+			Assert.Null(Players(s)[Game.PlayerId]["buildings"][id]);
+
+			Reopen(s);
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Type == eBuildingType.BASIC_BARRACKS);
+		}
+	}
+
+	[Fact]
+	public void UnlockingLandCostsTheNextUnlockPriceAndTheServerKeepsIt()
+	{
+		using (GameSession s = Veteran())
+		{
+			GridBlocker north = GridBlocker.GetBlocker("NORTH");
+			int gold = Game.GetGoldAmount();
+			north.OnRelease();
+			YesNoDialog dialog = Object.FindObjectOfType<YesNoDialog>();
+			Assert.Equal("500", dialog.priceLabel.text);
+			dialog.YesClicked();
+			EngineCollection.StepUntil(() => !north.blocked);
+			s.Settle();
+
+			Assert.True(BlockerManager.Instance.IsBlockerUnlocked("NORTH"));
+			Assert.Equal(gold - 500, Game.GetGoldAmount());
+
+			Reopen(s);
+			Assert.True(BlockerManager.Instance.IsBlockerUnlocked("NORTH"));
+			Assert.False(GridBlocker.GetBlocker("NORTH").blocked);
+			Assert.Equal(gold - 500, Game.GetGoldAmount());
+		}
+	}
+
+	[Fact]
+	public void CollectingGoldFromTheRaidCampFillsTheStoragesAndTheServerKeepsIt()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building camp = Find(eBuildingType.RAID_CAMP);
+			Game.RemoveGold(100);
+			int gold = Game.GetGoldAmount();
+			// What the raiders have brought back meanwhile.
+			Collect(camp, 40f);
+			// The camp's next production tick saves it.
+			System.DateTime tick = camp.Data.ItemGenNextTime;
+			EngineCollection.StepUntil(() => camp.Data.ItemGenNextTime > tick);
+			s.Settle();
+
+			Assert.Equal(gold + 40, Game.GetGoldAmount());
+			Assert.True(camp.Data.ItemAmount < 1f);
+
+			Reopen(s);
+			Assert.Equal(gold + 40, Game.GetGoldAmount());
+			Assert.True(BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.RAID_CAMP).ItemAmount < 1f);
+		}
+	}
+
+	[Fact]
+	public void UnlockingLandIsRefusedWithoutEnoughGold()
+	{
+		using (GameSession s = Veteran())
+		{
+			Game.RemoveGold(Game.GetGoldAmount() - 100);
+			GridBlocker north = GridBlocker.GetBlocker("NORTH");
+			north.OnRelease();
+			Object.FindObjectOfType<YesNoDialog>().YesClicked();
+			// The player closes the offer to make up the gold with skulls.
+			EngineCollection.StepUntil(() => GUIManager.Instance.NotEnoughDialogOpen);
+			Object.FindObjectOfType<UseSkullsDialog>().CloseClicked();
+			EngineCollection.StepUntil(() => !GUIManager.Instance.NotEnoughDialogOpen);
+			s.Settle();
+
+			Assert.True(north.blocked);
+			Assert.False(BlockerManager.Instance.IsBlockerUnlocked("NORTH"));
+			Assert.Equal(100, Game.GetGoldAmount());
+			Assert.DoesNotContain("NORTH", Players(s)[Game.PlayerId]["grids"].Values<string>());
+		}
+	}
+
+	[Fact]
+	public void CollectedGoldStopsAtTheStoragesRoom()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building camp = Find(eBuildingType.RAID_CAMP);
+			BuildingManager manager = BuildingManager.Instance;
+			// Room for 10 more: of 40 collected, 10 are kept and the rest is lost.
+			Game.AddGold(manager.GoldStorageSpace - manager.GetGoldAmountInStorages() - 10, false);
+			int gold = Game.GetGoldAmount();
+			Collect(camp, 40f);
+			Assert.Equal(gold + 10, Game.GetGoldAmount());
+			Assert.True(camp.Data.ItemAmount < 1f);
+
+			// Full storages take nothing: the camp keeps its gold.
+			Collect(camp, 40f);
+			Assert.Equal(gold + 10, Game.GetGoldAmount());
+			Assert.True(camp.Data.ItemAmount >= 40f);
+		}
+	}
+
+	[Fact]
+	public void OpeningTheBuildingMenuPutsAHeldBuildingBack()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			Vector3 spot = barracks.cachedTransform.position;
+			barracks.StartMove();
+			barracks.MoveTo(new Vector3(10f, 5f, 20f));
+			GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.CONSTRUCTION_MENU);
+			s.Settle();
+
+			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.Equal(spot, barracks.cachedTransform.position);
+			Assert.Equal(spot.x, (float)Players(s)[Game.PlayerId]["buildings"][barracks.Data.Id]["position"]["x"]);
 		}
 	}
 }

@@ -15,13 +15,7 @@ public class BattleJobTests
 	{
 		UseDevice("device-" + Guid.NewGuid().ToString("N"));
 		s.Restart();
-		foreach (TutorialsManager.Tutorial tutorial in Enum.GetValues(typeof(TutorialsManager.Tutorial)))
-		{
-			string name = tutorial.ToString();
-			Type type = typeof(TutorialsManager).Assembly.GetType(name.Contains("FTUE") ? name : "Tutorial" + name);
-			if (type != null && !TutorialsManager.Instance.IsTutorialComplete(tutorial))
-				TutorialsManager.Instance.CompleteTutorial((TutorialBase)Activator.CreateInstance(type));
-		}
+		GameSession.CompleteTutorials();
 		s.Restart();
 		return GameManager.Instance.PlayerId;
 	}
@@ -74,15 +68,28 @@ public class BattleJobTests
 		s.Settle();
 	}
 
-	// The battle HUD's card bar, as the HUD's battle layer carries it (its card prefab left out).
+	// The battle HUD's card bar, as the HUD's battle layer carries it: its card prefab (a squad
+	// card; a consumable card gets the grenade's button as its child).
 	private static BattleControl BattleHud()
 	{
+		Host.RegisterPrefab("GUI/Buttons/BattleCard", go =>
+		{
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<BattleCardButton>();
+			go.AddComponent<SquadBuilderButton>();
+		});
+		Host.RegisterPrefab("GUI/Buttons/GrenadeBomb", go => go.AddComponent<GrenadeBomb>());
 		GameObject bar = new GameObject("BattleControl");
 		bar.SetActive(false);
 		bar.AddComponent<SquadBuilder>();
 		BattleControl control = bar.AddComponent<BattleControl>();
 		control.unitGrid = new GameObject("Grid").AddComponent<UIGrid>();
-		control.itemButtonResources = new System.Collections.Generic.List<BattleControl.ConsumableButtonPrefab>();
+		control.squadButtonResource = (GameObject)Resources.Load("GUI/Buttons/BattleCard");
+		GameObject grenade = (GameObject)Resources.Load("GUI/Buttons/GrenadeBomb");
+		control.itemButtonResources = new System.Collections.Generic.List<BattleControl.ConsumableButtonPrefab>
+		{
+			new BattleControl.ConsumableButtonPrefab { type = PowerupType.GrenadeBomb, prefab = grenade, alienPrefab = grenade },
+		};
 		bar.SetActive(true);
 		return control;
 	}
@@ -235,27 +242,28 @@ public class BattleJobTests
 			Assert.Equal(gold + mission.Gold, GameManager.Instance.GetGoldAmount());
 			s.Restart();
 			s.Settle();
+			// The gold stands in the storages once they stand again.
+			PlacedBuilding(eBuildingType.RAID_CAMP);
 			Assert.Null(BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.RAID_CAMP).ActiveRaidMission);
 			Assert.Equal(gold + mission.Gold, GameManager.Instance.GetGoldAmount());
 		}
 	}
 
-	// The other player's raid on this session's player: a visit, the attack button, and the retreat
-	// button before any squad landed. Returns the attacker's id; the defender's device is used again.
-	private static string RetreatedRaid(GameSession s, string defender, float seconds = 0)
+	// The other player's raid on this session's player: a visit with the cards given (as a reward
+	// gives them, then chosen on the squad screen) and the attack button. Returns the card bar.
+	private static BattleControl StartedRaid(GameSession s, string defender, params string[] cards)
 	{
-		string attacker = NewPlayer(s);
-		// A squad card as a reward gives it, then the squad chosen on the squad screen.
-		ChestManager.GiveCard("SQUAD1", 1);
+		foreach (string card in cards)
+			ChestManager.GiveCard(card, 1);
 		s.Settle();
 		s.Restart();
 		s.Settle();
-		PlayerCard squad = CardManager.PlayersCards.Find(c => CardManager.GetCardData(c.Name).Type == eCardType.UNIT);
 		CardManager.ClearBattleDeck();
-		CardManager.AddCardToBattleDeck(squad.Name, 0);
+		for (int i = 0; i < cards.Length; i++)
+			CardManager.AddCardToBattleDeck((eCardName)Enum.Parse(typeof(eCardName), cards[i]), i);
 		CardManager.SaveBattleDeck();
 		Visit(s);
-		BattleHud();
+		BattleControl hud = BattleHud();
 
 		// The visit HUD's attack button.
 		GameObject attack = new GameObject("BeginAttack");
@@ -265,6 +273,15 @@ public class BattleJobTests
 		EngineCollection.StepUntil(() => GameManager.Instance.CurrentLevel.LevelType == LevelType.ENEMY_STRONGHOLD && RaidManager.Instance.startRaidTimer);
 		s.Settle();
 		Assert.True(ReplayManager.Instance.IsRecording());
+		return hud;
+	}
+
+	// The other player's raid on this session's player, retreated before any squad landed (after
+	// the given time). Returns the attacker's id; the defender's device is used again.
+	private static string RetreatedRaid(GameSession s, string defender, float seconds = 0)
+	{
+		string attacker = NewPlayer(s);
+		StartedRaid(s, defender, "SQUAD1");
 
 		// The battle HUD's retreat button, no squad landed (after the given time): the raid ends at once, lost.
 		Host.Advance(seconds);
@@ -297,39 +314,154 @@ public class BattleJobTests
 		}
 	}
 
+	// The battlefield's camera, looking down on the beach and the base behind it.
+	private static void BattleCamera()
+	{
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.transform.position = new Vector3(0f, 60f, -90f);
+		camera.transform.LookAt(new Vector3(0f, 0f, -20f));
+	}
+
+	// A finger put down on a point of the battlefield and lifted.
+	private static void Tap(Vector3 point)
+	{
+		Vector3 screen = Camera.main.WorldToScreenPoint(point);
+		Host.SetTouches(new Touch { phase = TouchPhase.Began, position = screen });
+		Host.Step();
+		Host.SetTouches(new Touch { phase = TouchPhase.Ended, position = screen });
+		Host.Step();
+		Host.SetTouches();
+	}
+
+	// Runs the battle's frames, a tenth of a second of game time apart, until done.
+	private static void Fight(Func<bool> done)
+	{
+		EngineCollection.StepUntil(() =>
+		{
+			Host.Advance(0.1f);
+			return done();
+		});
+	}
+
+	[Fact]
+	public void LandedSquadDestroysABuildingAndTheRaidIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Server.OnlineSeconds = 0;
+			string defender = GameManager.Instance.PlayerId;
+			string attacker = NewPlayer(s);
+			BattleControl hud = StartedRaid(s, defender, "SQUAD1");
+			BattleCamera();
+			Building[] targets = Building.AllInstances.Where(b => b != null && b.enemyBuilding).ToArray();
+
+			// The squad's card, then a tap on the beach: the squad lands there.
+			BattleCardButton card = hud.unitGrid.GetComponentInChildren<BattleCardButton>();
+			Assert.True(UICamera.Click(card.gameObject));
+			Tap(SpawnZone.instance.transform.position);
+			Assert.Equal(1, SquadManager.Instance.GetSquadCount());
+			Assert.True(card.Spawned);
+			Assert.All(BaseSoldierAI.PlayerInstances, u => Assert.True(SpawnZone.instance.IsPointInside(u.transform.position)));
+
+			// The squad walks to the base and hits it until a building falls.
+			Fight(() => targets.Any(b => b.Hitpoints < b.maxHitpoints));
+			Assert.Contains(targets, b => b.Hitpoints < b.maxHitpoints && !b.Destroyed);
+			Fight(() => targets.Any(b => b.Destroyed));
+			int percent = RaidManager.Instance.RaidProgressPercent;
+			Assert.True(percent > 0);
+
+			// The retreat button: the squad goes back to the ships and the raid ends.
+			GameObject retreat = new GameObject("Retreat");
+			retreat.AddComponent<FinishRaid>();
+			Assert.True(UICamera.Click(retreat));
+			Fight(() => PanelConquered.Instance != null);
+			s.Settle();
+
+			JObject kept = (JObject)((JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["attacks"]).Properties().Single().Value;
+			Assert.Equal(attacker, (string)kept["attacker"]);
+			Assert.Equal(percent, (int)kept["percent"]);
+		}
+	}
+
+	[Fact]
+	public void GrenadeThrownInBattleIsSpentAndDamagesOnlyWhatIsInItsRange()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Server.OnlineSeconds = 0;
+			string defender = GameManager.Instance.PlayerId;
+			string attacker = NewPlayer(s);
+			BattleControl hud = StartedRaid(s, defender, "POWERUP1");
+			BattleCamera();
+			BattleCardButton card = hud.unitGrid.GetComponentInChildren<BattleCardButton>();
+			Assert.Equal(2, card.GetConsumableCount());
+			Building[] buildings = Building.AllInstances.Where(b => b != null && b.enemyBuilding).ToArray();
+			Building target = buildings.First(b => BuildingManager.IsMansion(b.buildingType));
+			Vector3 at = target.transform.position;
+			float range = UnitManager.Instance.GetConsumableAOE(PowerupType.GrenadeBomb);
+			Assert.Contains(buildings, b => ToolKit.SqrDistance2D(b.transform.position, at) > range * range);
+
+			// The grenade's card arms it; a tap on the mansion throws it there: what stands in its
+			// range loses the grenade's damage, the rest nothing.
+			Assert.True(UICamera.Click(card.gameObject));
+			Tap(at);
+			Fight(() => target.Hitpoints < target.maxHitpoints);
+			int damage = UnitManager.Instance.GetConsumableEffect(PowerupType.GrenadeBomb);
+			foreach (Building b in buildings)
+				Assert.Equal(ToolKit.SqrDistance2D(b.transform.position, at) <= range * range ? b.maxHitpoints - damage : b.maxHitpoints, b.Hitpoints);
+			Assert.Equal(1, card.GetConsumableCount());
+
+			// With nothing else to send the raid ends, and the thrown grenade is kept on the card.
+			Fight(() => PanelConquered.Instance != null);
+			s.Settle();
+			JObject cards = (JObject)((JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["players"])[attacker]["cards"];
+			Assert.Equal("GrenadeBomb", (string)cards["POWERUP1"]["damage"][0]["powerup"]);
+			Assert.Equal(1, (int)cards["POWERUP1"]["damage"][0]["amount"]);
+			s.Restart();
+			s.Settle();
+			Assert.Equal(1, CardManager.GetPlayerCard(eCardName.POWERUP1).GetDamagedAmount());
+		}
+	}
+
 	// A row of the battle log as its prefab holds it: the labels, buttons and grids the log fills.
 	private static void BattleLogItem(GameObject row)
 	{
 		row.AddComponent<BoxCollider>();
 		foreach (string path in new[] { "Loot/GoldAmount", "Loot/RumAmount", "Level", "Name", "Result/Percentage", "Result/Notoriety", "ResultText" })
-			Child(row, path).AddComponent<UILabel>();
-		Child(row, "ReplayButton").AddComponent<LoadReplay>();
-		Child(row, "Survivors/Grid").AddComponent<UIGrid>();
-		Child(row, "AttackButton");
-		Child(row, "ProfileButton").AddComponent<ShowPlayerProfile>();
-		Child(row, "BG");
+			Scenes.Child(row, path).AddComponent<UILabel>();
+		Scenes.Child(row, "ReplayButton").AddComponent<LoadReplay>();
+		Scenes.Child(row, "Survivors/Grid").AddComponent<UIGrid>();
+		Scenes.Child(row, "AttackButton");
+		Scenes.Child(row, "ProfileButton").AddComponent<ShowPlayerProfile>();
+		Scenes.Child(row, "BG");
 		foreach (string star in new[] { "One", "Two", "Three" })
-			Child(row, "Result/Stars/" + star);
+			Scenes.Child(row, "Result/Stars/" + star);
 	}
 
-	private static GameObject Child(GameObject root, string path)
+	// The top lists' battle log page, opened with its button; returns its grid of rows once filled.
+	private static Transform BattleLogRows()
 	{
-		Transform parent = root.transform;
-		foreach (string name in path.Split('/'))
-		{
-			Transform child = parent.FindChild(name);
-			if (child == null)
-			{
-				child = new GameObject(name).transform;
-				child.parent = parent;
-			}
-			parent = child;
-		}
-		return parent.gameObject;
+		Host.RegisterPrefab("GUI/Buttons/BattleLogItem", BattleLogItem);
+		GameObject page = new GameObject("BattleLog");
+		page.SetActive(false);
+		Scenes.Child(page, "List/Grid").AddComponent<UIGrid>();
+		page.AddComponent<BattleLog>();
+		page.SetActive(true);
+		Transform grid = page.transform.FindChild("List/Grid");
+		EngineCollection.StepUntil(() => grid.childCount > 0);
+		return grid;
+	}
+
+	// The types of the buildings that stand in the level.
+	private static string[] Buildings()
+	{
+		return Building.AllInstances.Select(b => b.buildingType.ToString()).OrderBy(t => t).ToArray();
 	}
 
 	[Fact]
-	public void BattleLogShowsTheRaidsOnThePlayer()
+	public void BattleLogShowsTheRaidsOnThePlayerAndPlaysTheirReplay()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
@@ -337,21 +469,17 @@ public class BattleJobTests
 			string defender = GameManager.Instance.PlayerId;
 			string defenderDevice = Device();
 			string attacker = RetreatedRaid(s, defender, 15);
+			string scene = Application.loadedLevelName;
 			string replay = (string)((JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["attacks"]).Properties().Single().Value["replayId"];
 			Assert.False(string.IsNullOrEmpty(replay));
+			JObject kept = (JObject)((JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["replays"]).Properties().Single().Value;
+			Assert.Equal(scene, (string)kept["SceneName"]);
+			string[] recorded = kept["Events"].Where(e => (string)e["O"] == "SB").Select(e => (string)e["B"]).OrderBy(t => t).ToArray();
 			UseDevice(defenderDevice);
 			s.Restart();
 			s.Settle();
 
-			// The top lists' battle log page, opened with its button.
-			Host.RegisterPrefab("GUI/Buttons/BattleLogItem", BattleLogItem);
-			GameObject page = new GameObject("BattleLog");
-			page.SetActive(false);
-			Child(page, "List/Grid").AddComponent<UIGrid>();
-			page.AddComponent<BattleLog>();
-			page.SetActive(true);
-			Transform grid = page.transform.FindChild("List/Grid");
-			EngineCollection.StepUntil(() => grid.childCount > 0);
+			Transform grid = BattleLogRows();
 			s.Settle();
 
 			Assert.Equal(1, grid.childCount);
@@ -364,13 +492,88 @@ public class BattleJobTests
 			Assert.True(replayButton.activeSelf);
 			Assert.Equal(replay, replayButton.GetComponent<LoadReplay>().ReplayId);
 
-			// The replay button loads what was recorded of the raid.
+			// The replay button loads what was recorded of the raid and plays it in its stronghold.
 			UICamera.Click(replayButton);
-			EngineCollection.StepUntil(() => ReplayManager.Instance.IsAnyReplayLoaded());
+			EngineCollection.StepUntil(() => ReplayManager.Instance.IsReplaying() && Application.loadedLevelName == scene);
 			ReplayRecord record = ReplayManager.Instance.GetActiveRecording();
 			Assert.Equal(attacker, record.m_AttackerId);
 			Assert.Equal(defender, record.m_VictimId);
-			Assert.True(record.GetEventCount() > 2);
+			Assert.Equal(LevelType.REPLAY, GameManager.Instance.CurrentLevel.LevelType);
+			Assert.Equal(scene, ReplayManager.Instance.GetPlaybackSceneName());
+
+			// The attacked base stands again as it was, to the raid's end.
+			EngineCollection.StepUntil(() => Buildings().Length == recorded.Length);
+			Assert.Equal(recorded, Buildings());
+			Assert.True(ReplayManager.Instance.GetPlaybackTimeLeft() > 0);
+			Host.Advance(20);
+			EngineCollection.StepUntil(() => ReplayManager.Instance.GetPlaybackTimeLeft() == 0);
+			Assert.Equal(LevelType.REPLAY, GameManager.Instance.CurrentLevel.LevelType);
+			Assert.Equal(recorded, Buildings());
+		}
+	}
+
+	[Fact]
+	public void CampaignMissionPickedOnTheMapIsRaidedAndKeptAsAColony()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			string pid = GameManager.Instance.PlayerId;
+			// The battle menu makes its campaign buttons from their prefab; the first campaign is open.
+			GameObject unit = new GameObject("MissionUnit");
+			OpenMap prefab = unit.AddComponent<OpenMap>();
+			prefab.starsLabel = Scenes.Child(unit, "Stars").AddComponent<UILabel>();
+			GameObject menu = new GameObject("BattleAhoi");
+			menu.SetActive(false);
+			BattleAhoiMenu battleMenu = menu.AddComponent<BattleAhoiMenu>();
+			battleMenu._pvpButtonLocked = Scenes.Child(menu, "PvpLocked");
+			battleMenu.MissionUnit = unit;
+			battleMenu.MissionGrid = Scenes.Child(menu, "Grid").AddComponent<UIGrid>();
+			battleMenu.MapButtons = new System.Collections.Generic.List<GameObject>();
+			menu.SetActive(true);
+			Host.Step();
+			Assert.Equal("0/6", battleMenu.MapButtons[0].GetComponent<OpenMap>().starsLabel.text);
+
+			// A locked campaign stays shut; the open one shows its missions on the map.
+			Host.RegisterPrefab("GUI/Panels/CampaignMissionSelection", map =>
+			{
+				map.AddComponent<UIPanel>();
+				Scenes.Child(map, "CAMPAIGN1_MISSION1").AddComponent<CampaignMissionButton>().missionId = "CAMPAIGN1_MISSION1";
+			});
+			UICamera.Click(battleMenu.MapButtons[1]);
+			Assert.NotEqual(PanelContainer.ContainerID.MAP, GUIManager.Instance.CurrentInGamePanelID);
+			UICamera.Click(battleMenu.MapButtons[0]);
+			Assert.Equal(PanelContainer.ContainerID.MAP, GUIManager.Instance.CurrentInGamePanelID);
+			UICamera.Click(UnityEngine.Object.FindObjectOfType<CampaignMissionButton>().gameObject);
+			CampaignMission mission = RaidManager.Instance.GetCurrentCampaignMission();
+			Assert.Equal("CAMPAIGN1_MISSION1", mission.Id);
+			Assert.Equal(500, mission.LootAmounts.Get(InGameCurrency.GOLD));
+			Assert.Equal("SQUAD2", ChestManager.GetChestByLevelID(mission.Id).Single().CardId);
+
+			// The map's attack button loads the mission's camp: its placements prefab holds a loader a
+			// building. The retreat button, no squad landed, ends the raid at once, lost.
+			Host.RegisterPrefab("Level/BuildingPlacements/CAMPAIGN1_MISSION1", camp =>
+			{
+				PrefabLoaderBuildings loader = Scenes.Child(camp, "Mansion").AddComponent<PrefabLoaderBuildings>();
+				loader.PrefabLocation = "Slots/MANSION";
+				loader.level = 1;
+			});
+			GameManager.Instance.LoadLevel(GameManager.GetEnemyStrongholdScene(), LevelType.EVIL_PIRATE_CAMP, string.Empty, mission.Id);
+			EngineCollection.StepUntil(() => Application.loadedLevelName == GameManager.GetEnemyStrongholdScene());
+			BattleHud();
+			EngineCollection.StepUntil(() => RaidManager.Instance.startRaidTimer);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<EnemyColony>());
+			UICamera.Click(new GameObject("Retreat", typeof(FinishRaid)));
+			EngineCollection.StepUntil(() => PanelConquered.Instance != null);
+			s.Settle();
+
+			JObject colony = (JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["players"][pid]["colonies"][mission.Id];
+			Assert.Equal(1, (int)colony["tries"]);
+			Assert.Equal(0, (int)colony["stars"]);
+			s.Restart();
+			s.Settle();
+			Assert.True(GameManager.Instance.CampaignMissions.HasLevelBeenPlayed(mission.Id));
+			Assert.False(GameManager.Instance.CampaignMissions.IsLevelConquered(mission.Id));
 		}
 	}
 }

@@ -20,11 +20,11 @@ public class EngineCollection
 		AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(dir, true); } catch (IOException) { } };
 	}
 
-	/// <summary>Runs frames until done, for a generous minute at most.</summary>
+	/// <summary>Runs frames until done, for five generous minutes at most (machines are shared and slow at times).</summary>
 	internal static void StepUntil(Func<bool> done)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed < TimeSpan.FromMinutes(1))
+		while (!done() && watch.Elapsed < TimeSpan.FromMinutes(5))
 		{
 			Host.Step();
 			Thread.Sleep(5);

@@ -24,6 +24,13 @@ internal sealed class GameSession : IDisposable
 		Start();
 		if (!veteran)
 			return;
+		CompleteTutorials();
+		Restart();
+	}
+
+	/// <summary>Completes, through TutorialsManager, every tutorial the player has left.</summary>
+	internal static void CompleteTutorials()
+	{
 		foreach (TutorialsManager.Tutorial tutorial in Enum.GetValues(typeof(TutorialsManager.Tutorial)))
 		{
 			string name = tutorial.ToString();
@@ -31,7 +38,6 @@ internal sealed class GameSession : IDisposable
 			if (type != null && !TutorialsManager.Instance.IsTutorialComplete(tutorial))
 				TutorialsManager.Instance.CompleteTutorial((TutorialBase)Activator.CreateInstance(type));
 		}
-		Restart();
 	}
 
 	/// <summary>Starts the game again on the same device, as after closing the app.</summary>
@@ -44,7 +50,9 @@ internal sealed class GameSession : IDisposable
 	private static void Start()
 	{
 		Host.Reset();
+		// A fresh app starts with empty static caches and a free building grid.
 		ResourceManager.Clear();
+		BlockerManager.grid.Reset();
 		Scenes.Register(NetworkManager.SERVER_URL);
 		Host.LoadFirstScene("Loader");
 		// A new player's tutorial starts; a veteran's game waits for a tip's moment, or has none left.

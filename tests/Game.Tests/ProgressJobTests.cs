@@ -28,6 +28,8 @@ public class ProgressJobTests
 	// A mission row as the missions panel's prefab carries it, with the widgets it reads.
 	private static DailyMissionItem MissionRow()
 	{
+		// The player's missions come once his buildings stand.
+		EngineCollection.StepUntil(() => MissionManager.Instance.CurrentActiveTimedQuest != null);
 		GameObject go = new GameObject("DailyMissionItem");
 		DailyMissionItem item = go.AddComponent<DailyMissionItem>();
 		item.questCategory = MissionManager.QuestCategory.TIMED;
@@ -80,6 +82,7 @@ public class ProgressJobTests
 			Flush(s);
 			s.Restart();
 			s.Settle();
+			EngineCollection.StepUntil(() => MissionManager.Instance.CurrentTimedQuestsLoaded);
 			Assert.Null(MissionManager.Instance.CurrentActiveTimedQuest);
 			Assert.Equal(skulls + quest.Rarity._reward, GameManager.Instance.Skulls);
 			Assert.Equal(xp + quest.Rarity._xpReward, GameManager.Instance.XP);
@@ -118,6 +121,7 @@ public class ProgressJobTests
 			Flush(s);
 			s.Restart();
 			s.Settle();
+			EngineCollection.StepUntil(() => MissionManager.Instance.CurrentTimedQuestsLoaded);
 			Assert.Equal(next.QuestType, MissionManager.Instance.CurrentActiveTimedQuest.QuestType);
 			Assert.Equal(skulls - price, GameManager.Instance.Skulls);
 		}
@@ -129,6 +133,7 @@ public class ProgressJobTests
 		using (GameSession s = new GameSession(veteran: true))
 		{
 			s.Settle();
+			EngineCollection.StepUntil(() => Building.GetBuilding(eBuildingType.MANSION) != null);
 			GameObject marker = new GameObject("MissionIndicator");
 			marker.AddComponent<MissionIndicator>().Building = Building.GetBuilding(eBuildingType.MANSION);
 			Assert.NotNull(marker.GetComponent<MissionIndicator>().Building);
@@ -169,6 +174,7 @@ public class ProgressJobTests
 	// The radial menu of a building, with the card game's icon.
 	private static GameObject CardGameIcon()
 	{
+		EngineCollection.StepUntil(() => Building.GetBuilding(eBuildingType.MANSION) != null);
 		GameObject go = new GameObject("RadialMenu");
 		go.SetActive(false);
 		go.AddComponent<TweenGUIAnimation>();

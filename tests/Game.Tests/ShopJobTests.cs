@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Prime31;
 using UnityEngine;
 using Velnotia.Notifications;
@@ -174,6 +175,102 @@ public class ShopJobTests
 		});
 	}
 
+	// Sets what the server's operators ship: game parameters and offers.
+	static void Ship(GameSession s, string section, JToken values)
+	{
+		JObject parameters = (JObject)typeof(GameServer.Server).GetField("parameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Server);
+		lock (parameters)
+		{
+			if (parameters[section] is JArray list)
+				list.Add(values);
+			else
+				((JObject)parameters[section]).Merge(values);
+		}
+	}
+
+	[Fact]
+	public void OfferBoughtWithSkullsGivesItsRewardsOnceAndTheyAreKeptAfterRestart()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Ship(s, "offers", JObject.Parse("{ '_id': 'offer-1', 'localization': 'OFFER_STARTER', 'type': 'UNIQUE', 'currency': 'SKULLS', 'price': 50,"
+				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 }, { 'type': 'BUILDING_UPGRADE', 'building': 'DISTILLERY' } ] }"));
+			s.Restart();
+			s.Settle();
+			// The HUD's offer button shows while there are offers; it opens the offers window.
+			Assert.True(OffersManager.Instance.HasOffers());
+			Assert.NotNull(GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.OFFER));
+			OffersManager.Offer offer = Assert.Single(OffersManager.Instance.Offers);
+			OfferItem item = new GameObject("OfferItem").AddComponent<OfferItem>();
+			item.Label = NGUITools.AddChild(item.gameObject).AddComponent<UILabel>();
+			item.Init(offer.Rewards[0]);
+			Assert.Equal(Language.Get("OFFER_REWARD_SKULLS", "Text").Replace("{X}", "100"), item.Label.text);
+			int skulls = GameManager.Instance.Skulls;
+
+			// The panel's buy button, for an offer priced in an in-game currency.
+			OffersManager.onOfferPurchasedWithSoftCurrency(offer);
+			s.Settle();
+
+			Assert.Equal(skulls + 100, GameManager.Instance.Skulls);
+			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
+			Assert.Empty(OffersManager.Instance.Offers);
+			s.Restart();
+			s.Settle();
+			Assert.Equal(skulls + 100, GameManager.Instance.Skulls);
+			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
+			Assert.Empty(OffersManager.Instance.Offers);
+		}
+	}
+
+	[Fact]
+	public void EventBoostBoughtInTheSpecialShopWithEventCurrencyIsKeptAfterRestart()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Ship(s, "game_parameters", new JObject
+			{
+				["SPECIAL_EVENT_RUNNING_ALTERNATE"] = true,
+				["SPECIAL_EVENT_TYPE_ALTERNATE"] = "EASTER",
+				["SPECIAL_EVENT_NEXT_START_DATE_ALTERNATE"] = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+				["SPECIAL_EVENT_NEXT_END_DATE_ALTERNATE"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+				["EASTER_BOOST_DURATION"] = 24,
+			});
+			s.Restart();
+			s.Settle();
+			GameManager.Instance.SpecialCurrency = 30;
+
+			Assert.True(GameManager.Instance.isEventRunning);
+			// The event shop's button (its radial menu's) opens the shop window, whose store tab lists the event's offers.
+			SpecialShopWindow window = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SPECIAL_SHOP).GetComponent<SpecialShopWindow>();
+			Assert.Equal("30", window.currencyAmountLabel.text);
+			SpecialStoreTab tab = NGUITools.AddChild(window.gameObject).AddComponent<SpecialStoreTab>();
+			tab._buildingScrollPanel = NGUITools.AddChild(tab.gameObject).AddComponent<UIDraggablePanel>();
+			tab._buildingGrid = NGUITools.AddChild(tab.gameObject).AddComponent<UIGrid>();
+			tab._shopItemPrefab = (GameObject)Resources.Load("ShopItem");
+			Host.Step();
+			ShopItem boost = Assert.Single(tab.GetComponentsInChildren<ShopItem>());
+			Assert.Equal("easter_gold_boost", boost.productId);
+
+			UICamera.Click(boost._buildButton);
+			s.Settle();
+
+			Assert.Equal(10, GameManager.Instance.SpecialCurrency);
+			Assert.Equal("10", window.currencyAmountLabel.text);
+			DateTime end = GameManager.Instance.SpecialGoldBuffEndTime;
+			Assert.InRange(end - NetworkManager.Now, TimeSpan.FromHours(23), TimeSpan.FromHours(25));
+			// Not enough event currency left for another.
+			UICamera.Click(boost._buildButton);
+			Assert.Equal(10, GameManager.Instance.SpecialCurrency);
+			// The player leaves the app (it saves going to the background) and comes back.
+			Host.Pause(true);
+			s.Settle();
+			s.Restart();
+			s.Settle();
+			Assert.Equal(10, GameManager.Instance.SpecialCurrency);
+			Assert.Equal(end, GameManager.Instance.SpecialGoldBuffEndTime, TimeSpan.FromSeconds(1));
+		}
+	}
+
 	[Fact]
 	public void WatchingAnAdWhenNoneIsAvailableGivesNoRewardAndSaysSo()
 	{
@@ -213,6 +310,82 @@ public class ShopJobTests
 			{
 				PlayerPrefs.DeleteKey("music_volume");
 			}
+		}
+	}
+
+	// Opens the settings window; its graphics and language pop-ups sit where the window looks for them.
+	static SettingsScreen OpenSettings()
+	{
+		SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
+		GameObject popups = NGUITools.AddChild(NGUITools.AddChild(NGUITools.AddChild(settings.gameObject)));
+		popups.transform.parent.parent.name = "Settings_Group";
+		popups.transform.parent.name = "Window";
+		popups.name = "Panel";
+		GameObject graphics = NGUITools.AddChild(popups);
+		graphics.name = "Graphics";
+		graphics.SetActive(false);
+		GraphicsSettingsPanel panel = graphics.AddComponent<GraphicsSettingsPanel>();
+		panel.applyButton = NGUITools.AddChild(graphics).AddComponent<GraphicsApplyButton>();
+		panel.decreaseQualityButton = NGUITools.AddChild(graphics).AddComponent<UISprite>();
+		panel.dynamicShadowsButton = NGUITools.AddChild(graphics).AddComponent<ShadowsButton>();
+		panel.powerConsumptionButton = NGUITools.AddChild(graphics).AddComponent<PowerConsumptionButton>();
+		GameObject languages = NGUITools.AddChild(popups);
+		languages.name = "Languages";
+		languages.SetActive(false);
+		languages.AddComponent<LanguagePanel>();
+		Host.Step();
+		return settings;
+	}
+
+	[Fact]
+	public void GraphicsAndLanguageChosenInSettingsAreKeptAfterRestart()
+	{
+		string[] keys = { "QualityLevel", "TargetFrameRate", "DeviceSize", "DynamicShadows", "ShaderQuality" };
+		int[] before = keys.Select(k => PlayerPrefs.GetInt(k)).ToArray();
+		try
+		{
+			using (GameSession s = new GameSession(veteran: true))
+			{
+				int quality = QualitySettings.GetQualityLevel();
+				bool shadows = QualitySetter.Instance.DynamicShadows;
+				bool powerSaving = Application.targetFrameRate == 30;
+				SettingsScreen settings = OpenSettings();
+
+				// The language pop-up lists the languages; the player picks one.
+				PlayerPrefs.DeleteKey("language");
+				UICamera.Click(settings.languageMenuButton);
+				LanguagePanel languages = settings.languagePanel;
+				UICamera.Click(languages.transform.Find("ENGLISH").gameObject);
+				Assert.False(languages.gameObject.activeSelf);
+				s.Settle();
+
+				UICamera.Click(settings.graphicsButton);
+				Host.Step();
+				GraphicsSettingsPanel graphics = settings.graphicsPanel;
+				// One step lower quality, shadows and power saving switched; nothing changes until Apply.
+				UICamera.Click(graphics.decreaseQualityButton.gameObject);
+				UICamera.Click(graphics.dynamicShadowsButton.gameObject);
+				UICamera.Click(graphics.powerConsumptionButton.gameObject);
+				Assert.Equal(quality, QualitySettings.GetQualityLevel());
+				Host.Step();
+				UICamera.Click(graphics.applyButton.gameObject);
+				// Applying restarts the game.
+				Assert.True(GameManager.ApplicationIsRestarting);
+				EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
+
+				s.Restart();
+				Assert.Equal(quality - 1, QualitySettings.GetQualityLevel());
+				Assert.Equal(!shadows, QualitySetter.Instance.DynamicShadows);
+				Assert.Equal(!powerSaving, Application.targetFrameRate == 30);
+				Assert.True(LocalizationSettings.IsLanguageSelected());
+				Assert.Equal("EN", GameManager.Instance.PlayerLanguage);
+				Assert.Equal(LanguageCode.ENGLISH, Language.CurrentLanguage());
+			}
+		}
+		finally
+		{
+			for (int i = 0; i < keys.Length; i++)
+				PlayerPrefs.SetInt(keys[i], before[i]);
 		}
 	}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -60,7 +61,13 @@ public class SocialJobTests
 		ResourceManager.Clear();
 		Host.RegisterPrefab("GUI/Panels/SocialHub", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<SocialHubMenu>()); });
 		Host.RegisterPrefab("GUI/Panels/GangProfile", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<GangProfile>()); });
-		Host.RegisterPrefab("GUI/Panels/PlayerProfile", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<PlayerProfile>()); });
+		Host.RegisterPrefab("GUI/Panels/PlayerProfile", go =>
+		{
+			go.AddComponent<UIPanel>();
+			PlayerProfile profile = go.AddComponent<PlayerProfile>();
+			Fill(profile);
+			profile.playerInviteButton.AddComponent<InviteMessage>();
+		});
 		Host.RegisterPrefab("GUI/Buttons/Search_Item", go => { Fill(go.AddComponent<TribeListItem>()); Fill(go.AddComponent<SearchItem>()); });
 		Host.RegisterPrefab("GUI/Buttons/TribeMember", go => Fill(go.AddComponent<TribeMemberPanel>()));
 		Host.RegisterPrefab("GUI/Buttons/TribeApplication", go => Fill(go.AddComponent<TribeApplicationPanel>()));
@@ -73,6 +80,22 @@ public class SocialJobTests
 		});
 		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<FriendRequestDialog>()); });
 		Host.RegisterPrefab("GUI/Friend_Item", go => Fill(go.AddComponent<FriendItem>()));
+		// The squad selection screen a visit passes through, with its three deck slots.
+		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadSelectionScreen", go =>
+		{
+			go.AddComponent<UIPanel>();
+			GameObject slots = new GameObject("Slots");
+			slots.transform.parent = go.transform;
+			SelectionSlots selection = slots.AddComponent<SelectionSlots>();
+			selection.slots = new SelectionSlot[3];
+			for (int i = 0; i < 3; i++)
+			{
+				selection.slots[i] = new GameObject("Slot" + i).AddComponent<SelectionSlot>();
+				selection.slots[i].transform.parent = slots.transform;
+				Fill(selection.slots[i], 0);
+			}
+			Fill(go.AddComponent<SquadSelectionScreen>());
+		});
 		// The gift chest a gang's new member gets opens in this panel.
 		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", go =>
 		{
@@ -361,6 +384,109 @@ public class SocialJobTests
 		}
 	}
 
+	/// <summary>The application or invitation row of a gang's page that fits, once it is shown.</summary>
+	static TribeApplicationPanel Row(GangProfile page, Predicate<TribeApplicationPanel> fits)
+	{
+		TribeApplicationPanel row = null;
+		EngineCollection.StepUntil(() => (row = Array.Find(page.memberListGrid.GetComponentsInChildren<TribeApplicationPanel>(true), fits)) != null);
+		Assert.NotNull(row);
+		return row;
+	}
+
+	/// <summary>The leader invites the player from his profile's invite button.</summary>
+	static PlayerProfile Invite(GameSession s, string pid)
+	{
+		Ready(s);
+		RegisterSocialPrefabs();
+		PlayerProfile profile = GUIManager.Instance.ShowProfile(pid, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
+		EngineCollection.StepUntil(() => profile.playerInviteButton.activeSelf);
+		UICamera.Notify(profile.playerInviteButton, "OnClick", null);
+		Frames(s);
+		return profile;
+	}
+
+	static JObject Kept(GameSession s, string pid)
+	{
+		return (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][pid]["record"];
+	}
+
+	[Fact]
+	public void TheLeaderInvitesFromAProfileTheInvitedAcceptsAndLaterLeaves()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Pair p = LeaderAndNewcomer(s);
+			Play(s, p.Theirs);
+			Invite(s, p.Me);
+			Assert.Equal(p.Tribe, (string)Kept(s, p.Me)["invitations"][0]);
+			PlayerProfile again = GUIManager.Instance.ShowProfile(p.Me, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
+			Frames(s);
+			Assert.False(again.playerInviteButton.activeSelf);
+
+			// The invited finds the invitation on the gang's page and joins.
+			Play(s, p.Mine);
+			TribeApplicationPanel invitation = Row(FindGang(s, "sea"), r => r.inviteInfo.activeSelf);
+			UICamera.Notify(invitation.joinButton, "OnClick", null);
+			Frames(s);
+			Assert.Equal(p.Tribe, GameManager.Instance.TribeId);
+			Assert.Empty(Kept(s, p.Me)["invitations"]);
+
+			// Leaving: the own gang's Leave button, then Yes.
+			GangProfile own = OpenHub(s)._profilePanel;
+			EngineCollection.StepUntil(() => own.infoJoinButton.activeSelf);
+			UICamera.Notify(own.infoJoinButton, "OnClick", null);
+			Frames(s);
+			UnityEngine.Object.FindObjectOfType<OkCancelDialog>().OkClicked();
+			Frames(s);
+			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
+			s.Restart();
+			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
+			Assert.Equal(string.Empty, (string)Kept(s, p.Me)["tribe"]);
+		}
+	}
+
+	[Fact]
+	public void AnApplicationIsWithdrawnOrRefusedAndAnInvitationDeclined()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Pair p = LeaderAndNewcomer(s);
+			JObject Tribe() => (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["tribes"][p.Tribe];
+			GangProfile Apply()
+			{
+				GangProfile page = FindGang(s, "sea");
+				EngineCollection.StepUntil(() => page.infoJoinButton.activeSelf);
+				UICamera.Notify(page.infoJoinButton, "OnClick", null);
+				Frames(s);
+				Assert.Equal(p.Me, (string)Tribe()["applications"][0]);
+				return page;
+			}
+
+			// Withdrawn by the applicant on the gang's page.
+			TribeApplicationPanel mine = Row(Apply(), r => r.PlayerId == p.Me);
+			UICamera.Notify(mine.cancelButton, "OnClick", null);
+			Frames(s);
+			Assert.Empty(Tribe()["applications"]);
+
+			// Refused by the leader.
+			Apply();
+			Play(s, p.Theirs);
+			TribeApplicationPanel application = Row(OpenHub(s)._profilePanel, r => r.PlayerId == p.Me);
+			UICamera.Notify(application.rejectButton, "OnClick", null);
+			Frames(s);
+			Assert.Empty(Tribe()["applications"]);
+
+			// Declined by the invited.
+			Invite(s, p.Me);
+			Play(s, p.Mine);
+			TribeApplicationPanel invitation = Row(FindGang(s, "sea"), r => r.inviteInfo.activeSelf);
+			UICamera.Notify(invitation.rejectJoinButton, "OnClick", null);
+			Frames(s);
+			Assert.Empty(Kept(s, p.Me)["invitations"]);
+			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
+		}
+	}
+
 	[Fact]
 	public void TheLeaderPromotesDemotesAndKicksAMemberWhoMayNotKickHim()
 	{
@@ -474,37 +600,42 @@ public class SocialJobTests
 		return chat;
 	}
 
+	/// <summary>I ask the other through the player search; he accepts in his friends list.</summary>
+	static void BecomeFriends(GameSession s, Pair p)
+	{
+		SocialHubMenu hub = OpenHub(s);
+		hub._searchPanel.SetSearchType(SearchPanel.eSearchType.PLAYER);
+		hub._searchPanel._searchNameInput.value = "red";
+		hub._searchPanel.Search(null);
+		Frames(s);
+		SearchItem found = hub._searchPanel._resultList.GetComponentsInChildren<SearchItem>(true)[0];
+		UICamera.Notify(found.addButton.gameObject, "OnClick", null);
+		Frames(s);
+		UnityEngine.Object.FindObjectOfType<FriendRequestDialog>().OkClicked();
+		Frames(s);
+
+		Play(s, p.Theirs);
+		FriendsPanel friends = OpenHub(s)._friendsPanel;
+		NGUITools.SetActive(friends.gameObject, true);
+		Frames(s);
+		FriendItem invite = friends._friendTable.GetComponentsInChildren<FriendItem>(true)[0];
+		Assert.True(invite.isInvite);
+		UICamera.Notify(invite.acceptButton, "OnClick", null);
+		Frames(s);
+		Assert.True(GameManager.Instance.IsFriend(p.Me));
+
+		Play(s, p.Mine);
+		EngineCollection.StepUntil(() => GameManager.Instance.IsFriend(p.Other));
+		Assert.True(GameManager.Instance.IsFriend(p.Other));
+	}
+
 	[Fact]
 	public void AFriendRequestFoundBySearchIsAcceptedAndFriendsWriteEachOther()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
 			Pair p = LeaderAndNewcomer(s);
-
-			SocialHubMenu hub = OpenHub(s);
-			hub._searchPanel.SetSearchType(SearchPanel.eSearchType.PLAYER);
-			hub._searchPanel._searchNameInput.value = "red";
-			hub._searchPanel.Search(null);
-			Frames(s);
-			SearchItem found = hub._searchPanel._resultList.GetComponentsInChildren<SearchItem>(true)[0];
-			UICamera.Notify(found.addButton.gameObject, "OnClick", null);
-			Frames(s);
-			UnityEngine.Object.FindObjectOfType<FriendRequestDialog>().OkClicked();
-			Frames(s);
-
-			Play(s, p.Theirs);
-			FriendsPanel friends = OpenHub(s)._friendsPanel;
-			NGUITools.SetActive(friends.gameObject, true);
-			Frames(s);
-			FriendItem invite = friends._friendTable.GetComponentsInChildren<FriendItem>(true)[0];
-			Assert.True(invite.isInvite);
-			UICamera.Notify(invite.acceptButton, "OnClick", null);
-			Frames(s);
-			Assert.True(GameManager.Instance.IsFriend(p.Me));
-
-			Play(s, p.Mine);
-			EngineCollection.StepUntil(() => GameManager.Instance.IsFriend(p.Other));
-			Assert.True(GameManager.Instance.IsFriend(p.Other));
+			BecomeFriends(s, p);
 			SocialHubChat chat = Chat(s, p.Other);
 			chat.input.value = "Fair winds";
 			UICamera.Notify(chat.sendButton, "OnClick", null);
@@ -514,6 +645,35 @@ public class SocialJobTests
 			chat = Chat(s, p.Me);
 			EngineCollection.StepUntil(() => Line(chat, "Fair winds") != null);
 			Assert.NotNull(Line(chat, "Fair winds"));
+		}
+	}
+
+	[Fact]
+	public void AFriendRemovedFromHisProfileIsGoneForBoth()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Pair p = LeaderAndNewcomer(s);
+			BecomeFriends(s, p);
+			Ready(s);
+			RegisterSocialPrefabs();
+			PlayerProfile profile = GUIManager.Instance.ShowProfile(p.Other, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
+			Frames(s);
+			Assert.True(profile.removeFriendScript.gameObject.activeSelf);
+			UICamera.Notify(profile.removeFriendScript.gameObject, "OnClick", null);
+			Frames(s);
+			Assert.False(GameManager.Instance.IsFriend(p.Other));
+
+			s.Restart();
+			s.Settle();
+			Assert.False(GameManager.Instance.IsFriend(p.Other));
+			Play(s, p.Theirs);
+			s.Settle();
+			Assert.False(GameManager.Instance.IsFriend(p.Me));
+			FriendsPanel friends = OpenHub(s)._friendsPanel;
+			NGUITools.SetActive(friends.gameObject, true);
+			Frames(s);
+			Assert.Empty(friends._friendTable.GetComponentsInChildren<FriendItem>(true));
 		}
 	}
 
@@ -548,7 +708,28 @@ public class SocialJobTests
 		}
 	}
 
-	// ---- 10. linking Facebook
+	// ---- 8. visits
+
+	[Fact]
+	public void TheVisitButtonOfAPrivateChatLoadsTheOtherPlayersBase()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			string mansion = null;
+			string other = OtherPlayer(s, "Redbeard", () => mansion = BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.MANSION).Id);
+			SocialHubChat chat = Chat(s, other);
+			UICamera.Notify(chat.visitButton.gameObject, "OnClick", null);
+			Frames(s);
+			// The squad selection screen's Go.
+			SquadSelectionScreen.instance.Go();
+			EngineCollection.StepUntil(() => GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND_STRONGHOLD && BuildingManager.Instance.FriendBuildingsReceived);
+
+			Assert.Equal(other, GameManager.Instance.CurrentLevel.PlayerId);
+			Assert.Contains(Building.AllInstances, b => b.Data != null && b.Data.Id == mansion);
+		}
+	}
+
+	// ---- 10. linking Facebook or Google Play
 
 	[Fact]
 	public void LinkingFacebookIsAnsweredNotSignedInAndNothingIsLinked()
@@ -567,6 +748,46 @@ public class SocialJobTests
 			Assert.Equal(100, GameManager.Instance.Skulls);
 			s.Restart();
 			Assert.Equal(string.Empty, GameManager.Instance.FacebookId);
+		}
+	}
+
+	[Fact]
+	public void SigningInToGooglePlayFromTheLinkingPanelIsAnsweredNotSignedIn()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Ready(s);
+			// The settings window with its linking panel, which holds the sign-in button.
+			ResourceManager.Clear();
+			Host.RegisterPrefab("GUI/Panels/SettingsWindow", go =>
+			{
+				go.AddComponent<UIPanel>();
+				Transform parent = go.transform;
+				foreach (string name in new[] { "Settings_Group", "Window", "Panel", "Linking" })
+				{
+					GameObject child = new GameObject(name);
+					child.transform.parent = parent;
+					parent = child.transform;
+				}
+				parent.gameObject.SetActive(false);
+				Fill(parent.gameObject.AddComponent<LinkingPanel>());
+				Fill(parent.gameObject.AddComponent<SocialMediaScreen>());
+				Fill(go.AddComponent<SettingsScreen>());
+			});
+			SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
+			Frames(s);
+			UICamera.Notify(settings.linkingMenuButton, "OnClick", null);
+			Frames(s);
+			Assert.True(settings.linkingPanel.gameObject.activeSelf);
+
+			SocialMediaScreen linking = settings.linkingPanel.GetComponent<SocialMediaScreen>();
+			PlayerPrefs.DeleteKey(SocialManager.AUTO_LOGIN);
+			UICamera.Notify(linking.SocialButton, "OnClick", null);
+			Frames(s);
+			Assert.False(SocialManager.Instance.IsAuthenticated());
+			Assert.Equal(Language.Get("GOOGLE_PLAY_SERVICE_LOGIN"), linking.SocialDescription.text);
+			// The sign-in was tried and is not tried again unasked.
+			Assert.Equal(0, PlayerPrefs.GetInt(SocialManager.AUTO_LOGIN, 1));
 		}
 	}
 }

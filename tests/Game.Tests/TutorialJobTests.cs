@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -10,8 +12,8 @@ public class TutorialJobTests
 	{
 		using (GameSession s = new GameSession())
 		{
-			EngineCollection.StepUntil(() => Object.FindObjectOfType<AgeGatingUI>() != null);
-			AgeGatingUI gate = Object.FindObjectOfType<AgeGatingUI>();
+			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectOfType<AgeGatingUI>() != null);
+			AgeGatingUI gate = UnityEngine.Object.FindObjectOfType<AgeGatingUI>();
 			// The panel's tick mark starts hidden.
 			gate.CheckLabel.SetActive(false);
 
@@ -32,6 +34,43 @@ public class TutorialJobTests
 			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction));
 			Assert.NotEqual(TutorialsManager.Tutorial.FTUE_SelectFaction, TutorialsManager.Instance.GetCurrentRunningTutorial());
 			Assert.True(GameManager.Instance.IsValidAge());
+		}
+	}
+
+	[Fact]
+	public void ShowMeHowTurnsToTheBuildingAndPointsTheWayToItsUpgrade()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			List<TutorialElementDescriptor> pointed = new List<TutorialElementDescriptor>();
+			Action<Tuple<TutorialElementDescriptor, TutorialElementDescriptor>, bool> added = (highlight, blue) => pointed.Add(highlight.First);
+			TutorialsManager.onElementHighlightAdded += added;
+			try
+			{
+				EngineCollection.StepUntil(() => Building.GetBuilding(eBuildingType.DISTILLERY) != null);
+				Building distillery = Building.GetBuilding(eBuildingType.DISTILLERY);
+				ImportantMessage message = GUIManager.Instance.ShowImportantMessage("UPGRADE_DISTILLERY", ShowMeHowManager.ShowMeHow.UpgradeBuilding, eBuildingType.DISTILLERY);
+				UICamera.Click(message.showMeHowButton);
+				EngineCollection.StepUntil(() => pointed.Count == 1);
+
+				// The distillery is pointed at and the camera turns to it.
+				Assert.Equal(eHLElement.BUILDING, pointed[0].element);
+				Assert.Equal(eBuildingType.DISTILLERY, pointed[0].buildingType);
+				Assert.Equal(distillery.transform.position.x, RtsCamera.instance.LookAt.x, 1);
+				Assert.Equal(distillery.transform.position.z, RtsCamera.instance.LookAt.z, 1);
+
+				// The player taps it: the guide points at the upgrade button.
+				distillery.OnPress();
+				distillery.OnRelease();
+				EngineCollection.StepUntil(() => pointed.Count == 2);
+				Assert.Equal(PanelContainer.ContainerID.RADIAL_MENU, GUIManager.Instance.CurrentInGamePanelID);
+				Assert.Equal(eHLElement.UPGRADE_BUILDING_BUTTON, pointed[1].element);
+			}
+			finally
+			{
+				TutorialsManager.onElementHighlightAdded -= added;
+			}
 		}
 	}
 }
