@@ -104,8 +104,9 @@ public class BaseJobTests
 			string id = building.Data.Id;
 			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id);
 
+			// Kept, under construction or, its ten seconds past, built.
 			Reopen(s);
-			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id && d.Type == eBuildingType.RUM_STORAGE && d.Upgrading);
+			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id && d.Type == eBuildingType.RUM_STORAGE && (d.Upgrading || d.Level == 1));
 			Assert.Equal(gold - 100, Game.GetGoldAmount());
 		}
 	}
