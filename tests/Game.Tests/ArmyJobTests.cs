@@ -186,8 +186,9 @@ public class ArmyJobTests
 			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
 			Assert.Equal(10, GameManager.Instance.GetGoldAmount());
 
-			// A buff of no hours has run out: on the next start it is dropped, on the server too.
-			BuffManager.Instance.AddNewBuff(BuffID.SHARPEN_SWORDS, 0);
+			// A buff whose time was up an hour ago: on the next start it is dropped, on the server too.
+			// (An hour, not none: the game's clock is the server's plus half the login's lag.)
+			BuffManager.Instance.AddNewBuff(BuffID.SHARPEN_SWORDS, -1);
 			s.Settle();
 			Assert.Single((JArray)Saved(s)["buffs"]);
 			Reopen(s);
