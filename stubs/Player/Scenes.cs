@@ -53,6 +53,9 @@ public static class Scenes
 		string name = Path.GetFileNameWithoutExtension(path);
 		if (path.Contains("/Characters/") || path.Contains("/Leaders/"))
 			return BuildSoldier;
+		// A rifle tower's model carries its gun: the part that aims and the action that fires.
+		if (name.StartsWith("RIFLE_TOWER", StringComparison.OrdinalIgnoreCase) && name.EndsWith("_Model", StringComparison.OrdinalIgnoreCase))
+			return go => { go.AddComponent<ActionFireProjectile>(); go.AddComponent<RifleTower>(); };
 		Type type;
 		if (!NamedPrefabs.TryGetValue(name, out type))
 			type = typeof(GameManager).Assembly.GetType(name, false, true);
@@ -164,7 +167,6 @@ public static class Scenes
 			case "GIFT_BARREL": return typeof(BuildingGiftBarrel);
 			case "WALL": return typeof(BuildingWall);
 			case "WALL_CORNER": return typeof(BuildingWallCorner);
-			case "RIFLE_TOWER": return typeof(RifleTower);
 			case "CANNON_TOWER": case "ROCKET_LAUNCHER": case "ANTI_AIR_TOWER": case "VOODOO_TOWER": return typeof(DefensiveBuilding);
 			case "MINE": return typeof(DefensiveMine);
 			case "BOMB_O_CLOCK": return typeof(DefensiveBombOClock);

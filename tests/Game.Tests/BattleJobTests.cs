@@ -352,6 +352,9 @@ public class BattleJobTests
 		{
 			s.Server.OnlineSeconds = 0;
 			string defender = GameManager.Instance.PlayerId;
+			// The defender's rifle tower, finished at once with skulls.
+			Assert.True(BaseJobTests.Build(s, eBuildingType.RIFLE_TOWER).InstantFinishUpgrade());
+			s.Settle();
 			string attacker = NewPlayer(s);
 			BattleControl hud = StartedRaid(s, defender, "SQUAD1");
 			BattleCamera();
@@ -365,10 +368,12 @@ public class BattleJobTests
 			Assert.True(card.Spawned);
 			Assert.All(BaseSoldierAI.PlayerInstances, u => Assert.True(SpawnZone.instance.IsPointInside(u.transform.position)));
 
-			// The squad walks to the base and hits it until a building falls.
+			// The squad walks to the base and hits it until a building falls; the tower shoots back.
 			Fight(() => targets.Any(b => b.Hitpoints < b.maxHitpoints));
 			Assert.Contains(targets, b => b.Hitpoints < b.maxHitpoints && !b.Destroyed);
 			Fight(() => targets.Any(b => b.Destroyed));
+			Fight(() => BaseSoldierAI.PlayerInstances.Any(u => u.m_iHitpoints < u.maxHitpoints));
+			Assert.Contains(BaseSoldierAI.PlayerInstances, u => u.m_iHitpoints < u.maxHitpoints);
 			int percent = RaidManager.Instance.RaidProgressPercent;
 			Assert.True(percent > 0);
 
