@@ -337,7 +337,10 @@ public static class Scenes
 
 	static void Blocker(string id, bool autoUnlock, string[] unlockAfterAny, AreaSubGrid area)
 	{
-		GridBlocker blocker = new GameObject("Blocker " + id).AddComponent<GridBlocker>();
+		GameObject go = new GameObject("Blocker " + id);
+		// The blocker draws its cells: its material is the one the grid's highlight materials copy.
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		GridBlocker blocker = go.AddComponent<GridBlocker>();
 		blocker.UniqueID = id;
 		blocker.autoUnlock = autoUnlock;
 		blocker.UnlockDependancyALL = new string[0];

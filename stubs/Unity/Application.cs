@@ -44,9 +44,9 @@ namespace UnityEngine
 		public static string loadedLevelName { get { return s_LoadedLevelName; } }
 		public static void LoadLevel(string name) { Engine.QueueScene(name, -1, false); }
 		public static void LoadLevelAdditive(string name) { Engine.QueueScene(name, -1, true); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.QueueScene(name, -1, false); }
-		public static AsyncOperation LoadLevelAsync(int index) { return Engine.QueueScene(null, index, false); }
-		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.QueueScene(name, -1, true); }
+		public static AsyncOperation LoadLevelAsync(string name) { return Engine.QueueScene(name, -1, false, true); }
+		public static AsyncOperation LoadLevelAsync(int index) { return Engine.QueueScene(null, index, false, true); }
+		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.QueueScene(name, -1, true, true); }
 
 		public static void Quit()
 		{

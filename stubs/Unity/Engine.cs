@@ -11,7 +11,7 @@ namespace UnityEngine
 	internal static class Engine
 	{
 		internal sealed class InvokeEntry { public string method; public float time; public float rate; }
-		sealed class SceneLoad { public string name; public int index; public bool additive; public AsyncOperation op; }
+		sealed class SceneLoad { public string name; public int index; public bool additive; public bool async; public AsyncOperation op; }
 
 		static readonly List<GameObject> s_Objects = new List<GameObject>();
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
@@ -451,6 +451,8 @@ namespace UnityEngine
 			RunStarts();
 			CallAll("LateUpdate", true);
 			ProcessDestroys();
+			// An async load is activated in the frame's scene-load step, before the end-of-frame coroutines.
+			ProcessSceneLoads(true);
 			s_InEndOfFrame = true;
 			RunCoroutines(true);
 			s_InEndOfFrame = false;
@@ -461,7 +463,7 @@ namespace UnityEngine
 		}
 
 		// ---------- scenes ----------
-		internal static AsyncOperation QueueScene(string name, int index, bool additive)
+		internal static AsyncOperation QueueScene(string name, int index, bool additive, bool async = false)
 		{
 			if (name == null)
 			{
@@ -473,16 +475,17 @@ namespace UnityEngine
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
 				return null;
 			}
-			var load = new SceneLoad { name = name, index = s_BuildScenes.IndexOf(name), additive = additive, op = new AsyncOperation() };
+			var load = new SceneLoad { name = name, index = s_BuildScenes.IndexOf(name), additive = additive, async = async, op = new AsyncOperation() };
 			s_SceneLoads.Add(load);
 			return load.op;
 		}
 
-		internal static void ProcessSceneLoads()
+		internal static void ProcessSceneLoads(bool asyncOnly = false)
 		{
 			while (s_SceneLoads.Count > 0)
 			{
 				SceneLoad l = s_SceneLoads[0];
+				if (asyncOnly && !l.async) return;
 				if (!l.op.allowSceneActivation) { l.op.m_Progress = 0.9f; return; }
 				s_SceneLoads.RemoveAt(0);
 				LoadNow(l.name, l.index, l.additive);

@@ -23,12 +23,6 @@ public class BaseJobTests
 	{
 		EngineCollection.StepUntil(() => global::Building.AllInstances.Count(b => b != null) >= BuildingManager.Instance.dataList.Count);
 		s.Settle();
-		if (Camera.main == null)
-		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-		}
 	}
 
 	// The player leaves the app (it goes to the background, saving) and starts it again.
