@@ -52,6 +52,7 @@ internal sealed class GameSession : IDisposable
 		Host.Reset();
 		// A fresh app starts with empty static caches and a free building grid.
 		ResourceManager.Clear();
+		((IDictionary)typeof(Cache).GetField("s_Entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		BlockerManager.grid.Reset();
 		Scenes.Register(NetworkManager.SERVER_URL);
 		Host.LoadFirstScene("Loader");
