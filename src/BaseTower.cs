@@ -49,10 +49,6 @@ public class BaseTower : MonoBehaviour
 			return;
 		}
 
-		// A building loaded from the server carries no combat stats: the tower takes its level's.
-		if (BaseBuilding.Data.Range <= 0f)
-			LoadLevelStats();
-
 		if (cooldown > 0f)
 			cooldown -= deltaTime;
 
@@ -68,16 +64,6 @@ public class BaseTower : MonoBehaviour
 
 	protected virtual void Attack()
 	{
-	}
-
-	private void LoadLevelStats()
-	{
-		BuildingLevel level = BuildingManager.Instance.GetBuildingLevelDataFor(BaseBuilding.buildingType, BaseBuilding.Level);
-		if (level == null)
-			return;
-		BaseBuilding.Data.Range = level.range;
-		BaseBuilding.Data.SetDamage(level.damage);
-		BaseBuilding.Data.FireRate = level.attackspeed;
 	}
 
 	protected bool IsValidTarget(GameObject target)

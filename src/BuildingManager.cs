@@ -3771,6 +3771,10 @@ public class BuildingManager : MonoBehaviour
 			{
 				data.GoldStorageSpace = buildingLevel.storage1;
 				data.RumStorageSpace = buildingLevel.storage2;
+				// Combat stats aren't stored with the building either: they come from its level.
+				data.Range = buildingLevel.range;
+				data.SetDamage(buildingLevel.damage);
+				data.FireRate = buildingLevel.attackspeed;
 			}
 			else
 			{
