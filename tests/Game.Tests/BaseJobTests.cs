@@ -199,9 +199,7 @@ public class BaseJobTests
 			Game.RemoveRum(100);
 			int rum = Game.GetRumAmount();
 			// What the distillery has made meanwhile.
-			distillery.Data.ItemAmount = 40f;
-			EngineCollection.StepUntil(() => Object.FindObjectOfType<CollectResource>() != null);
-			UICamera.Click(Object.FindObjectOfType<CollectResource>().gameObject);
+			Collect(distillery, 40f);
 			s.Settle();
 
 			Assert.Equal(rum + 40, Game.GetRumAmount());

@@ -314,16 +314,6 @@ public class BattleJobTests
 		}
 	}
 
-	// The battlefield's camera, looking down on the beach and the base behind it.
-	private static void BattleCamera()
-	{
-		GameObject camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
-		camera.transform.position = new Vector3(0f, 60f, -90f);
-		camera.transform.LookAt(new Vector3(0f, 0f, -20f));
-	}
-
 	// A finger put down on a point of the battlefield and lifted.
 	private static void Tap(Vector3 point)
 	{
@@ -357,7 +347,6 @@ public class BattleJobTests
 			s.Settle();
 			string attacker = NewPlayer(s);
 			BattleControl hud = StartedRaid(s, defender, "SQUAD1");
-			BattleCamera();
 			Building[] targets = Building.AllInstances.Where(b => b != null && b.enemyBuilding).ToArray();
 
 			// The squad's card, then a tap on the beach: the squad lands there.
@@ -399,7 +388,6 @@ public class BattleJobTests
 			string defender = GameManager.Instance.PlayerId;
 			string attacker = NewPlayer(s);
 			BattleControl hud = StartedRaid(s, defender, "POWERUP1");
-			BattleCamera();
 			BattleCardButton card = hud.unitGrid.GetComponentInChildren<BattleCardButton>();
 			Assert.Equal(2, card.GetConsumableCount());
 			Building[] buildings = Building.AllInstances.Where(b => b != null && b.enemyBuilding).ToArray();
