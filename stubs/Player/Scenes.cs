@@ -1,12 +1,14 @@
 // Stands in for the scenes of the Unity project, which are not shipped: each builder creates the
 // root objects of one scene the game loads by name, with the game's own components on them.
+// The prefabs of the game's screens are built by group, each in a file of its own (Scenes.<Group>.cs):
+// Start (loading, HUD, tutorial guide, settings, shop), Base, Army, Battle, Social and Progress.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	/// <summary>Points the game at the server and registers every scene the game loads.</summary>
 	public static void Register(string serverUrl)
@@ -35,7 +37,40 @@ public static class Scenes
 			go.AddComponent<UIWidget>();
 			FillFields(go.AddComponent<CardUIBase>());
 		});
+		RegisterStart();
+		RegisterBase();
+		RegisterArmy();
+		RegisterBattle();
+		RegisterSocial();
+		RegisterProgress();
 	}
+
+	// Each group registers its prefabs, fills what it holds of the GUIManager and of the HUD, and
+	// adds its objects to the stronghold scenes.
+	static partial void RegisterStart();
+	static partial void RegisterBase();
+	static partial void RegisterArmy();
+	static partial void RegisterBattle();
+	static partial void RegisterSocial();
+	static partial void RegisterProgress();
+	static partial void SetUpStart(GUIManager manager);
+	static partial void SetUpBase(GUIManager manager);
+	static partial void SetUpArmy(GUIManager manager);
+	static partial void SetUpBattle(GUIManager manager);
+	static partial void SetUpSocial(GUIManager manager);
+	static partial void SetUpProgress(GUIManager manager);
+	static partial void BuildHudStart(HUDPanel hud);
+	static partial void BuildHudBase(HUDPanel hud);
+	static partial void BuildHudArmy(HUDPanel hud);
+	static partial void BuildHudBattle(HUDPanel hud);
+	static partial void BuildHudSocial(HUDPanel hud);
+	static partial void BuildHudProgress(HUDPanel hud);
+	static partial void BuildStrongholdStart();
+	static partial void BuildStrongholdBase();
+	static partial void BuildStrongholdArmy();
+	static partial void BuildStrongholdBattle();
+	static partial void BuildStrongholdSocial();
+	static partial void BuildStrongholdProgress();
 
 	// The plane under a moved building is a skinned mesh rigged to its own root.
 	static void BuildRiggedPlane(GameObject go)
@@ -79,6 +114,14 @@ public static class Scenes
 				((Building)component).buildable = !(component is DefensiveMine || component is DefensiveBombOClock);
 				// Its level models are blank prefabs of their own.
 				((Building)component).levelPrefabsString = new[] { name + "_Model" };
+				// The tabs its window shows: its type's, else every building's.
+				string[] tabs;
+				if (BuildingTabs.TryGetValue(((Building)component).buildingType, out tabs) || BuildingTabs.TryGetValue(eBuildingType.NONE, out tabs))
+				{
+					((Building)component).guiPrefabPath1 = tabs.Length > 0 ? tabs[0] : null;
+					((Building)component).guiPrefabPath2 = tabs.Length > 1 ? tabs[1] : null;
+					((Building)component).guiPrefabPath3 = tabs.Length > 2 ? tabs[2] : null;
+				}
 			}
 		};
 	}
@@ -126,6 +169,10 @@ public static class Scenes
 		go.AddComponent<SquadMemberAI>();
 		go.AddComponent<SoldierAnimations>();
 	}
+
+	/// <summary>The prefab paths of the tabs a building's window shows, by building type (NONE: every other
+	/// building's); the groups fill it as they register their tabs.</summary>
+	static readonly Dictionary<eBuildingType, string[]> BuildingTabs = new Dictionary<eBuildingType, string[]>();
 
 	// Prefabs whose name is not the name of the component they carry.
 	static readonly Dictionary<string, Type> NamedPrefabs = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
@@ -176,7 +223,10 @@ public static class Scenes
 		}
 	}
 
-	static void FillFields(Component component)
+	// A component's serialized fields of the engine's and NGUI's types get a child of their own. With
+	// depth, so do those of the game's own components (a screen's panels, rows and buttons), filled in
+	// turn with one level less; the game's managers and other singletons are found, not built.
+	static void FillFields(Component component, int depth = 0)
 	{
 		for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 		{
@@ -186,13 +236,30 @@ public static class Scenes
 				Type ft = field.FieldType;
 				bool widget = ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract
 					&& (ft.Assembly == typeof(GameObject).Assembly || ft.Name.StartsWith("UI") || ft.Name.StartsWith("Tween")));
-				if (!serialized || !widget || field.GetValue(component) as UnityEngine.Object != null)
+				bool own = !widget && depth > 0 && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract
+					&& ft.Assembly == typeof(GameManager).Assembly && !IsSingleton(ft);
+				if (!serialized || !(widget || own) || field.GetValue(component) as UnityEngine.Object != null)
 					continue;
 				GameObject child = new GameObject(field.Name);
 				child.transform.parent = component.transform;
 				field.SetValue(component, ft == typeof(GameObject) ? (object)child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+				if (own)
+					FillFields(child.GetComponent(ft), depth - 1);
 			}
 		}
+	}
+
+	// A type that keeps its one instance in a static field or property of its own type.
+	static bool IsSingleton(Type type)
+	{
+		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+		foreach (FieldInfo f in type.GetFields(statics))
+			if (f.FieldType == type)
+				return true;
+		foreach (PropertyInfo p in type.GetProperties(statics))
+			if (p.PropertyType == type)
+				return true;
+		return false;
 	}
 
 	// Objects are built inactive, so that Awake runs once their fields are set, as in a loaded scene.
@@ -232,6 +299,20 @@ public static class Scenes
 		manager.panels = new[] { new PanelContainer { ID = PanelContainer.ContainerID.HUD, panel = hud.GetComponent<UIPanel>() } };
 		manager.ingamepanels = new PanelContainer[0];
 		manager.newPanels = new NewPanelContainer[0];
+		// The loading screen covers the UI while a scene and its data load: its bar, the "Loading"
+		// label and a tip. Hiding it after a level loads is what shows the HUD.
+		GameObject loading = Inactive("LoadingScreen", anchor.transform);
+		loading.AddComponent<UIPanel>();
+		manager.loadingScreen = loading.AddComponent<LoadingScreen>();
+		FillFields(manager.loadingScreen);
+		manager.loadingScreen.loadingLabel = Child(loading, "Loading").AddComponent<UILabel>();
+		Child(loading, "Tips/Label").AddComponent<UILabel>();
+		SetUpStart(manager);
+		SetUpBase(manager);
+		SetUpArmy(manager);
+		SetUpBattle(manager);
+		SetUpSocial(manager);
+		SetUpProgress(manager);
 		gui.SetActive(true);
 
 		new GameObject("Loader").AddComponent<Loader>();
@@ -247,6 +328,32 @@ public static class Scenes
 		// The shield's time left shows days, hours, minutes and seconds on labels of their own.
 		for (int i = 0; i < 4; i++)
 			hud.immunityTimeLabels.Add(NGUITools.AddChild(hud.immunityTimeLabelRoot).AddComponent<UILabel>());
+		// One layer a place the player can be in; the enemy's is loaded from its own prefab.
+		hud.layers = new PanelLayer[5];
+		foreach (HUDPanel.Layer layer in new[] { HUDPanel.Layer.STRONGHOLD, HUDPanel.Layer.ENEMY_STRONGHOLD, HUDPanel.Layer.SEA, HUDPanel.Layer.FRIEND_STRONGHOLD, HUDPanel.Layer.REPLAY })
+		{
+			GameObject layerObject = null;
+			if (layer != HUDPanel.Layer.ENEMY_STRONGHOLD)
+			{
+				layerObject = Child(go, LayerName(layer));
+				layerObject.SetActive(false);
+			}
+			hud.layers[(int)layer] = new PanelLayer { layerID = layer, layerObject = layerObject };
+		}
+		BuildHudStart(hud);
+		BuildHudBase(hud);
+		BuildHudArmy(hud);
+		BuildHudBattle(hud);
+		BuildHudSocial(hud);
+		BuildHudProgress(hud);
+	}
+
+	/// <summary>The HUD's child that holds a layer ("Stronghold_Layer", ...).</summary>
+	public static string LayerName(HUDPanel.Layer layer)
+	{
+		string name = layer.ToString().ToLowerInvariant().Replace("_", " ");
+		name = System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(name).Replace(" ", "");
+		return name + "_Layer";
 	}
 
 	static void BuildManagement()
@@ -333,6 +440,12 @@ public static class Scenes
 		// The land: the start area opens by itself, the north strip beyond it is bought.
 		Blocker("START", true, new string[0], new AreaSubGrid(new Vector2(0f, 0f), 62, 37));
 		Blocker("NORTH", false, new[] { "START" }, new AreaSubGrid(new Vector2(0f, 37f), 62, 6));
+		BuildStrongholdStart();
+		BuildStrongholdBase();
+		BuildStrongholdArmy();
+		BuildStrongholdBattle();
+		BuildStrongholdSocial();
+		BuildStrongholdProgress();
 	}
 
 	static void Blocker(string id, bool autoUnlock, string[] unlockAfterAny, AreaSubGrid area)

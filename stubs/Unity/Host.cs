@@ -40,14 +40,16 @@ namespace UnityEngine
 		public static bool Quitting { get { return Application.s_Quitting; } }
 		/// <summary>Runs one frame (no sleep).</summary>
 		public static void Step() { s_MainThread = Thread.CurrentThread.ManagedThreadId; Engine.Frame(); }
-		/// <summary>Runs frames until Application.Quit or until the seconds pass (real time; &lt;= 0 means no limit). 0 when the time ran out, 1 after Quit.</summary>
-		public static int Run(float seconds)
+		/// <summary>Runs frames until Application.Quit or until the seconds pass (real time; &lt;= 0 means no limit), calling
+		/// beforeFrame ahead of each (the host's input). 0 when the time ran out, 1 after Quit.</summary>
+		public static int Run(float seconds, Action beforeFrame = null)
 		{
 			s_MainThread = Thread.CurrentThread.ManagedThreadId;
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!Application.s_Quitting && (seconds <= 0 || clock.Elapsed.TotalSeconds < seconds))
 			{
 				double start = clock.Elapsed.TotalSeconds;
+				if (beforeFrame != null) beforeFrame();
 				Engine.Frame();
 				int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : FrameRate;
 				double left = 1.0 / Math.Max(1, fps) - (clock.Elapsed.TotalSeconds - start);

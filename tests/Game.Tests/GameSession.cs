@@ -7,15 +7,18 @@ using UnityEngine;
 /// <summary>
 /// A player on a device of its own, against a server stand-in of its own: starts the game as the
 /// player does ("Loader" and on) and runs frames until the stronghold is up. A veteran is a player
-/// whose tutorials were completed through TutorialsManager and who started again.
+/// whose tutorials were completed through TutorialsManager and who started again. An exception the
+/// game logs on the way fails the test when the session ends.
 /// </summary>
 internal sealed class GameSession : IDisposable
 {
 	internal readonly GameServer.Server Server;
 	private readonly string dataFile = Path.Combine(Path.GetTempPath(), "session-" + Guid.NewGuid().ToString("N") + ".json");
+	private readonly System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
 
 	internal GameSession(bool veteran = false)
 	{
+		Application.logMessageReceived += OnLog;
 		Host.Reset();
 		LoadConfigDataRequest.dataLoaded = false;
 		Server = GameServer.Server.Start(0, dataFile);
@@ -76,11 +79,20 @@ internal sealed class GameSession : IDisposable
 		return ((ICollection)queue.GetValue(NetworkManager.Instance)).Count == 0;
 	}
 
+	private void OnLog(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Exception)
+			exceptions.Add(condition + "\n" + stackTrace);
+	}
+
 	public void Dispose()
 	{
+		Application.logMessageReceived -= OnLog;
 		Host.Reset();
 		LoadConfigDataRequest.dataLoaded = false;
 		Server.Stop();
 		File.Delete(dataFile);
+		if (exceptions.Count > 0)
+			throw new Xunit.Sdk.XunitException("The game logged " + exceptions.Count + " exception(s); the first:\n" + exceptions[0]);
 	}
 }
