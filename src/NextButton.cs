@@ -172,6 +172,8 @@ public class NextButton : MonoBehaviour
 		JALROTIA_JSONObject json = new JALROTIA_JSONObject(data);
 		if (!json.HasField("target"))
 		{
+			GUIManager.Instance.ShowNoPlayersAvailableDialog();
+			this.UpdateNextButtonState();
 			return;
 		}
 		if (!json.HasField("name"))

@@ -88,22 +88,53 @@ public sealed partial class Server
 		return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 	}
 
-	/// <summary>What a raid can take: a fifth of the defender's gold and rum, less against much lower levels.</summary>
+	/// <summary>
+	/// What a raid can take, counted as the raid counts it from what the defender's buildings hold: all
+	/// of the mansion's, the storages' share and the producers' share of what they hold uncollected,
+	/// less against a base whose mansion is lower than the attacker's.
+	/// </summary>
 	private object AvailableLoot(string attacker, string defender)
 	{
-		JObject a = store.Record(attacker);
-		JObject d = store.Record(defender);
+		JObject a = store.Player(attacker);
+		JObject d = store.Player(defender);
 		if (a == null || d == null)
 			return new JObject { ["gold"] = 0, ["rum"] = 0, ["notoriety"] = 0 };
-		int diff = ((int?)d["xplevel"] ?? 1) - ((int?)a["xplevel"] ?? 1);
-		string key = diff == 0 ? "LOOT_PENALTY_STANDARD" : diff > 0 ? "LOOT_PENALTY_" + Math.Min(diff, 4) + "HIGHER" : "LOOT_PENALTY_" + Math.Min(-diff, 4) + "LOWER";
-		double factor = 0.2 * ((double?)parameters["game_parameters"][key] ?? 1.0);
-		return new JObject
+		JObject game = (JObject)parameters["game_parameters"];
+		int defenderMansion = MansionLevel(d);
+		int diff = MansionLevel(a) - defenderMansion;
+		string penalty = diff == 0 ? "LOOT_PENALTY_STANDARD" : diff > 0 ? "LOOT_PENALTY_" + Math.Min(diff, 4) + "LOWER" : "LOOT_PENALTY_" + Math.Min(-diff, 4) + "HIGHER";
+		string storage = defenderMansion < 6 ? "STORAGE_MULTIPLIER_BELOW6" : "STORAGE_MULTIPLIER_" + Math.Min(defenderMansion, 10);
+		int gold = 0;
+		int rum = 0;
+		foreach (JObject building in Buildings(d))
 		{
-			["gold"] = (int)(((int?)d["gold"] ?? 0) * factor),
-			["rum"] = (int)(((int?)d["rum"] ?? 0) * factor),
-			["notoriety"] = Glory(attacker, defender)[3],
-		};
+			string type = ((string)building["building"] ?? "").Replace("_ALIEN", "");
+			bool producer = type == "RAID_CAMP" || type == "DISTILLERY";
+			double share = type == "MANSION" ? 1.0 : producer ? (double?)game["PRODUCTION_MULTIPLIER"] ?? 1.0
+				: type == "GOLD_STORAGE" || type == "RUM_STORAGE" ? (double?)game[storage] ?? 1.0 : 0.0;
+			share *= (double?)game[penalty] ?? 1.0;
+			// A producer's uncollected yield (gold at the raid camp, rum at the distillery), up to its room.
+			double uncollected = producer ? Math.Min((double?)building["item_amount"] ?? 0, (double?)building["item_storage_space"] ?? 0) : 0;
+			gold += Loot(((double?)building["goldamount"] ?? 0) + (type == "RAID_CAMP" ? uncollected : 0), share);
+			rum += Loot(((double?)building["rumamount"] ?? 0) + (type == "DISTILLERY" ? uncollected : 0), share);
+		}
+		return new JObject { ["gold"] = gold, ["rum"] = rum, ["notoriety"] = Glory(attacker, defender)[3] };
+	}
+
+	private static IEnumerable<JObject> Buildings(JObject player)
+	{
+		return (player["buildings"] as JObject ?? new JObject()).Properties().Select(p => p.Value).OfType<JObject>();
+	}
+
+	private static int MansionLevel(JObject player)
+	{
+		return Buildings(player).Where(b => ((string)b["building"] ?? "").StartsWith("MANSION")).Select(b => (int?)b["level"] ?? 1).DefaultIfEmpty(1).Max();
+	}
+
+	// A building's share of what it holds, rounded up but never more than it holds.
+	private static int Loot(double held, double share)
+	{
+		return Math.Clamp((int)Math.Ceiling(held * share), 0, (int)held);
 	}
 
 	/// <summary>
