@@ -4,14 +4,40 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-/// <summary>A call kept in a list: a delegate, or a target behaviour and a method name found by reflection.</summary>
+/// <summary>A call kept in a list: a delegate, or a target behaviour and a method name found by reflection,
+/// whose arguments may be read from fields of other objects (parameters), as a prefab wires them.</summary>
 [Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
+	/// <summary>An argument of the call: the field or property named by field of obj (obj itself without a field).</summary>
+	[Serializable]
+	public class Parameter
+	{
+		public UnityEngine.Object obj;
+		public string field;
+
+		public Parameter() { }
+		public Parameter(UnityEngine.Object obj, string field) { this.obj = obj; this.field = field; }
+
+		public object value
+		{
+			get
+			{
+				if (obj == null || string.IsNullOrEmpty(this.field)) return obj;
+				const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+				FieldInfo f = obj.GetType().GetField(this.field, flags);
+				if (f != null) return f.GetValue(obj);
+				PropertyInfo p = obj.GetType().GetProperty(this.field, flags);
+				return p != null ? p.GetValue(obj, null) : null;
+			}
+		}
+	}
+
 	[SerializeField] MonoBehaviour mTarget;
 	[SerializeField] string mMethodName;
+	[SerializeField] Parameter[] mParameters;
 	public bool oneShot = false;
 
 	[NonSerialized] Callback mCachedCallback;
@@ -21,6 +47,21 @@ public class EventDelegate
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { Set(call); }
 	public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
+
+	/// <summary>The call's arguments, one a parameter of the method (made on first use).</summary>
+	public Parameter[] parameters
+	{
+		get
+		{
+			if (mParameters == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
+			{
+				MethodInfo method = FindMethod(mTarget.GetType(), mMethodName);
+				mParameters = new Parameter[method != null ? method.GetParameters().Length : 0];
+				for (int i = 0; i < mParameters.Length; ++i) mParameters[i] = new Parameter();
+			}
+			return mParameters;
+		}
+	}
 
 	public MonoBehaviour target
 	{
@@ -58,6 +99,7 @@ public class EventDelegate
 		mRawDelegate = false;
 		mCachedCallback = null;
 		mMethod = null;
+		mParameters = null;
 	}
 
 	public void Set(Callback call)
@@ -105,7 +147,9 @@ public class EventDelegate
 			for (int i = 0; i < pars.Length; ++i)
 			{
 				Type pt = pars[i].ParameterType;
-				args[i] = pars[i].HasDefaultValue ? pars[i].DefaultValue : (pt.IsValueType ? Activator.CreateInstance(pt) : null);
+				if (mParameters != null && i < mParameters.Length && mParameters[i] != null && mParameters[i].obj != null)
+					args[i] = mParameters[i].value;
+				else args[i] = pars[i].HasDefaultValue ? pars[i].DefaultValue : (pt.IsValueType ? Activator.CreateInstance(pt) : null);
 			}
 		}
 		try
@@ -233,6 +277,7 @@ public class EventDelegate
 		copy.mMethodName = ev.mMethodName;
 		copy.mCachedCallback = ev.mCachedCallback;
 		copy.mRawDelegate = ev.mRawDelegate;
+		copy.mParameters = ev.mParameters;
 		copy.oneShot = oneShot;
 		list.Add(copy);
 	}
