@@ -7,6 +7,31 @@ public static partial class Scenes
 	static partial void RegisterBase()
 	{
 		Host.RegisterPrefab("GUI/Panels/RadialMenu", BuildRadialMenu);
+		Host.RegisterPrefab("GUI/Panels/BuildingMenu", BuildBuildingMenu);
+		Host.RegisterPrefab("GUI/Panels/Store/ShopItem", go => FillFields(go.AddComponent<ShopItem>()));
+		Host.RegisterPrefab("GUI/Panels/Store/ShopBuildingItem", BuildShopBuildingItem);
+		// The busy carpenters' dialog: its button closes it.
+		Host.RegisterPrefab("GUI/Panels/CarpenterDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			Button(Child(go, "OkButton")).onClick.Add(new EventDelegate(GUIManager.Instance, "HideNotEnoughCarpenterDialog"));
+		});
+	}
+
+	// The HUD's build button opens the construction menu; its place and destroy buttons act on the
+	// buildings being moved.
+	static partial void BuildHudBase(HUDPanel hud)
+	{
+		Button(hud.ConstructionButton).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		Highlightable(hud.ConstructionButton, eHLElement.BUILD_MENU_BUTTON);
+		foreach (UIButton place in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving })
+			place.gameObject.AddComponent<PlaceBuilding>();
+		Highlightable(hud.placeBuildingButton.gameObject, eHLElement.PLACE_BUILDING_BUTTON);
+		foreach (UIButton destroy in new[] { hud.destroyBuildingButton, hud.destroyBuildingButtonMoving })
+			destroy.gameObject.AddComponent<DestroyBuilding>();
+		// The buttons show while buildings are moved.
+		foreach (UIButton button in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving, hud.destroyBuildingButton, hud.destroyBuildingButtonMoving })
+			button.gameObject.SetActive(false);
 	}
 
 	// The touch manager casts a finger into the scene's default layer, where the buildings and the
@@ -39,7 +64,68 @@ public static partial class Scenes
 		Button(menu.cancelButton);
 		Button(menu.moveButton).gameObject.AddComponent<MoveSelectedBuilding>();
 		Button(menu.destroyButton).gameObject.AddComponent<DestroySelectedBuilding>();
-		Button(menu.specialShopButton).gameObject.AddComponent<OpenSpecialShop>();
+		Button(menu.specialShopButton).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SPECIAL_SHOP;
+	}
+
+	// The construction menu (with its close button): a tab a category (with its lock, "!" indicator and highlight), the
+	// building list with the chosen building's details and build button, the store's list; both
+	// lists are made of shop item cards.
+	static void BuildBuildingMenu(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		BuildingMenu menu = go.AddComponent<BuildingMenu>();
+		menu._shopItemPrefab = (GameObject)Resources.Load("GUI/Panels/Store/ShopItem");
+		menu._shopBuildingItemPrefab = (GameObject)Resources.Load("GUI/Panels/Store/ShopBuildingItem");
+		menu.productionMenu = Child(go, "productionMenu").AddComponent<ProductionMenu>();
+		menu.productionMenuObj = menu.productionMenu.gameObject;
+		FillFields(menu.productionMenu);
+		menu.productionMenu.BuildButton = Button(Child(menu.productionMenuObj, "BuildButton")).gameObject.AddComponent<BuildBuildingButton>();
+		Highlightable(menu.productionMenu.BuildButton.gameObject, eHLElement.BUILD_BUILDING_BUTTON);
+		// The details show once a category, the build button once a building is chosen.
+		menu.productionMenuObj.SetActive(false);
+		menu.productionMenu.BuildButton.gameObject.SetActive(false);
+		menu._attack = Category(menu, "_attack", eBuildingShopCategory.ATTACK);
+		menu._defense = Category(menu, "_defense", eBuildingShopCategory.DEFENSE);
+		menu._production = Category(menu, "_production", eBuildingShopCategory.PRODUCTION);
+		menu._currency = Category(menu, "_currency", eBuildingShopCategory.CURRENCY);
+		menu._immunity = Category(menu, "_immunity", eBuildingShopCategory.IMMUNITY);
+		menu._skulls = Category(menu, "_skulls", eBuildingShopCategory.SKULLS);
+		menu._backButton = Category(menu, "_backButton", eBuildingShopCategory.NONE);
+		Button(Child(go, "CloseButton")).gameObject.AddComponent<CloseButton>();
+		FillFields(menu);
+	}
+
+	static BuildMenuCategory Category(BuildingMenu menu, string name, eBuildingShopCategory category)
+	{
+		GameObject go = Child(menu.gameObject, name);
+		Button(go);
+		BuildMenuCategory tab = go.AddComponent<BuildMenuCategory>();
+		FillFields(tab);
+		tab._parentPanel = menu;
+		tab._category = category;
+		Highlightable(go, eHLElement.BUILDING_CATEGORY_BUTTON).buildingShopCategory = category;
+		return tab;
+	}
+
+	// A card of the store (its labels, icons and containers) or of a building: tapping a building's
+	// card shows the building's details (the tutorials find the card by its background).
+	static void BuildShopBuildingItem(GameObject go)
+	{
+		ShopItem item = go.AddComponent<ShopItem>();
+		FillFields(item);
+		GameObject background = Child(go, "selectionBackGround");
+		Button(background);
+		background.AddComponent<SelectItem>().shopItem = item;
+		Highlightable(background, eHLElement.BUILDING);
+	}
+
+	// A widget a tutorial can point at: the element it is.
+	static TutorialElementDescriptor Highlightable(GameObject go, eHLElement element)
+	{
+		TutorialElement tutorial = go.AddComponent<TutorialElement>();
+		tutorial.descriptor = new TutorialElementDescriptor();
+		tutorial.descriptor.element = element;
+		return tutorial.descriptor;
 	}
 
 	// A widget that takes taps.
