@@ -1,5 +1,6 @@
 // Stands in for the prefabs of the game's screens for building in the stronghold: the radial menu, the building window and menu, bars.
 using System;
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
@@ -10,12 +11,39 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/BuildingMenu", BuildBuildingMenu);
 		Host.RegisterPrefab("GUI/Panels/Store/ShopItem", go => FillFields(go.AddComponent<ShopItem>()));
 		Host.RegisterPrefab("GUI/Panels/Store/ShopBuildingItem", BuildShopBuildingItem);
+		Host.RegisterPrefab("GUI/Panels/New/BuildingWindow", BuildBuildingWindow);
+		// The window's content: the bar of the player's gold, rum and skulls.
+		Host.RegisterPrefab("GUI/Panels/New/BuildingWindowBar", go => FillFields(Child(go, "BuildingPurchaseBar").AddComponent<CommonPurchaseBar>()));
+		Host.RegisterPrefab("GUI/Panels/New/BuildingInfoPanel", BuildBuildingInfoPanel);
+		// An unlock of the next level in the info panel: its icon, dragging the list it is in.
+		Host.RegisterPrefab("GUI/Buttons/UnlockItem", go =>
+		{
+			go.AddComponent<UIDragScrollView>();
+			go.AddComponent<UnlockItem>();
+			Child(go, "Icon").AddComponent<UISprite>();
+		});
+		// The dialogs building asks through: confirming (cancelling an upgrade), buying land, making
+		// up gold or rum with skulls, getting skulls; their buttons call the dialog's handlers.
+		Host.RegisterPrefab("GUI/Panels/OkDialog", go => Dialog<OkDialog>(go, "OkButton", "OkClicked", "cancelButton", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/YesNoDialog", go => Dialog<YesNoDialog>(go, "YesButton", "YesClicked", "NoButton", "NoClicked"));
+		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go => Dialog<UseSkullsDialog>(go, "ApplyButton", "ApplyClicked", "CloseButton", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go => Dialog<BuySkullsDialog>(go, "ApplyButton", "ApplyClicked", "CloseButton", "CloseClicked"));
+		// Every building's window shows its info panel.
+		BuildingTabs[eBuildingType.NONE] = new[] { "GUI/Panels/New/BuildingInfoPanel" };
 		// The busy carpenters' dialog: its button closes it.
 		Host.RegisterPrefab("GUI/Panels/CarpenterDialog", go =>
 		{
 			go.AddComponent<UIPanel>();
 			Button(Child(go, "OkButton")).onClick.Add(new EventDelegate(GUIManager.Instance, "HideNotEnoughCarpenterDialog"));
 		});
+	}
+
+	// The building window opened over a building, with its resource bar.
+	static partial void SetUpBase(GUIManager manager)
+	{
+		manager.baseWindow = ((GameObject)Resources.Load("GUI/Panels/New/BuildingWindow")).GetComponent<UIPanel>();
+		NewPanelContainer bar = new NewPanelContainer { ID = PanelContainer.ContainerID.BUILDING_INFO_WINDOW, resource = (GameObject)Resources.Load("GUI/Panels/New/BuildingWindowBar") };
+		manager.newPanels = manager.newPanels.Concat(new[] { bar }).ToArray();
 	}
 
 	// The HUD's build button opens the construction menu; its place and destroy buttons act on the
@@ -117,6 +145,60 @@ public static partial class Scenes
 		Button(background);
 		background.AddComponent<SelectItem>().shopItem = item;
 		Highlightable(background, eHLElement.BUILDING);
+	}
+
+	// The window of a building: its three tabs (each shows a prefab of the building's), its titles,
+	// the character by it and its close button.
+	static void BuildBuildingWindow(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		go.AddComponent<BuildingPanel>();
+		GameObject window = Child(go, "Building_Window_Group/Window");
+		GameObject tabs = Child(window, "Tabs");
+		tabs.AddComponent<UITabGroup>();
+		for (int i = 1; i <= 3; i++)
+			Button(Child(tabs, "Tab" + i)).gameObject.AddComponent<UITab>();
+		Child(window, "Title Label").AddComponent<UILabel>();
+		Child(go, "Building_Window_Group/BaseBackgroundScreen/Top/Label_Title").AddComponent<UILabel>();
+		Child(go, "Character/CharacterSprite").AddComponent<UITexture>();
+		Button(Child(window, "CloseButton")).gameObject.AddComponent<CloseButton>();
+	}
+
+	// A building's info tab: its description and level, four stat rows, the next level's price,
+	// time and unlocks with the upgrade button, finishing for skulls and cancelling while it upgrades.
+	static void BuildBuildingInfoPanel(GameObject go)
+	{
+		BuildingInfoPanel panel = go.AddComponent<BuildingInfoPanel>();
+		// The upgrade's group shows while the building stands, the finish and cancel group while it upgrades.
+		panel.UpgradeElements = Child(go, "Contents/UpgradePanel/content/Upgrade");
+		panel.InstantUpgradeElements = Child(go, "Contents/UpgradePanel/content/InstantUpgrade");
+		panel.InstantUpgradeBtn = Button(Child(panel.InstantUpgradeElements, "InstantUpgradeBtn"));
+		panel.cancelButton = Button(Child(panel.InstantUpgradeElements, "cancelButton")).gameObject;
+		FillFields(panel);
+		foreach (string label in new[] { "Info/Content/Info Text", "Info/Content/Level_Label", "UpgradePanel/content/Statistics", "UpgradePanel/content/Upgrade/UpgradeTime", "UnLockPanel/content/Statistics" })
+			Child(go, "Contents/" + label).AddComponent<UILabel>();
+		Child(go, "Contents/UnLockPanel/content/Panel/Drag/Panel/Grid").AddComponent<UIGrid>();
+		GameObject upgrade = Child(go, "Contents/UpgradePanel/content/Upgrade/Button");
+		Button(upgrade).gameObject.AddComponent<UpgradeButton>();
+		Child(upgrade, "Icon").AddComponent<UISprite>();
+		for (int i = 0; i < BuildingInfoPanel.BAR_AMOUNT; i++)
+		{
+			GameObject bar = Child(go, "Contents/UpgradePanel/content/Healthbar_" + i);
+			foreach (string label in new[] { "Label", "LabelAmount", "LabelCurrent" })
+				Child(bar, label).AddComponent<UILabel>();
+			Child(bar, "Image").AddComponent<UISprite>();
+			bar.AddComponent<BuildingInfoHitpoints>();
+		}
+	}
+
+	// A dialog: its labels, and buttons (name, then the handler it calls) joined to its handlers.
+	static void Dialog<T>(GameObject go, params string[] buttons) where T : MonoBehaviour
+	{
+		go.AddComponent<UIPanel>();
+		T dialog = go.AddComponent<T>();
+		FillFields(dialog);
+		for (int i = 0; i < buttons.Length; i += 2)
+			Button(Child(go, buttons[i])).onClick.Add(new EventDelegate(dialog, buttons[i + 1]));
 	}
 
 	// A widget a tutorial can point at: the element it is.
