@@ -22,6 +22,13 @@ public static partial class Scenes
 			go.AddComponent<UnlockItem>();
 			Child(go, "Icon").AddComponent<UISprite>();
 		});
+		// The rigged plane (under a moved building, a tower's range ring) bends on its "Root" bone, which
+		// the range ring scales.
+		Host.RegisterPrefab("Misc/Plane_Rigged", go =>
+		{
+			BuildRiggedPlane(go);
+			go.GetComponent<SkinnedMeshRenderer>().rootBone = Child(go, "Root").transform;
+		});
 		// The dialogs building asks through: confirming (cancelling an upgrade), buying land, making
 		// up gold or rum with skulls, getting skulls; their buttons call the dialog's handlers.
 		Host.RegisterPrefab("GUI/Panels/OkDialog", go => Dialog<OkDialog>(go, "OkButton", "OkClicked", "cancelButton", "CloseClicked"));
@@ -114,7 +121,9 @@ public static partial class Scenes
 		menu.productionMenu.BuildButton.gameObject.SetActive(false);
 		menu._attack = Category(menu, "_attack", eBuildingShopCategory.ATTACK);
 		menu._defense = Category(menu, "_defense", eBuildingShopCategory.DEFENSE);
-		menu._production = Category(menu, "_production", eBuildingShopCategory.PRODUCTION);
+		// The production tab lists the attack and production buildings together (the category the
+		// game reports for both).
+		menu._production = Category(menu, "_production", eBuildingShopCategory.BUILDINGS);
 		menu._currency = Category(menu, "_currency", eBuildingShopCategory.CURRENCY);
 		menu._immunity = Category(menu, "_immunity", eBuildingShopCategory.IMMUNITY);
 		menu._skulls = Category(menu, "_skulls", eBuildingShopCategory.SKULLS);

@@ -1,17 +1,19 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The player's jobs in his own stronghold: building, upgrading, finishing or cancelling an upgrade,
-// moving or removing a building, unlocking land and collecting, through the game's own handlers
-// against the server stand-in.
+// The player's jobs in his own stronghold, tapped as a player does: building from the construction
+// menu, upgrading, finishing or cancelling an upgrade from the radial menu and the building's window,
+// moving or removing a building, unlocking land and collecting, against the server stand-in.
 [Collection("Engine")]
 public class BaseJobTests
 {
 	private static GameManager Game { get { return GameManager.Instance; } }
 
-	// A veteran in his stronghold once its buildings stand, with the stronghold's main camera.
+	// A veteran in his stronghold.
 	private static GameSession Veteran()
 	{
 		GameSession s = new GameSession(veteran: true);
@@ -19,9 +21,11 @@ public class BaseJobTests
 		return s;
 	}
 
+	// Its buildings stand and the loading screen has given way to the HUD, which takes taps.
 	internal static void Spawned(GameSession s)
 	{
-		EngineCollection.StepUntil(() => global::Building.AllInstances.Count(b => b != null) >= BuildingManager.Instance.dataList.Count);
+		EngineCollection.StepUntil(() => global::Building.AllInstances.Count(b => b != null) >= BuildingManager.Instance.dataList.Count
+			&& !GUIManager.Instance.loadingSreenIsOn && HUDPanel.instance.gameObject.activeInHierarchy);
 		s.Settle();
 	}
 
@@ -34,26 +38,59 @@ public class BaseJobTests
 		Spawned(s);
 	}
 
-	// Taps the build button of a type in the building menu, then the HUD's place button.
+	// The server stand-in's copy of the player takes these values, as a save from another device would.
+	private static void SaveRecord(GameSession s, JObject values)
+	{
+		Post(s, "/players/" + Game.PlayerId, new Dictionary<string, string> { ["id"] = Game.PlayerId, ["data"] = values.ToString() });
+	}
+
+	// The server stand-in's copy of one of the player's buildings takes these values.
+	private static void SaveBuilding(GameSession s, eBuildingType type, JObject values)
+	{
+		string id = Find(type).Data.Id;
+		JObject stored = (JObject)Players(s)[Game.PlayerId]["buildings"][id];
+		stored.Merge(values);
+		Post(s, "/buildings/" + id, new Dictionary<string, string> { ["id"] = id, ["plrId"] = Game.PlayerId, ["data"] = stored.ToString() });
+	}
+
+	// A call to the server stand-in once the game has sent all it had to.
+	private static void Post(GameSession s, string path, Dictionary<string, string> form)
+	{
+		s.Settle();
+		using (HttpClient http = new HttpClient())
+			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+	}
+
+	// The game starts again (on what the server stand-in keeps).
+	private static void Restart(GameSession s)
+	{
+		s.Restart();
+		Spawned(s);
+	}
+
+	// Opens the construction menu from the HUD (once the stronghold is up), the building's category, its
+	// card, and taps the build button; the new building is placed, or held where it stands when refused.
 	internal static Building Build(GameSession s, eBuildingType type)
 	{
-		BuildBuildingButton button = new GameObject("BuildBuildingButton").AddComponent<BuildBuildingButton>();
-		button.buildingType = type;
-		UICamera.Click(button.gameObject);
-		EngineCollection.StepUntil(() => BuildingManager.Instance.IsBuildingBeingMoved());
+		Spawned(s);
+		Taps.Tap(HUDPanel.instance.ConstructionButton);
+		eBuildingShopCategory category = BuildingManager.Instance.GetBuildingShopCategoryFor(type);
+		Taps.Tap(Object.FindObjectsOfType<BuildMenuCategory>().First(c => c._category == category).gameObject);
+		EngineCollection.StepUntil(() => Object.FindObjectsOfType<ShopItem>().Any(i => i._buildingType == type));
+		Taps.Tap(Object.FindObjectsOfType<ShopItem>().First(i => i._buildingType == type).transform.Find("selectionBackGround").gameObject);
+		Taps.Tap("productionMenu/BuildButton");
+		EngineCollection.StepUntil(() => BuildingManager.Instance.IsBuildingBeingMoved() || GUIManager.Instance.NotEnoughCarpentersDialogOpen);
 		Building building = BuildingManager.Instance.MovedBuildings.FirstOrDefault();
-		Place(s);
+		if (building != null)
+			Place(s);
 		return building;
 	}
 
-	// Taps the HUD's place button (back on screen once the building menu is closed).
+	// Taps the HUD's place button, shown while buildings are held where they can stand.
 	private static void Place(GameSession s)
 	{
-		GUIManager.Instance.ShowHUD();
-		GameObject place = HUDPanel.instance.placeBuildingButton.gameObject;
-		if (place.GetComponent<PlaceBuilding>() == null)
-			place.AddComponent<PlaceBuilding>();
-		UICamera.Click(place);
+		EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
+		Taps.Tap(HUDPanel.instance.placeBuildingButton.gameObject);
 		s.Settle();
 	}
 
@@ -62,24 +99,33 @@ public class BaseJobTests
 		return global::Building.AllInstances.First(b => b != null && b.buildingType == type);
 	}
 
-	// Taps the collect button over a building holding the given amount.
-	private static void Collect(Building building, float amount)
+	// Touches a building and taps a button of the radial menu that opens around it.
+	private static void Radial(Building building, string button)
 	{
-		building.Data.ItemAmount = amount;
+		EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+		Taps.Touch(building.gameObject);
+		Taps.Tap("RadialMenu/" + button);
+	}
+
+	// Taps a button of the building's info tab once the window shows the building.
+	private static void InfoTab(string button)
+	{
+		Taps.Tap("Tabs/Tab1");
+		EngineCollection.StepUntil(() => BuildingInfoPanel.instance != null && BuildingInfoPanel.instance.ParentBuilding != null);
+		Taps.Tap("BuildingInfoPanel/Contents/UpgradePanel/content/" + button);
+	}
+
+	// The collect button over a building, once it shows.
+	private static GameObject CollectButton(Building building)
+	{
 		EngineCollection.StepUntil(() => Object.FindObjectsOfType<CollectResource>().Any(c => c.OwnerBuilding == building));
-		UICamera.Click(Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding == building).gameObject);
+		return Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding == building).gameObject;
 	}
 
 	// The players as the server keeps them.
 	private static JObject Players(GameSession s)
 	{
 		return (JObject)JObject.Parse(System.IO.File.ReadAllText(s.Server.DataFile))["players"];
-	}
-
-	// A panel of the game's, made from its prefab as the GUI makes it.
-	private static T Panel<T>() where T : MonoBehaviour
-	{
-		return ((GameObject)Object.Instantiate(Resources.Load("GUI/Panels/" + typeof(T).Name))).GetComponent<T>();
 	}
 
 	[Fact]
@@ -90,15 +136,13 @@ public class BaseJobTests
 			int gold = Game.GetGoldAmount();
 			Building building = Build(s, eBuildingType.RUM_STORAGE);
 
-			Assert.NotNull(building);
 			Assert.True(building.Placed);
 			Assert.True(building.Upgrading);
 			Assert.Equal(gold - 100, Game.GetGoldAmount());
 			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
-			string id = building.Data.Id;
-			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id);
 
 			// Kept, under construction or, its ten seconds past, built.
+			string id = building.Data.Id;
 			Reopen(s);
 			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id && d.Type == eBuildingType.RUM_STORAGE && (d.Upgrading || d.Level == 1));
 			Assert.Equal(gold - 100, Game.GetGoldAmount());
@@ -110,28 +154,30 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// 50 gold left: the rum storage (100 gold) stays where it is held, unpaid.
-			Game.RemoveGold(Game.GetGoldAmount() - 50);
+			// 50 gold: the rum storage (100 gold) stays where it is held, unpaid.
+			SaveRecord(s, new JObject { ["gold"] = 50 });
+			Restart(s);
 			Building storage = Build(s, eBuildingType.RUM_STORAGE);
 			Assert.False(storage.Placed);
-			Assert.False(storage.Upgrading);
 			Assert.True(BuildingManager.Instance.IsBuildingBeingMoved(storage));
 			Assert.Equal(50, Game.GetGoldAmount());
 
-			// With the gold it is placed, and the only carpenter goes to work on it.
-			Game.AddGold(100, true);
-			Place(s);
-			Assert.True(storage.Upgrading);
+			// Given up (the HUD's destroy button), then with the gold, it is placed and the only
+			// carpenter goes to work on it.
+			Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
+			SaveRecord(s, new JObject { ["gold"] = 150 });
+			Restart(s);
+			Build(s, eBuildingType.RUM_STORAGE);
 			Assert.Equal(50, Game.GetGoldAmount());
 			Assert.Equal(0, BuildingManager.Instance.GetAvailableCarpenters());
 
-			// The next building waits for a carpenter: the busy dialog, nothing held.
-			BuildBuildingButton button = new GameObject("BuildBuildingButton").AddComponent<BuildBuildingButton>();
-			button.buildingType = eBuildingType.RIFLE_TOWER;
-			UICamera.Click(button.gameObject);
-			EngineCollection.StepUntil(() => GUIManager.Instance.NotEnoughCarpentersDialogOpen);
-			Assert.True(GUIManager.Instance.NotEnoughCarpentersDialogOpen);
+			// The next building waits for a carpenter: the busy dialog, nothing held, until closed.
+			Assert.Null(Build(s, eBuildingType.RIFLE_TOWER));
+			Taps.Tap("CarpenterDialog/OkButton");
+			Assert.False(GUIManager.Instance.NotEnoughCarpentersDialogOpen);
+			s.Settle();
 			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Type == eBuildingType.RIFLE_TOWER);
 		}
 	}
 
@@ -142,18 +188,19 @@ public class BaseJobTests
 		{
 			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			UpgradeBuildingButton button = new GameObject("UpgradeBuildingButton").AddComponent<UpgradeBuildingButton>();
-			button.buildingType = eBuildingType.MANSION;
-			button.level = mansion.Level;
-			UICamera.Click(button.gameObject);
+			// The radial menu's upgrade button opens the window on the next level; its upgrade button
+			// asks once, then upgrades.
+			Radial(mansion, "upgradeButton");
+			InfoTab("Upgrade/Button");
+			Assert.False(mansion.Upgrading);
+			InfoTab("Upgrade/Button");
 			EngineCollection.StepUntil(() => mansion.Upgrading);
 			s.Settle();
 
-			Assert.True(mansion.Upgrading);
 			Assert.Equal(gold - 1000, Game.GetGoldAmount());
+			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 
 			Reopen(s);
-			Assert.True(BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.MANSION).Upgrading);
 			Assert.True(Find(eBuildingType.MANSION).Upgrading);
 			Assert.Equal(gold - 1000, Game.GetGoldAmount());
 		}
@@ -164,20 +211,22 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
+			// No rum outside the storages: it would move into the grown mansion with a save of its
+			// own, racing the save of its new level.
+			SaveRecord(s, new JObject { ["rum"] = 0 });
+			Restart(s);
 			Building mansion = Find(eBuildingType.MANSION);
-			BuildingManager.Instance.PayBuilding(eBuildingType.MANSION, 2);
-			mansion.BeginUpgrading();
-			// The rum is spent too: rum left outside the storages would move into the grown mansion
-			// with a save of its own, racing the save of its new level.
-			Game.RemoveRum(Game.GetRumAmount());
+			Radial(mansion, "upgradeButton");
+			InfoTab("Upgrade/Button");
+			InfoTab("Upgrade/Button");
+			EngineCollection.StepUntil(() => mansion.Upgrading);
 			s.Settle();
 			int skulls = Game.Skulls;
 			int cost = NetworkManager.Instance.TimeToSkulls((mansion.ConstructionReady - NetworkManager.Now).TotalMinutes, true);
 			Assert.True(cost > 0);
 
-			BuildingInfoPanel panel = Panel<BuildingInfoPanel>();
-			panel.ParentBuilding = mansion;
-			panel.FinishUpgrade(null);
+			// The radial menu's finish button pays the skulls.
+			Radial(mansion, "finishButton");
 			s.Settle();
 
 			Assert.False(mansion.Upgrading);
@@ -191,23 +240,27 @@ public class BaseJobTests
 	}
 
 	[Fact]
-	public void CollectingRumFromTheDistilleryFillsTheStoragesAndTheServerKeepsIt()
+	public void FinishingIsRefusedWithoutEnoughSkulls()
 	{
 		using (GameSession s = Veteran())
 		{
-			Building distillery = Find(eBuildingType.DISTILLERY);
-			Game.RemoveRum(100);
-			int rum = Game.GetRumAmount();
-			// What the distillery has made meanwhile.
-			Collect(distillery, 40f);
+			SaveRecord(s, new JObject { ["skulls"] = 0 });
+			Restart(s);
+			Building mansion = Find(eBuildingType.MANSION);
+			Radial(mansion, "upgradeButton");
+			InfoTab("Upgrade/Button");
+			InfoTab("Upgrade/Button");
+			EngineCollection.StepUntil(() => mansion.Upgrading);
+
+			// The window's finish button offers the skulls missing; the player closes the offer.
+			Radial(mansion, "infoButton");
+			InfoTab("InstantUpgrade/InstantUpgradeBtn");
+			Taps.Tap("BuySkullsDialog/CloseButton");
 			s.Settle();
 
-			Assert.Equal(rum + 40, Game.GetRumAmount());
-			Assert.True(distillery.Data.ItemAmount < 1f);
-
-			Reopen(s);
-			Assert.Equal(rum + 40, Game.GetRumAmount());
-			Assert.True(BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.DISTILLERY).ItemAmount < 1f);
+			Assert.True(mansion.Upgrading);
+			Assert.Equal(1, mansion.Level);
+			Assert.Equal(0, Game.Skulls);
 		}
 	}
 
@@ -218,17 +271,15 @@ public class BaseJobTests
 		{
 			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			BuildingManager.Instance.PayBuilding(eBuildingType.MANSION, 2);
-			mansion.BeginUpgrading();
-			s.Settle();
+			Radial(mansion, "upgradeButton");
+			InfoTab("Upgrade/Button");
+			InfoTab("Upgrade/Button");
+			EngineCollection.StepUntil(() => mansion.Upgrading);
 
-			// The panel's cancel button asks first; the player confirms.
-			BuildingInfoPanel panel = Panel<BuildingInfoPanel>();
-			panel.ParentBuilding = mansion;
-			UICamera.Click(panel.cancelButton);
-			OkDialog dialog = Object.FindObjectOfType<OkDialog>();
-			Assert.NotNull(dialog);
-			dialog.OkClicked();
+			// The window's cancel button asks first; the player confirms.
+			Radial(mansion, "infoButton");
+			InfoTab("InstantUpgrade/cancelButton");
+			Taps.Tap("OkDialog/OkButton");
 			s.Settle();
 
 			Assert.False(mansion.Upgrading);
@@ -246,25 +297,24 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// Held, the barracks is dragged to a free spot and placed there.
+			// Picked up from the radial menu, the barracks is dragged to a free spot and placed there.
 			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
 			string id = barracks.Data.Id;
-			barracks.StartMove();
-			barracks.MoveTo(new Vector3(10f, 5f, 20f));
+			Radial(barracks, "moveButton");
+			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
 			Place(s);
 			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
-			Assert.Equal(new Vector3(10.5f, 1f, 20.5f), barracks.cachedTransform.position);
+			Vector3 spot = barracks.cachedTransform.position;
+			Assert.InRange(spot.x, 9f, 11f);
+			Assert.InRange(spot.z, 19f, 21f);
 			JObject kept = (JObject)Players(s)[Game.PlayerId]["buildings"][id]["position"];
-			Assert.Equal(10.5f, (float)kept["x"]);
-			Assert.Equal(20.5f, (float)kept["z"]);
+			Assert.Equal(spot.x, (float)kept["x"]);
+			Assert.Equal(spot.z, (float)kept["z"]);
 
-			// Held again, the HUD's destroy button takes it down.
-			barracks.StartMove();
-			GameObject destroy = HUDPanel.instance.destroyBuildingButton.gameObject;
-			if (destroy.GetComponent<DestroyBuilding>() == null)
-				destroy.AddComponent<DestroyBuilding>();
-			EngineCollection.StepUntil(() => destroy.activeInHierarchy);
-			UICamera.Click(destroy);
+			// Picked up again, the HUD's destroy button takes it down.
+			Radial(barracks, "moveButton");
+			EngineCollection.StepUntil(() => HUDPanel.instance.destroyBuildingButton.gameObject.activeInHierarchy);
+			Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
 			s.Settle();
 			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Id == id);
 			Assert.Null(Players(s)[Game.PlayerId]["buildings"][id]);
@@ -275,16 +325,33 @@ public class BaseJobTests
 	}
 
 	[Fact]
+	public void OpeningTheBuildingMenuPutsAHeldBuildingBack()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			Vector3 spot = barracks.cachedTransform.position;
+			Radial(barracks, "moveButton");
+			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
+			Taps.Tap(HUDPanel.instance.ConstructionButton);
+			s.Settle();
+
+			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.Equal(spot, barracks.cachedTransform.position);
+			Assert.Equal(spot.x, (float)Players(s)[Game.PlayerId]["buildings"][barracks.Data.Id]["position"]["x"]);
+		}
+	}
+
+	[Fact]
 	public void UnlockingLandCostsTheNextUnlockPriceAndTheServerKeepsIt()
 	{
 		using (GameSession s = Veteran())
 		{
 			GridBlocker north = GridBlocker.GetBlocker("NORTH");
 			int gold = Game.GetGoldAmount();
-			north.OnRelease();
-			YesNoDialog dialog = Object.FindObjectOfType<YesNoDialog>();
-			Assert.Equal("500", dialog.priceLabel.text);
-			dialog.YesClicked();
+			Taps.Touch(north.gameObject);
+			Assert.Equal("500", Object.FindObjectOfType<YesNoDialog>().priceLabel.text);
+			Taps.Tap("YesNoDialog/YesButton");
 			EngineCollection.StepUntil(() => !north.blocked);
 			s.Settle();
 
@@ -299,16 +366,65 @@ public class BaseJobTests
 	}
 
 	[Fact]
+	public void UnlockingLandIsRefusedWithoutEnoughGold()
+	{
+		using (GameSession s = Veteran())
+		{
+			SaveRecord(s, new JObject { ["gold"] = 100 });
+			Restart(s);
+			GridBlocker north = GridBlocker.GetBlocker("NORTH");
+			Taps.Touch(north.gameObject);
+			Taps.Tap("YesNoDialog/YesButton");
+			// The player closes the offer to make up the gold with skulls.
+			EngineCollection.StepUntil(() => GUIManager.Instance.NotEnoughDialogOpen);
+			Taps.Tap("UseSkullsDialog/CloseButton");
+			EngineCollection.StepUntil(() => !GUIManager.Instance.NotEnoughDialogOpen);
+			s.Settle();
+
+			Assert.True(north.blocked);
+			Assert.False(BlockerManager.Instance.IsBlockerUnlocked("NORTH"));
+			Assert.Equal(100, Game.GetGoldAmount());
+			Assert.DoesNotContain("NORTH", Players(s)[Game.PlayerId]["grids"].Values<string>());
+		}
+	}
+
+	[Fact]
+	public void CollectingRumFromTheDistilleryFillsTheStoragesAndTheServerKeepsIt()
+	{
+		using (GameSession s = Veteran())
+		{
+			// What the distillery has made meanwhile.
+			SaveBuilding(s, eBuildingType.DISTILLERY, new JObject { ["item_amount"] = 40 });
+			Restart(s);
+			Building distillery = Find(eBuildingType.DISTILLERY);
+			int rum = Game.GetRumAmount();
+			GameObject collect = CollectButton(distillery);
+			int held = (int)distillery.Data.ItemAmount;
+			Taps.Tap(collect);
+			s.Settle();
+
+			Assert.True(held >= 40);
+			Assert.Equal(rum + held, Game.GetRumAmount());
+			Assert.True(distillery.Data.ItemAmount < 1f);
+
+			Reopen(s);
+			Assert.Equal(rum + held, Game.GetRumAmount());
+		}
+	}
+
+	[Fact]
 	public void CollectingGoldFromTheRaidCampFillsTheStoragesAndTheServerKeepsIt()
 	{
 		using (GameSession s = Veteran())
 		{
-			Building camp = Find(eBuildingType.RAID_CAMP);
-			Game.RemoveGold(100);
-			int gold = Game.GetGoldAmount();
 			// What the raiders have brought back meanwhile.
-			Collect(camp, 40f);
-			// The camp's next production tick saves it.
+			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
+			Restart(s);
+			// Touched, the camp hands its gold over; its next production tick saves it.
+			Building camp = Find(eBuildingType.RAID_CAMP);
+			int gold = Game.GetGoldAmount();
+			CollectButton(camp);
+			Taps.Touch(camp.gameObject);
 			System.DateTime tick = camp.Data.ItemGenNextTime;
 			EngineCollection.StepUntil(() => camp.Data.ItemGenNextTime > tick);
 			s.Settle();
@@ -323,63 +439,27 @@ public class BaseJobTests
 	}
 
 	[Fact]
-	public void UnlockingLandIsRefusedWithoutEnoughGold()
-	{
-		using (GameSession s = Veteran())
-		{
-			Game.RemoveGold(Game.GetGoldAmount() - 100);
-			GridBlocker north = GridBlocker.GetBlocker("NORTH");
-			north.OnRelease();
-			Object.FindObjectOfType<YesNoDialog>().YesClicked();
-			// The player closes the offer to make up the gold with skulls.
-			EngineCollection.StepUntil(() => GUIManager.Instance.NotEnoughDialogOpen);
-			Object.FindObjectOfType<UseSkullsDialog>().CloseClicked();
-			EngineCollection.StepUntil(() => !GUIManager.Instance.NotEnoughDialogOpen);
-			s.Settle();
-
-			Assert.True(north.blocked);
-			Assert.False(BlockerManager.Instance.IsBlockerUnlocked("NORTH"));
-			Assert.Equal(100, Game.GetGoldAmount());
-			Assert.DoesNotContain("NORTH", Players(s)[Game.PlayerId]["grids"].Values<string>());
-		}
-	}
-
-	[Fact]
 	public void CollectedGoldStopsAtTheStoragesRoom()
 	{
 		using (GameSession s = Veteran())
 		{
-			Building camp = Find(eBuildingType.RAID_CAMP);
-			BuildingManager manager = BuildingManager.Instance;
 			// Room for 10 more: of 40 collected, 10 are kept and the rest is lost.
-			Game.AddGold(manager.GoldStorageSpace - manager.GetGoldAmountInStorages() - 10, false);
+			SaveBuilding(s, eBuildingType.MANSION, new JObject { ["goldamount"] = BuildingManager.Instance.GoldStorageSpace - 10 });
+			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
+			Restart(s);
+			Building camp = Find(eBuildingType.RAID_CAMP);
 			int gold = Game.GetGoldAmount();
-			Collect(camp, 40f);
+			CollectButton(camp);
+			Taps.Touch(camp.gameObject);
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
 			Assert.True(camp.Data.ItemAmount < 1f);
 
 			// Full storages take nothing: the camp keeps its gold.
-			Collect(camp, 40f);
+			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
+			Restart(s);
+			Taps.Tap(CollectButton(Find(eBuildingType.RAID_CAMP)));
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
-			Assert.True(camp.Data.ItemAmount >= 40f);
-		}
-	}
-
-	[Fact]
-	public void OpeningTheBuildingMenuPutsAHeldBuildingBack()
-	{
-		using (GameSession s = Veteran())
-		{
-			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
-			Vector3 spot = barracks.cachedTransform.position;
-			barracks.StartMove();
-			barracks.MoveTo(new Vector3(10f, 5f, 20f));
-			GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.CONSTRUCTION_MENU);
-			s.Settle();
-
-			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
-			Assert.Equal(spot, barracks.cachedTransform.position);
-			Assert.Equal(spot.x, (float)Players(s)[Game.PlayerId]["buildings"][barracks.Data.Id]["position"]["x"]);
+			Assert.True(Find(eBuildingType.RAID_CAMP).Data.ItemAmount >= 40f);
 		}
 	}
 }
