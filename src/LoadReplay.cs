@@ -41,6 +41,7 @@ public class LoadReplay : MonoBehaviour
 			GUIManager.Instance.ShowImportantMessage(Language.Get("ERROR_ONLINE_MESSAGE", "Errors"), ShowMeHowManager.ShowMeHow.NONE, eBuildingType.NONE);
 			yield break;
 		}
+		GUIManager.Instance.HideCurrentInGamePanel();
 		GameManager.Instance.LoadLevel(scene, LevelType.REPLAY);
 	}
 }

@@ -14,6 +14,7 @@ public class ReturnHome : MonoBehaviour
 			return;
 		}
 		_clicked = true;
+		GUIManager.Instance.HideCurrentInGamePanel();
 		GameManager.Instance.LoadLevel(GameManager.GetPlayerStrongholdScene(), LevelType.PLAYER_STRONGHOLD);
 	}
 }

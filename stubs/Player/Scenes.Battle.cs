@@ -30,13 +30,18 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/CampaignMissionSelection", BuildCampaignMap);
 		foreach (string mission in CampaignMissionIds)
 			Host.RegisterPrefab("Level/BuildingPlacements/" + mission, BuildCamp);
-		Host.RegisterPrefab("GUI/Panels/BattleLog", go => BattleLogPage(go));
+		Host.RegisterPrefab("GUI/Panels/BattleLog", go => Child(BattleLogPage(go), "CloseButton").AddComponent<CloseButton>());
 		Host.RegisterPrefab("GUI/Buttons/BattleLogItem", BuildBattleLogRow);
 		Host.RegisterPrefab("GUI/Panels/RaidCamp", BuildRaidCamp);
-		BuildingTabs[eBuildingType.RAID_CAMP] = BuildingTabs[eBuildingType.RAID_CAMP_ALIEN] = new[] { "GUI/Panels/BuildingInfoPanel", "GUI/Panels/RaidCamp" };
+		BuildingTabs[eBuildingType.RAID_CAMP] = BuildingTabs[eBuildingType.RAID_CAMP_ALIEN] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/RaidCamp" };
 		Host.RegisterPrefab("GUI/Buttons/RaidCampMissionItem", go =>
 		{
-			FillFields(go.AddComponent<RaidCampMissionItem>());
+			RaidCampMissionItem item = go.AddComponent<RaidCampMissionItem>();
+			FillFields(item);
+			// The running expedition's bar: its progress, time left and finish button.
+			item.queueBar.AddComponent<UISlider>();
+			Child(item.queueBar, "Time").AddComponent<UILabel>();
+			Child(item.queueBar, "FinishButton").AddComponent<ConstructionBarFinish>();
 			GameObject start = Child(go, "StartButton");
 			start.AddComponent<UIButton>();
 			FillFields(start.AddComponent<StartRaidCampMission>());
@@ -103,7 +108,7 @@ public static partial class Scenes
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
 		HudButton(stronghold, "BattleMenuButton", eHUDElement.BATTLE_MENU).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SQUAD_SELECTION_SCREEN;
-		HudButton(stronghold, "BattleLogButton", eHUDElement.BATTLE_LOG).AddComponent<OpenBattleLog>();
+		HudButton(stronghold, "BattleLogButton", eHUDElement.BATTLE_LOG).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.BATTLELOG;
 
 		GameObject visit = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
 		GameObject attack = Child(visit, "AttackButton");
@@ -192,17 +197,23 @@ public static partial class Scenes
 		}
 	}
 
-	/// <summary>The battle log's page (the BATTLELOG panel, the social hub's and the top lists' battle
-	/// log): the log fills the grid under "List/Grid" with a row a raid on the player.</summary>
-	public static void BattleLogPage(GameObject go)
+	/// <summary>The battle log's page (the BATTLELOG window, the social hub's battle log tab, the top
+	/// lists' battle log): the log fills the grid under "List/Grid" with a row a raid on the player.</summary>
+	public static GameObject BattleLogPage(GameObject go)
 	{
-		bool active = go.activeSelf;
-		go.SetActive(false);
 		if (go.GetComponent<UIPanel>() == null)
 			go.AddComponent<UIPanel>();
 		Child(go, "List/Grid").AddComponent<UIGrid>();
 		go.AddComponent<BattleLog>();
-		go.SetActive(active);
+		return go;
+	}
+
+	/// <summary>The top lists' battle log: its button shows the page, hidden until then, and marks
+	/// itself selected.</summary>
+	public static void TopListsBattleLog(TopLists lists)
+	{
+		Child(lists.BattleLogButton, "Button_selected").SetActive(false);
+		BattleLogPage(lists.BattleLogPanel).SetActive(false);
 	}
 
 	// A row of the battle log: the attacker's name, level, loot, survivors, result and stars, and
