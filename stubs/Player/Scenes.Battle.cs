@@ -102,13 +102,17 @@ public static partial class Scenes
 	}
 
 	// The HUD's battle buttons on the stronghold layer (the battle menu, whose first step is the
-	// squad selection, and the battle log in the social hub); the visit layer's next and attack
-	// buttons with the loot and troops of the visit; the replay layer's speed and home buttons.
+	// squad selection, and the battle log window); the visit layer's next and attack buttons with
+	// the loot and troops of the visit; the replay layer's speed and home buttons.
 	static partial void BuildHudBattle(HUDPanel hud)
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
-		HudButton(stronghold, "BattleMenuButton", eHUDElement.BATTLE_MENU).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SQUAD_SELECTION_SCREEN;
-		HudButton(stronghold, "BattleLogButton", eHUDElement.BATTLE_LOG).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.BATTLELOG;
+		GameObject battle = HudButton(stronghold, "BattleMenuButton", eHUDElement.BATTLE_MENU);
+		battle.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SQUAD_SELECTION_SCREEN;
+		Highlightable(battle, eHLElement.BATTLE_MENU_BUTTON);
+		GameObject log = HudButton(stronghold, "BattleLogButton", eHUDElement.BATTLE_LOG);
+		log.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.BATTLELOG;
+		Highlightable(log, eHLElement.BATTLE_LOG_BUTTON);
 
 		GameObject visit = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
 		GameObject attack = Child(visit, "AttackButton");
@@ -157,12 +161,14 @@ public static partial class Scenes
 		unit.SetActive(false);
 		FillFields(unit.AddComponent<OpenMap>());
 		unit.AddComponent<UIButton>();
+		Highlightable(unit, eHLElement.MAP_BUTTON);
 		menu.MissionUnit = unit;
 		menu.MissionGrid = Child(go, "Missions").AddComponent<UIGrid>();
 		menu.MapButtons = new List<GameObject>();
 		GameObject attack = Child(go, "AttackPlayerButton");
 		attack.AddComponent<UIButton>();
 		attack.AddComponent<NextButton>();
+		Highlightable(attack, eHLElement.ATTACK_PLAYER);
 		menu._pvpButtonLocked = Child(attack, "Locked");
 		Child(go, "CloseButton").AddComponent<CloseButton>();
 	}
@@ -179,7 +185,11 @@ public static partial class Scenes
 			button.selectedHighlight = Child(button.gameObject, "Selected");
 			button.selectedHighlight.SetActive(false);
 		}
-		Child(go, "AttackButton").AddComponent<UIButton>().gameObject.AddComponent<AttackCampaignMission>();
+		Highlightable(Child(go, "Missions/" + CampaignMissionIds[0]), eHLElement.FIRST_EVIL_PIRATE_CAMP);
+		GameObject attack = Child(go, "AttackButton");
+		attack.AddComponent<UIButton>();
+		attack.AddComponent<AttackCampaignMission>();
+		Highlightable(attack, eHLElement.MAP_MENU_ATTACK_BUTTON);
 		Child(go, "CloseButton").AddComponent<CloseButton>();
 	}
 
