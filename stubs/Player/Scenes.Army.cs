@@ -9,9 +9,11 @@ public static partial class Scenes
 		// The bar over a training barracks, a brewing alchemist or a raiding camp is a construction bar.
 		NamedPrefabs["TrainingBar"] = typeof(ConstructionBar);
 		NamedPrefabs["GangConsumableButton"] = typeof(GangConsumablePanel);
-		Host.RegisterPrefab("GUI/Panels/OkDialog", go => Dialog(go.AddComponent<OkDialog>(), "OkClicked", "CloseClicked"));
-		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => Dialog(go.AddComponent<OkCancelDialog>(), "OkClicked", "CancelClicked"));
-		Host.RegisterPrefab("GUI/Panels/CountryConfirmDialog", go => Dialog(go.AddComponent<CountryConfirmDialog>(), "OkClicked", "CancelClicked"));
+		Host.RegisterPrefab("GUI/Panels/OkDialog", go => DialogButtons(go.AddComponent<OkDialog>(), "OkClicked", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => DialogButtons(go.AddComponent<OkCancelDialog>(), "OkClicked", "CancelClicked"));
+		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go => DialogButtons(go.AddComponent<UseSkullsDialog>(), "ApplyClicked", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go => DialogButtons(go.AddComponent<BuySkullsDialog>(), "ApplyClicked", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/CountryConfirmDialog", go => DialogButtons(go.AddComponent<CountryConfirmDialog>(), "OkClicked", "CancelClicked"));
 		Host.RegisterPrefab("GUI/Panels/New/ProductionScreen", BuildProductionScreen);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadSelectionScreen", BuildSquadSelection);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadPage", go => Child(go, "Grid").AddComponent<UIGrid>());
@@ -39,7 +41,7 @@ public static partial class Scenes
 	}
 
 	// A button whose tap calls a method of the target; its argument, when named, is a field of another object.
-	static UIButton Button(GameObject go, MonoBehaviour target, string method, UnityEngine.Object argument = null, string field = null)
+	static UIButton Wired(GameObject go, MonoBehaviour target, string method, UnityEngine.Object argument = null, string field = null)
 	{
 		UIButton button = go.AddComponent<UIButton>();
 		EventDelegate call = new EventDelegate(target, method);
@@ -50,12 +52,12 @@ public static partial class Scenes
 	}
 
 	// A dialog's labels, and its two buttons.
-	static void Dialog(MonoBehaviour dialog, string ok, string close)
+	static void DialogButtons(MonoBehaviour dialog, string ok, string close)
 	{
 		dialog.gameObject.AddComponent<UIPanel>();
 		FillFields(dialog);
-		Button(Child(dialog.gameObject, "OkButton"), dialog, ok);
-		Button(Child(dialog.gameObject, "CloseButton"), dialog, close);
+		Wired(Child(dialog.gameObject, "OkButton"), dialog, ok);
+		Wired(Child(dialog.gameObject, "CloseButton"), dialog, close);
 	}
 
 	// A card's face under a row that shows a card.
@@ -78,15 +80,15 @@ public static partial class Scenes
 		damaged.gameObject.AddComponent<UIWidget>();
 		CardFace(damaged);
 		FillFields(damaged);
-		Button(damaged.purchaseButton.gameObject, screen, "EnqueueProductClicked", damaged, "cardName");
+		Wired(damaged.purchaseButton.gameObject, screen, "EnqueueProductClicked", damaged, "cardName");
 		ProductItem queued = screen.productQueueItem.AddComponent<ProductItem>();
 		queued.gameObject.AddComponent<UIWidget>();
 		CardFace(queued);
 		FillFields(queued);
 		FillFields(screen.productQueueItem.AddComponent<ProductQueueUnit>());
 		screen.productQueueItem.AddComponent<TweenAlpha>().enabled = false;
-		Button(queued.cancelButton, screen, "DequeueProductClicked", queued, "cardName");
-		Button(Child(screen.QueueInfo, "InstantFinish"), screen, "InstantFinishQueueClicked");
+		Wired(queued.cancelButton, screen, "DequeueProductClicked", queued, "cardName");
+		Wired(Child(screen.QueueInfo, "InstantFinish"), screen, "InstantFinishQueueClicked");
 		screen.closeButton.AddComponent<CloseButton>();
 	}
 
@@ -120,10 +122,10 @@ public static partial class Scenes
 		row._infoCount = new System.Collections.Generic.List<UILabel> { Child(row.gameObject, "Count").AddComponent<UILabel>() };
 		row._infoBonus = new System.Collections.Generic.List<UILabel> { Child(row.gameObject, "Bonus").AddComponent<UILabel>() };
 		screen.attributeScreen = attributes;
-		Button(Child(screen.goButtons, "Go"), screen, "Go");
-		Button(screen.applyButton, screen, "ApplyBattleDeck");
-		Button(screen.instantHeal, screen, "HealAllCards");
-		Button(screen.RepairButton, screen, "GoToHangar");
+		Wired(Child(screen.goButtons, "Go"), screen, "Go");
+		Wired(screen.applyButton, screen, "ApplyBattleDeck");
+		Wired(screen.instantHeal, screen, "HealAllCards");
+		Wired(screen.RepairButton, screen, "GoToHangar");
 		Child(go, "Close").AddComponent<CloseButton>();
 	}
 
@@ -173,8 +175,8 @@ public static partial class Scenes
 			Child(go, label).AddComponent<UILabel>();
 		Child(go, "Top/Progress/Filled_Bar").AddComponent<UISprite>();
 		Child(go, "Top/Progress/upgraded_icon").AddComponent<UISprite>();
-		Button(Child(go, "Top/Progress/InstaFinish"), alchemist, "InstaFinishClicked");
-		Button(Child(go, "Top/Progress/Cancel"), alchemist, "CancelUpgradeClicked");
+		Wired(Child(go, "Top/Progress/InstaFinish"), alchemist, "InstaFinishClicked");
+		Wired(Child(go, "Top/Progress/Cancel"), alchemist, "CancelUpgradeClicked");
 		alchemist.RequestDonationButton.transform.parent = alchemist.GangTopObject.transform;
 		alchemist.JoinGangButton.transform.parent = alchemist.NoGangObject.transform;
 		alchemist.CreateGangButton.transform.parent = alchemist.NoGangObject.transform;
