@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Destroy button of the radial menu (defensive buildings): closes the menu and takes the selected
-/// building down, refunding its price.
+/// building down, refunding half its price.
 /// </summary>
 public class DestroySelectedBuilding : MonoBehaviour
 {

@@ -141,7 +141,21 @@ namespace UnityEngine
 		public void SetColors(List<Color32> c) { colors32 = c.ToArray(); }
 		public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; }
-		public void CombineMeshes(CombineInstance[] combine) { }
+		/// <summary>The meshes' vertices, each put through its matrix, and their triangles, one mesh after the other.</summary>
+		public void CombineMeshes(CombineInstance[] combine)
+		{
+			var v = new List<Vector3>();
+			var t = new List<int>();
+			foreach (CombineInstance c in combine)
+			{
+				if (c.mesh == null) continue;
+				foreach (int i in c.mesh.triangles) t.Add(v.Count + i);
+				foreach (Vector3 p in c.mesh.vertices) v.Add(c.transform * new Vector4(p.x, p.y, p.z, 1f));
+			}
+			vertices = v.ToArray();
+			triangles = t.ToArray();
+			RecalculateBounds();
+		}
 	}
 	public struct CombineInstance { public Mesh mesh { get; set; } public Matrix4x4 transform { get; set; } }
 	public struct BoneWeight

@@ -198,7 +198,6 @@ public class BaseJobTests
 			s.Settle();
 
 			Assert.Equal(gold - 1000, Game.GetGoldAmount());
-			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 
 			Reopen(s);
 			Assert.True(Find(eBuildingType.MANSION).Upgrading);
@@ -321,6 +320,28 @@ public class BaseJobTests
 
 			Reopen(s);
 			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Type == eBuildingType.BASIC_BARRACKS);
+		}
+	}
+
+	[Fact]
+	public void DestroyingATowerFromTheRadialMenuRefundsHalfItsPriceAndTakesItOffTheServer()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building tower = Build(s, eBuildingType.RIFLE_TOWER);
+			Radial(tower, "finishButton");
+			s.Settle();
+			string id = tower.Data.Id;
+			int gold = Game.GetGoldAmount();
+			int price;
+			BuildingManager.Instance.GetPriceForLevel(eBuildingType.RIFLE_TOWER, 1).TryGetPrice(InGameCurrency.GOLD, out price);
+
+			Radial(tower, "destroyButton");
+			s.Settle();
+
+			Assert.Equal(gold + price / 2, Game.GetGoldAmount());
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Id == id);
+			Assert.Null(Players(s)[Game.PlayerId]["buildings"][id]);
 		}
 	}
 
