@@ -9,11 +9,9 @@ public static partial class Scenes
 		// The bar over a training barracks, a brewing alchemist or a raiding camp is a construction bar.
 		NamedPrefabs["TrainingBar"] = typeof(ConstructionBar);
 		NamedPrefabs["GangConsumableButton"] = typeof(GangConsumablePanel);
-		Host.RegisterPrefab("GUI/Panels/OkDialog", go => DialogButtons(go.AddComponent<OkDialog>(), "OkClicked", "CloseClicked"));
-		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => DialogButtons(go.AddComponent<OkCancelDialog>(), "OkClicked", "CancelClicked"));
-		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go => DialogButtons(go.AddComponent<UseSkullsDialog>(), "ApplyClicked", "CloseClicked"));
-		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go => DialogButtons(go.AddComponent<BuySkullsDialog>(), "ApplyClicked", "CloseClicked"));
-		Host.RegisterPrefab("GUI/Panels/CountryConfirmDialog", go => DialogButtons(go.AddComponent<CountryConfirmDialog>(), "OkClicked", "CancelClicked"));
+		// The yes/no questions of taking a squad out of the queue and of raising a flag.
+		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => Dialog<OkCancelDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
+		Host.RegisterPrefab("GUI/Panels/CountryConfirmDialog", go => Dialog<CountryConfirmDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
 		Host.RegisterPrefab("GUI/Panels/New/ProductionScreen", BuildProductionScreen);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadSelectionScreen", BuildSquadSelection);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadPage", go => Child(go, "Grid").AddComponent<UIGrid>());
@@ -28,10 +26,16 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/Tabs/BuffShopHeader", go => FillFields(go.AddComponent<BuffShopItemHeader>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountryBuffPanel", BuildCountryBuffPanel);
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountrySelectButton", go => FillFields(go.AddComponent<CountrySelectButton>()));
+		// The building window's resource bar, which the country tab hides, is a copy beside the window's group.
+		Host.RegisterPrefab("GUI/Panels/New/BuildingWindow", go =>
+		{
+			BuildBuildingWindow(go);
+			Child(go, "Building_Window_Group/CommonPurchaseBar(Clone)");
+		});
 		BuildingTabs[eBuildingType.LEADERS_LOUNGE] = new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" };
-		BuildingTabs[eBuildingType.MAD_ALCHEMIST] = new[] { "GUI/Panels/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" };
+		BuildingTabs[eBuildingType.MAD_ALCHEMIST] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" };
 		BuildingTabs[eBuildingType.BUFF_SHOP] = new[] { "GUI/Panels/Tabs/BuffShop" };
-		BuildingTabs[eBuildingType.MANSION] = new[] { "GUI/Panels/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" };
+		BuildingTabs[eBuildingType.MANSION] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" };
 	}
 
 	static partial void BuildHudArmy(HUDPanel hud)
@@ -49,15 +53,6 @@ public static partial class Scenes
 			call.parameters[0] = new EventDelegate.Parameter(argument, field);
 		button.onClick.Add(call);
 		return button;
-	}
-
-	// A dialog's labels, and its two buttons.
-	static void DialogButtons(MonoBehaviour dialog, string ok, string close)
-	{
-		dialog.gameObject.AddComponent<UIPanel>();
-		FillFields(dialog);
-		Wired(Child(dialog.gameObject, "OkButton"), dialog, ok);
-		Wired(Child(dialog.gameObject, "CloseButton"), dialog, close);
 	}
 
 	// A card's face under a row that shows a card.

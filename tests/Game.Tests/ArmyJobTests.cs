@@ -72,7 +72,7 @@ public class ArmyJobTests
 		JObject building = new JObject
 		{
 			["_id"] = System.Guid.NewGuid().ToString(), ["type"] = (int)type, ["building"] = type.ToString(), ["level"] = 1,
-			["position"] = new JObject { ["x"] = x, ["y"] = 1, ["z"] = 0 }, ["rotation"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0, ["w"] = 1 },
+			["position"] = new JObject { ["x"] = x, ["y"] = 1, ["z"] = 20 }, ["rotation"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0, ["w"] = 1 },
 			["hitpoints"] = 100, ["upgrading"] = false
 		};
 		return ("/buildings", building);
@@ -171,6 +171,79 @@ public class ArmyJobTests
 			Reopen(s);
 			Assert.False(Barracks().IsTraining(eCardName.SQUAD1));
 			Assert.True(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+		}
+	}
+
+	// The player's first leader after a few raids: level 3, his three talent points spent as given.
+	private static (string, JToken) Leader(int active1)
+	{
+		JObject leader = new JObject
+		{
+			["leader"] = "LEADER_WALKER_LE_PLANC", ["lockstate"] = "BOUGHT", ["xp"] = 600, ["xplevel"] = 3, ["skillpoints"] = 3,
+			["points_damage"] = 0, ["points_hitpoints"] = 0, ["points_movement"] = 0, ["points_active1"] = active1,
+			["points_active2"] = 0, ["points_passive1"] = 0, ["points_passive2"] = 0, ["resets"] = 0
+		};
+		return ("/leaders/" + Pid, new JObject { ["version"] = 3, ["playerid"] = Pid, ["selected_leader"] = "LEADER_WALKER_LE_PLANC", ["leaders"] = new JArray(leader) });
+	}
+
+	// The HUD's leader button (shown while he has points to spend) opens the leaders' lounge on its talents.
+	private static void Lounge()
+	{
+		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn);
+		Tap("LeaderXP/leader_levelUp");
+	}
+
+	// Talents chosen and applied in the lounge (a talent's button → LeaderTalents.SkillSelected, apply →
+	// LeaderManager.SaveLeaderData → /leaders/), cancelled choices spending nothing.
+	[Fact]
+	public void AppliedLeaderTalentsAreSavedWithTheLeader()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.LEADERS_LOUNGE, -40), Leader(0));
+			Lounge();
+			Tap("Talents/ACTIVE1");
+			Tap("LeaderTalents/cancelButton");
+			Assert.Null(Taps.Find("LeaderTalents/applyButton"));
+			Assert.Equal("3", Label("LeaderTalents/talentPointsLeftNumber"));
+
+			for (int i = 0; i < 4; i++)
+				Tap("Talents/ACTIVE1");
+			Assert.Equal("0", Label("LeaderTalents/talentPointsLeftNumber"));
+			Tap("LeaderTalents/applyButton");
+			s.Settle();
+			Assert.Equal(3, LeaderManager.Instance.Leader_Points_Active1);
+
+			Reopen(s);
+			Assert.Equal(3, LeaderManager.Instance.Leader_Points_Active1);
+			Assert.Equal(3, (int)Saved(s)["leaders"]["leaders"][0]["points_active1"]);
+		}
+	}
+
+	// Resetting the talents costs the skulls the lounge shows and gives the points back; without the
+	// skulls the dialog offering them opens and nothing changes.
+	[Fact]
+	public void LeaderTalentResetCostsSkulls()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.LEADERS_LOUNGE, -40), Leader(2), Record(new JObject { ["skulls"] = 0 }));
+			Lounge();
+			int price = int.Parse(Label("LeaderTalents/resetPriceText"));
+			Tap("resetPointsElement/resetPointsButton");
+			Tap("BuySkullsDialog/CloseButton");
+			Assert.Equal(2, LeaderManager.Instance.Leader_Points_Active1);
+
+			Setup(s, Record(new JObject { ["skulls"] = price + 5 }));
+			Lounge();
+			Tap("resetPointsElement/resetPointsButton");
+			s.Settle();
+			Assert.Equal(1, LeaderManager.Instance.Leader_Points_Active1);
+			Assert.Equal(5, GameManager.Instance.Skulls);
+
+			Reopen(s);
+			Assert.Equal(1, LeaderManager.Instance.Leader_Points_Active1);
+			Assert.Equal(5, GameManager.Instance.Skulls);
 		}
 	}
 }
