@@ -246,4 +246,102 @@ public class ArmyJobTests
 			Assert.Equal(5, GameManager.Instance.Skulls);
 		}
 	}
+
+	// The Mad Alchemist's tab (its radial menu's info button opens the window on it).
+	private static void Alchemist()
+	{
+		Radial(eBuildingType.MAD_ALCHEMIST, "infoButton");
+		EngineCollection.StepUntil(() => Object.FindObjectOfType<BuyPowerupPanel>() != null);
+	}
+
+	// A button of the alchemist's panel of a consumable.
+	private static GameObject Consumable(PowerupType type, string button)
+	{
+		return Object.FindObjectsOfType<BuyPowerupPanel>().First(p => p.powerupType == type).transform.FindChild(button).gameObject;
+	}
+
+	// Brewing at the Mad Alchemist (the consumable's brew button → BuyPowerupPanel.BuyPowerup →
+	// /brewing_consumables/), kept, then finished at once for skulls (→ /powerups/purchased/); a
+	// consumable above the alchemist's level is not offered.
+	[Fact]
+	public void BrewedConsumableIsPaidKeptAndFinishedForSkulls()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20));
+			Alchemist();
+			Assert.Throws<System.InvalidOperationException>(() => Taps.Tap(Consumable(PowerupType.GrenadeBomb, "Buy/Brew")));
+			int rum = GameManager.Instance.GetRumAmount();
+			int price = int.Parse(Consumable(PowerupType.BottleOfGrog, "Buy/Price Text").GetComponent<UILabel>().text);
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Buy/Brew"));
+			s.Settle();
+			Assert.True(UnitManager.Instance.isBrewingConsumable(PowerupType.BottleOfGrog));
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+
+			Reopen(s);
+			Assert.Equal("BottleOfGrog", (string)Saved(s)["brewing_consumables"][0]["type"]);
+			int skulls = GameManager.Instance.Skulls;
+			Alchemist();
+			Tap("Top/Progress/InstaFinish");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.Equal(1, (int)Saved(s)["powerups"]["BOTTLEOFGROG"]["count"]);
+
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+		}
+	}
+
+	// A consumable upgrade (its upgrade button: the first tap shows the gain, the second starts it →
+	// /consumable_upgrades/), no brewing meanwhile (the dialog offering to finish it instead is
+	// closed), kept, then cancelled from the progress bar, once confirmed.
+	[Fact]
+	public void ConsumableUpgradeIsKeptAndCanBeCancelled()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20));
+			Alchemist();
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Upgrade/UpgradeButton"));
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Upgrade/UpgradeButton"));
+			s.Settle();
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Buy/Brew"));
+			Tap("UseSkullsDialog/CloseButton");
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			Alchemist();
+			Tap("Top/Progress/Cancel");
+			Tap("OkDialog/OkButton");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			Assert.Empty((JArray)Saved(s)["consumable_upgrades"]);
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+		}
+	}
+
+	// Asking the gang for consumables (the alchemist's gang category, its request button →
+	// UnitManager.CanRequestConsumable → /gang_consumable/request/), once per cooldown.
+	[Fact]
+	public void ConsumablesAreAskedOfTheGangOncePerCooldown()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20), ("/tribes", new JObject { ["name"] = "Brewers" }));
+			Alchemist();
+			Taps.Tap(Object.FindObjectsOfType<ConsumableSelectionButton>().First(b => b.category == PowerupCategory.Gang).gameObject);
+			Tap("GangTopObject/RequestDonationButton");
+			s.Settle();
+			Tap("GangTopObject/RequestDonationButton");
+			s.Settle();
+			JProperty request = Assert.Single(((JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["donations"]).Properties());
+			Assert.Equal(Pid, (string)request.Value["requester"]);
+			Assert.Equal(GameManager.Instance.TribeId, (string)request.Value["tribe"]);
+		}
+	}
 }
