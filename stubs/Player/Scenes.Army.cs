@@ -191,10 +191,11 @@ public static partial class Scenes
 	static void BuildBuffShopItem(GameObject go)
 	{
 		BuffShopItem item = go.AddComponent<BuffShopItem>();
-		FillFields(item, 1);
-		BuyBuffButton buy = item._buttonScript;
+		BuyBuffButton buy = item._buttonScript = Child(go, "BuyButton").AddComponent<BuyBuffButton>();
 		buy._button = buy.gameObject.AddComponent<UIButton>();
 		buy._boxCollider = buy.gameObject.AddComponent<BoxCollider>();
+		FillFields(buy);
+		FillFields(item);
 		item._durationBarSlider.transform.parent = item._durationBar.transform;
 	}
 

@@ -66,12 +66,12 @@ public class ArmyJobTests
 		return ("/players/" + Pid, fields);
 	}
 
-	// A finished building of the type, standing at a free place.
-	private static (string, JToken) Built(eBuildingType type, float x)
+	// A finished building of the type and level, standing at a free place.
+	private static (string, JToken) Built(eBuildingType type, float x, int level = 1)
 	{
 		JObject building = new JObject
 		{
-			["_id"] = System.Guid.NewGuid().ToString(), ["type"] = (int)type, ["building"] = type.ToString(), ["level"] = 1,
+			["_id"] = System.Guid.NewGuid().ToString(), ["type"] = (int)type, ["building"] = type.ToString(), ["level"] = level,
 			["position"] = new JObject { ["x"] = x, ["y"] = 1, ["z"] = 20 }, ["rotation"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0, ["w"] = 1 },
 			["hitpoints"] = 100, ["upgrading"] = false
 		};
@@ -342,6 +342,66 @@ public class ArmyJobTests
 			JProperty request = Assert.Single(((JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["donations"]).Properties());
 			Assert.Equal(Pid, (string)request.Value["requester"]);
 			Assert.Equal(GameManager.Instance.TribeId, (string)request.Value["tribe"]);
+		}
+	}
+
+	// The buy button of a buff in the buff shop (its radial menu's veteran hall button opens it).
+	private static GameObject BuyBuff(eBuildingType shop, BuffID buff)
+	{
+		Radial(shop, "veteranHallButton");
+		EngineCollection.StepUntil(() => Object.FindObjectsOfType<BuffShopItem>().Any(i => i._buffID == buff));
+		return Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == buff)._buttonScript.gameObject;
+	}
+
+	// A base buff bought in the buff shop (its buy button → BuffManager.AddNewBuff → /buffs/add/); a buff
+	// above the shop's level is not sold.
+	[Fact]
+	public void BoughtBuffIsActiveAndKeptOnTheServer()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BUFF_SHOP, 0));
+			int rum = GameManager.Instance.GetRumAmount();
+			GameObject buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.BOLSTER_LOCKS);
+			Assert.Throws<System.InvalidOperationException>(() => Taps.Tap(Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == BuffID.SHARPEN_SWORDS)._buttonScript.gameObject));
+			int price = int.Parse(buy.GetComponent<BuyBuffButton>()._currencyLabel.text);
+			Taps.Tap(buy);
+			s.Settle();
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.BOLSTER_LOCKS));
+			Assert.True(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+
+			Reopen(s);
+			buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.BOLSTER_LOCKS);
+			s.Settle();
+			Assert.True(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.BOLSTER_LOCKS));
+			Assert.Equal("BOLSTER_LOCKS", (string)Saved(s)["buffs"][0]["buffid"]);
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+		}
+	}
+
+	// A buff is refused without its gold (the dialog offering skulls for it is closed); a buff whose time
+	// was up an hour ago is dropped on the next start, on the server too.
+	[Fact]
+	public void BuffIsRefusedWithoutTheGoldAndRunsOutWhenItsTimeIsUp()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BUFF_SHOP, 0, 2), Record(new JObject { ["gold"] = 10 }));
+			Taps.Tap(BuyBuff(eBuildingType.BUFF_SHOP, BuffID.SHARPEN_SWORDS));
+			Tap("UseSkullsDialog/CloseButton");
+			s.Settle();
+			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
+			Assert.Equal(10, GameManager.Instance.GetGoldAmount());
+
+			string hourAgo = System.DateTime.UtcNow.AddHours(-1).ToString(new System.Globalization.CultureInfo("fi-FI"));
+			Setup(s, ("/buffs/add/" + Pid, new JObject { ["buffid"] = "SHARPEN_SWORDS", ["endtime"] = hourAgo }));
+			GameObject buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.SHARPEN_SWORDS);
+			s.Settle();
+			Assert.False(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
+			Assert.Empty((JArray)Saved(s)["buffs"]);
 		}
 	}
 }
