@@ -96,7 +96,7 @@ public class ArmyJobTests
 	// Touches a building and taps a button of its radial menu.
 	private static void Radial(eBuildingType type, string button)
 	{
-		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn && HUDPanel.instance != null && HUDPanel.instance.gameObject.activeInHierarchy);
+		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn && !GUIManager.Instance.AnyInGameWindowVisible() && HUDPanel.instance != null && HUDPanel.instance.gameObject.activeInHierarchy);
 		Taps.Touch(Find(type).gameObject);
 		Tap("RadialMenu/" + button);
 	}
@@ -402,6 +402,49 @@ public class ArmyJobTests
 			Assert.False(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
 			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
 			Assert.Empty((JArray)Saved(s)["buffs"]);
+		}
+	}
+
+	// The mansion's country tab: its radial menu's info button opens the window, the second tab shows it.
+	private static void CountryTab()
+	{
+		Radial(eBuildingType.MANSION, "infoButton");
+		Tap("Tabs/Tab2");
+	}
+
+	// A country chosen, its flag raised and confirmed.
+	private static void RaiseFlag(GameSession s, string country)
+	{
+		CountryTab();
+		Tap("buttonGrid/" + country);
+		Tap("CountryBuffPanel/RaiseFlagButton");
+		Tap("CountryConfirmDialog/OkButton");
+		s.Settle();
+	}
+
+	// The flag opens at player level 5; the first one raised is free, a change costs skulls
+	// (CountryBuffPanel's raise button → the confirm dialog → BuffManager.ChangeCountry); both are kept.
+	[Fact]
+	public void RaisingAFlagIsFreeFirstThenCostsSkullsAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			CountryTab();
+			Assert.NotNull(Taps.Find("buttonGrid/UK"));
+			Assert.Null(Taps.Find("CountryBuffPanel/RaiseFlagButton"));
+
+			Setup(s, Record(new JObject { ["xplevel"] = 5, ["skulls"] = 150 }));
+			RaiseFlag(s, "UK");
+			Assert.Equal(COUNTRY.UK, GameManager.Instance.Country);
+			Assert.Equal(150, GameManager.Instance.Skulls);
+			RaiseFlag(s, "FRANCE");
+			Assert.Equal(COUNTRY.FRANCE, GameManager.Instance.Country);
+			Assert.Equal(50, GameManager.Instance.Skulls);
+
+			Reopen(s);
+			Assert.Equal(COUNTRY.FRANCE, GameManager.Instance.Country);
+			Assert.Equal(50, GameManager.Instance.Skulls);
 		}
 	}
 }
