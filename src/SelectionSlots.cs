@@ -101,6 +101,11 @@ public class SelectionSlots : MonoBehaviour
 		if (slot != null)
 		{
 			slot.SetSelected(true, wasTapped);
+			// The pages show the player's cards of the kind the selected slot takes.
+			if (SquadSelectionScreen.instance != null)
+			{
+				SquadSelectionScreen.instance.InitPage(slot.cardType);
+			}
 		}
 	}
 }

@@ -447,4 +447,66 @@ public class ArmyJobTests
 			Assert.Equal(50, GameManager.Instance.Skulls);
 		}
 	}
+
+	// The battle deck as the server keeps it, as "card:slot".
+	private static string[] Deck()
+	{
+		return CardManager.BattleDeck.Select(t => t.First + ":" + t.Second).ToArray();
+	}
+
+	// Choosing the battle deck (the HUD's battle button opens the squad selection): a card tapped in the
+	// pages of the selected slot's kind shows its info, its use button puts it in the slot; a slot tapped
+	// twice shows its remove button; Go saves the deck (→ /cardsystem/player_deck/) and opens the battle menu.
+	[Fact]
+	public void ChosenBattleDeckIsSavedAndComesBackAfterARestart()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), Cards("SQUAD2", 1));
+			Tap("BattleMenuButton");
+			Tap("page_0/Grid/0002");
+			Assert.EndsWith("SQUAD2", Label("SquadSelectionScreen/unitInfoName"));
+			Tap("0002/CardBase/UseButton");
+			Tap("page_0/Grid/0001");
+			Tap("0001/CardBase/UseButton");
+			Assert.NotNull(Taps.Find("Slots/Slot1/ContentRoot/0002"));
+			Assert.NotNull(Taps.Find("Slots/Slot2/ContentRoot/0001"));
+			Tap("Slots/Slot1");
+			Tap("Slots/Slot1/removeButton");
+			Assert.Null(Taps.Find("Slots/Slot1/ContentRoot/0002"));
+			Tap("goButtons/Go");
+			s.Settle();
+			Assert.Equal(new[] { "SQUAD1:1" }, Deck());
+			Assert.Equal(PanelContainer.ContainerID.BATTLE_MENU, GUIManager.Instance.CurrentInGamePanelID);
+
+			Reopen(s);
+			Assert.Equal(new[] { "SQUAD1:1" }, Deck());
+			Assert.Equal("SQUAD1", (string)Saved(s)["deck"].Single()["card"]);
+			Tap("BattleMenuButton");
+			Assert.NotNull(Taps.Find("Slots/Slot2/ContentRoot/0001"));
+			Assert.Null(Taps.Find("Slots/Slot1/ContentRoot/0001"));
+		}
+	}
+
+	// A damaged squad in the deck is healed at once for skulls from the squad selection (its heal button →
+	// the barracks' queue → UnitManager.InstantHealBattleUnit → /cardsystem/card_healed/).
+	[Fact]
+	public void DamagedSquadInTheDeckIsHealedAndTheServerKeepsItHealed()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), Wounded("SQUAD1"), ("/cardsystem/player_deck/" + Pid, new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 })));
+			int skulls = GameManager.Instance.Skulls;
+			Tap("BattleMenuButton");
+			Tap("SquadSelectionScreen/instantHeal");
+			s.Settle();
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.Equal(new[] { "SQUAD1:0" }, Deck());
+
+			Reopen(s);
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Assert.Empty((JArray)Saved(s)["cards"]["SQUAD1"]["damage"]);
+		}
+	}
 }
