@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Large view of one card (its art, rarity, level and progress), with a close and an upgrade
-/// button, and the glow effects shown when a card is won.
+/// button (it upgrades the card shown), and the glow effects shown when a card is won.
 /// </summary>
 public class CardDetailsPanel : MonoBehaviour
 {
@@ -12,8 +12,19 @@ public class CardDetailsPanel : MonoBehaviour
 	public GameObject cardFx;
 	public GameObject legendaryFx;
 
+	private eCardName _card = eCardName.NONE;
+
+	void Awake()
+	{
+		if (_upgradeButton)
+		{
+			UIEventListener.Get(_upgradeButton.gameObject).onClick += OnUpgradeClicked;
+		}
+	}
+
 	public void Init(eCardName cardName)
 	{
+		_card = cardName;
 		if (CardBase == null)
 		{
 			return;
@@ -24,6 +35,21 @@ public class CardDetailsPanel : MonoBehaviour
 		int level = card != null ? card.Level : 0;
 		CardBase.SetLevel(level);
 		CardBase.SetProgress(card != null ? card.Amount : 0, CardManager.GetNextLevelAmountRequirement(cardName));
+	}
+
+	/// <summary>
+	/// Raises the card a level for its copies and price (refused without them); the card then shows its
+	/// new level.
+	/// </summary>
+	private void OnUpgradeClicked(GameObject go)
+	{
+		CardManager.UpgradeCard(_card, upgraded =>
+		{
+			if (upgraded && this != null)
+			{
+				Init(_card);
+			}
+		});
 	}
 
 	public void VisibleCardFx()

@@ -15,7 +15,14 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/New/ProductionScreen", BuildProductionScreen);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadSelectionScreen", BuildSquadSelection);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadPage", go => Child(go, "Grid").AddComponent<UIGrid>());
-		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SlotCard", go => CardFace(go.AddComponent<ProductItem>()));
+		// A card in a deck slot; its face's upgrade button opens the card's details.
+		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SlotCard", go =>
+		{
+			ProductItem item = go.AddComponent<ProductItem>();
+			CardFace(item);
+			Child(item.CardUIBase.gameObject, "UpgradeButton").AddComponent<OpenCardDetails>();
+		});
+		Host.RegisterPrefab("GUI/Panels/New/Blacksmith/BlacksmithScreen", BuildBlacksmithScreen);
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/ListCard", go => go.AddComponent<CardListDetails>());
 		Host.RegisterPrefab("GUI/Buttons/PowerupButton", BuildPowerupPanel);
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderShop", go => FillFields(go.AddComponent<LeaderShopLeaderTab>()));
@@ -34,6 +41,7 @@ public static partial class Scenes
 		});
 		BuildingTabs[eBuildingType.LEADERS_LOUNGE] = new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" };
 		BuildingTabs[eBuildingType.MAD_ALCHEMIST] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" };
+		BuildingTabs[eBuildingType.BLACKSMITH] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/New/Blacksmith/BlacksmithScreen" };
 		BuildingTabs[eBuildingType.BUFF_SHOP] = new[] { "GUI/Panels/Tabs/BuffShop" };
 		BuildingTabs[eBuildingType.MANSION] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" };
 	}
@@ -122,6 +130,20 @@ public static partial class Scenes
 		Wired(screen.instantHeal, screen, "HealAllCards");
 		Wired(screen.RepairButton, screen, "GoToHangar");
 		Child(go, "Close").AddComponent<CloseButton>();
+	}
+
+	// The blacksmith's tab: a row a unit, whose buttons start and cancel the unit's next level.
+	static void BuildBlacksmithScreen(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		go.AddComponent<BuildingBlacksmithPanel>();
+		foreach (UnitTypes unit in new[] { UnitTypes.SCALLYWAG, UnitTypes.SCOUNDREL, UnitTypes.CLUBBER })
+		{
+			UpgradeUnitPanel row = Child(go, "Units/" + unit).AddComponent<UpgradeUnitPanel>();
+			row.unitType = unit;
+			row.upgradeType = UpgradeType.Level;
+			FillFields(row);
+		}
 	}
 
 	// A consumable's panel in the Mad Alchemist: brewing, upgrading, its effect and level.

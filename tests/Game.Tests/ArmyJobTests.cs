@@ -509,4 +509,70 @@ public class ArmyJobTests
 			Assert.Empty((JArray)Saved(s)["cards"]["SQUAD1"]["damage"]);
 		}
 	}
+
+	// The blacksmith's units tab (its radial menu's blacksmith button opens the window on it).
+	private static void Blacksmith()
+	{
+		Radial(eBuildingType.BLACKSMITH, "info2Button");
+		Tap("Tabs/Tab2");
+	}
+
+	// A unit's next level started at the blacksmith for its gold (UpgradeUnitPanel's button →
+	// UnitManager.StartUpgrading → /ongoing_upgrades/), kept, then finished for skulls when another unit's
+	// upgrade is asked for meanwhile (the dialog's apply → UnitManager.InstantFinishUpgrade → /upgrades/).
+	[Fact]
+	public void UnitUpgradeStartsForItsGoldAndFinishesForSkullsAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BLACKSMITH, 20));
+			int level = UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG);
+			int gold = GameManager.Instance.GetGoldAmount();
+			Blacksmith();
+			Tap("Units/SCALLYWAG/upgradeButton");
+			s.Settle();
+			Assert.True(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(gold - 300, GameManager.Instance.GetGoldAmount());
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			int skulls = GameManager.Instance.Skulls;
+			Blacksmith();
+			Tap("Units/CLUBBER/upgradeButton");
+			Tap("UseSkullsDialog/ApplyButton");
+			EngineCollection.StepUntil(() => UnitManager.Instance.IsUpgrading(UnitTypes.CLUBBER, UpgradeType.Level));
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));
+			Assert.True(GameManager.Instance.Skulls < skulls);
+
+			Reopen(s);
+			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));
+			Assert.Equal(level + 1, (int)Saved(s)["upgrades"]["SCALLYWAG/LEVEL"]["level"]);
+		}
+	}
+
+	// A running unit upgrade cancelled from the blacksmith's radial menu, once confirmed, gives half its
+	// gold back and is dropped on the server.
+	[Fact]
+	public void CancelledUnitUpgradeIsDroppedOnTheServer()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BLACKSMITH, 20));
+			int gold = GameManager.Instance.GetGoldAmount();
+			Blacksmith();
+			Tap("Units/SCALLYWAG/upgradeButton");
+			s.Settle();
+			Tap("Building_Window_Group/Window/CloseButton");
+			Radial(eBuildingType.BLACKSMITH, "cancelButton");
+			Tap("OkDialog/OkButton");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(gold - 150, GameManager.Instance.GetGoldAmount());
+			Assert.Empty((JArray)Saved(s)["ongoing_upgrades"]);
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+		}
+	}
 }
