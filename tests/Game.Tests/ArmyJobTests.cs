@@ -575,4 +575,58 @@ public class ArmyJobTests
 			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
 		}
 	}
+
+	// The card's details from its slot in the battle deck (its face's upgrade button), and their upgrade
+	// button (CardDetailsPanel → CardManager.UpgradeCard → /cardsystem/upgrade/).
+	private static void UpgradeCard(GameSession s)
+	{
+		Tap("BattleMenuButton");
+		Tap("Slots/Slot1/ContentRoot/0001/Card/UpgradeButton");
+		Tap("CardDetailsWindow/_upgradeButton");
+		s.Settle();
+	}
+
+	// The squad in the first deck slot.
+	private static (string, JToken) InDeck(string card)
+	{
+		return ("/cardsystem/player_deck/" + Pid, new JArray(new JObject { ["card"] = card, ["slot"] = 0 }));
+	}
+
+	// A card upgrade spends its copies and gold, and is kept.
+	[Fact]
+	public void UpgradingACardSpendsItsCopiesAndGoldAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 3), InDeck("SQUAD1"));
+			int gold = GameManager.Instance.GetGoldAmount();
+			UpgradeCard(s);
+			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+
+			Reopen(s);
+			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+		}
+	}
+
+	// Without the copies the next level asks for, or without its gold, the card stays as it is.
+	[Fact]
+	public void CardUpgradeIsRefusedWithoutTheCopiesOrTheGold()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), InDeck("SQUAD1"));
+			UpgradeCard(s);
+			Assert.Equal(1, CardManager.GetCardLevel(eCardName.SQUAD1));
+
+			Setup(s, Cards("SQUAD1", 2), Record(new JObject { ["gold"] = 150 }));
+			UpgradeCard(s);
+			Assert.Equal(1, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(3, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(150, GameManager.Instance.GetGoldAmount());
+		}
+	}
 }
