@@ -1,5 +1,5 @@
 // Stands in for the prefabs of the game's screens for the army: the building window's tabs, production, squads, cards, leaders, buffs.
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
@@ -8,6 +8,7 @@ public static partial class Scenes
 	{
 		// The bar over a training barracks, a brewing alchemist or a raiding camp is a construction bar.
 		NamedPrefabs["TrainingBar"] = typeof(ConstructionBar);
+		// A slot of the Mad Alchemist's gang list.
 		NamedPrefabs["GangConsumableButton"] = typeof(GangConsumablePanel);
 		// The yes/no questions of taking a squad out of the queue and of raising a flag.
 		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => Dialog<OkCancelDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
@@ -22,9 +23,11 @@ public static partial class Scenes
 			CardFace(item);
 			Child(item.CardUIBase.gameObject, "UpgradeButton").AddComponent<OpenCardDetails>();
 		});
-		Host.RegisterPrefab("GUI/Panels/New/Blacksmith/BlacksmithScreen", BuildBlacksmithScreen);
+		// A card in the pages: it puts its own card face under itself.
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/ListCard", go => go.AddComponent<CardListDetails>());
+		Host.RegisterPrefab("GUI/Panels/New/Blacksmith/BlacksmithScreen", BuildBlacksmithScreen);
 		Host.RegisterPrefab("GUI/Buttons/PowerupButton", BuildPowerupPanel);
+		// The leaders' lounge's first tab, choosing and unlocking leaders.
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderShop", go => FillFields(go.AddComponent<LeaderShopLeaderTab>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderTalents", BuildLeaderTalents);
 		Host.RegisterPrefab("GUI/Panels/Tabs/MadAlchemist", BuildMadAlchemist);
@@ -39,17 +42,25 @@ public static partial class Scenes
 			BuildBuildingWindow(go);
 			Child(go, "Building_Window_Group/CommonPurchaseBar(Clone)");
 		});
-		BuildingTabs[eBuildingType.LEADERS_LOUNGE] = new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" };
-		BuildingTabs[eBuildingType.MAD_ALCHEMIST] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" };
-		BuildingTabs[eBuildingType.BLACKSMITH] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/New/Blacksmith/BlacksmithScreen" };
-		BuildingTabs[eBuildingType.BUFF_SHOP] = new[] { "GUI/Panels/Tabs/BuffShop" };
-		BuildingTabs[eBuildingType.MANSION] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" };
+		// The tabs of the army's buildings' windows, either faction's (the mansion's country tab beside its info).
+		WindowTabs(new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" }, eBuildingType.LEADERS_LOUNGE, eBuildingType.LEADERS_LOUNGE_ALIEN);
+		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" }, eBuildingType.MAD_ALCHEMIST, eBuildingType.MAD_ALCHEMIST_ALIEN);
+		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/New/Blacksmith/BlacksmithScreen" }, eBuildingType.BLACKSMITH, eBuildingType.BLACKSMITH_ALIEN);
+		WindowTabs(new[] { "GUI/Panels/Tabs/BuffShop" }, eBuildingType.BUFF_SHOP, eBuildingType.BUFF_SHOP_ALIEN);
+		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" }, eBuildingType.MANSION, eBuildingType.MANSION_ALIEN);
 	}
 
 	static partial void BuildHudArmy(HUDPanel hud)
 	{
 		// The leader's corner of the stronghold layer: his level-up button opens the leaders' lounge.
 		hud.leader_levelUp.transform.parent = Child(hud.gameObject, LayerName(HUDPanel.Layer.STRONGHOLD) + "/LeaderXP").transform;
+	}
+
+	// The tab prefabs of the windows of buildings of these types.
+	static void WindowTabs(string[] tabs, params eBuildingType[] types)
+	{
+		foreach (eBuildingType type in types)
+			BuildingTabs[type] = tabs;
 	}
 
 	// A button whose tap calls a method of the target; its argument, when named, is a field of another object.
@@ -121,9 +132,9 @@ public static partial class Scenes
 		attributes.gameObject.AddComponent<UIScrollView>();
 		FillFields(attributes, 1);
 		DetailsInfo row = attributes.firstInfo;
-		row._infoValue = new System.Collections.Generic.List<UILabel> { Child(row.gameObject, "Value").AddComponent<UILabel>() };
-		row._infoCount = new System.Collections.Generic.List<UILabel> { Child(row.gameObject, "Count").AddComponent<UILabel>() };
-		row._infoBonus = new System.Collections.Generic.List<UILabel> { Child(row.gameObject, "Bonus").AddComponent<UILabel>() };
+		row._infoValue = new List<UILabel> { Child(row.gameObject, "Value").AddComponent<UILabel>() };
+		row._infoCount = new List<UILabel> { Child(row.gameObject, "Count").AddComponent<UILabel>() };
+		row._infoBonus = new List<UILabel> { Child(row.gameObject, "Bonus").AddComponent<UILabel>() };
 		screen.attributeScreen = attributes;
 		Wired(Child(screen.goButtons, "Go"), screen, "Go");
 		Wired(screen.applyButton, screen, "ApplyBattleDeck");
