@@ -107,6 +107,29 @@ public class BaseJobTests
 		Taps.Tap("RadialMenu/" + button);
 	}
 
+	// Upgrades the mansion as a player does: the radial menu's upgrade button opens its window on the
+	// next level, whose upgrade button asks once, then upgrades.
+	private static Building UpgradeMansion(GameSession s)
+	{
+		Building mansion = Find(eBuildingType.MANSION);
+		Radial(mansion, "upgradeButton");
+		InfoTab("Upgrade/Button");
+		Assert.False(mansion.Upgrading);
+		InfoTab("Upgrade/Button");
+		EngineCollection.StepUntil(() => mansion.Upgrading);
+		s.Settle();
+		return mansion;
+	}
+
+	// Picks the barracks up from its radial menu and drags it to a free spot, where it is held.
+	private static Building DragBarracks()
+	{
+		Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+		Radial(barracks, "moveButton");
+		Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
+		return barracks;
+	}
+
 	// Taps a button of the building's info tab once the window shows the building.
 	private static void InfoTab(string button)
 	{
@@ -120,6 +143,17 @@ public class BaseJobTests
 	{
 		EngineCollection.StepUntil(() => Object.FindObjectsOfType<CollectResource>().Any(c => c.OwnerBuilding == building));
 		return Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding == building).gameObject;
+	}
+
+	// The raid camp, once the game has started again with 40 gold brought back by its raiders and
+	// shows its collect button.
+	private static Building RaidCampHolding40(GameSession s)
+	{
+		SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
+		Restart(s);
+		Building camp = Find(eBuildingType.RAID_CAMP);
+		CollectButton(camp);
+		return camp;
 	}
 
 	// The players as the server keeps them.
@@ -186,16 +220,8 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			// The radial menu's upgrade button opens the window on the next level; its upgrade button
-			// asks once, then upgrades.
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			Assert.False(mansion.Upgrading);
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
-			s.Settle();
+			UpgradeMansion(s);
 
 			Assert.Equal(gold - 1000, Game.GetGoldAmount());
 
@@ -214,12 +240,7 @@ public class BaseJobTests
 			// own, racing the save of its new level.
 			SaveRecord(s, new JObject { ["rum"] = 0 });
 			Restart(s);
-			Building mansion = Find(eBuildingType.MANSION);
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
-			s.Settle();
+			Building mansion = UpgradeMansion(s);
 			int skulls = Game.Skulls;
 			int cost = NetworkManager.Instance.TimeToSkulls((mansion.ConstructionReady - NetworkManager.Now).TotalMinutes, true);
 			Assert.True(cost > 0);
@@ -245,11 +266,7 @@ public class BaseJobTests
 		{
 			SaveRecord(s, new JObject { ["skulls"] = 0 });
 			Restart(s);
-			Building mansion = Find(eBuildingType.MANSION);
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
+			Building mansion = UpgradeMansion(s);
 
 			// The window's finish button offers the skulls missing; the player closes the offer.
 			Radial(mansion, "infoButton");
@@ -268,12 +285,8 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
+			Building mansion = UpgradeMansion(s);
 
 			// The window's cancel button asks first; the player confirms.
 			Radial(mansion, "infoButton");
@@ -296,11 +309,9 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// Picked up from the radial menu, the barracks is dragged to a free spot and placed there.
-			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			// Dragged to a free spot, the barracks is placed there.
+			Building barracks = DragBarracks();
 			string id = barracks.Data.Id;
-			Radial(barracks, "moveButton");
-			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
 			Place(s);
 			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
 			Vector3 spot = barracks.cachedTransform.position;
@@ -350,10 +361,8 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
-			Vector3 spot = barracks.cachedTransform.position;
-			Radial(barracks, "moveButton");
-			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
+			Vector3 spot = Find(eBuildingType.BASIC_BARRACKS).cachedTransform.position;
+			Building barracks = DragBarracks();
 			Taps.Tap(HUDPanel.instance.ConstructionButton);
 			s.Settle();
 
@@ -438,13 +447,9 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// What the raiders have brought back meanwhile.
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
 			// Touched, the camp hands its gold over; its next production tick saves it.
-			Building camp = Find(eBuildingType.RAID_CAMP);
+			Building camp = RaidCampHolding40(s);
 			int gold = Game.GetGoldAmount();
-			CollectButton(camp);
 			Taps.Touch(camp.gameObject);
 			System.DateTime tick = camp.Data.ItemGenNextTime;
 			EngineCollection.StepUntil(() => camp.Data.ItemGenNextTime > tick);
@@ -466,19 +471,14 @@ public class BaseJobTests
 		{
 			// Room for 10 more: of 40 collected, 10 are kept and the rest is lost.
 			SaveBuilding(s, eBuildingType.MANSION, new JObject { ["goldamount"] = BuildingManager.Instance.GoldStorageSpace - 10 });
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
-			Building camp = Find(eBuildingType.RAID_CAMP);
+			Building camp = RaidCampHolding40(s);
 			int gold = Game.GetGoldAmount();
-			CollectButton(camp);
 			Taps.Touch(camp.gameObject);
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
 			Assert.True(camp.Data.ItemAmount < 1f);
 
 			// Full storages take nothing: the camp keeps its gold.
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
-			Taps.Tap(CollectButton(Find(eBuildingType.RAID_CAMP)));
+			Taps.Tap(CollectButton(RaidCampHolding40(s)));
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
 			Assert.True(Find(eBuildingType.RAID_CAMP).Data.ItemAmount >= 40f);
 		}
