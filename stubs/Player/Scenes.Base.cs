@@ -1,5 +1,5 @@
-// Stands in for the prefabs of the game's screens for building in the stronghold: the radial menu, the building window and menu, bars.
-using System;
+// Stands in for the prefabs of the game's screens for building in the stronghold: the radial menu, the
+// construction menu, the building window with its info tab, the dialogs building asks through.
 using System.Linq;
 using UnityEngine;
 
@@ -41,7 +41,7 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/CarpenterDialog", go =>
 		{
 			go.AddComponent<UIPanel>();
-			Button(Child(go, "OkButton")).onClick.Add(new EventDelegate(GUIManager.Instance, "HideNotEnoughCarpenterDialog"));
+			Child(go, "OkButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(GUIManager.Instance, "HideNotEnoughCarpenterDialog"));
 		});
 	}
 
@@ -57,7 +57,7 @@ public static partial class Scenes
 	// buildings being moved.
 	static partial void BuildHudBase(HUDPanel hud)
 	{
-		Button(hud.ConstructionButton).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		Button<OpenInGamePanel>(hud.ConstructionButton).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
 		Highlightable(hud.ConstructionButton, eHLElement.BUILD_MENU_BUTTON);
 		foreach (UIButton place in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving })
 			place.gameObject.AddComponent<PlaceBuilding>();
@@ -86,25 +86,23 @@ public static partial class Scenes
 		go.AddComponent<TweenGUIAnimation>();
 		RadialMenu menu = go.AddComponent<RadialMenu>();
 		FillFields(menu);
-		Button(menu.upgradeButton).gameObject.AddComponent<StartUpgrade>();
-		Button(menu.finishButton).gameObject.AddComponent<FinishConstruction>();
-		Button(menu.infoButton).gameObject.AddComponent<OpenBuildingInfo>().tab = 1;
+		Button<StartUpgrade>(menu.upgradeButton);
+		Button<FinishConstruction>(menu.finishButton);
 		foreach (GameObject info in new[] { menu.infoButton, menu.info2Button, menu.veteranHallButton })
 		{
-			Button(info);
-			if (info.GetComponent<OpenBuildingInfo>() == null)
-				info.AddComponent<OpenBuildingInfo>();
+			Button<OpenBuildingInfo>(info);
 			Child(info, "Icon").AddComponent<UISprite>();
 		}
-		Button(menu.cancelButton);
-		Button(menu.moveButton).gameObject.AddComponent<MoveSelectedBuilding>();
-		Button(menu.destroyButton).gameObject.AddComponent<DestroySelectedBuilding>();
-		Button(menu.specialShopButton).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SPECIAL_SHOP;
+		menu.infoButton.GetComponent<OpenBuildingInfo>().tab = 1;
+		menu.cancelButton.AddComponent<UIButton>();
+		Button<MoveSelectedBuilding>(menu.moveButton);
+		Button<DestroySelectedBuilding>(menu.destroyButton);
+		Button<OpenInGamePanel>(menu.specialShopButton).panel = PanelContainer.ContainerID.SPECIAL_SHOP;
 	}
 
-	// The construction menu (with its close button): a tab a category (with its lock, "!" indicator and highlight), the
-	// building list with the chosen building's details and build button, the store's list; both
-	// lists are made of shop item cards.
+	// The construction menu (with its close button): a tab a category (with its lock, "!" indicator
+	// and highlight), the building list with the chosen building's details and build button, the
+	// store's list; both lists are made of shop item cards.
 	static void BuildBuildingMenu(GameObject go)
 	{
 		go.AddComponent<UIPanel>();
@@ -114,7 +112,7 @@ public static partial class Scenes
 		menu.productionMenu = Child(go, "productionMenu").AddComponent<ProductionMenu>();
 		menu.productionMenuObj = menu.productionMenu.gameObject;
 		FillFields(menu.productionMenu);
-		menu.productionMenu.BuildButton = Button(Child(menu.productionMenuObj, "BuildButton")).gameObject.AddComponent<BuildBuildingButton>();
+		menu.productionMenu.BuildButton = Button<BuildBuildingButton>(Child(menu.productionMenuObj, "BuildButton"));
 		Highlightable(menu.productionMenu.BuildButton.gameObject, eHLElement.BUILD_BUILDING_BUTTON);
 		// The details show once a category, the build button once a building is chosen.
 		menu.productionMenuObj.SetActive(false);
@@ -128,15 +126,14 @@ public static partial class Scenes
 		menu._immunity = Category(menu, "_immunity", eBuildingShopCategory.IMMUNITY);
 		menu._skulls = Category(menu, "_skulls", eBuildingShopCategory.SKULLS);
 		menu._backButton = Category(menu, "_backButton", eBuildingShopCategory.NONE);
-		Button(Child(go, "CloseButton")).gameObject.AddComponent<CloseButton>();
+		Button<CloseButton>(Child(go, "CloseButton"));
 		FillFields(menu);
 	}
 
 	static BuildMenuCategory Category(BuildingMenu menu, string name, eBuildingShopCategory category)
 	{
 		GameObject go = Child(menu.gameObject, name);
-		Button(go);
-		BuildMenuCategory tab = go.AddComponent<BuildMenuCategory>();
+		BuildMenuCategory tab = Button<BuildMenuCategory>(go);
 		FillFields(tab);
 		tab._parentPanel = menu;
 		tab._category = category;
@@ -151,26 +148,27 @@ public static partial class Scenes
 		ShopItem item = go.AddComponent<ShopItem>();
 		FillFields(item);
 		GameObject background = Child(go, "selectionBackGround");
-		Button(background);
-		background.AddComponent<SelectItem>().shopItem = item;
+		Button<SelectItem>(background).shopItem = item;
 		Highlightable(background, eHLElement.BUILDING);
 	}
 
 	// The window of a building: its three tabs (each shows a prefab of the building's), its titles,
-	// the character by it and its close button.
+	// the character by it, its close button and its purchase bar (which a tab may hide, four levels up
+	// from its content).
 	static void BuildBuildingWindow(GameObject go)
 	{
 		go.AddComponent<UIPanel>();
 		go.AddComponent<BuildingPanel>();
+		FillFields(Child(go, "Building_Window_Group/CommonPurchaseBar(Clone)").AddComponent<CommonPurchaseBar>());
 		GameObject window = Child(go, "Building_Window_Group/Window");
 		GameObject tabs = Child(window, "Tabs");
 		tabs.AddComponent<UITabGroup>();
 		for (int i = 1; i <= 3; i++)
-			Button(Child(tabs, "Tab" + i)).gameObject.AddComponent<UITab>();
+			Button<UITab>(Child(tabs, "Tab" + i));
 		Child(window, "Title Label").AddComponent<UILabel>();
 		Child(go, "Building_Window_Group/BaseBackgroundScreen/Top/Label_Title").AddComponent<UILabel>();
 		Child(go, "Character/CharacterSprite").AddComponent<UITexture>();
-		Button(Child(window, "CloseButton")).gameObject.AddComponent<CloseButton>();
+		Button<CloseButton>(Child(window, "CloseButton"));
 	}
 
 	// A building's info tab: its description and level, four stat rows, the next level's price,
@@ -181,14 +179,15 @@ public static partial class Scenes
 		// The upgrade's group shows while the building stands, the finish and cancel group while it upgrades.
 		panel.UpgradeElements = Child(go, "Contents/UpgradePanel/content/Upgrade");
 		panel.InstantUpgradeElements = Child(go, "Contents/UpgradePanel/content/InstantUpgrade");
-		panel.InstantUpgradeBtn = Button(Child(panel.InstantUpgradeElements, "InstantUpgradeBtn"));
-		panel.cancelButton = Button(Child(panel.InstantUpgradeElements, "cancelButton")).gameObject;
+		panel.InstantUpgradeBtn = Child(panel.InstantUpgradeElements, "InstantUpgradeBtn").AddComponent<UIButton>();
+		panel.cancelButton = Child(panel.InstantUpgradeElements, "cancelButton");
+		panel.cancelButton.AddComponent<UIButton>();
 		FillFields(panel);
 		foreach (string label in new[] { "Info/Content/Info Text", "Info/Content/Level_Label", "UpgradePanel/content/Statistics", "UpgradePanel/content/Upgrade/UpgradeTime", "UnLockPanel/content/Statistics" })
 			Child(go, "Contents/" + label).AddComponent<UILabel>();
 		Child(go, "Contents/UnLockPanel/content/Panel/Drag/Panel/Grid").AddComponent<UIGrid>();
 		GameObject upgrade = Child(go, "Contents/UpgradePanel/content/Upgrade/Button");
-		Button(upgrade).gameObject.AddComponent<UpgradeButton>();
+		Button<UpgradeButton>(upgrade);
 		Child(upgrade, "Icon").AddComponent<UISprite>();
 		for (int i = 0; i < BuildingInfoPanel.BAR_AMOUNT; i++)
 		{
@@ -207,7 +206,7 @@ public static partial class Scenes
 		T dialog = go.AddComponent<T>();
 		FillFields(dialog);
 		for (int i = 0; i < buttons.Length; i += 2)
-			Button(Child(go, buttons[i])).onClick.Add(new EventDelegate(dialog, buttons[i + 1]));
+			Child(go, buttons[i]).AddComponent<UIButton>().onClick.Add(new EventDelegate(dialog, buttons[i + 1]));
 	}
 
 	// A widget a tutorial can point at: the element it is.
@@ -219,10 +218,10 @@ public static partial class Scenes
 		return tutorial.descriptor;
 	}
 
-	// A widget that takes taps.
-	static UIButton Button(GameObject go)
+	// A button and the script that answers its taps.
+	static T Button<T>(GameObject go) where T : Component
 	{
-		UIButton button = go.GetComponent<UIButton>();
-		return button != null ? button : go.AddComponent<UIButton>();
+		go.AddComponent<UIButton>();
+		return go.AddComponent<T>();
 	}
 }
