@@ -125,6 +125,7 @@ public static partial class Scenes
 		menu._currency = Category(menu, "_currency", eBuildingShopCategory.CURRENCY);
 		menu._immunity = Category(menu, "_immunity", eBuildingShopCategory.IMMUNITY);
 		menu._skulls = Category(menu, "_skulls", eBuildingShopCategory.SKULLS);
+		menu._videoAds = Category(menu, "_videoAds", eBuildingShopCategory.VIDEO_ADS);
 		menu._backButton = Category(menu, "_backButton", eBuildingShopCategory.NONE);
 		Button<CloseButton>(Child(go, "CloseButton"));
 		FillFields(menu);
