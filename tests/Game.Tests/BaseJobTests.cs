@@ -86,11 +86,13 @@ public class BaseJobTests
 		return building;
 	}
 
-	// Taps the HUD's place button, shown while buildings are held where they can stand.
+	// Taps the HUD's place button, shown while buildings are held where they can stand: they are
+	// placed, or the player is asked to make their price up.
 	private static void Place(GameSession s)
 	{
 		EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
 		Taps.Tap(HUDPanel.instance.placeBuildingButton.gameObject);
+		EngineCollection.StepUntil(() => !BuildingManager.Instance.IsBuildingBeingMoved() || GUIManager.Instance.NotEnoughDialogOpen);
 		s.Settle();
 	}
 
@@ -184,25 +186,31 @@ public class BaseJobTests
 	}
 
 	[Fact]
-	public void PlacingIsRefusedWithoutEnoughGoldAndWithoutAFreeCarpenter()
+	public void PlacingWithoutEnoughGoldOffersSkullsAndWithoutAFreeCarpenterWaits()
 	{
 		using (GameSession s = Veteran())
 		{
-			// 50 gold: the rum storage (100 gold) stays where it is held, unpaid.
+			// 50 gold: placing the rum storage (100 gold) offers to make the 50 up with skulls; the
+			// offer closed, it stays where it is held, unpaid.
 			SaveRecord(s, new JObject { ["gold"] = 50 });
 			Restart(s);
+			int skulls = Game.Skulls;
 			Building storage = Build(s, eBuildingType.RUM_STORAGE);
+			Taps.Tap("UseSkullsDialog/CloseButton");
+			EngineCollection.StepUntil(() => Object.FindObjectOfType<UseSkullsDialog>() == null);
 			Assert.False(storage.Placed);
 			Assert.True(BuildingManager.Instance.IsBuildingBeingMoved(storage));
 			Assert.Equal(50, Game.GetGoldAmount());
 
-			// Given up (the HUD's destroy button), then with the gold, it is placed and the only
-			// carpenter goes to work on it.
-			Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
-			SaveRecord(s, new JObject { ["gold"] = 150 });
-			Restart(s);
-			Build(s, eBuildingType.RUM_STORAGE);
-			Assert.Equal(50, Game.GetGoldAmount());
+			// Taken up, the skulls buy the gold missing: it is placed and the only carpenter goes
+			// to work on it.
+			Place(s);
+			Taps.Tap("UseSkullsDialog/ApplyButton");
+			EngineCollection.StepUntil(() => storage.Placed);
+			s.Settle();
+			Assert.True(storage.Upgrading);
+			Assert.Equal(0, Game.GetGoldAmount());
+			Assert.Equal(skulls - NetworkManager.Instance.GoldToSkulls(50), Game.Skulls);
 			Assert.Equal(0, BuildingManager.Instance.GetAvailableCarpenters());
 
 			// The next building waits for a carpenter: the busy dialog, nothing held, until closed.
