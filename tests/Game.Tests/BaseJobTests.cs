@@ -244,10 +244,6 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// No rum outside the storages: it would move into the grown mansion with a save of its
-			// own, racing the save of its new level.
-			SaveRecord(s, new JObject { ["rum"] = 0 });
-			Restart(s);
 			Building mansion = UpgradeMansion(s);
 			int skulls = Game.Skulls;
 			int cost = NetworkManager.Instance.TimeToSkulls((mansion.ConstructionReady - NetworkManager.Now).TotalMinutes, true);
