@@ -12,11 +12,6 @@ public class AirUnitAI : SquadMemberAI
 	protected bool hasDestination;
 	protected Vector3 destination;
 
-	public bool HasDestination
-	{
-		get { return hasDestination; }
-	}
-
 	public Vector3 Destination
 	{
 		get { return destination; }

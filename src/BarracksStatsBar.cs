@@ -6,6 +6,5 @@ using UnityEngine;
 public class BarracksStatsBar : MonoBehaviour
 {
 	public UILabel nameLabel;
-	public UILabel valueLabel;
 	public UISprite bar;
 }

@@ -11,11 +11,6 @@ public class GUICountDown : MonoBehaviour
 	private float updateInterval;
 	private float sinceUpdate;
 
-	public int SecondsShown
-	{
-		get { return Mathf.CeilToInt(TimeLeft); }
-	}
-
 	public void StartCountdown(float time, Vector3 worldPosition, float interval)
 	{
 		TimeLeft = time;

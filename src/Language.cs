@@ -17,13 +17,6 @@ public static class Language
 		public const string Text = "Text";
 		public const string Buildings = "Buildings";
 		public const string Units = "Units";
-		public const string Errors = "Errors";
-		public const string Store = "Store";
-		public const string Notifications = "Notifications";
-		public const string Tutorial = "Tutorial";
-		public const string Events = "Events";
-		public const string Missions = "Missions";
-		public const string DailyMissions = "DailyMissions";
 	}
 
 	private const string DEFAULT_SHEET = Sections.Text;

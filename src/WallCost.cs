@@ -7,13 +7,6 @@ public class WallCost : MonoBehaviour
 {
 	public UILabel costLabel;
 
-	private int goldCost;
-
-	public int GoldCost
-	{
-		get { return goldCost; }
-	}
-
 	void Awake()
 	{
 		if (costLabel == null)
@@ -22,7 +15,6 @@ public class WallCost : MonoBehaviour
 
 	public void SetGoldCost(int cost)
 	{
-		goldCost = cost;
 		if (costLabel == null)
 			costLabel = GetComponentInChildren<UILabel>();
 		if (costLabel != null)
