@@ -1,14 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
 /// <summary>
 /// Loads one asset bundle by name from the app's StreamingAssets and registers it in
 /// allLoadedBundles, where the game's loaders look bundles up by name. OnLoaded fires once it is
-/// there. A bundle that is not shipped is replaced by an empty one.
+/// there.
 /// </summary>
 public class AssetBundleRequest : MonoBehaviour
 {
@@ -20,11 +19,6 @@ public class AssetBundleRequest : MonoBehaviour
 	private AssetBundle m_Bundle;
 	private bool m_Loading;
 	private bool m_Cancelled;
-
-	public string BundleName
-	{
-		get { return m_BundleName; }
-	}
 
 	public void Initialize(string bundleName)
 	{
@@ -64,17 +58,7 @@ public class AssetBundleRequest : MonoBehaviour
 		AssetBundle bundle;
 		if (!allLoadedBundles.TryGetValue(m_BundleName, out bundle))
 		{
-			string path = GetBundlePath(m_BundleName);
-			if (File.Exists(path))
-			{
-				bundle = AssetBundle.LoadFromFile(path);
-			}
-			else
-			{
-				// Bundles are not shipped: an empty bundle whose assets are the engine's blank
-				// placeholders stands in.
-				bundle = AssetBundle.LoadFromMemory(new byte[0]);
-			}
+			bundle = AssetBundle.LoadFromFile(GetBundlePath(m_BundleName));
 			allLoadedBundles[m_BundleName] = bundle;
 		}
 		m_Bundle = bundle;

@@ -146,10 +146,10 @@ namespace UnityEngine
 		public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
 		public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
 		{
-			if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+			if (string.IsNullOrEmpty(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+			// Bundles are not shipped: the file's bundle, there or not, holds the blank placeholders.
 			return new AssetBundle { name = Path.GetFileNameWithoutExtension(path) };
 		}
-		public static AssetBundle LoadFromMemory(byte[] binary) { return binary == null ? null : new AssetBundle { name = "memory" }; }
 
 		readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>();
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
