@@ -41,11 +41,16 @@ public class BuildScenes
 		return scenes.IndexOf(levelName);
 	}
 
+	/// <summary>
+	/// A level loaded from its asset bundle has no build index (GameManager gives it -1): any index
+	/// outside the built scenes answers the bundle level that is loaded.
+	/// </summary>
 	public string GetSceneNameByID(int index)
 	{
 		if (index < 0 || index >= scenes.Count)
 		{
-			return string.Empty;
+			string loaded = UnityEngine.Application.loadedLevelName;
+			return IsAssetBundleLevel(loaded) ? loaded : string.Empty;
 		}
 		return scenes[index];
 	}

@@ -4688,7 +4688,7 @@ public class BuildingManager : MonoBehaviour
             LevelData levelData = GameManager.Instance.CurrentLevel;
             if (levelData != null && levelData.LevelType == LevelType.FRIEND_STRONGHOLD)
             {
-                string scene = Application.loadedLevelName.ToLower();
+                string scene = BuildScenes.Instance.GetSceneNameByID(levelData.LevelIdx).ToLower();
                 // alien scene?
                 if (scene.Contains("alien"))
                 {

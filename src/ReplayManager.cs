@@ -95,7 +95,7 @@ public class ReplayManager : MonoBehaviour
 		m_CurrentRecord.m_AttackerName = GameManager.Instance.PlayerName;
 		m_CurrentRecord.m_VictimId     = GameManager.Instance.CurrentLevel.PlayerId;
 		m_CurrentRecord.m_VictimName   = GameManager.Instance.CurrentLevel.PlayerName;
-		m_CurrentRecord.m_SceneName    = Application.loadedLevelName;
+		m_CurrentRecord.m_SceneName    = BuildScenes.Instance.GetSceneNameByID(GameManager.Instance.CurrentLevel.LevelIdx);
 		m_CurrentRecord.m_LevelType    = GameManager.Instance.CurrentLevel.LevelType;
 		m_ReplayInsertId               = string.Empty;
 	}
