@@ -39,12 +39,48 @@ public abstract class StrongholdTutorial : TutorialBase
 	/// <summary>
 	/// Starts from the first step half a second from now.
 	/// </summary>
-	protected void PrepareDelayedStart()
+	public override void PrepareFirstRun()
 	{
 		StartDelay = 0.5f;
 		StartTime = Time.time;
 		ShouldAbort = false;
 		CurrentTutorialStep = 0;
+	}
+
+	/// <summary>
+	/// Checks for an abort; true once the start delay is over.
+	/// </summary>
+	protected bool ReadyToRun()
+	{
+		CheckForAbort();
+		return Time.time >= AllowRunFromTime;
+	}
+
+	/// <summary>
+	/// Highlights the element.
+	/// </summary>
+	protected void Highlight(eHLElement element)
+	{
+		toHighlight.Clear();
+		toHighlight.element = element;
+		TutorialsManager.Instance.HighlightElement(ref toHighlight);
+	}
+
+	/// <summary>
+	/// Highlights the building of the type and moves the camera to it.
+	/// </summary>
+	protected void HighlightBuilding(eBuildingType type)
+	{
+		toHighlight.Clear();
+		toHighlight.element = eHLElement.BUILDING;
+		toHighlight.buildingType = type;
+		TutorialsManager.Instance.HighlightElement(ref toHighlight);
+		if (RtsCamera.instance)
+		{
+			Building building = Building.GetBuilding(type);
+			if (building)
+				RtsCamera.instance.JumpTo(building.cachedTransform.position);
+		}
 	}
 
 	/// <summary>

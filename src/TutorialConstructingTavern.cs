@@ -17,10 +17,6 @@ public class TutorialConstructingTavern : StrongholdTutorial
 		END = 5
 	}
 
-	public TutorialConstructingTavern() : base()
-	{
-	}
-
 	public override int GetPriority()
 	{
 		return 9800;
@@ -63,7 +59,7 @@ public class TutorialConstructingTavern : StrongholdTutorial
 
 	public override void PrepareFirstRun()
 	{
-		PrepareDelayedStart();
+		base.PrepareFirstRun();
 		EnsureEnoughResources(BuildingManager.Instance.GetPriceForLevel(Tavern, 1));
 	}
 
@@ -75,8 +71,7 @@ public class TutorialConstructingTavern : StrongholdTutorial
 
 	public override void Run()
 	{
-		CheckForAbort();
-		if (Time.time < AllowRunFromTime)
+		if (!ReadyToRun())
 			return;
 
 		switch (CurrentTutorialStep)

@@ -7,10 +7,6 @@ using DeltaDNA;
 /// </summary>
 public class TutorialFirstEvilPirateCampRaid : StrongholdTutorial
 {
-	public TutorialFirstEvilPirateCampRaid() : base()
-	{
-	}
-
 	public override int GetPriority()
 	{
 		return 9850;
@@ -46,15 +42,14 @@ public class TutorialFirstEvilPirateCampRaid : StrongholdTutorial
 
 	public override void PrepareFirstRun()
 	{
-		PrepareDelayedStart();
+		base.PrepareFirstRun();
 		HUDElement.Unlock(eHUDElement.BATTLE_MENU, true);
 		HUDElement.ShowElement(eHUDElement.BATTLE_MENU, true);
 	}
 
 	public override void Run()
 	{
-		CheckForAbort();
-		if (Time.time < AllowRunFromTime)
+		if (!ReadyToRun())
 			return;
 
 		switch (CurrentTutorialStep)
@@ -75,9 +70,7 @@ public class TutorialFirstEvilPirateCampRaid : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.MAP_BUTTON;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.MAP_BUTTON);
 				}
 				break;
 			}
@@ -92,12 +85,8 @@ public class TutorialFirstEvilPirateCampRaid : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.FIRST_EVIL_PIRATE_CAMP;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.MAP_MENU_ATTACK_BUTTON;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.FIRST_EVIL_PIRATE_CAMP);
+					Highlight(eHLElement.MAP_MENU_ATTACK_BUTTON);
 				}
 				else if (!TutorialsManager.Instance.InMapView())
 				{

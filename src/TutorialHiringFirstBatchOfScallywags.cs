@@ -12,10 +12,6 @@ public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 	/// </summary>
 	public const int BatchSize = 5;
 
-	public TutorialHiringFirstBatchOfScallywags() : base()
-	{
-	}
-
 	public override int GetPriority()
 	{
 		return 9900;
@@ -57,11 +53,6 @@ public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 		return UnitManager.Instance != null && UnitManager.Instance.GetNumberOfUnitsReadyAndInQueue(UnitTypes.SCALLYWAG) >= BatchSize;
 	}
 
-	public override void PrepareFirstRun()
-	{
-		PrepareDelayedStart();
-	}
-
 	public override void CheckForAbort()
 	{
 		AbortOutsideStronghold();
@@ -69,8 +60,7 @@ public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 
 	public override void Run()
 	{
-		CheckForAbort();
-		if (Time.time < AllowRunFromTime)
+		if (!ReadyToRun())
 			return;
 
 		switch (CurrentTutorialStep)
@@ -87,16 +77,7 @@ public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 				if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.BUILDING;
-					toHighlight.buildingType = Barracks;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
-					if (RtsCamera.instance)
-					{
-						Building building = Building.GetBuilding(Barracks);
-						if (building)
-							RtsCamera.instance.JumpTo(building.cachedTransform.position);
-					}
+					HighlightBuilding(Barracks);
 				}
 				else if (RadialMenu.current && RadialMenu.current.IsBuildingOfType(Barracks))
 				{
@@ -111,9 +92,7 @@ public class TutorialHiringFirstBatchOfScallywags : StrongholdTutorial
 				if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.QUICK_HIRE_UNIT_BUTTON;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.QUICK_HIRE_UNIT_BUTTON);
 				}
 
 				if (UnitManager.Instance.GetNumberOfUnitsReadyAndInQueue(UnitTypes.SCALLYWAG) >= BatchSize)

@@ -16,10 +16,6 @@ public class TutorialMadAlchemist : StrongholdTutorial
 		END = 4
 	}
 
-	public TutorialMadAlchemist() : base()
-	{
-	}
-
 	public override int GetPriority()
 	{
 		return 8500;
@@ -50,11 +46,6 @@ public class TutorialMadAlchemist : StrongholdTutorial
 		return CurrentTutorialStep > (int) Steps.END;
 	}
 
-	public override void PrepareFirstRun()
-	{
-		PrepareDelayedStart();
-	}
-
 	public override void CheckForAbort()
 	{
 		AbortOutsideStronghold();
@@ -62,8 +53,7 @@ public class TutorialMadAlchemist : StrongholdTutorial
 
 	public override void Run()
 	{
-		CheckForAbort();
-		if (Time.time < AllowRunFromTime)
+		if (!ReadyToRun())
 			return;
 
 		switch (CurrentTutorialStep)
@@ -80,16 +70,7 @@ public class TutorialMadAlchemist : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.BUILDING;
-					toHighlight.buildingType = Alchemist;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
-					if (RtsCamera.instance)
-					{
-						Building building = Building.GetBuilding(Alchemist);
-						if (building)
-							RtsCamera.instance.JumpTo(building.cachedTransform.position);
-					}
+					HighlightBuilding(Alchemist);
 				}
 				break;
 
@@ -105,9 +86,7 @@ public class TutorialMadAlchemist : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.RADIAL_INFO_BUTTON;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.RADIAL_INFO_BUTTON);
 				}
 				break;
 
@@ -125,9 +104,7 @@ public class TutorialMadAlchemist : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.BREW_CONSUMABLE_BUTTON;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.BREW_CONSUMABLE_BUTTON);
 				}
 				break;
 

@@ -15,10 +15,6 @@ public class TutorialMissions : StrongholdTutorial
 		END = 3
 	}
 
-	public TutorialMissions() : base()
-	{
-	}
-
 	public override int GetPriority()
 	{
 		return 9700;
@@ -39,11 +35,6 @@ public class TutorialMissions : StrongholdTutorial
 		return CurrentTutorialStep > (int) Steps.END;
 	}
 
-	public override void PrepareFirstRun()
-	{
-		PrepareDelayedStart();
-	}
-
 	public override void CheckForAbort()
 	{
 		AbortOutsideStronghold();
@@ -51,8 +42,7 @@ public class TutorialMissions : StrongholdTutorial
 
 	public override void Run()
 	{
-		CheckForAbort();
-		if (Time.time < AllowRunFromTime)
+		if (!ReadyToRun())
 			return;
 
 		switch (CurrentTutorialStep)
@@ -72,9 +62,7 @@ public class TutorialMissions : StrongholdTutorial
 				else if (CurrentDisplayedStep < CurrentTutorialStep)
 				{
 					CurrentDisplayedStep = CurrentTutorialStep;
-					toHighlight.Clear();
-					toHighlight.element = eHLElement.MISSION_INDICATOR;
-					TutorialsManager.Instance.HighlightElement(ref toHighlight);
+					Highlight(eHLElement.MISSION_INDICATOR);
 				}
 				break;
 			}
