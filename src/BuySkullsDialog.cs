@@ -1,22 +1,15 @@
-using System;
 using UnityEngine;
 
 /// <summary>
-/// Tells the player how many skulls are missing and offers the skull shop. OnClicked runs once
-/// with WasApplyClicked set when the player chose to buy, then the dialog closes.
+/// Tells the player how many skulls are missing and offers the skull shop; applying opens it.
 /// </summary>
-public class BuySkullsDialog : MonoBehaviour
+public class BuySkullsDialog : SkullsDialog<BuySkullsDialog>
 {
 	public UILabel titleTextLabel;
 	public UILabel textLabel;
 	public UILabel skullsLabel;
 
-	public event Action<BuySkullsDialog> OnClicked;
-
-	public bool WasApplyClicked { get; private set; }
-
 	private int _skullsNeeded;
-	private bool _closed;
 
 	public int SkullsNeeded
 	{
@@ -40,35 +33,6 @@ public class BuySkullsDialog : MonoBehaviour
 		if (titleTextLabel)
 		{
 			titleTextLabel.text = Language.Get("NOT_ENOUGH_SKULLS", "Store");
-		}
-	}
-
-	public void ApplyClicked()
-	{
-		WasApplyClicked = true;
-		Finish();
-	}
-
-	public void CloseClicked()
-	{
-		WasApplyClicked = false;
-		Finish();
-	}
-
-	private void Finish()
-	{
-		if (_closed)
-		{
-			return;
-		}
-		_closed = true;
-		if (OnClicked != null)
-		{
-			OnClicked(this);
-		}
-		if (this != null)
-		{
-			Destroy(gameObject);
 		}
 	}
 }

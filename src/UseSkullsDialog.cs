@@ -1,11 +1,9 @@
-using System;
 using UnityEngine;
 
 /// <summary>
-/// Offers to pay skulls for missing gold, rum or remaining time. Init works out the skull price;
-/// OnClicked runs once with WasApplyClicked or WasCloseClicked set, then the dialog closes.
+/// Offers to pay skulls for missing gold, rum or remaining time. Init works out the skull price.
 /// </summary>
-public class UseSkullsDialog : MonoBehaviour
+public class UseSkullsDialog : SkullsDialog<UseSkullsDialog>
 {
 	public UILabel titleTextLabel;
 	public UILabel textLabel;
@@ -16,15 +14,9 @@ public class UseSkullsDialog : MonoBehaviour
 	public GameObject goldObject;
 	public GameObject rumObject;
 
-	public event Action<UseSkullsDialog> OnClicked;
-
 	public int GoldNeeded { get; private set; }
 	public int RumNeeded { get; private set; }
 	public int SkullsNeeded { get; private set; }
-	public bool WasApplyClicked { get; private set; }
-	public bool WasCloseClicked { get; private set; }
-
-	private bool _closed;
 
 	/// <summary>
 	/// The price is the skulls for the gold, plus the skulls for the rum, plus the skulls for the
@@ -96,31 +88,5 @@ public class UseSkullsDialog : MonoBehaviour
 		{
 			buttonLabel.text = text;
 		}
-	}
-
-	public void ApplyClicked()
-	{
-		WasApplyClicked = true;
-		Finish();
-	}
-
-	public void CloseClicked()
-	{
-		WasCloseClicked = true;
-		Finish();
-	}
-
-	private void Finish()
-	{
-		if (_closed)
-		{
-			return;
-		}
-		_closed = true;
-		if (OnClicked != null)
-		{
-			OnClicked(this);
-		}
-		Destroy(gameObject);
 	}
 }
