@@ -106,7 +106,8 @@ public sealed partial class Server : IDisposable
 			{
 				return;
 			}
-			ThreadPool.QueueUserWorkItem(_ => Answer(context));
+			// One at a time, in the order they arrive: two saves of one record apply in the order sent.
+			Answer(context);
 		}
 	}
 

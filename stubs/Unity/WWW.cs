@@ -24,6 +24,8 @@ namespace UnityEngine
 	public sealed class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true, AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate }) { Timeout = TimeSpan.FromSeconds(100) };
+		// Requests to one host go out one after another in the order they were made, so it hears them in that order.
+		static readonly Dictionary<string, Task> s_LastByHost = new Dictionary<string, Task>();
 
 		readonly string m_Url;
 		volatile bool m_Done;
@@ -40,7 +42,15 @@ namespace UnityEngine
 		{
 			m_Url = url;
 			var hdrs = headers == null ? new Dictionary<string, string>() : new Dictionary<string, string>(headers);
-			Task.Run(() => Fetch(url, postData, hdrs));
+			Uri uri;
+			string host = Uri.TryCreate(url, UriKind.Absolute, out uri) ? uri.Authority : "";
+			lock (s_LastByHost)
+			{
+				Task previous;
+				if (!s_LastByHost.TryGetValue(host, out previous))
+					previous = Task.CompletedTask;
+				s_LastByHost[host] = Task.Run(async () => { await previous; await Fetch(url, postData, hdrs); });
+			}
 		}
 
 		async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers)

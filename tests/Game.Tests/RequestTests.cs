@@ -57,6 +57,22 @@ public class RequestTests : IDisposable
 	}
 
 	[Fact]
+	public void SavesOfOnePlayerSentInOneFrameAreKeptInTheOrderSent()
+	{
+		using (GameSession s = new GameSession())
+		{
+			s.Settle();
+			int skulls = GameManager.Instance.Skulls;
+			// Every spend saves the player at once: these saves are all made in this one frame.
+			for (int spent = 1; spent <= 20; spent++)
+				GameManager.Instance.Skulls = skulls - spent;
+
+			s.Restart();
+			Assert.Equal(skulls - 20, GameManager.Instance.Skulls);
+		}
+	}
+
+	[Fact]
 	public void ChecksumCoversThePathAndTheDataField()
 	{
 		UrlRequest withData = new UrlRequest("/buildings/b1", new Hashtable { { "data", "{}" } });
