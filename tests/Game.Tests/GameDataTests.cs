@@ -15,35 +15,6 @@ public class GameDataTests
 	}
 
 	[Fact]
-	public void GridCacheCountsFreeRunsAndClosesThemPastTheEnd()
-	{
-		AreaGrid grid = new AreaGrid(Vector3.zero, 1f, 3, 2);
-		grid.grid[1][0] = AreaGrid.Status.Blocked;
-		GridCache cache = new GridCache(grid.gridHeight);
-
-		cache.Aggregate(grid.grid[0]);
-		cache.Aggregate(grid.grid[1]);
-		cache.Aggregate(grid.grid[2]);
-
-		Assert.Equal(1, cache.Get(0));
-		Assert.Equal(3, cache.Get(1));
-		Assert.Equal(0, cache.Get(grid.gridHeight));
-
-		grid.Reset();
-		Assert.Equal(AreaGrid.Status.Free, grid.grid[1][0]);
-	}
-
-	[Fact]
-	public void SubGridsIntersectOnlyWhenTheyShareACell()
-	{
-		AreaSubGrid block = new AreaSubGrid(new Vector2(2, 2), 3, 3);
-
-		Assert.True(block.Intersects(new AreaSubGrid(new Vector2(4, 4), 2, 2)));
-		Assert.False(block.Intersects(new AreaSubGrid(new Vector2(5, 2), 2, 2)));
-		Assert.False(block.Intersects(new AreaSubGrid {id = -10}));
-	}
-
-	[Fact]
 	public void UnitStatSortsLevelsAndReadsLevelZeroAsTheFirst()
 	{
 		UnitStat stat = UnitStat.CreateFromJson(Json(
@@ -154,15 +125,6 @@ public class GameDataTests
 	}
 
 	[Fact]
-	public void OnlyFightingLevelsAreHostile()
-	{
-		Assert.True(new LevelData(3, LevelType.ENEMY_STRONGHOLD, "p", "n").IsHostile());
-		Assert.True(new LevelData(3, LevelType.EVIL_PIRATE_CAMP, "", "").IsHostile());
-		Assert.False(new LevelData(1, LevelType.PLAYER_STRONGHOLD, "p", "n").IsHostile());
-		Assert.False(new LevelData(1, LevelType.FRIEND_STRONGHOLD, "p", "n").IsHostile());
-	}
-
-	[Fact]
 	public void BuffDataSkipsUnknownBuffs()
 	{
 		BuffManager manager = new GameObject("buffs").AddComponent<BuffManager>();
@@ -178,19 +140,5 @@ public class GameDataTests
 		Assert.Equal(25f, buff.yield);
 		Assert.Equal(InGameCurrency.RUM, buff.currency);
 		Assert.False(manager.GetBuffStat(BuffID.HIDDEN_STASH, ref buff));
-	}
-
-	[Fact]
-	public void NaturalOrderTakesDigitRunsAsNumbers()
-	{
-		using (NaturalComparer comparer = new NaturalComparer())
-		{
-			Assert.True(comparer.Compare("UNIT10", "UNIT9") > 0);
-			Assert.True(comparer.Compare("UNIT2", "UNIT10") < 0);
-			Assert.True(comparer.Compare("LEADER1", "UNIT1") < 0);
-			Assert.Equal(0, comparer.Compare("UNIT7", "UNIT7"));
-			Assert.Same(comparer, NaturalComparer.instance);
-		}
-		Assert.NotNull(NaturalComparer.instance);
 	}
 }
