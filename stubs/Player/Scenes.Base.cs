@@ -22,13 +22,6 @@ public static partial class Scenes
 			go.AddComponent<UnlockItem>();
 			Child(go, "Icon").AddComponent<UISprite>();
 		});
-		// The rigged plane (under a moved building, a tower's range ring) bends on its "Root" bone, which
-		// the range ring scales.
-		Host.RegisterPrefab("Misc/Plane_Rigged", go =>
-		{
-			BuildRiggedPlane(go);
-			go.GetComponent<SkinnedMeshRenderer>().rootBone = Child(go, "Root").transform;
-		});
 		// The dialogs building asks through: confirming (cancelling an upgrade), buying land, making
 		// up gold or rum with skulls, getting skulls; their buttons call the dialog's handlers.
 		Host.RegisterPrefab("GUI/Panels/OkDialog", go => Dialog<OkDialog>(go, "OkButton", "OkClicked", "cancelButton", "CloseClicked"));
@@ -67,13 +60,6 @@ public static partial class Scenes
 		// The buttons show while buildings are moved.
 		foreach (UIButton button in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving, hud.destroyBuildingButton, hud.destroyBuildingButtonMoving })
 			button.gameObject.SetActive(false);
-	}
-
-	// The touch manager casts a finger into the scene's default layer, where the buildings and the
-	// blocked land stand.
-	static partial void BuildStrongholdBase()
-	{
-		TouchManager.Instance.Mask = 1 << LayerMask.NameToLayer("Default");
 	}
 
 	// The menu around a tapped building animates in and out. Its upgrade button opens the building's

@@ -72,11 +72,12 @@ public static partial class Scenes
 	static partial void BuildStrongholdSocial();
 	static partial void BuildStrongholdProgress();
 
-	// The plane under a moved building is a skinned mesh rigged to its own root.
+	// The plane under a moved building and a tower's range ring is a skinned mesh rigged to its "Root"
+	// bone, which the range ring scales.
 	static void BuildRiggedPlane(GameObject go)
 	{
 		SkinnedMeshRenderer renderer = go.AddComponent<SkinnedMeshRenderer>();
-		renderer.rootBone = go.transform;
+		renderer.rootBone = Child(go, "Root").transform;
 		renderer.sharedMesh = new Mesh();
 	}
 
@@ -385,7 +386,8 @@ public static partial class Scenes
 		new GameObject("SquadManager").AddComponent<SquadManager>();
 		new GameObject("ShowMeHowManager").AddComponent<ShowMeHowManager>();
 		GameObject touch = new GameObject("TouchManager");
-		touch.AddComponent<TouchManager>();
+		// A finger is cast into the scene's default layer, where the buildings and the blocked land stand.
+		touch.AddComponent<TouchManager>().Mask = 1 << LayerMask.NameToLayer("Default");
 		touch.AddComponent<Spawner>();
 		new GameObject("ParticleManager").AddComponent<ParticleManager>();
 		new GameObject("BtnEffectManager").AddComponent<BtnEffectManager>();

@@ -12,10 +12,19 @@ using UnityEngine;
 public static class Taps
 {
 	/// <summary>The active object whose name and the names of its parents, from the last, are the parts of
-	/// the path ("(Clone)" left out, case ignored); the first of several in the scene's order.</summary>
+	/// the path ("(Clone)" left out, case ignored); the first of several in the scene's order. A path may
+	/// end in "[N]", the N-th of them from 1, or in "[text]", the first that shows the text on a label.</summary>
 	public static GameObject Find(string path)
 	{
-		return FindAll(path).FirstOrDefault();
+		int open = path.EndsWith("]", StringComparison.Ordinal) ? path.LastIndexOf('[') : -1;
+		if (open < 0)
+			return FindAll(path).FirstOrDefault();
+		string which = path.Substring(open + 1, path.Length - open - 2);
+		List<GameObject> all = FindAll(path.Substring(0, open));
+		int n;
+		if (int.TryParse(which, out n))
+			return n >= 1 && n <= all.Count ? all[n - 1] : null;
+		return all.FirstOrDefault(go => go.GetComponentsInChildren<UILabel>().Any(l => l.text != null && l.text.IndexOf(which, StringComparison.OrdinalIgnoreCase) >= 0));
 	}
 
 	/// <summary>Every active object the path names.</summary>
