@@ -27,6 +27,12 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/ListCard", go => go.AddComponent<CardListDetails>());
 		Host.RegisterPrefab("GUI/Panels/New/Blacksmith/BlacksmithScreen", BuildBlacksmithScreen);
 		Host.RegisterPrefab("GUI/Buttons/PowerupButton", BuildPowerupPanel);
+		// A category button of the Mad Alchemist, with the label its category's name is written on.
+		Host.RegisterPrefab("GUI/Buttons/ConsumableSelectionButton", go =>
+		{
+			FillFields(go.AddComponent<ConsumableSelectionButton>());
+			Child(go, "Label").AddComponent<UILabel>();
+		});
 		// The leaders' lounge's first tab, choosing and unlocking leaders.
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderShop", go => FillFields(go.AddComponent<LeaderShopLeaderTab>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderTalents", BuildLeaderTalents);
@@ -36,12 +42,6 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/Tabs/BuffShopHeader", go => FillFields(go.AddComponent<BuffShopItemHeader>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountryBuffPanel", BuildCountryBuffPanel);
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountrySelectButton", go => FillFields(go.AddComponent<CountrySelectButton>()));
-		// The building window's resource bar, which the country tab hides, is a copy beside the window's group.
-		Host.RegisterPrefab("GUI/Panels/New/BuildingWindow", go =>
-		{
-			BuildBuildingWindow(go);
-			Child(go, "Building_Window_Group/CommonPurchaseBar(Clone)");
-		});
 		// The tabs of the army's buildings' windows, either faction's (the mansion's country tab beside its info).
 		WindowTabs(new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" }, eBuildingType.LEADERS_LOUNGE, eBuildingType.LEADERS_LOUNGE_ALIEN);
 		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" }, eBuildingType.MAD_ALCHEMIST, eBuildingType.MAD_ALCHEMIST_ALIEN);

@@ -334,7 +334,7 @@ public class ArmyJobTests
 		{
 			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20), ("/tribes", new JObject { ["name"] = "Brewers" }));
 			Alchemist();
-			Taps.Tap(Object.FindObjectsOfType<ConsumableSelectionButton>().First(b => b.category == PowerupCategory.Gang).gameObject);
+			Tap("ConsumableSelectionButton[" + Language.Get("MAD_ALCHEMIST_GANG_TITLE", "Text") + "]");
 			Tap("GangTopObject/RequestDonationButton");
 			s.Settle();
 			Tap("GangTopObject/RequestDonationButton");
