@@ -108,6 +108,7 @@ public class ArmyJobTests
 		return Taps.Find(path).GetComponent<UILabel>().text;
 	}
 
+	// The main barracks' data, with its healing queue.
 	private static BuildingData Barracks()
 	{
 		return Find(eBuildingType.BASIC_BARRACKS).Data;
