@@ -132,12 +132,14 @@ public static class Taps
 	/// script that answers a click or press.</summary>
 	public static List<string> Tappable()
 	{
+		const System.Reflection.BindingFlags methods = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
 		List<string> paths = new List<string>();
 		foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
 		{
 			Type t = b.GetType();
 			bool taps = b is UIButton || b is UIEventListener || b is UIToggle
-				|| t.GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null;
+				|| t.GetMethod("OnClick", methods, null, System.Type.EmptyTypes, null) != null
+				|| t.GetMethod("OnPress", methods, null, new[] { typeof(bool) }, null) != null;
 			if (taps && NGUITools.FindInParents<UIRoot>(b.gameObject) != null)
 				paths.Add(PathOf(b.gameObject));
 		}
