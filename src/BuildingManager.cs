@@ -4276,11 +4276,11 @@ public class BuildingManager : MonoBehaviour
 		{
 			// The special shop appears only while the event runs and only after the main tutorials
 			// are done.
-			CreateDefaultBuilding(eBuildingType.SPECIAL_SHOP, false, false, false);
+			CreateDefaultBuilding(eBuildingType.SPECIAL_SHOP, false, false, false, true, false);
 		}
 	}
 
-    public Building CreateDefaultBuilding(eBuildingType type, bool setLevelData = false, bool sendToBackend = false, bool canMove = true, bool instant = true)
+    public Building CreateDefaultBuilding(eBuildingType type, bool setLevelData = false, bool sendToBackend = false, bool canMove = true, bool instant = true, bool needTutorial = true)
 	{
 		if (type == eBuildingType.NONE)
 			return null;
@@ -4291,7 +4291,7 @@ public class BuildingManager : MonoBehaviour
 
 		// Buildings are created only where the scene defines a default spot. Otherwise null is
 		// returned.
-		if ( DefaultBuildingLocation.GetDefaultTransformFor(type, ref pos, ref rot, ref default_scale) )
+		if ( DefaultBuildingLocation.GetDefaultTransformFor(type, ref pos, ref rot, ref default_scale, needTutorial) )
 		{
 			GameObject buildingIdlePrefab = RequestBuilding(type, ref pos, ref rot, ref default_scale);
 			Building script = (buildingIdlePrefab != null) ? buildingIdlePrefab.GetComponent<Building>() : null;

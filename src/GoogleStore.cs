@@ -108,7 +108,7 @@ public class GoogleStore : BaseStore
 
         if (pendingTransaction != null)
         {
-            if (transactionConsumed)
+            if (transactionConsumed || transactionConsumeError.Length > 0)
             {
                 if (receiptValidated)
                 {
@@ -255,7 +255,6 @@ public class GoogleStore : BaseStore
             return;
         }
         pendingTransaction = purchase;
-        GoogleIAB.consumeProduct(purchase.productId);
         
         receipt = purchase.originalJson;
         if (!StringExtensions.IsBase64String(receipt))
@@ -309,6 +308,10 @@ public class GoogleStore : BaseStore
         if (!receiptValid)
         {
             transactionConsumeError = "#NG3001";
+        }
+        else
+        {
+            GoogleIAB.consumeProduct(pendingTransaction.productId);
         }
 
         receiptValidated = true;

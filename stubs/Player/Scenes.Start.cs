@@ -4,4 +4,167 @@ using UnityEngine;
 
 public static partial class Scenes
 {
+	static partial void RegisterStart()
+	{
+		// The guide of the tutorials: a tap dismisses it once it stands idle. Its animator's states
+		// are the ones TutorialGuide reads; the entrance ends in Idle at once, the exit is Dismiss.
+		foreach (string guide in new[] { "GUI/Tutorial/Tutorial_Human", "GUI/Tutorial/Tutorial_Alien" })
+		{
+			Host.RegisterPrefab(guide, go =>
+			{
+				go.AddComponent<UIPanel>();
+				go.AddComponent<BoxCollider>();
+				TutorialGuide component = go.AddComponent<TutorialGuide>();
+				FillFields(component);
+				component.Idle = component.AnimInInitial = component.AnimIn = "Idle";
+				component.AnimOut = "Dismiss";
+				component.BubbleIn = "Bubble_In";
+				component.BubbleOut = "Bubble_Out";
+			});
+		}
+		// The age gate: the age typed shows on its label, the box beside the statement ticks, and
+		// Continue goes on.
+		Host.RegisterPrefab("GUI/Panels/AgeGatingUI", go =>
+		{
+			go.AddComponent<UIPanel>();
+			AgeGatingUI gate = go.AddComponent<AgeGatingUI>();
+			gate.CheckLabel = Child(go, "CheckBox/CheckLabel");
+			gate.CheckLabel.SetActive(false);
+			OnTap(gate.CheckLabel.transform.parent.gameObject, gate.OnClickCheckLabel);
+			FillFields(gate);
+			gate.labelInput.label = gate.AgeText;
+			EventDelegate.Add(gate.labelInput.onChange, gate.OnAgeTextChange);
+			gate.ContinueBtn.gameObject.AddComponent<BoxCollider>();
+			EventDelegate.Add(gate.ContinueBtn.onClick, gate.OnClickContinue);
+		});
+		Host.RegisterPrefab("GUI/Panels/SettingsWindow", BuildSettingsWindow);
+		// The offers window lists the current offer's rewards, a row each.
+		Host.RegisterPrefab("GUI/Panels/OffersWindow", go =>
+		{
+			go.AddComponent<UIPanel>();
+			OffersWindow window = go.AddComponent<OffersWindow>();
+			window.rewardPrefab = Row("OfferItem");
+			FillFields(window);
+			Child(go, "CloseButton").AddComponent<CloseButton>();
+		});
+		// The event shop opens on its store tab, which lists the event's offers as shop items.
+		Host.RegisterPrefab("GUI/Panels/SpecialShop", go =>
+		{
+			go.AddComponent<UIPanel>();
+			SpecialShopWindow window = go.AddComponent<SpecialShopWindow>();
+			window.Tab2 = Child(go, "TabGroup/Tab2").AddComponent<UITab>();
+			GameObject store = Child(window.Tab2.gameObject, "Store");
+			SpecialStoreTab tab = store.AddComponent<SpecialStoreTab>();
+			tab._shopItemPrefab = Row("ShopItem");
+			FillFields(tab);
+			window.Tab2.Content = store;
+			FillFields(window);
+			Child(go, "CloseButton").AddComponent<CloseButton>();
+		});
+		Host.RegisterPrefab("GUI/Buttons/LanguageButton", go =>
+		{
+			go.AddComponent<UIToggle>();
+			Child(go, "Label").AddComponent<UILabel>();
+		});
+	}
+
+	// The HUD's own buttons in the stronghold: the shop, the settings, the offers (shown while
+	// there are some) and the video ad; and the shield's bar, a tap on which goes online for battles.
+	static partial void BuildHudStart(HUDPanel hud)
+	{
+		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
+		HudButton(Child(stronghold, "ShopButton"), eHUDElement.BLACK_MARKET).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		HudButton(Child(stronghold, "SettingsButton"), eHUDElement.SETTINGS).panel = PanelContainer.ContainerID.SETTINGS;
+		hud.OffersButton.transform.parent = stronghold.transform;
+		HudButton(hud.OffersButton, eHUDElement.SPECIAL_OFFERS).panel = PanelContainer.ContainerID.OFFER;
+		hud.adButton.transform.parent = stronghold.transform;
+		hud.adButton.AddComponent<HUDElement>().ElementType = eHUDElement.INCENT_VIDEO;
+		OnTap(hud.adButton, hud.OnClickVideo);
+		HudButton(hud.immunity, eHUDElement.IMMUNITY);
+	}
+
+	static HudButtonScript HudButton(GameObject go, eHUDElement element)
+	{
+		go.AddComponent<HUDElement>().ElementType = element;
+		go.AddComponent<UIButton>();
+		return go.AddComponent<HudButtonScript>();
+	}
+
+	/// <summary>Stands in for the handler scripts of the HUD's own buttons, which are not among the
+	/// game's sources: a tap opens the button's in-game panel; the shield's bar, which opens none,
+	/// goes online.</summary>
+	public sealed class HudButtonScript : MonoBehaviour
+	{
+		public PanelContainer.ContainerID panel;
+
+		void OnClick()
+		{
+			if (panel != PanelContainer.ContainerID.NONE)
+				GUIManager.Instance.ShowInGamePanel(panel);
+			else
+				GameManager.Instance.ActivateOnline();
+		}
+	}
+
+	static void OnTap(GameObject go, EventDelegate.Callback onClick)
+	{
+		EventDelegate.Add(go.AddComponent<UIButton>().onClick, onClick);
+	}
+
+	// A row's prefab: the game's component it is named after, with its widgets.
+	static GameObject Row(string component)
+	{
+		return (GameObject)Resources.Load("Rows/" + component);
+	}
+
+	// The settings window is a tabbed panel: the settings (the default tab) and the About screen.
+	// The settings' pop-ups (graphics, languages, credits, account linking) sit under
+	// "Settings_Group/Window/Panel", where the settings look them up.
+	static void BuildSettingsWindow(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		TabbedPanel tabs = go.AddComponent<TabbedPanel>();
+		tabs.TabGroup = Child(go, "TabGroup").AddComponent<UITabGroup>();
+		tabs.Tab2 = Tab(tabs.TabGroup, "Tab2", "Settings");
+		tabs.Tab3 = Tab(tabs.TabGroup, "Tab3", "About");
+		NGUITools.SetActive(tabs.Tab3.Content, false);
+		Child(go, "CloseButton").AddComponent<CloseButton>();
+
+		SettingsScreen settings = tabs.Tab2.Content.AddComponent<SettingsScreen>();
+		FillFields(settings);
+		settings.facebookLoginButton.transform.parent = settings.facebookLayer.transform;
+		settings.facebookDeclineButton.transform.parent = settings.facebookLayer.transform;
+		UnityEngine.Object.DestroyImmediate(settings.skipTutorialsButton);
+
+		GameObject popups = Child(go, "Settings_Group/Window/Panel");
+		GraphicsSettingsPanel graphics = Popup<GraphicsSettingsPanel>(popups, "Graphics");
+		FillFields(graphics, 1);
+		// The buttons the graphics choices switch on and off take taps through their colliders.
+		graphics.applyButton.gameObject.AddComponent<BoxCollider>();
+		graphics.dynamicShadowsButton.gameObject.AddComponent<BoxCollider>();
+		LanguagePanel languages = Popup<LanguagePanel>(popups, "Languages");
+		languages.languageButtonPrefab = (GameObject)Resources.Load("GUI/Buttons/LanguageButton");
+		FillFields(languages);
+		FillFields(Popup<CreditsPanel>(popups, "Credits"));
+		LinkingPanel linking = Popup<LinkingPanel>(popups, "Linking");
+		FillFields(linking);
+		FillFields(linking.gameObject.AddComponent<SocialMediaScreen>());
+		settings.faceBookButton.transform.parent = linking.transform;
+
+		FillFields(tabs.Tab3.Content.AddComponent<AboutScreen>(), 1);
+	}
+
+	static UITab Tab(UITabGroup group, string name, string content)
+	{
+		UITab tab = Child(group.gameObject, name).AddComponent<UITab>();
+		tab.Content = Child(tab.gameObject, content);
+		return tab;
+	}
+
+	static T Popup<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject popup = Child(parent, name);
+		popup.SetActive(false);
+		return popup.AddComponent<T>();
+	}
 }
