@@ -58,6 +58,7 @@ public class BuildingSpecialShop : Building {
         } else {
             friendBuilding = false;
         }
+        Initialized = true;
     }
 
     /// <summary>

@@ -47,6 +47,13 @@ public static partial class Scenes
 			FillFields(window);
 			Child(go, "CloseButton").AddComponent<CloseButton>();
 		});
+		// The event's shop building: its sparkles are a particle system under their source.
+		Action<GameObject> specialShop = PrefabOf("Buildings/SPECIAL_SHOP");
+		Host.RegisterPrefab("Buildings/SPECIAL_SHOP", go =>
+		{
+			specialShop(go);
+			Child(go.GetComponent<BuildingSpecialShop>().sparkleSource, "Sparkles").AddComponent<ParticleSystem>();
+		});
 		// The event shop opens on its store tab, which lists the event's offers as shop items.
 		Host.RegisterPrefab("GUI/Panels/SpecialShop", go =>
 		{
@@ -157,6 +164,7 @@ public static partial class Scenes
 	static UITab Tab(UITabGroup group, string name, string content)
 	{
 		UITab tab = Child(group.gameObject, name).AddComponent<UITab>();
+		tab.TabGroup = group;
 		tab.Content = Child(tab.gameObject, content);
 		return tab;
 	}

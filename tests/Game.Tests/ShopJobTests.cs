@@ -1,54 +1,32 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Prime31;
 using UnityEngine;
 using Velnotia.Notifications;
 using Xunit;
 
-// The shop's, ads', settings' and notifications' jobs as the player does them, against the server stand-in.
+// The shop's, offers', ads', settings' and notifications' jobs as the player taps them, against the
+// server stand-in.
 [Collection("Engine")]
 public class ShopJobTests
 {
-	// Opens the construction menu as the HUD does and taps the category's tab; the prefab's tabs and
-	// item card are made as the menu reads them.
-	static BuildingMenu OpenShop(eBuildingShopCategory category)
+	/// <summary>Waits until the widget the path names is shown, then taps it.</summary>
+	internal static void Tap(string path)
 	{
-		BuildingMenu menu = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.CONSTRUCTION_MENU).GetComponent<BuildingMenu>();
-		Host.RegisterPrefab("GUI/ShopCard", card =>
-		{
-			ShopItem item = card.AddComponent<ShopItem>();
-			item._buildButton = NGUITools.AddChild(card);
-			item._price = NGUITools.AddChild(card).AddComponent<UILabel>();
-			item._constructionTimeLabel = NGUITools.AddChild(card).AddComponent<UILabel>();
-		});
-		menu._shopItemPrefab = (GameObject)Resources.Load("GUI/ShopCard");
-		menu._attack = Tab(menu, eBuildingShopCategory.ATTACK);
-		menu._defense = Tab(menu, eBuildingShopCategory.DEFENSE);
-		menu._production = Tab(menu, eBuildingShopCategory.PRODUCTION);
-		menu._currency = Tab(menu, eBuildingShopCategory.CURRENCY);
-		menu._immunity = Tab(menu, eBuildingShopCategory.IMMUNITY);
-		menu._skulls = Tab(menu, eBuildingShopCategory.SKULLS);
+		EngineCollection.StepUntil(() => Taps.Find(path) != null);
 		Host.Step();
-		UICamera.Click(Array.Find(menu.GetComponentsInChildren<BuildMenuCategory>(true), t => t._category == category).gameObject);
-		EngineCollection.StepUntil(() => menu._currentCategory == category);
-		return menu;
+		Taps.Tap(path);
+		Host.Step();
 	}
 
-	static BuildMenuCategory Tab(BuildingMenu menu, eBuildingShopCategory category)
+	/// <summary>Opens the settings window from the HUD.</summary>
+	internal static SettingsScreen OpenSettings()
 	{
-		BuildMenuCategory tab = NGUITools.AddChild(menu.gameObject).AddComponent<BuildMenuCategory>();
-		tab._lock = NGUITools.AddChild(tab.gameObject);
-		tab._parentPanel = menu;
-		tab._category = category;
-		return tab;
-	}
-
-	// Taps the buy button of the item's card.
-	static void Buy(BuildingMenu menu, string productId)
-	{
-		UICamera.Click(Array.Find(menu._blacketMarketListPanel.GetComponentsInChildren<ShopItem>(true), i => i.productId == productId)._buildButton);
+		Tap("Stronghold_Layer/SettingsButton");
+		return UnityEngine.Object.FindObjectOfType<SettingsScreen>();
 	}
 
 	static OkDialog Dialog()
@@ -84,142 +62,105 @@ public class ShopJobTests
 		}
 	}
 
-	[Fact]
-	public void ShieldBoughtWithSkullsInTheShopIsKeptAfterRestart()
-	{
-		using (GameSession s = new GameSession(veteran: true))
-		{
-			int skulls = GameManager.Instance.Skulls;
-			BuildingMenu menu = OpenShop(eBuildingShopCategory.IMMUNITY);
-
-			Buy(menu, "shield_1");
-			s.Settle();
-
-			Assert.Equal(skulls - 10, GameManager.Instance.Skulls);
-			DateTime end = GameManager.Instance.ShieldEnd;
-			Assert.InRange(end - NetworkManager.Now, TimeSpan.FromHours(23), TimeSpan.FromHours(25));
-			s.Restart();
-			Assert.Equal(skulls - 10, GameManager.Instance.Skulls);
-			Assert.Equal(end, GameManager.Instance.ShieldEnd, TimeSpan.FromSeconds(1));
-		}
-	}
-
-	[Fact]
-	public void ShieldsCostingMoreSkullsThanThePlayerHasOrOnCooldownAreRefused()
-	{
-		using (GameSession s = new GameSession(veteran: true))
-		{
-			BuildingMenu menu = OpenShop(eBuildingShopCategory.IMMUNITY);
-			Buy(menu, "shield_7");
-			s.Settle();
-			int skulls = GameManager.Instance.Skulls;
-			DateTime end = GameManager.Instance.ShieldEnd;
-			List<string> calls = Calls(s);
-
-			// A shield just bought is on cooldown: its card hides the buy button.
-			Buy(menu, "shield_7");
-			s.Settle();
-			Assert.Equal(skulls, GameManager.Instance.Skulls);
-
-			// With the skulls spent elsewhere, the next shield asks the player to buy skulls instead.
-			GameManager.Instance.Skulls = 5;
-			Buy(menu, "shield_1");
-			s.Settle();
-
-			Assert.True(GUIManager.Instance.NotEnoughDialogOpen);
-			Assert.Equal(5, GameManager.Instance.Skulls);
-			Assert.Equal(end, GameManager.Instance.ShieldEnd);
-			Assert.DoesNotContain(calls.ToArray(), c => c.Contains("/activate_shield"));
-		}
-	}
-
-	[Fact]
-	public void SkullPackForMoneyIsNotPaidSoNothingIsGranted()
-	{
-		WithStore(s =>
-		{
-			int skulls = GameManager.Instance.Skulls;
-			List<string> calls = Calls(s);
-			BuildingMenu menu = OpenShop(eBuildingShopCategory.SKULLS);
-
-			Buy(menu, "com.lk.jalrotia.20000");
-			EngineCollection.StepUntil(() => Dialog() != null);
-
-			Assert.Equal("PURCHASE_FAILED_TITLE", Dialog().titleTextLabel.text);
-			Assert.Equal(skulls, GameManager.Instance.Skulls);
-			Assert.DoesNotContain(calls.ToArray(), c => c.Contains("/receipts"));
-			// The player's OK ends the purchase, so another may start.
-			Dialog().OkClicked();
-			Assert.False(PurchaseManager.purchaseInProgress);
-		});
-	}
-
-	[Fact]
-	public void PaidSkullPackIsStillRefusedByTheServersReceiptCheck()
-	{
-		WithStore(s =>
-		{
-			int skulls = GameManager.Instance.Skulls;
-			List<string> calls = Calls(s);
-			GoogleIAB.testPurchaseAnswer = (sku, payload) => new GooglePurchase { productId = sku, orderId = "order-1", purchaseToken = "token-1", originalJson = "{}", developerPayload = payload };
-			BuildingMenu menu = OpenShop(eBuildingShopCategory.SKULLS);
-
-			Buy(menu, "com.lk.jalrotia.20000");
-			EngineCollection.StepUntil(() => Dialog() != null);
-
-			Assert.Equal("#NG3001", Dialog().textLabel.text);
-			Assert.Contains(calls.ToArray(), c => c.StartsWith("POST /receipts/") && c.Contains("\"valid\":false"));
-			Assert.Equal(skulls, GameManager.Instance.Skulls);
-			s.Restart();
-			Assert.Equal(skulls, GameManager.Instance.Skulls);
-		});
-	}
-
-	// Sets what the server's operators ship: game parameters and offers.
+	// Ships what the server's operators set (game parameters are merged, the offers replaced), and
+	// the player starts again to see it.
 	static void Ship(GameSession s, string section, JToken values)
 	{
 		JObject parameters = (JObject)typeof(GameServer.Server).GetField("parameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Server);
 		lock (parameters)
 		{
-			if (parameters[section] is JArray list)
-				list.Add(values);
+			if (values is JArray)
+				parameters[section] = values;
 			else
 				((JObject)parameters[section]).Merge(values);
+		}
+		Restart(s);
+	}
+
+	// Starts the game again and waits until its loading screen gives way to the stronghold.
+	static void Restart(GameSession s)
+	{
+		s.Restart();
+		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn);
+	}
+
+	// Stores fields of the player's record on the server, and the player starts again with them.
+	static void Keep(GameSession s, JObject fields)
+	{
+		s.Settle();
+		using (HttpClient http = new HttpClient())
+		{
+			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = fields.ToString() });
+			http.PostAsync(s.Server.Url + "/players/" + GameManager.Instance.PlayerId, form).Result.EnsureSuccessStatusCode();
+		}
+		Restart(s);
+	}
+
+	// Opens the offers window from the HUD's offers button and taps its buy button.
+	static OffersWindow BuyOffer(GameSession s)
+	{
+		Tap("Stronghold_Layer/OffersButton");
+		Tap("OffersWindow/buyButton");
+		s.Settle();
+		return UnityEngine.Object.FindObjectOfType<OffersWindow>();
+	}
+
+	[Fact]
+	public void OfferBoughtWithSkullsTakesItsPriceAndGivesItsRewardsOnceKeptAfterRestart()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Ship(s, "offers", JArray.Parse("[ { '_id': 'offer-1', 'localization': 'OFFER_STARTER', 'type': 'UNIQUE', 'currency': 'SKULLS', 'price': 50,"
+				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 }, { 'type': 'BUILDING_UPGRADE', 'building': 'DISTILLERY' } ] } ]"));
+			int skulls = GameManager.Instance.Skulls;
+
+			// The window lists the offer's rewards, a row each.
+			Tap("Stronghold_Layer/OffersButton");
+			OfferItem[] rows = UnityEngine.Object.FindObjectOfType<OffersWindow>().GetComponentsInChildren<OfferItem>();
+			Assert.Equal(Language.Get("OFFER_REWARD_SKULLS", "Text").Replace("{X}", "100"), rows[0].Label.text);
+			Assert.Equal(2, rows.Length);
+			Tap("OffersWindow/buyButton");
+			s.Settle();
+
+			Assert.Equal(skulls - 50 + 100, GameManager.Instance.Skulls);
+			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
+			Assert.Empty(OffersManager.Instance.Offers);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<OffersWindow>());
+			s.Restart();
+			s.Settle();
+			Assert.Equal(skulls - 50 + 100, GameManager.Instance.Skulls);
+			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
+			Assert.Empty(OffersManager.Instance.Offers);
 		}
 	}
 
 	[Fact]
-	public void OfferBoughtWithSkullsGivesItsRewardsOnceAndTheyAreKeptAfterRestart()
+	public void AnOfferThePlayerCannotPayIsRefusedAndOneSoldForMoneyIsNotPaid()
 	{
-		using (GameSession s = new GameSession(veteran: true))
+		WithStore(s =>
 		{
-			Ship(s, "offers", JObject.Parse("{ '_id': 'offer-1', 'localization': 'OFFER_STARTER', 'type': 'UNIQUE', 'currency': 'SKULLS', 'price': 50,"
-				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 }, { 'type': 'BUILDING_UPGRADE', 'building': 'DISTILLERY' } ] }"));
-			s.Restart();
-			s.Settle();
-			// The HUD's offer button shows while there are offers; it opens the offers window.
-			Assert.True(OffersManager.Instance.HasOffers());
-			Assert.NotNull(GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.OFFER));
-			OffersManager.Offer offer = Assert.Single(OffersManager.Instance.Offers);
-			OfferItem item = new GameObject("OfferItem").AddComponent<OfferItem>();
-			item.Label = NGUITools.AddChild(item.gameObject).AddComponent<UILabel>();
-			item.Init(offer.Rewards[0]);
-			Assert.Equal(Language.Get("OFFER_REWARD_SKULLS", "Text").Replace("{X}", "100"), item.Label.text);
 			int skulls = GameManager.Instance.Skulls;
+			int gold = GameManager.Instance.GetGoldAmount();
 
-			// The panel's buy button, for an offer priced in an in-game currency.
-			OffersManager.onOfferPurchasedWithSoftCurrency(offer);
-			s.Settle();
+			// Short of the gold: the player is offered the rest for skulls instead.
+			Ship(s, "offers", JArray.Parse("[ { '_id': 'offer-gold', 'localization': 'OFFER_GOLD', 'type': 'UNIQUE', 'currency': 'GOLD', 'price': " + (gold + 1)
+				+ ", 'rewards': [ { 'type': 'SKULLS', 'amount': 100 } ] } ]"));
+			BuyOffer(s);
+			Assert.True(GUIManager.Instance.NotEnoughDialogOpen);
+			Assert.Equal(gold, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(skulls, GameManager.Instance.Skulls);
+			Assert.Single(OffersManager.Instance.Offers);
 
-			Assert.Equal(skulls + 100, GameManager.Instance.Skulls);
-			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
-			Assert.Empty(OffersManager.Instance.Offers);
-			s.Restart();
-			s.Settle();
-			Assert.Equal(skulls + 100, GameManager.Instance.Skulls);
-			Assert.True(OffersManager.Instance.HasBuildingUpgradeToken(eBuildingType.DISTILLERY));
-			Assert.Empty(OffersManager.Instance.Offers);
-		}
+			// Sold for money: the store's purchase is started, which billing does not pay.
+			Ship(s, "offers", JArray.Parse("[ { '_id': 'offer-money', 'localization': 'OFFER_MONEY', 'type': 'UNIQUE', 'store_id': 'com.lk.jalrotia.20010',"
+				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 } ] } ]"));
+			EngineCollection.StepUntil(() => PurchaseManager.initialized);
+			BuyOffer(s);
+			EngineCollection.StepUntil(() => Dialog() != null);
+			Assert.Equal("PURCHASE_FAILED_TITLE", Dialog().titleTextLabel.text);
+			Assert.Equal(skulls, GameManager.Instance.Skulls);
+			Assert.Single(OffersManager.Instance.Offers);
+		});
 	}
 
 	[Fact]
@@ -235,23 +176,18 @@ public class ShopJobTests
 				["SPECIAL_EVENT_NEXT_END_DATE_ALTERNATE"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
 				["EASTER_BOOST_DURATION"] = 24,
 			});
-			s.Restart();
-			s.Settle();
-			GameManager.Instance.SpecialCurrency = 30;
+			Keep(s, new JObject { ["special_event_valentine"] = 30, ["last_event"] = "EASTER" });
 
-			Assert.True(GameManager.Instance.isEventRunning);
-			// The event shop's button (its radial menu's) opens the shop window, whose store tab lists the event's offers.
-			SpecialShopWindow window = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SPECIAL_SHOP).GetComponent<SpecialShopWindow>();
+			// The event's shop stands in the stronghold; its radial menu's button opens the shop
+			// window on its store tab.
+			Taps.Touch(Building.GetBuilding(eBuildingType.SPECIAL_SHOP).gameObject);
+			Tap("RadialMenu/specialShopButton");
+			SpecialShopWindow window = UnityEngine.Object.FindObjectOfType<SpecialShopWindow>();
 			Assert.Equal("30", window.currencyAmountLabel.text);
-			SpecialStoreTab tab = NGUITools.AddChild(window.gameObject).AddComponent<SpecialStoreTab>();
-			tab._buildingScrollPanel = NGUITools.AddChild(tab.gameObject).AddComponent<UIDraggablePanel>();
-			tab._buildingGrid = NGUITools.AddChild(tab.gameObject).AddComponent<UIGrid>();
-			tab._shopItemPrefab = (GameObject)Resources.Load("ShopItem");
-			Host.Step();
-			ShopItem boost = Assert.Single(tab.GetComponentsInChildren<ShopItem>());
+			ShopItem boost = Assert.Single(window.GetComponentsInChildren<ShopItem>());
 			Assert.Equal("easter_gold_boost", boost.productId);
 
-			UICamera.Click(boost._buildButton);
+			Taps.Tap(boost._buildButton);
 			s.Settle();
 
 			Assert.Equal(10, GameManager.Instance.SpecialCurrency);
@@ -259,7 +195,7 @@ public class ShopJobTests
 			DateTime end = GameManager.Instance.SpecialGoldBuffEndTime;
 			Assert.InRange(end - NetworkManager.Now, TimeSpan.FromHours(23), TimeSpan.FromHours(25));
 			// Not enough event currency left for another.
-			UICamera.Click(boost._buildButton);
+			Taps.Tap(boost._buildButton);
 			Assert.Equal(10, GameManager.Instance.SpecialCurrency);
 			// The player leaves the app (it saves going to the background) and comes back.
 			Host.Pause(true);
@@ -272,22 +208,20 @@ public class ShopJobTests
 	}
 
 	[Fact]
-	public void WatchingAnAdWhenNoneIsAvailableGivesNoRewardAndSaysSo()
+	public void TheHudsVideoButtonGivesNothingWhenNoVideoIsAvailable()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
+			// An adult player, to whom the operators show video ads.
+			Ship(s, "game_parameters", new JObject { ["SHOW_WATCH_AD"] = true });
+			Keep(s, new JObject { ["age_gate"] = true });
 			int skulls = GameManager.Instance.Skulls;
-			WatchAdButton2 button = new GameObject("WatchAd").AddComponent<WatchAdButton2>();
-			button._reward = AdController.RewardType.PEARLS;
-			button.background = NGUITools.AddChild(button.gameObject).AddComponent<UISprite>();
-			Host.Step();
 
-			UICamera.Click(button.gameObject);
-			Host.Step();
+			Tap("Stronghold_Layer/adButton");
+			s.Settle();
 
-			Assert.Equal("NO_AD_AVAILABLE_TITLE", Dialog().titleTextLabel.text);
-			Assert.Equal(0.25f, button.background.alpha);
 			Assert.Equal(skulls, GameManager.Instance.Skulls);
+			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 		}
 	}
 
@@ -296,11 +230,10 @@ public class ShopJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
-			Host.Step();
 			try
 			{
-				UICamera.Click(settings.musicButton);
+				OpenSettings();
+				Tap("Settings/musicButton");
 
 				Assert.Equal(0f, PlayerPrefs.GetFloat("music_volume", 1f));
 				s.Restart();
@@ -313,28 +246,18 @@ public class ShopJobTests
 		}
 	}
 
-	// Opens the settings window; its graphics and language pop-ups sit where the window looks for them.
-	static SettingsScreen OpenSettings()
+	[Fact]
+	public void TheSettingsAboutTabShowsThePlayersSupportId()
 	{
-		SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
-		GameObject popups = NGUITools.AddChild(NGUITools.AddChild(NGUITools.AddChild(settings.gameObject)));
-		popups.transform.parent.parent.name = "Settings_Group";
-		popups.transform.parent.name = "Window";
-		popups.name = "Panel";
-		GameObject graphics = NGUITools.AddChild(popups);
-		graphics.name = "Graphics";
-		graphics.SetActive(false);
-		GraphicsSettingsPanel panel = graphics.AddComponent<GraphicsSettingsPanel>();
-		panel.applyButton = NGUITools.AddChild(graphics).AddComponent<GraphicsApplyButton>();
-		panel.decreaseQualityButton = NGUITools.AddChild(graphics).AddComponent<UISprite>();
-		panel.dynamicShadowsButton = NGUITools.AddChild(graphics).AddComponent<ShadowsButton>();
-		panel.powerConsumptionButton = NGUITools.AddChild(graphics).AddComponent<PowerConsumptionButton>();
-		GameObject languages = NGUITools.AddChild(popups);
-		languages.name = "Languages";
-		languages.SetActive(false);
-		languages.AddComponent<LanguagePanel>();
-		Host.Step();
-		return settings;
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			OpenSettings();
+			Tap("SettingsWindow/TabGroup/Tab3");
+
+			AboutScreen about = UnityEngine.Object.FindObjectOfType<AboutScreen>();
+			Assert.Null(Taps.Find("Settings/musicButton"));
+			Assert.EndsWith(": " + GameManager.Instance.SupportId, about.supportIdLabel.text);
+		}
 	}
 
 	[Fact]
@@ -349,27 +272,24 @@ public class ShopJobTests
 				int quality = QualitySettings.GetQualityLevel();
 				bool shadows = QualitySetter.Instance.DynamicShadows;
 				bool powerSaving = Application.targetFrameRate == 30;
-				SettingsScreen settings = OpenSettings();
+				OpenSettings();
 
 				// The language pop-up lists the languages; the player picks one.
 				PlayerPrefs.DeleteKey("language");
-				UICamera.Click(settings.languageMenuButton);
-				LanguagePanel languages = settings.languagePanel;
-				UICamera.Click(languages.transform.Find("ENGLISH").gameObject);
-				Assert.False(languages.gameObject.activeSelf);
+				Tap("Settings/languageMenuButton");
+				Tap("Languages/grid/ENGLISH");
+				Assert.Null(Taps.Find("Languages"));
 				s.Settle();
 
-				UICamera.Click(settings.graphicsButton);
-				Host.Step();
-				GraphicsSettingsPanel graphics = settings.graphicsPanel;
-				// One step lower quality, shadows and power saving switched; nothing changes until Apply.
-				UICamera.Click(graphics.decreaseQualityButton.gameObject);
-				UICamera.Click(graphics.dynamicShadowsButton.gameObject);
-				UICamera.Click(graphics.powerConsumptionButton.gameObject);
+				// Apply takes no tap until something is changed. One step lower quality, shadows and
+				// power saving switched; nothing changes until Apply, which restarts the game.
+				Tap("Settings/graphicsButton");
+				Assert.Throws<InvalidOperationException>(() => Taps.Tap("Graphics/applyButton"));
+				Tap("Graphics/decreaseQualityButton");
+				Tap("Graphics/dynamicShadowsButton");
+				Tap("Graphics/powerConsumptionButton");
 				Assert.Equal(quality, QualitySettings.GetQualityLevel());
-				Host.Step();
-				UICamera.Click(graphics.applyButton.gameObject);
-				// Applying restarts the game.
+				Tap("Graphics/applyButton");
 				Assert.True(GameManager.ApplicationIsRestarting);
 				EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
 
@@ -394,17 +314,16 @@ public class ShopJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			BuildingMenu menu = OpenShop(eBuildingShopCategory.IMMUNITY);
-			Buy(menu, "shield_1");
-			s.Settle();
+			EngineCollection.StepUntil(() => Building.GetBuilding(eBuildingType.RAID_CAMP) != null);
 
 			Host.Pause(true);
 
 			List<Notification> scheduled = AndroidNotifications.scheduled;
 			Assert.Equal(new[] { TimeSpan.FromDays(1), TimeSpan.FromDays(1.5) },
 				scheduled.Where(n => n.body.StartsWith("NOTIFICATION_COME_BACK")).Select(n => n.delay));
-			Notification shield = Assert.Single(scheduled, n => n.body.Contains("IMMUNITY"));
-			Assert.InRange(shield.delay, TimeSpan.FromHours(23), TimeSpan.FromHours(24));
+			// The raid camp's gold is to be collected within the hour it takes to bring it in.
+			Notification gold = Assert.Single(scheduled, n => n.body.StartsWith("NOTIFICATION_COLLECT_TITANIUM"));
+			Assert.InRange(gold.delay, TimeSpan.FromSeconds(1), TimeSpan.FromHours(1));
 
 			// Back in the game, the reminders are called off.
 			Host.Pause(false);

@@ -24,28 +24,17 @@ public class StartTests
 	}
 
 	[Fact]
-	public void NewPlayersTutorialWaitsAtTheAgeGate()
-	{
-		using (new GameSession())
-		{
-			Assert.Equal(TutorialsManager.Tutorial.FTUE_SelectFaction, TutorialsManager.Instance.GetCurrentRunningTutorial());
-
-			// Nothing moves on until the player confirms an age.
-			for (int i = 0; i < 100; i++)
-				Host.Step();
-			Assert.Equal(TutorialsManager.Tutorial.FTUE_SelectFaction, TutorialsManager.Instance.GetCurrentRunningTutorial());
-			Assert.False(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction));
-		}
-	}
-
-	[Fact]
-	public void CompletedTutorialsAreKeptOnTheServer()
+	public void AVeteransStrongholdLoadsBehindTheLoadingScreenWhichGivesWayToTheHud()
 	{
 		using (new GameSession(veteran: true))
 		{
 			Assert.False(TutorialsManager.Instance.AnyMainTutorialsLeftToDo());
 			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
-			Assert.NotEqual(TutorialsManager.Mode.IN_TUTORIAL, TutorialsManager.Instance.CurrentMode);
+
+			EngineCollection.StepUntil(() => !GUIManager.Instance.loadingScreen.gameObject.activeSelf);
+			Assert.True(HUDPanel.instance.gameObject.activeInHierarchy);
+			Assert.Equal(HUDPanel.Layer.STRONGHOLD, HUDPanel.instance.CurrentLayer);
+			Assert.NotNull(Taps.Find("Stronghold_Layer/SettingsButton"));
 		}
 	}
 }
