@@ -1,4 +1,6 @@
-// Stands in for the prefabs of the game's screens for the loading screen's and the HUD's own buttons, the tutorial guide, settings, name and profile, the shop, offers and special shop.
+// Stands in for the prefabs of the game's screens for the HUD's own buttons, the tutorial's guide and
+// age gate, the settings window (its pop-ups and About tab), the offers window, and the special
+// shop's building and window.
 using System;
 using UnityEngine;
 
@@ -59,6 +61,7 @@ public static partial class Scenes
 		{
 			go.AddComponent<UIPanel>();
 			SpecialShopWindow window = go.AddComponent<SpecialShopWindow>();
+			window.TabGroup = Child(go, "TabGroup").AddComponent<UITabGroup>();
 			window.Tab2 = Child(go, "TabGroup/Tab2").AddComponent<UITab>();
 			GameObject store = Child(window.Tab2.gameObject, "Store");
 			SpecialStoreTab tab = store.AddComponent<SpecialStoreTab>();
@@ -124,9 +127,10 @@ public static partial class Scenes
 		return (GameObject)Resources.Load("Rows/" + component);
 	}
 
-	// The settings window is a tabbed panel: the settings (the default tab) and the About screen.
-	// The settings' pop-ups (graphics, languages, credits, account linking) sit under
-	// "Settings_Group/Window/Panel", where the settings look them up.
+	// The settings window is a tabbed panel: the settings (the default tab), whose Facebook log-in
+	// layer holds its buttons, and the About screen. The settings' pop-ups (graphics, languages,
+	// credits, account linking) sit under "Settings_Group/Window/Panel", where the settings look
+	// them up.
 	static void BuildSettingsWindow(GameObject go)
 	{
 		go.AddComponent<UIPanel>();
@@ -141,7 +145,8 @@ public static partial class Scenes
 		FillFields(settings);
 		settings.facebookLoginButton.transform.parent = settings.facebookLayer.transform;
 		settings.facebookDeclineButton.transform.parent = settings.facebookLayer.transform;
-		UnityEngine.Object.DestroyImmediate(settings.skipTutorialsButton);
+		// The tutorials' skip is not shown to players.
+		settings.skipTutorialsButton.SetActive(false);
 
 		GameObject popups = Child(go, "Settings_Group/Window/Panel");
 		GraphicsSettingsPanel graphics = Popup<GraphicsSettingsPanel>(popups, "Graphics");
@@ -156,7 +161,6 @@ public static partial class Scenes
 		LinkingPanel linking = Popup<LinkingPanel>(popups, "Linking");
 		FillFields(linking);
 		FillFields(linking.gameObject.AddComponent<SocialMediaScreen>());
-		settings.faceBookButton.transform.parent = linking.transform;
 
 		FillFields(tabs.Tab3.Content.AddComponent<AboutScreen>(), 1);
 	}

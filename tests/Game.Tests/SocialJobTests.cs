@@ -736,10 +736,10 @@ public class SocialJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			Ready(s);
-			SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
-			Frames(s);
-			UICamera.Notify(settings.facebookLoginButton, "OnClick", null);
+			// The settings' Facebook button, then its log-in.
+			ShopJobTests.OpenSettings();
+			ShopJobTests.Tap("Settings/faceBookButton");
+			ShopJobTests.Tap("facebookLayer/facebookLoginButton");
 			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectOfType<OkDialog>() != null);
 
 			OkDialog answer = UnityEngine.Object.FindObjectOfType<OkDialog>();
@@ -756,34 +756,13 @@ public class SocialJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			Ready(s);
-			// The settings window with its linking panel, which holds the sign-in button.
-			ResourceManager.Clear();
-			Host.RegisterPrefab("GUI/Panels/SettingsWindow", go =>
-			{
-				go.AddComponent<UIPanel>();
-				Transform parent = go.transform;
-				foreach (string name in new[] { "Settings_Group", "Window", "Panel", "Linking" })
-				{
-					GameObject child = new GameObject(name);
-					child.transform.parent = parent;
-					parent = child.transform;
-				}
-				parent.gameObject.SetActive(false);
-				Fill(parent.gameObject.AddComponent<LinkingPanel>());
-				Fill(parent.gameObject.AddComponent<SocialMediaScreen>());
-				Fill(go.AddComponent<SettingsScreen>());
-			});
-			SettingsScreen settings = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SETTINGS).GetComponent<SettingsScreen>();
-			Frames(s);
-			UICamera.Notify(settings.linkingMenuButton, "OnClick", null);
-			Frames(s);
-			Assert.True(settings.linkingPanel.gameObject.activeSelf);
-
-			SocialMediaScreen linking = settings.linkingPanel.GetComponent<SocialMediaScreen>();
+			ShopJobTests.OpenSettings();
+			ShopJobTests.Tap("Settings/linkingMenuButton");
+			SocialMediaScreen linking = UnityEngine.Object.FindObjectOfType<SocialMediaScreen>();
 			PlayerPrefs.DeleteKey(SocialManager.AUTO_LOGIN);
-			UICamera.Notify(linking.SocialButton, "OnClick", null);
-			Frames(s);
+			ShopJobTests.Tap("Linking/SocialButton");
+			s.Settle();
+
 			Assert.False(SocialManager.Instance.IsAuthenticated());
 			Assert.Equal(Language.Get("GOOGLE_PLAY_SERVICE_LOGIN"), linking.SocialDescription.text);
 			// The sign-in was tried and is not tried again unasked.
