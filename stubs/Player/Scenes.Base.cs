@@ -1,5 +1,6 @@
-// Stands in for the prefabs of the game's screens for building in the stronghold: the radial menu, the building window and menu, bars.
-using System;
+// Stands in for the prefabs of the game's screens for building in the stronghold: the radial menu, the
+// construction menu, the building window with its info tab, the dialogs building asks through.
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
@@ -7,6 +8,65 @@ public static partial class Scenes
 	static partial void RegisterBase()
 	{
 		Host.RegisterPrefab("GUI/Panels/RadialMenu", BuildRadialMenu);
+		Host.RegisterPrefab("GUI/Panels/BuildingMenu", BuildBuildingMenu);
+		Host.RegisterPrefab("GUI/Panels/Store/ShopItem", go => FillFields(go.AddComponent<ShopItem>()));
+		Host.RegisterPrefab("GUI/Panels/Store/ShopBuildingItem", BuildShopBuildingItem);
+		Host.RegisterPrefab("GUI/Panels/New/BuildingWindow", BuildBuildingWindow);
+		// The window's content: the bar of the player's gold, rum and skulls.
+		Host.RegisterPrefab("GUI/Panels/New/BuildingWindowBar", go => FillFields(Child(go, "BuildingPurchaseBar").AddComponent<CommonPurchaseBar>()));
+		Host.RegisterPrefab("GUI/Panels/New/BuildingInfoPanel", BuildBuildingInfoPanel);
+		// An unlock of the next level in the info panel: its icon, dragging the list it is in.
+		Host.RegisterPrefab("GUI/Buttons/UnlockItem", go =>
+		{
+			go.AddComponent<UIDragScrollView>();
+			go.AddComponent<UnlockItem>();
+			Child(go, "Icon").AddComponent<UISprite>();
+		});
+		// The rigged plane (under a moved building, a tower's range ring) bends on its "Root" bone, which
+		// the range ring scales.
+		Host.RegisterPrefab("Misc/Plane_Rigged", go =>
+		{
+			BuildRiggedPlane(go);
+			go.GetComponent<SkinnedMeshRenderer>().rootBone = Child(go, "Root").transform;
+		});
+		// The dialogs building asks through: confirming (cancelling an upgrade), buying land, making
+		// up gold or rum with skulls, getting skulls; their buttons call the dialog's handlers.
+		Host.RegisterPrefab("GUI/Panels/OkDialog", go => Dialog<OkDialog>(go, "OkButton", "OkClicked", "cancelButton", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/YesNoDialog", go => Dialog<YesNoDialog>(go, "YesButton", "YesClicked", "NoButton", "NoClicked"));
+		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go => Dialog<UseSkullsDialog>(go, "ApplyButton", "ApplyClicked", "CloseButton", "CloseClicked"));
+		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go => Dialog<BuySkullsDialog>(go, "ApplyButton", "ApplyClicked", "CloseButton", "CloseClicked"));
+		// Every building's window shows its info panel.
+		BuildingTabs[eBuildingType.NONE] = new[] { "GUI/Panels/New/BuildingInfoPanel" };
+		// The busy carpenters' dialog: its button closes it.
+		Host.RegisterPrefab("GUI/Panels/CarpenterDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			Child(go, "OkButton").AddComponent<UIButton>().onClick.Add(new EventDelegate(GUIManager.Instance, "HideNotEnoughCarpenterDialog"));
+		});
+	}
+
+	// The building window opened over a building, with its resource bar.
+	static partial void SetUpBase(GUIManager manager)
+	{
+		manager.baseWindow = ((GameObject)Resources.Load("GUI/Panels/New/BuildingWindow")).GetComponent<UIPanel>();
+		NewPanelContainer bar = new NewPanelContainer { ID = PanelContainer.ContainerID.BUILDING_INFO_WINDOW, resource = (GameObject)Resources.Load("GUI/Panels/New/BuildingWindowBar") };
+		manager.newPanels = manager.newPanels.Concat(new[] { bar }).ToArray();
+	}
+
+	// The HUD's build button opens the construction menu; its place and destroy buttons act on the
+	// buildings being moved.
+	static partial void BuildHudBase(HUDPanel hud)
+	{
+		Button<OpenInGamePanel>(hud.ConstructionButton).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		Highlightable(hud.ConstructionButton, eHLElement.BUILD_MENU_BUTTON);
+		foreach (UIButton place in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving })
+			place.gameObject.AddComponent<PlaceBuilding>();
+		Highlightable(hud.placeBuildingButton.gameObject, eHLElement.PLACE_BUILDING_BUTTON);
+		foreach (UIButton destroy in new[] { hud.destroyBuildingButton, hud.destroyBuildingButtonMoving })
+			destroy.gameObject.AddComponent<DestroyBuilding>();
+		// The buttons show while buildings are moved.
+		foreach (UIButton button in new[] { hud.placeBuildingButton, hud.placeBuildingButtonMoving, hud.destroyBuildingButton, hud.destroyBuildingButtonMoving })
+			button.gameObject.SetActive(false);
 	}
 
 	// The touch manager casts a finger into the scene's default layer, where the buildings and the
@@ -26,26 +86,143 @@ public static partial class Scenes
 		go.AddComponent<TweenGUIAnimation>();
 		RadialMenu menu = go.AddComponent<RadialMenu>();
 		FillFields(menu);
-		Button(menu.upgradeButton).gameObject.AddComponent<StartUpgrade>();
-		Button(menu.finishButton).gameObject.AddComponent<FinishConstruction>();
-		Button(menu.infoButton).gameObject.AddComponent<OpenBuildingInfo>().tab = 1;
+		Button<StartUpgrade>(menu.upgradeButton);
+		Button<FinishConstruction>(menu.finishButton);
 		foreach (GameObject info in new[] { menu.infoButton, menu.info2Button, menu.veteranHallButton })
 		{
-			Button(info);
-			if (info.GetComponent<OpenBuildingInfo>() == null)
-				info.AddComponent<OpenBuildingInfo>();
+			Button<OpenBuildingInfo>(info);
 			Child(info, "Icon").AddComponent<UISprite>();
 		}
-		Button(menu.cancelButton);
-		Button(menu.moveButton).gameObject.AddComponent<MoveSelectedBuilding>();
-		Button(menu.destroyButton).gameObject.AddComponent<DestroySelectedBuilding>();
-		Button(menu.specialShopButton).gameObject.AddComponent<OpenSpecialShop>();
+		menu.infoButton.GetComponent<OpenBuildingInfo>().tab = 1;
+		menu.cancelButton.AddComponent<UIButton>();
+		Button<MoveSelectedBuilding>(menu.moveButton);
+		Button<DestroySelectedBuilding>(menu.destroyButton);
+		Button<OpenInGamePanel>(menu.specialShopButton).panel = PanelContainer.ContainerID.SPECIAL_SHOP;
 	}
 
-	// A widget that takes taps.
-	static UIButton Button(GameObject go)
+	// The construction menu (with its close button): a tab a category (with its lock, "!" indicator
+	// and highlight), the building list with the chosen building's details and build button, the
+	// store's list; both lists are made of shop item cards.
+	static void BuildBuildingMenu(GameObject go)
 	{
-		UIButton button = go.GetComponent<UIButton>();
-		return button != null ? button : go.AddComponent<UIButton>();
+		go.AddComponent<UIPanel>();
+		BuildingMenu menu = go.AddComponent<BuildingMenu>();
+		menu._shopItemPrefab = (GameObject)Resources.Load("GUI/Panels/Store/ShopItem");
+		menu._shopBuildingItemPrefab = (GameObject)Resources.Load("GUI/Panels/Store/ShopBuildingItem");
+		menu.productionMenu = Child(go, "productionMenu").AddComponent<ProductionMenu>();
+		menu.productionMenuObj = menu.productionMenu.gameObject;
+		FillFields(menu.productionMenu);
+		menu.productionMenu.BuildButton = Button<BuildBuildingButton>(Child(menu.productionMenuObj, "BuildButton"));
+		Highlightable(menu.productionMenu.BuildButton.gameObject, eHLElement.BUILD_BUILDING_BUTTON);
+		// The details show once a category, the build button once a building is chosen.
+		menu.productionMenuObj.SetActive(false);
+		menu.productionMenu.BuildButton.gameObject.SetActive(false);
+		menu._attack = Category(menu, "_attack", eBuildingShopCategory.ATTACK);
+		menu._defense = Category(menu, "_defense", eBuildingShopCategory.DEFENSE);
+		// The production tab lists the attack and production buildings together (the category the
+		// game reports for both).
+		menu._production = Category(menu, "_production", eBuildingShopCategory.BUILDINGS);
+		menu._currency = Category(menu, "_currency", eBuildingShopCategory.CURRENCY);
+		menu._immunity = Category(menu, "_immunity", eBuildingShopCategory.IMMUNITY);
+		menu._skulls = Category(menu, "_skulls", eBuildingShopCategory.SKULLS);
+		menu._videoAds = Category(menu, "_videoAds", eBuildingShopCategory.VIDEO_ADS);
+		menu._backButton = Category(menu, "_backButton", eBuildingShopCategory.NONE);
+		Button<CloseButton>(Child(go, "CloseButton"));
+		FillFields(menu);
+	}
+
+	static BuildMenuCategory Category(BuildingMenu menu, string name, eBuildingShopCategory category)
+	{
+		GameObject go = Child(menu.gameObject, name);
+		BuildMenuCategory tab = Button<BuildMenuCategory>(go);
+		FillFields(tab);
+		tab._parentPanel = menu;
+		tab._category = category;
+		Highlightable(go, eHLElement.BUILDING_CATEGORY_BUTTON).buildingShopCategory = category;
+		return tab;
+	}
+
+	// A card of the store (its labels, icons and containers) or of a building: tapping a building's
+	// card shows the building's details (the tutorials find the card by its background).
+	static void BuildShopBuildingItem(GameObject go)
+	{
+		ShopItem item = go.AddComponent<ShopItem>();
+		FillFields(item);
+		GameObject background = Child(go, "selectionBackGround");
+		Button<SelectItem>(background).shopItem = item;
+		Highlightable(background, eHLElement.BUILDING);
+	}
+
+	// The window of a building: its three tabs (each shows a prefab of the building's), its titles,
+	// the character by it, its close button and its purchase bar (which a tab may hide, four levels up
+	// from its content).
+	static void BuildBuildingWindow(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		go.AddComponent<BuildingPanel>();
+		FillFields(Child(go, "Building_Window_Group/CommonPurchaseBar(Clone)").AddComponent<CommonPurchaseBar>());
+		GameObject window = Child(go, "Building_Window_Group/Window");
+		GameObject tabs = Child(window, "Tabs");
+		tabs.AddComponent<UITabGroup>();
+		for (int i = 1; i <= 3; i++)
+			Button<UITab>(Child(tabs, "Tab" + i));
+		Child(window, "Title Label").AddComponent<UILabel>();
+		Child(go, "Building_Window_Group/BaseBackgroundScreen/Top/Label_Title").AddComponent<UILabel>();
+		Child(go, "Character/CharacterSprite").AddComponent<UITexture>();
+		Button<CloseButton>(Child(window, "CloseButton"));
+	}
+
+	// A building's info tab: its description and level, four stat rows, the next level's price,
+	// time and unlocks with the upgrade button, finishing for skulls and cancelling while it upgrades.
+	static void BuildBuildingInfoPanel(GameObject go)
+	{
+		BuildingInfoPanel panel = go.AddComponent<BuildingInfoPanel>();
+		// The upgrade's group shows while the building stands, the finish and cancel group while it upgrades.
+		panel.UpgradeElements = Child(go, "Contents/UpgradePanel/content/Upgrade");
+		panel.InstantUpgradeElements = Child(go, "Contents/UpgradePanel/content/InstantUpgrade");
+		panel.InstantUpgradeBtn = Child(panel.InstantUpgradeElements, "InstantUpgradeBtn").AddComponent<UIButton>();
+		panel.cancelButton = Child(panel.InstantUpgradeElements, "cancelButton");
+		panel.cancelButton.AddComponent<UIButton>();
+		FillFields(panel);
+		foreach (string label in new[] { "Info/Content/Info Text", "Info/Content/Level_Label", "UpgradePanel/content/Statistics", "UpgradePanel/content/Upgrade/UpgradeTime", "UnLockPanel/content/Statistics" })
+			Child(go, "Contents/" + label).AddComponent<UILabel>();
+		Child(go, "Contents/UnLockPanel/content/Panel/Drag/Panel/Grid").AddComponent<UIGrid>();
+		GameObject upgrade = Child(go, "Contents/UpgradePanel/content/Upgrade/Button");
+		Button<UpgradeButton>(upgrade);
+		Child(upgrade, "Icon").AddComponent<UISprite>();
+		for (int i = 0; i < BuildingInfoPanel.BAR_AMOUNT; i++)
+		{
+			GameObject bar = Child(go, "Contents/UpgradePanel/content/Healthbar_" + i);
+			foreach (string label in new[] { "Label", "LabelAmount", "LabelCurrent" })
+				Child(bar, label).AddComponent<UILabel>();
+			Child(bar, "Image").AddComponent<UISprite>();
+			bar.AddComponent<BuildingInfoHitpoints>();
+		}
+	}
+
+	// A dialog: its labels, and buttons (name, then the handler it calls) joined to its handlers.
+	static void Dialog<T>(GameObject go, params string[] buttons) where T : MonoBehaviour
+	{
+		go.AddComponent<UIPanel>();
+		T dialog = go.AddComponent<T>();
+		FillFields(dialog);
+		for (int i = 0; i < buttons.Length; i += 2)
+			Child(go, buttons[i]).AddComponent<UIButton>().onClick.Add(new EventDelegate(dialog, buttons[i + 1]));
+	}
+
+	// A widget a tutorial can point at: the element it is.
+	static TutorialElementDescriptor Highlightable(GameObject go, eHLElement element)
+	{
+		TutorialElement tutorial = go.AddComponent<TutorialElement>();
+		tutorial.descriptor = new TutorialElementDescriptor();
+		tutorial.descriptor.element = element;
+		return tutorial.descriptor;
+	}
+
+	// A button and the script that answers its taps.
+	static T Button<T>(GameObject go) where T : Component
+	{
+		go.AddComponent<UIButton>();
+		return go.AddComponent<T>();
 	}
 }
