@@ -41,11 +41,12 @@ public static partial class Scenes
 		});
 		Host.RegisterPrefab("GUI/Panels/SettingsWindow", BuildSettingsWindow);
 		// The offers window lists the current offer's rewards, a row each.
+		Host.RegisterPrefab("GUI/Panels/Offers/OfferItem", go => FillFields(go.AddComponent<OfferItem>()));
 		Host.RegisterPrefab("GUI/Panels/OffersWindow", go =>
 		{
 			go.AddComponent<UIPanel>();
 			OffersWindow window = go.AddComponent<OffersWindow>();
-			window.rewardPrefab = Row("OfferItem");
+			window.rewardPrefab = (GameObject)Resources.Load("GUI/Panels/Offers/OfferItem");
 			FillFields(window);
 			Child(go, "CloseButton").AddComponent<CloseButton>();
 		});
@@ -65,7 +66,7 @@ public static partial class Scenes
 			window.Tab2 = Child(go, "TabGroup/Tab2").AddComponent<UITab>();
 			GameObject store = Child(window.Tab2.gameObject, "Store");
 			SpecialStoreTab tab = store.AddComponent<SpecialStoreTab>();
-			tab._shopItemPrefab = Row("ShopItem");
+			tab._shopItemPrefab = (GameObject)Resources.Load("GUI/Panels/Store/ShopItem");
 			FillFields(tab);
 			window.Tab2.Content = store;
 			FillFields(window);
@@ -83,48 +84,35 @@ public static partial class Scenes
 	static partial void BuildHudStart(HUDPanel hud)
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
-		HudButton(Child(stronghold, "ShopButton"), eHUDElement.BLACK_MARKET).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
-		HudButton(Child(stronghold, "SettingsButton"), eHUDElement.SETTINGS).panel = PanelContainer.ContainerID.SETTINGS;
+		HudButton<OpenInGamePanel>(Child(stronghold, "ShopButton"), eHUDElement.BLACK_MARKET).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		HudButton<OpenInGamePanel>(Child(stronghold, "SettingsButton"), eHUDElement.SETTINGS).panel = PanelContainer.ContainerID.SETTINGS;
 		hud.OffersButton.transform.parent = stronghold.transform;
-		HudButton(hud.OffersButton, eHUDElement.SPECIAL_OFFERS).panel = PanelContainer.ContainerID.OFFER;
+		HudButton<OpenInGamePanel>(hud.OffersButton, eHUDElement.SPECIAL_OFFERS).panel = PanelContainer.ContainerID.OFFER;
 		hud.adButton.transform.parent = stronghold.transform;
 		hud.adButton.AddComponent<HUDElement>().ElementType = eHUDElement.INCENT_VIDEO;
 		OnTap(hud.adButton, hud.OnClickVideo);
-		HudButton(hud.immunity, eHUDElement.IMMUNITY);
+		HudButton<GoOnline>(hud.immunity, eHUDElement.IMMUNITY);
 	}
 
-	static HudButtonScript HudButton(GameObject go, eHUDElement element)
+	static T HudButton<T>(GameObject go, eHUDElement element) where T : Component
 	{
 		go.AddComponent<HUDElement>().ElementType = element;
-		go.AddComponent<UIButton>();
-		return go.AddComponent<HudButtonScript>();
+		return Button<T>(go);
 	}
 
-	/// <summary>Stands in for the handler scripts of the HUD's own buttons, which are not among the
-	/// game's sources: a tap opens the button's in-game panel; the shield's bar, which opens none,
-	/// goes online.</summary>
-	public sealed class HudButtonScript : MonoBehaviour
+	/// <summary>Stands in for the handler script of the HUD's shield bar, which is not among the
+	/// game's sources: a tap goes online for battles.</summary>
+	public sealed class GoOnline : MonoBehaviour
 	{
-		public PanelContainer.ContainerID panel;
-
 		void OnClick()
 		{
-			if (panel != PanelContainer.ContainerID.NONE)
-				GUIManager.Instance.ShowInGamePanel(panel);
-			else
-				GameManager.Instance.ActivateOnline();
+			GameManager.Instance.ActivateOnline();
 		}
 	}
 
 	static void OnTap(GameObject go, EventDelegate.Callback onClick)
 	{
 		EventDelegate.Add(go.AddComponent<UIButton>().onClick, onClick);
-	}
-
-	// A row's prefab: the game's component it is named after, with its widgets.
-	static GameObject Row(string component)
-	{
-		return (GameObject)Resources.Load("Rows/" + component);
 	}
 
 	// The settings window is a tabbed panel: the settings (the default tab), whose Facebook log-in

@@ -96,6 +96,156 @@ public class ShopJobTests
 		Restart(s);
 	}
 
+	// Opens the shop from the HUD on one of its categories (its tab's name).
+	static void OpenShop(string tab)
+	{
+		Tap("Stronghold_Layer/ShopButton");
+		Tap("BuildingMenu/" + tab);
+	}
+
+	// Taps the buy button of the item's card.
+	static void Buy(string productId)
+	{
+		EngineCollection.StepUntil(() => Card(productId) != null);
+		Taps.Tap(Card(productId)._buildButton);
+	}
+
+	static ShopItem Card(string productId)
+	{
+		return UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.productId == productId);
+	}
+
+	// Another player's search for a base to attack, as the server answers it: the player it finds.
+	static string Search(GameSession s, string searcher)
+	{
+		using (HttpClient http = new HttpClient())
+			return (string)JObject.Parse(http.GetStringAsync(s.Server.Url + "/target/" + searcher).Result)["target"];
+	}
+
+	// A player of another device, as the server creates him.
+	static string OtherPlayer(GameSession s)
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = "{}" });
+			return (string)JObject.Parse(http.PostAsync(s.Server.Url + "/players", form).Result.Content.ReadAsStringAsync().Result)["playerid"];
+		}
+	}
+
+	[Fact]
+	public void ShieldBoughtWithSkullsKeepsThePlayerOutOfSearchesUntilHeGoesOnlineFromTheHud()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			// Players seen a moment ago count as away, so they may be found.
+			s.Server.OnlineSeconds = 0;
+			string me = GameManager.Instance.PlayerId;
+			string searcher = OtherPlayer(s);
+			Assert.Equal(me, Search(s, searcher));
+			int skulls = GameManager.Instance.Skulls;
+
+			OpenShop("_immunity");
+			Buy("shield_1");
+			s.Settle();
+
+			Assert.Equal(skulls - 10, GameManager.Instance.Skulls);
+			DateTime end = GameManager.Instance.ShieldEnd;
+			Assert.InRange(end - NetworkManager.Now, TimeSpan.FromHours(23), TimeSpan.FromHours(25));
+			Assert.Null(Search(s, searcher));
+			Restart(s);
+			Assert.Equal(skulls - 10, GameManager.Instance.Skulls);
+			Assert.Equal(end, GameManager.Instance.ShieldEnd, TimeSpan.FromSeconds(1));
+
+			// A tap on the HUD's shield bar goes online for battles, which ends the shield.
+			Tap("HUD/immunity");
+			s.Settle();
+			Assert.True(GameManager.Instance.ShieldEnd <= NetworkManager.Now);
+			Assert.Equal(me, Search(s, searcher));
+			s.Restart();
+			Assert.True(GameManager.Instance.ShieldEnd <= NetworkManager.Now);
+		}
+	}
+
+	[Fact]
+	public void AShieldOnCooldownOrCostingMoreSkullsThanThePlayerHasIsNotBought()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			OpenShop("_immunity");
+			Buy("shield_7");
+			s.Settle();
+			DateTime end = GameManager.Instance.ShieldEnd;
+
+			// A shield just bought is on cooldown: its card hides the buy button.
+			Assert.False(Card("shield_7")._buildButton.activeInHierarchy);
+
+			// With 5 skulls left, the next shield asks the player to buy skulls instead.
+			Keep(s, new JObject { ["skulls"] = 5 });
+			List<string> calls = Calls(s);
+			OpenShop("_immunity");
+			Buy("shield_1");
+			s.Settle();
+
+			Assert.True(GUIManager.Instance.BuySkullsDialogOpen || GUIManager.Instance.NotEnoughDialogOpen);
+			Assert.Equal(5, GameManager.Instance.Skulls);
+			Assert.Equal(end, GameManager.Instance.ShieldEnd, TimeSpan.FromSeconds(1));
+			Assert.DoesNotContain(calls.ToArray(), c => c.Contains("/activate_shield"));
+		}
+	}
+
+	[Fact]
+	public void SkullPackForMoneyIsNotPaidSoNothingIsGranted()
+	{
+		WithStore(s =>
+		{
+			int skulls = GameManager.Instance.Skulls;
+			List<string> calls = Calls(s);
+			OpenShop("_skulls");
+
+			Buy("com.lk.jalrotia.20000");
+			EngineCollection.StepUntil(() => Dialog() != null);
+
+			Assert.Equal("PURCHASE_FAILED_TITLE", Dialog().titleTextLabel.text);
+			Assert.Equal(skulls, GameManager.Instance.Skulls);
+			Assert.DoesNotContain(calls.ToArray(), c => c.Contains("/receipts"));
+			// The player's OK ends the purchase, so another may start.
+			Tap("OkDialog/OkButton");
+			Assert.False(PurchaseManager.purchaseInProgress);
+		});
+	}
+
+	[Fact]
+	public void PaidSkullPackIsRefusedByTheServersReceiptCheckAndNotConsumed()
+	{
+		WithStore(s =>
+		{
+			int skulls = GameManager.Instance.Skulls;
+			List<string> calls = Calls(s);
+			List<string> consumed = new List<string>();
+			Action<GooglePurchase> consume = p => consumed.Add(p.productId);
+			GoogleIABManager.consumePurchaseSucceededEvent += consume;
+			try
+			{
+				GoogleIAB.testPurchaseAnswer = (sku, payload) => new GooglePurchase { productId = sku, orderId = "order-1", purchaseToken = "token-1", originalJson = "{}", developerPayload = payload };
+				OpenShop("_skulls");
+
+				Buy("com.lk.jalrotia.20000");
+				EngineCollection.StepUntil(() => Dialog() != null);
+
+				Assert.Equal("#NG3001", Dialog().textLabel.text);
+				Assert.Contains(calls.ToArray(), c => c.StartsWith("POST /receipts/") && c.Contains("\"valid\":false"));
+				Assert.Empty(consumed);
+				Assert.Equal(skulls, GameManager.Instance.Skulls);
+			}
+			finally
+			{
+				GoogleIABManager.consumePurchaseSucceededEvent -= consume;
+			}
+			s.Restart();
+			Assert.Equal(skulls, GameManager.Instance.Skulls);
+		});
+	}
+
 	// Opens the offers window from the HUD's offers button and taps its buy button.
 	static OffersWindow BuyOffer(GameSession s)
 	{
