@@ -1702,6 +1702,12 @@ public class MissionManager : MonoBehaviour
 		{
 			HUDPanel.instance.ShowMissionIndicator(hasCompletedCollectableMissions ? 1 : 0);
 		}
+
+		BuildingMansion mansion = Building.GetBuilding(BuildingManager.GetCorrectBuildingType(eBuildingType.MANSION)) as BuildingMansion;
+		if( mansion )
+		{
+			mansion.ShowMissionIndicator(hasCompletedCollectableMissions);
+		}
 	}
 
 	void OnEventCompleted(string data)

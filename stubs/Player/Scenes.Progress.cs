@@ -4,4 +4,205 @@ using UnityEngine;
 
 public static partial class Scenes
 {
+	static partial void RegisterProgress()
+	{
+		Host.RegisterPrefab("GUI/Panels/MissionsPanel", BuildMissionsPanel);
+		Host.RegisterPrefab("GUI/Buttons/MissionItem", go => BuildMissionRow(go, MissionManager.QuestCategory.GENERAL));
+		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			UseSkullsDialog dialog = go.AddComponent<UseSkullsDialog>();
+			FillFields(dialog);
+			OnTap(Child(go, "ApplyButton"), dialog.ApplyClicked);
+			OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
+		});
+		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			BuySkullsDialog dialog = go.AddComponent<BuySkullsDialog>();
+			FillFields(dialog);
+			OnTap(Child(go, "ApplyButton"), dialog.ApplyClicked);
+			OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
+		});
+		Host.RegisterPrefab("GUI/Panels/JalrotiaDailyRewardScreen", BuildDailyRewardScreen);
+		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", BuildChestOpeningPanel);
+		Host.RegisterPrefab("GUI/Panels/Cards/CardDetailsWindow", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<CardDetailsPanel>(), 1);
+			Child(go, "Alpha");
+			Child(go, "BGPanel");
+		});
+		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
+		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
+		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<TopLists>(), 1);
+		});
+		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
+		{
+			TopListItem item = go.AddComponent<TopListItem>();
+			FillFields(item);
+			item.BGGrey.AddComponent<UISprite>();
+			Button(item.MoreButton);
+			Button(item.AttackButton).gameObject.AddComponent<LoadFriendStronghold>();
+		});
+		Host.RegisterPrefab("GUI/Buttons/Toplist_UpArrow", go => BuildTopListArrow(go, true));
+		Host.RegisterPrefab("GUI/Buttons/Toplist_DownArrow", go => BuildTopListArrow(go, false));
+		// A destroyed building's loot: a chest of one of three sizes that opens when tapped, or the
+		// seasonal event's treasure.
+		Host.RegisterPrefab("Collectables/Pickup", go =>
+		{
+			go.AddComponent<BoxCollider>();
+			TreasurePickup pickup = go.AddComponent<TreasurePickup>();
+			FillFields(pickup);
+			foreach (GameObject chest in new[] { pickup.m_TreasureChestSmall, pickup.m_TreasureChestMedium, pickup.m_TreasureChestBig })
+				chest.AddComponent<Animator>();
+		});
+		Host.RegisterPrefab("Collectables/EasterPickup", go =>
+		{
+			go.AddComponent<BoxCollider>();
+			FillFields(go.AddComponent<EventPickup>());
+		});
+	}
+
+	// The HUD's missions button (its badge tells of a mission to claim) and its top lists button.
+	static partial void BuildHudProgress(HUDPanel hud)
+	{
+		GameObject missions = Child(hud.gameObject, "MissionsButton");
+		Button(missions).gameObject.AddComponent<ShowInGamePanelButton>().panel = PanelContainer.ContainerID.MISSIONS_PANEL;
+		hud.NewMissionIndicator.transform.parent = missions.transform;
+		hud.NewMissionIndicatorLabel = Child(hud.NewMissionIndicator, "Label").AddComponent<UILabel>();
+		Button(hud.topList).gameObject.AddComponent<ShowInGamePanelButton>().panel = PanelContainer.ContainerID.TOPLISTS;
+		hud.topListIcon.transform.parent = hud.topList.transform;
+	}
+
+	// The stronghold's rat, which counts for missions when popped, and the seasonal event's animal.
+	static partial void BuildStrongholdProgress()
+	{
+		Animal<RatAI>("Rat").StatType = MissionManager.StatsTypes.RATS_POPPED;
+		Animal<EventAI>("EventAnimal");
+	}
+
+	static T Animal<T>(string name) where T : TappableAnimal
+	{
+		GameObject go = Inactive(name);
+		go.AddComponent<BoxCollider>();
+		Child(go, "Body").AddComponent<MeshRenderer>();
+		T animal = go.AddComponent<T>();
+		go.SetActive(true);
+		return animal;
+	}
+
+	// The missions panel: today's daily mission above the list of general missions.
+	static void BuildMissionsPanel(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		RecommendationUI missions = go.AddComponent<RecommendationUI>();
+		missions.questItemPrefab = (GameObject)Resources.Load("GUI/Buttons/MissionItem");
+		FillFields(missions);
+		BuildMissionRow(Child(go, "DailyMission"), MissionManager.QuestCategory.TIMED);
+	}
+
+	// A mission row: claim when done, swap for skulls, or be shown how.
+	static void BuildMissionRow(GameObject go, MissionManager.QuestCategory category)
+	{
+		DailyMissionItem row = go.AddComponent<DailyMissionItem>();
+		row.questCategory = category;
+		FillFields(row);
+		OnTap(row._claim, row.ClaimMissionClicked);
+		OnTap(row._skipWithSkulls, category == MissionManager.QuestCategory.TIMED ? (EventDelegate.Callback)row.SkipDailyMissionWithSkullsClicked : row.SkipGeneralMissionWithSkullsClicked);
+		OnTap(row._showMe, row.ShowMeHowClicked);
+	}
+
+	// The daily card game: face-down cards that flash when turned, and the faces they turn to.
+	static void BuildDailyRewardScreen(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		JalrotiaDailyRewardScreen screen = go.AddComponent<JalrotiaDailyRewardScreen>();
+		FillFields(screen);
+		screen.cardBack.AddComponent<BoxCollider>();
+		FillFields(screen.cardBack.AddComponent<FlashHighlight>());
+		FillFields(screen.cardBack.AddComponent<CardBack>());
+		screen.cardBase.AddComponent<UIWidget>();
+		FillFields(screen.cardBase.AddComponent<CardUIBase>());
+		FillFields(screen.currencyCard.AddComponent<CurrencyCard>());
+		foreach (GameObject face in new[] { screen.cardBack, screen.cardBase, screen.currencyCard })
+			face.SetActive(false);
+	}
+
+	// The opened chest: two card places that take turns showing the rewards, the claim button that
+	// steps on.
+	static void BuildChestOpeningPanel(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		RewardPanel panel = go.AddComponent<RewardPanel>();
+		panel._cards = new ChestOpeningCard[2];
+		for (int i = 0; i < panel._cards.Length; i++)
+		{
+			GameObject place = Child(go, "Card" + (i + 1));
+			place.AddComponent<TweenScale>().enabled = false;
+			ChestOpenAnimation animation = place.AddComponent<ChestOpenAnimation>();
+			FillFields(animation);
+			animation.glowObject_1.AddComponent<UISprite>();
+			animation.glowObject_2.AddComponent<UISprite>();
+			ChestOpeningCard card = place.AddComponent<ChestOpeningCard>();
+			card._chestAnimation = animation;
+			FillFields(card);
+			card._upgradeReady.AddComponent<UILabel>();
+			place.SetActive(false);
+		}
+		FillFields(panel, 1);
+		foreach (TweenAlpha tween in new[] { panel._rewardGlow, panel._topBinary, panel._bottomBinary, panel._claimButton })
+			tween.gameObject.AddComponent<UISprite>();
+		foreach (PanelOffsetAnimation slide in new[] { panel._leftRectPanel, panel._rightRectPanel })
+			slide.gameObject.AddComponent<UIPanel>();
+	}
+
+	// The league window: last league's result, the player's group and the divisions' top lists,
+	// with the buttons between them.
+	static void BuildLeagueMenu(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		ShowLeaguePanel panel = go.AddComponent<ShowLeaguePanel>();
+		panel.topList = Child(go, "TopList").AddComponent<ShowLeagueTopListPanel>();
+		ShowLeagueToplist[] divisions = new ShowLeagueToplist[6];
+		for (int i = 0; i < divisions.Length; i++)
+		{
+			divisions[i] = Child(panel.topList.gameObject, "Tier" + (i + 1) + "Button").AddComponent<ShowLeagueToplist>();
+			FillFields(divisions[i]);
+		}
+		panel.topList._division1Button = divisions[0];
+		panel.topList._division2Button = divisions[1];
+		panel.topList._division3Button = divisions[2];
+		panel.topList._division4Button = divisions[3];
+		panel.topList._division5Button = divisions[4];
+		panel.topList._division6Button = divisions[5];
+		GameObject row = (GameObject)Resources.Load("GUI/Buttons/LeaguePlayerDisplay");
+		panel.topList._leaguePlayerDisplayPrefab = row;
+		FillFields(panel.topList, 1);
+		panel.myGroup = Child(go, "MyGroup").AddComponent<ShowMyLeagueGroup>();
+		panel.myGroup._leaguePlayerDisplayPrefab = row;
+		FillFields(panel.myGroup, 1);
+		FillFields(panel, 1);
+		panel.endResult.panel = panel;
+		OnTap(Child(go, "GroupButton"), panel.ShowBrawl);
+		OnTap(Child(go, "DivisionsButton"), panel.ShowTopList);
+		OnTap(Child(panel.endResult.gameObject, "CollectButton"), panel.endResult.Collect);
+		OnTap(panel.myGroup.rewardsButton, panel.myGroup.RewardsButtonClick);
+	}
+
+	static void BuildTopListArrow(GameObject go, bool up)
+	{
+		ToplistBrowse arrow = go.AddComponent<ToplistBrowse>();
+		arrow.browseUp = up;
+		FillFields(arrow, 1);
+	}
+
+	// A widget whose tap calls the method, as a prefab's button wired to it in its click list does.
+	static void OnTap(GameObject go, EventDelegate.Callback call)
+	{
+		Button(go).onClick.Add(new EventDelegate(call));
+	}
 }
