@@ -207,6 +207,11 @@ public class JalrotiaDailyRewardScreen : MonoBehaviour
 			ui.ShowHealthPanel(false);
 
 			CardManager.AddCardToPlayer(reward.Card, 1);
+			// The player's cards are kept on the server: the turned card is granted there too.
+			JALROTIA_JSONObject grant = new JALROTIA_JSONObject(JALROTIA_JSONObject.Type.OBJECT);
+			grant.AddField("card_id", reward.Card.ToString());
+			grant.AddField("amount", 1);
+			NetworkManager.Instance.Request(new UrlRequest("/cardsystem/card/" + GameManager.Instance.PlayerId, new System.Collections.Hashtable() { { "data", grant.Print(false) } }, null));
 		}
 		else
 		{

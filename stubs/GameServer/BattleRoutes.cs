@@ -310,7 +310,7 @@ public sealed partial class Server
 				JObject r = ranked[i];
 				bool played = ((int?)r["brawl_pts"] ?? 0) > 0;
 				r["brawl_prevLVL"] = level;
-				r["brawl_prevPOS"] = i + 1;
+				r["brawl_prevPOS"] = i;
 				r["brawl_skull"] = ((int?)r["brawl_skull"] ?? 0) + (played && i < LeagueRewards.Length ? LeagueRewards[i] * (level + 1) : 0);
 				int next = level;
 				if (played && i < LeaguePromoted && level < LeagueTopLevel)

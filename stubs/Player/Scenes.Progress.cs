@@ -197,7 +197,8 @@ public static partial class Scenes
 	{
 		ToplistBrowse arrow = go.AddComponent<ToplistBrowse>();
 		arrow.browseUp = up;
-		FillFields(arrow, 1);
+		arrow.loadingRudder = Child(go, "LoadingRudder").AddComponent<DisplayRudder>();
+		FillFields(arrow);
 	}
 
 	// A widget whose tap calls the method, as a prefab's button wired to it in its click list does.
