@@ -8,22 +8,6 @@ public static partial class Scenes
 	{
 		Host.RegisterPrefab("GUI/Panels/MissionsPanel", BuildMissionsPanel);
 		Host.RegisterPrefab("GUI/Buttons/MissionItem", go => BuildMissionRow(go, MissionManager.QuestCategory.GENERAL));
-		Host.RegisterPrefab("GUI/Panels/UseSkullsDialog", go =>
-		{
-			go.AddComponent<UIPanel>();
-			UseSkullsDialog dialog = go.AddComponent<UseSkullsDialog>();
-			FillFields(dialog);
-			OnTap(Child(go, "ApplyButton"), dialog.ApplyClicked);
-			OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
-		});
-		Host.RegisterPrefab("GUI/Panels/BuySkullsDialog", go =>
-		{
-			go.AddComponent<UIPanel>();
-			BuySkullsDialog dialog = go.AddComponent<BuySkullsDialog>();
-			FillFields(dialog);
-			OnTap(Child(go, "ApplyButton"), dialog.ApplyClicked);
-			OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
-		});
 		Host.RegisterPrefab("GUI/Panels/JalrotiaDailyRewardScreen", BuildDailyRewardScreen);
 		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", BuildChestOpeningPanel);
 		Host.RegisterPrefab("GUI/Panels/Cards/CardDetailsWindow", go =>
@@ -71,10 +55,10 @@ public static partial class Scenes
 	static partial void BuildHudProgress(HUDPanel hud)
 	{
 		GameObject missions = Child(hud.gameObject, "MissionsButton");
-		Button(missions).gameObject.AddComponent<ShowInGamePanelButton>().panel = PanelContainer.ContainerID.MISSIONS_PANEL;
+		Button(missions).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.MISSIONS_PANEL;
 		hud.NewMissionIndicator.transform.parent = missions.transform;
 		hud.NewMissionIndicatorLabel = Child(hud.NewMissionIndicator, "Label").AddComponent<UILabel>();
-		Button(hud.topList).gameObject.AddComponent<ShowInGamePanelButton>().panel = PanelContainer.ContainerID.TOPLISTS;
+		Button(hud.topList).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.TOPLISTS;
 		hud.topListIcon.transform.parent = hud.topList.transform;
 	}
 
