@@ -29,8 +29,8 @@ public static partial class Scenes
 			TopListItem item = go.AddComponent<TopListItem>();
 			FillFields(item);
 			item.BGGrey.AddComponent<UISprite>();
-			Button(item.MoreButton);
-			Button(item.AttackButton).gameObject.AddComponent<LoadFriendStronghold>();
+			item.MoreButton.AddComponent<UIButton>();
+			Button<LoadFriendStronghold>(item.AttackButton);
 		});
 		Host.RegisterPrefab("GUI/Buttons/Toplist_UpArrow", go => BuildTopListArrow(go, true));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_DownArrow", go => BuildTopListArrow(go, false));
@@ -55,10 +55,10 @@ public static partial class Scenes
 	static partial void BuildHudProgress(HUDPanel hud)
 	{
 		GameObject missions = Child(hud.gameObject, "MissionsButton");
-		Button(missions).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.MISSIONS_PANEL;
+		Button<OpenInGamePanel>(missions).panel = PanelContainer.ContainerID.MISSIONS_PANEL;
 		hud.NewMissionIndicator.transform.parent = missions.transform;
 		hud.NewMissionIndicatorLabel = Child(hud.NewMissionIndicator, "Label").AddComponent<UILabel>();
-		Button(hud.topList).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.TOPLISTS;
+		Button<OpenInGamePanel>(hud.topList).panel = PanelContainer.ContainerID.TOPLISTS;
 		hud.topListIcon.transform.parent = hud.topList.transform;
 	}
 
@@ -188,6 +188,6 @@ public static partial class Scenes
 	// A widget whose tap calls the method, as a prefab's button wired to it in its click list does.
 	static void OnTap(GameObject go, EventDelegate.Callback call)
 	{
-		Button(go).onClick.Add(new EventDelegate(call));
+		go.AddComponent<UIButton>().onClick.Add(new EventDelegate(call));
 	}
 }
