@@ -4166,6 +4166,12 @@ public class BuildingManager : MonoBehaviour
 
 		NetworkManager.Instance.Request(new GameParameterRequest("SPECIAL_EVENT_RUNNING_ALTERNATE", OnEventRunningLoaded, true));
 
+		// The league's mermaid stands in the scene; its marker opens the league.
+		Building mermaid = Building.GetBuilding(eBuildingType.BRAWL_MERMAID);
+		GameObject brawlIndicator = mermaid != null ? GUIManager.Instance.AddBrawlIndicator() : null;
+		if (brawlIndicator != null)
+			brawlIndicator.GetComponent<BrawlIndicator>().Building = mermaid;
+
 		InvalidateStorages ();
 
 		yield return null;

@@ -1691,6 +1691,7 @@ public class GUIManager : MonoBehaviour
 
 		if (brawlInd)
 		{
+			NGUITools.SetActive(brawlInd, true);
 			brawlInd.transform.parent = indicatorPanel.cachedTransform;
 			brawlInd.transform.localPosition = Vector3.zero;
 			brawlInd.transform.localScale = Vector3.one;

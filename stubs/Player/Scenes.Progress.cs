@@ -62,11 +62,15 @@ public static partial class Scenes
 		hud.topListIcon.transform.parent = hud.topList.transform;
 	}
 
-	// The stronghold's rat, which counts for missions when popped, and the seasonal event's animal.
+	// The stronghold's rat, which counts for missions when popped, the seasonal event's animal, and the
+	// league's mermaid, a building of the scene that stays where it stands.
 	static partial void BuildStrongholdProgress()
 	{
 		Animal<RatAI>("Rat").StatType = MissionManager.StatsTypes.RATS_POPPED;
 		Animal<EventAI>("EventAnimal");
+		GameObject mermaid = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(BuildingLoader.GetPrefabPath(eBuildingType.BRAWL_MERMAID)));
+		mermaid.transform.position = new Vector3(30f, 1f, 30f);
+		mermaid.GetComponent<Building>().canMove = false;
 	}
 
 	static T Animal<T>(string name) where T : TappableAnimal
@@ -131,7 +135,7 @@ public static partial class Scenes
 			FillFields(animation);
 			animation.glowObject_1.AddComponent<UISprite>();
 			animation.glowObject_2.AddComponent<UISprite>();
-			ChestOpeningCard card = place.AddComponent<ChestOpeningCard>();
+			ChestOpeningCard card = panel._cards[i] = place.AddComponent<ChestOpeningCard>();
 			card._chestAnimation = animation;
 			FillFields(card);
 			card._upgradeReady.AddComponent<UILabel>();

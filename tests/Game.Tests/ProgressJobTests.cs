@@ -236,21 +236,25 @@ public class ProgressJobTests
 		using (GameSession s = new GameSession(veteran: true))
 		{
 			s.Settle();
-			WithTavern(s, draws: 8);
-			GameObject[] cards = OpenCardGame(s);
-			foreach (GameObject card in cards)
+			WithTavern(s, draws: 40);
+			// Most draws pay gold, rum or skulls: the day's cards are turned, the game opened again
+			// after a restart, until a card shows.
+			int turned = 0;
+			while (turned == 0 && GameManager.Instance.HasDraws())
 			{
-				Taps.Tap(card);
-				EngineCollection.StepUntil(() => Face(card) != null);
+				GameObject[] cards = OpenCardGame(s);
+				foreach (GameObject card in cards)
+				{
+					Taps.Tap(card);
+					EngineCollection.StepUntil(() => Face(card) != null);
+				}
+				turned = cards.Count(c => c.GetComponentInChildren<CardUIBase>() != null);
+				s.Restart();
+				s.Settle();
 			}
-			int[] turned = cards.Select(c => c.GetComponentInChildren<CardUIBase>() != null ? 1 : 0).ToArray();
-			int owned = Enum.GetValues(typeof(eCardName)).Cast<eCardName>().Sum(c => CardManager.GetCurrentCardAmount(c));
-			Assert.Equal(turned.Sum(), owned);
-			Assert.Equal(owned, Saved(s)["cards"]?.Values().Sum(c => (int)c["amount"]) ?? 0);
-
-			s.Restart();
-			s.Settle();
-			Assert.Equal(owned, Enum.GetValues(typeof(eCardName)).Cast<eCardName>().Sum(c => CardManager.GetCurrentCardAmount(c)));
+			Assert.NotEqual(0, turned);
+			Assert.Equal(turned, Enum.GetValues(typeof(eCardName)).Cast<eCardName>().Sum(c => CardManager.GetCurrentCardAmount(c)));
+			Assert.Equal(turned, Saved(s)["cards"].Values().Sum(c => (int)c["amount"]));
 		}
 	}
 
@@ -370,6 +374,200 @@ public class ProgressJobTests
 			s.Settle();
 			Assert.Equal(Enumerable.Range(1, 107).Select(r => r.ToString()), ListRows(lists).Select(r => r.ClanPositionLabel.text));
 			Assert.True(ListRows(lists)[104].BGMe.activeSelf);
+		}
+	}
+
+	// Taps the league's marker over the mermaid; answers the league window once its lists came.
+	private static ShowLeaguePanel OpenLeague(GameSession s)
+	{
+		TapWhenShown("IndicatorPanel/BrawlIndicator");
+		s.Settle();
+		return UnityEngine.Object.FindObjectOfType<ShowLeaguePanel>();
+	}
+
+	// The rows a league list shows: name, rank and points.
+	private static string[] Rows(Component list)
+	{
+		return list.GetComponentsInChildren<LeaguePlayerDisplay>().Where(r => r.gameObject.activeInHierarchy)
+			.Select(r => r._playerName.text + " " + r._rankNumber.text + " " + r._brawlPoints.text).ToArray();
+	}
+
+	// Puts another player into a league group with points, in the league week given.
+	private static void InLeague(GameSession s, string playerId, int level, int points, string week)
+	{
+		OnServer(s, "Record", r => { r["brawl_lvl"] = level; r["brawl_nr"] = 0; r["brawl_pts"] = points; r["brawl_week"] = week; }, playerId);
+	}
+
+	[Fact]
+	public void LeagueWindowOpensFromTheMermaidWithThePlayersGroupAndEachDivisionsList()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			string week = (string)Saved(s)["record"]["brawl_week"];
+			string[] rivals = Rivals(s, 1, 2);
+			InLeague(s, rivals[0], 0, 40, week);
+			InLeague(s, rivals[1], 1, 70, week);
+
+			ShowLeaguePanel league = OpenLeague(s);
+			Assert.Equal(PanelContainer.ContainerID.LEAGUE_MENU, GUIManager.Instance.CurrentInGamePanelID);
+			Assert.Equal(new[] { "Rival1 1 40", GameManager.Instance.PlayerName + " 2 0" }, Rows(league.myGroup));
+			LeaguePlayerDisplay[] group = league.myGroup.GetComponentsInChildren<LeaguePlayerDisplay>();
+			// The rival may be fought, the player's own row stands out.
+			Assert.True(group[0]._fightPlayer.gameObject.activeSelf);
+			Assert.False(group[1]._fightPlayer.gameObject.activeSelf);
+			Assert.Equal("lists_bg_stripe_me", group[1]._background.spriteName);
+
+			Taps.Tap("LeagueMenu/DivisionsButton");
+			s.Settle();
+			Assert.True(league.topList._division1Button._activeButton.activeSelf);
+			Assert.Equal(new[] { "Rival1 1 40", GameManager.Instance.PlayerName + " 2 0" }, Rows(league.topList));
+			Taps.Tap("TopList/Tier2Button");
+			s.Settle();
+			Assert.True(league.topList._division2Button._activeButton.activeSelf);
+			Assert.False(league.topList._division1Button._activeButton.activeSelf);
+			Assert.Equal(new[] { "Rival2 1 70" }, Rows(league.topList));
+		}
+	}
+
+	[Fact]
+	public void LeagueWeeksEndShowsTheWinnersRankAndPaysItsSkullsOnce()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			string rival = Rivals(s, 1)[0];
+			// Last week the player won the group, ahead of the rival.
+			OnServer(s, "Record", r => { r["brawl_pts"] = 30; r["brawl_week"] = "2000-01-03T00:00:00.000Z"; });
+			InLeague(s, rival, 0, 10, "2000-01-03T00:00:00.000Z");
+			s.Restart();
+			s.Settle();
+			int skulls = GameManager.Instance.Skulls;
+
+			ShowLeaguePanel league = OpenLeague(s);
+			Assert.True(league.endResult.gameObject.activeSelf);
+			// The result page shows the place counting from 1: the winner's is 1.
+			Assert.Equal(0, GameManager.Instance.LeaguePreviousPosition);
+			Assert.Equal("+50", league.endResult.rewardAmount.text);
+			Assert.Equal("BRAWL_RESULTS_PROMOTE", league.endResult.message.text);
+			Taps.Tap("endResult/CollectButton");
+			s.Settle();
+			Assert.Equal(skulls + 50, GameManager.Instance.Skulls);
+			Assert.True(league.myGroup.gameObject.activeSelf);
+			Assert.Null(Taps.Find("IndicatorPanel/BrawlIndicator"));
+
+			s.Restart();
+			s.Settle();
+			Assert.Equal(skulls + 50, GameManager.Instance.Skulls);
+			Assert.True(OpenLeague(s).myGroup.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void ChestOfTheMansionsNewLevelShowsItsCardsOneByOneAndTheServerKeepsThem()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			// The mansion's upgrade ended while the player was away.
+			OnServer(s, "Player", p =>
+			{
+				JObject mansion = ((JObject)p["buildings"]).PropertyValues().Cast<JObject>().First(b => (int)b["type"] == (int)eBuildingType.MANSION);
+				mansion["upgrading"] = true;
+				mansion["construction_started"] = "1.1.2020 0.00.00";
+			});
+			s.Restart();
+			EngineCollection.StepUntil(() => Taps.Find("ChestOpeningPanel") != null);
+			int xp = GameManager.Instance.XP;
+
+			// Its two cards, the rarer first; the last tap closes the chest.
+			RewardPanel chest = UnityEngine.Object.FindObjectOfType<RewardPanel>();
+			EngineCollection.StepUntil(() => chest._cards.Any(c => c.gameObject.activeSelf));
+			Taps.Tap("ChestOpeningPanel/_button");
+			EngineCollection.StepUntil(() => chest._button.enabled);
+			Taps.Tap("ChestOpeningPanel/_button");
+			EngineCollection.StepUntil(() => Taps.Find("ChestOpeningPanel") == null);
+			Assert.Equal(2, CardManager.GetCurrentCardAmount(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetCurrentCardAmount(eCardName.SQUAD2));
+			// The upgrade's experience comes once the chest is closed.
+			Assert.True(GameManager.Instance.XP > xp);
+
+			s.Restart();
+			s.Settle();
+			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.MANSION));
+			Assert.Equal(2, CardManager.GetCurrentCardAmount(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetCurrentCardAmount(eCardName.SQUAD2));
+			Assert.Null(Taps.Find("ChestOpeningPanel"));
+		}
+	}
+
+	// Runs frames until the animal is awake and in sight (not behind a building), and touches it.
+	private static void TouchWhenInSight(TappableAnimal animal)
+	{
+		Collider body = animal.GetComponent<Collider>();
+		EngineCollection.StepUntil(() =>
+		{
+			RaycastHit hit;
+			Ray ray = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(body.bounds.center));
+			return body.enabled && Physics.Raycast(ray, out hit) && hit.collider == body;
+		});
+		Taps.Touch(animal.gameObject);
+	}
+
+	[Fact]
+	public void PoppingTheRatCountsForMissionsAndSendsItAway()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			// No event runs: the event's animal is not about.
+			Assert.Null(UnityEngine.Object.FindObjectOfType<EventAI>());
+			RatAI rat = UnityEngine.Object.FindObjectOfType<RatAI>();
+			int popped = MissionManager.Instance.GetStat(MissionManager.StatsTypes.RATS_POPPED);
+
+			TouchWhenInSight(rat);
+			Assert.Equal(popped + 1, MissionManager.Instance.GetStat(MissionManager.StatsTypes.RATS_POPPED));
+			Assert.False(rat.GetComponent<Collider>().enabled);
+		}
+	}
+
+	// The server's shipped game parameters take these values, as a new release of them would.
+	private static void ServerParameters(GameSession s, JObject values)
+	{
+		JObject parameters = (JObject)typeof(GameServer.Server).GetField("parameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Server);
+		lock (parameters)
+			((JObject)parameters["game_parameters"]).Merge(values);
+	}
+
+	[Fact]
+	public void CatchingTheEventsAnimalPaysTheEventCurrencyAndTheServerKeepsIt()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			ServerParameters(s, new JObject
+			{
+				["SPECIAL_EVENT_RUNNING_ALTERNATE"] = true,
+				["SPECIAL_EVENT_TYPE_ALTERNATE"] = "EASTER",
+				["SPECIAL_EVENT_NEXT_START_DATE_ALTERNATE"] = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+				["SPECIAL_EVENT_NEXT_END_DATE_ALTERNATE"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+				["BUNNY_REWARD_CATCH"] = 5,
+				["BUNNY_MIN_RESPAWN_TIME"] = 5,
+				["BUNNY_MAX_RESPAWN_TIME"] = 6,
+			});
+			s.Restart();
+			s.Settle();
+			EventAI animal = UnityEngine.Object.FindObjectOfType<EventAI>();
+			int currency = GameManager.Instance.SpecialCurrency;
+
+			TouchWhenInSight(animal);
+			Assert.Equal(currency + 5, GameManager.Instance.SpecialCurrency);
+			Assert.False(animal.GetComponent<Collider>().enabled);
+
+			Assert.Equal(currency + 5, (int)Saved(s)["record"]["special_event_valentine"]);
+			s.Restart();
+			s.Settle();
+			Assert.Equal(currency + 5, GameManager.Instance.SpecialCurrency);
 		}
 	}
 }
