@@ -84,20 +84,14 @@ public static partial class Scenes
 	static partial void BuildHudStart(HUDPanel hud)
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
-		HudButton<OpenInGamePanel>(Child(stronghold, "ShopButton"), eHUDElement.BLACK_MARKET).panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
-		HudButton<OpenInGamePanel>(Child(stronghold, "SettingsButton"), eHUDElement.SETTINGS).panel = PanelContainer.ContainerID.SETTINGS;
+		HudButton(stronghold, "ShopButton", eHUDElement.BLACK_MARKET).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
+		HudButton(stronghold, "SettingsButton", eHUDElement.SETTINGS).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SETTINGS;
 		hud.OffersButton.transform.parent = stronghold.transform;
-		HudButton<OpenInGamePanel>(hud.OffersButton, eHUDElement.SPECIAL_OFFERS).panel = PanelContainer.ContainerID.OFFER;
+		HudButton(stronghold, hud.OffersButton.name, eHUDElement.SPECIAL_OFFERS).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.OFFER;
 		hud.adButton.transform.parent = stronghold.transform;
 		hud.adButton.AddComponent<HUDElement>().ElementType = eHUDElement.INCENT_VIDEO;
 		OnTap(hud.adButton, hud.OnClickVideo);
-		HudButton<GoOnline>(hud.immunity, eHUDElement.IMMUNITY);
-	}
-
-	static T HudButton<T>(GameObject go, eHUDElement element) where T : Component
-	{
-		go.AddComponent<HUDElement>().ElementType = element;
-		return Button<T>(go);
+		Button<GoOnline>(hud.immunity).gameObject.AddComponent<HUDElement>().ElementType = eHUDElement.IMMUNITY;
 	}
 
 	/// <summary>Stands in for the handler script of the HUD's shield bar, which is not among the
@@ -110,11 +104,6 @@ public static partial class Scenes
 		}
 	}
 
-	static void OnTap(GameObject go, EventDelegate.Callback onClick)
-	{
-		EventDelegate.Add(go.AddComponent<UIButton>().onClick, onClick);
-	}
-
 	// The settings window is a tabbed panel: the settings (the default tab), whose Facebook log-in
 	// layer holds its buttons, and the About screen. The settings' pop-ups (graphics, languages,
 	// credits, account linking) sit under "Settings_Group/Window/Panel", where the settings look
@@ -124,12 +113,18 @@ public static partial class Scenes
 		go.AddComponent<UIPanel>();
 		TabbedPanel tabs = go.AddComponent<TabbedPanel>();
 		tabs.TabGroup = Child(go, "TabGroup").AddComponent<UITabGroup>();
-		tabs.Tab2 = Tab(tabs.TabGroup, "Tab2", "Settings");
-		tabs.Tab3 = Tab(tabs.TabGroup, "Tab3", "About");
-		NGUITools.SetActive(tabs.Tab3.Content, false);
+		GameObject settingsTab = Child(go, "TabGroup/Tab2/Settings");
+		GameObject aboutTab = Child(go, "TabGroup/Tab3/About");
+		aboutTab.SetActive(false);
+		foreach (GameObject content in new[] { settingsTab, aboutTab })
+		{
+			UITab tab = content.transform.parent.gameObject.AddComponent<UITab>();
+			tab.TabGroup = tabs.TabGroup;
+			tab.Content = content;
+		}
 		Child(go, "CloseButton").AddComponent<CloseButton>();
 
-		SettingsScreen settings = tabs.Tab2.Content.AddComponent<SettingsScreen>();
+		SettingsScreen settings = settingsTab.AddComponent<SettingsScreen>();
 		FillFields(settings);
 		settings.facebookLoginButton.transform.parent = settings.facebookLayer.transform;
 		settings.facebookDeclineButton.transform.parent = settings.facebookLayer.transform;
@@ -150,15 +145,7 @@ public static partial class Scenes
 		FillFields(linking);
 		FillFields(linking.gameObject.AddComponent<SocialMediaScreen>());
 
-		FillFields(tabs.Tab3.Content.AddComponent<AboutScreen>(), 1);
-	}
-
-	static UITab Tab(UITabGroup group, string name, string content)
-	{
-		UITab tab = Child(group.gameObject, name).AddComponent<UITab>();
-		tab.TabGroup = group;
-		tab.Content = Child(tab.gameObject, content);
-		return tab;
+		FillFields(aboutTab.AddComponent<AboutScreen>(), 1);
 	}
 
 	static T Popup<T>(GameObject parent, string name) where T : Component
