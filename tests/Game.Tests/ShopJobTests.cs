@@ -23,10 +23,9 @@ public class ShopJobTests
 	}
 
 	/// <summary>Opens the settings window from the HUD.</summary>
-	internal static SettingsScreen OpenSettings()
+	internal static void OpenSettings()
 	{
 		Tap("Stronghold_Layer/SettingsButton");
-		return UnityEngine.Object.FindObjectOfType<SettingsScreen>();
 	}
 
 	static OkDialog Dialog()
@@ -84,15 +83,18 @@ public class ShopJobTests
 		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn);
 	}
 
+	// Posts data to the server stand-in, as a client does; its answer.
+	static string Post(GameSession s, string path, string data)
+	{
+		using (HttpClient http = new HttpClient())
+			return http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = data })).Result.Content.ReadAsStringAsync().Result;
+	}
+
 	// Stores fields of the player's record on the server, and the player starts again with them.
 	static void Keep(GameSession s, JObject fields)
 	{
 		s.Settle();
-		using (HttpClient http = new HttpClient())
-		{
-			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = fields.ToString() });
-			http.PostAsync(s.Server.Url + "/players/" + GameManager.Instance.PlayerId, form).Result.EnsureSuccessStatusCode();
-		}
+		Post(s, "/players/" + GameManager.Instance.PlayerId, fields.ToString());
 		Restart(s);
 	}
 
@@ -125,11 +127,7 @@ public class ShopJobTests
 	// A player of another device, as the server creates him.
 	static string OtherPlayer(GameSession s)
 	{
-		using (HttpClient http = new HttpClient())
-		{
-			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["data"] = "{}" });
-			return (string)JObject.Parse(http.PostAsync(s.Server.Url + "/players", form).Result.Content.ReadAsStringAsync().Result)["playerid"];
-		}
+		return (string)JObject.Parse(Post(s, "/players", "{}"))["playerid"];
 	}
 
 	[Fact]
@@ -186,7 +184,7 @@ public class ShopJobTests
 			Buy("shield_1");
 			s.Settle();
 
-			Assert.True(GUIManager.Instance.BuySkullsDialogOpen || GUIManager.Instance.NotEnoughDialogOpen);
+			Assert.True(GUIManager.Instance.NotEnoughDialogOpen);
 			Assert.Equal(5, GameManager.Instance.Skulls);
 			Assert.Equal(end, GameManager.Instance.ShieldEnd, TimeSpan.FromSeconds(1));
 			Assert.DoesNotContain(calls.ToArray(), c => c.Contains("/activate_shield"));
@@ -247,12 +245,11 @@ public class ShopJobTests
 	}
 
 	// Opens the offers window from the HUD's offers button and taps its buy button.
-	static OffersWindow BuyOffer(GameSession s)
+	static void BuyOffer(GameSession s)
 	{
 		Tap("Stronghold_Layer/OffersButton");
 		Tap("OffersWindow/buyButton");
 		s.Settle();
-		return UnityEngine.Object.FindObjectOfType<OffersWindow>();
 	}
 
 	[Fact]
