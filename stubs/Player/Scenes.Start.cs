@@ -24,11 +24,12 @@ public static partial class Scenes
 				component.BubbleOut = "Bubble_Out";
 			});
 		}
-		// The age gate: the age typed shows on its label, the box beside the statement ticks, and
-		// Continue goes on.
+		// The age gate, over the hidden HUD: the age typed shows on its label, the box beside the
+		// statement ticks, and Continue goes on.
 		Host.RegisterPrefab("GUI/Panels/AgeGatingUI", go =>
 		{
 			go.AddComponent<UIPanel>();
+			go.AddComponent<HideHUD>();
 			AgeGatingUI gate = go.AddComponent<AgeGatingUI>();
 			gate.CheckLabel = Child(go, "CheckBox/CheckLabel");
 			gate.CheckLabel.SetActive(false);

@@ -31,8 +31,10 @@ public class TutorialJobTests
 			Host.Step();
 			Taps.Tap("AgeGatingUI/ContinueBtn");
 
-			// The guide greets the new captain and tells the story, a tap each; then the naming opens.
+			// With the gate gone the HUD is back; the guide greets the new captain and tells the story,
+			// a tap each; then the naming opens.
 			Dismiss("HUMAN_TUTORIAL_01");
+			Assert.True(HUDPanel.instance.gameObject.activeInHierarchy);
 			Dismiss("HUMAN_TUTORIAL_02");
 			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectOfType<PlayerNaming>() != null);
 			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction));
