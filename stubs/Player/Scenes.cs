@@ -185,7 +185,6 @@ public static partial class Scenes
 		{ "CardDetailsWindow", typeof(CardDetailsPanel) },
 		{ "DonateConsumablesDialog", typeof(DonateConsumable) },
 		{ "MissionsPanel", typeof(RecommendationUI) },
-		{ "OffersWindow", typeof(UIPanel) }, // its own script is not among the game's sources
 		{ "Panel - Conquered", typeof(PanelConquered) },
 		{ "BlacksmithScreen", typeof(BuildingBlacksmithPanel) },
 		{ "SettingsWindow", typeof(SettingsScreen) },
