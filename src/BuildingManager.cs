@@ -4166,6 +4166,12 @@ public class BuildingManager : MonoBehaviour
 
 		NetworkManager.Instance.Request(new GameParameterRequest("SPECIAL_EVENT_RUNNING_ALTERNATE", OnEventRunningLoaded, true));
 
+		// The league's mermaid stands in the scene; its marker opens the league.
+		Building mermaid = Building.GetBuilding(eBuildingType.BRAWL_MERMAID);
+		GameObject brawlIndicator = mermaid != null ? GUIManager.Instance.AddBrawlIndicator() : null;
+		if (brawlIndicator != null)
+			brawlIndicator.GetComponent<BrawlIndicator>().Building = mermaid;
+
 		InvalidateStorages ();
 
 		yield return null;
@@ -4276,11 +4282,11 @@ public class BuildingManager : MonoBehaviour
 		{
 			// The special shop appears only while the event runs and only after the main tutorials
 			// are done.
-			CreateDefaultBuilding(eBuildingType.SPECIAL_SHOP, false, false, false);
+			CreateDefaultBuilding(eBuildingType.SPECIAL_SHOP, false, false, false, true, false);
 		}
 	}
 
-    public Building CreateDefaultBuilding(eBuildingType type, bool setLevelData = false, bool sendToBackend = false, bool canMove = true, bool instant = true)
+    public Building CreateDefaultBuilding(eBuildingType type, bool setLevelData = false, bool sendToBackend = false, bool canMove = true, bool instant = true, bool needTutorial = true)
 	{
 		if (type == eBuildingType.NONE)
 			return null;
@@ -4291,7 +4297,7 @@ public class BuildingManager : MonoBehaviour
 
 		// Buildings are created only where the scene defines a default spot. Otherwise null is
 		// returned.
-		if ( DefaultBuildingLocation.GetDefaultTransformFor(type, ref pos, ref rot, ref default_scale) )
+		if ( DefaultBuildingLocation.GetDefaultTransformFor(type, ref pos, ref rot, ref default_scale, needTutorial) )
 		{
 			GameObject buildingIdlePrefab = RequestBuilding(type, ref pos, ref rot, ref default_scale);
 			Building script = (buildingIdlePrefab != null) ? buildingIdlePrefab.GetComponent<Building>() : null;
@@ -4688,7 +4694,7 @@ public class BuildingManager : MonoBehaviour
             LevelData levelData = GameManager.Instance.CurrentLevel;
             if (levelData != null && levelData.LevelType == LevelType.FRIEND_STRONGHOLD)
             {
-                string scene = Application.loadedLevelName.ToLower();
+                string scene = BuildScenes.Instance.GetSceneNameByID(levelData.LevelIdx).ToLower();
                 // alien scene?
                 if (scene.Contains("alien"))
                 {

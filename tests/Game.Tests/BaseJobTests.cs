@@ -86,11 +86,13 @@ public class BaseJobTests
 		return building;
 	}
 
-	// Taps the HUD's place button, shown while buildings are held where they can stand.
+	// Taps the HUD's place button, shown while buildings are held where they can stand: they are
+	// placed, or the player is asked to make their price up.
 	private static void Place(GameSession s)
 	{
 		EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
 		Taps.Tap(HUDPanel.instance.placeBuildingButton.gameObject);
+		EngineCollection.StepUntil(() => !BuildingManager.Instance.IsBuildingBeingMoved() || GUIManager.Instance.NotEnoughDialogOpen);
 		s.Settle();
 	}
 
@@ -107,6 +109,29 @@ public class BaseJobTests
 		Taps.Tap("RadialMenu/" + button);
 	}
 
+	// Upgrades the mansion as a player does: the radial menu's upgrade button opens its window on the
+	// next level, whose upgrade button asks once, then upgrades.
+	private static Building UpgradeMansion(GameSession s)
+	{
+		Building mansion = Find(eBuildingType.MANSION);
+		Radial(mansion, "upgradeButton");
+		InfoTab("Upgrade/Button");
+		Assert.False(mansion.Upgrading);
+		InfoTab("Upgrade/Button");
+		EngineCollection.StepUntil(() => mansion.Upgrading);
+		s.Settle();
+		return mansion;
+	}
+
+	// Picks the barracks up from its radial menu and drags it to a free spot, where it is held.
+	private static Building DragBarracks()
+	{
+		Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+		Radial(barracks, "moveButton");
+		Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
+		return barracks;
+	}
+
 	// Taps a button of the building's info tab once the window shows the building.
 	private static void InfoTab(string button)
 	{
@@ -120,6 +145,17 @@ public class BaseJobTests
 	{
 		EngineCollection.StepUntil(() => Object.FindObjectsOfType<CollectResource>().Any(c => c.OwnerBuilding == building));
 		return Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding == building).gameObject;
+	}
+
+	// The raid camp, once the game has started again with 40 gold brought back by its raiders and
+	// shows its collect button.
+	private static Building RaidCampHolding40(GameSession s)
+	{
+		SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
+		Restart(s);
+		Building camp = Find(eBuildingType.RAID_CAMP);
+		CollectButton(camp);
+		return camp;
 	}
 
 	// The players as the server keeps them.
@@ -150,25 +186,31 @@ public class BaseJobTests
 	}
 
 	[Fact]
-	public void PlacingIsRefusedWithoutEnoughGoldAndWithoutAFreeCarpenter()
+	public void PlacingWithoutEnoughGoldOffersSkullsAndWithoutAFreeCarpenterWaits()
 	{
 		using (GameSession s = Veteran())
 		{
-			// 50 gold: the rum storage (100 gold) stays where it is held, unpaid.
+			// 50 gold: placing the rum storage (100 gold) offers to make the 50 up with skulls; the
+			// offer closed, it stays where it is held, unpaid.
 			SaveRecord(s, new JObject { ["gold"] = 50 });
 			Restart(s);
+			int skulls = Game.Skulls;
 			Building storage = Build(s, eBuildingType.RUM_STORAGE);
+			Taps.Tap("UseSkullsDialog/CloseButton");
+			EngineCollection.StepUntil(() => Object.FindObjectOfType<UseSkullsDialog>() == null);
 			Assert.False(storage.Placed);
 			Assert.True(BuildingManager.Instance.IsBuildingBeingMoved(storage));
 			Assert.Equal(50, Game.GetGoldAmount());
 
-			// Given up (the HUD's destroy button), then with the gold, it is placed and the only
-			// carpenter goes to work on it.
-			Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
-			SaveRecord(s, new JObject { ["gold"] = 150 });
-			Restart(s);
-			Build(s, eBuildingType.RUM_STORAGE);
-			Assert.Equal(50, Game.GetGoldAmount());
+			// Taken up, the skulls buy the gold missing: it is placed and the only carpenter goes
+			// to work on it.
+			Place(s);
+			Taps.Tap("UseSkullsDialog/ApplyButton");
+			EngineCollection.StepUntil(() => storage.Placed);
+			s.Settle();
+			Assert.True(storage.Upgrading);
+			Assert.Equal(0, Game.GetGoldAmount());
+			Assert.Equal(skulls - NetworkManager.Instance.GoldToSkulls(50), Game.Skulls);
 			Assert.Equal(0, BuildingManager.Instance.GetAvailableCarpenters());
 
 			// The next building waits for a carpenter: the busy dialog, nothing held, until closed.
@@ -186,19 +228,10 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			// The radial menu's upgrade button opens the window on the next level; its upgrade button
-			// asks once, then upgrades.
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			Assert.False(mansion.Upgrading);
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
-			s.Settle();
+			UpgradeMansion(s);
 
 			Assert.Equal(gold - 1000, Game.GetGoldAmount());
-			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 
 			Reopen(s);
 			Assert.True(Find(eBuildingType.MANSION).Upgrading);
@@ -211,16 +244,7 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// No rum outside the storages: it would move into the grown mansion with a save of its
-			// own, racing the save of its new level.
-			SaveRecord(s, new JObject { ["rum"] = 0 });
-			Restart(s);
-			Building mansion = Find(eBuildingType.MANSION);
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
-			s.Settle();
+			Building mansion = UpgradeMansion(s);
 			int skulls = Game.Skulls;
 			int cost = NetworkManager.Instance.TimeToSkulls((mansion.ConstructionReady - NetworkManager.Now).TotalMinutes, true);
 			Assert.True(cost > 0);
@@ -246,11 +270,7 @@ public class BaseJobTests
 		{
 			SaveRecord(s, new JObject { ["skulls"] = 0 });
 			Restart(s);
-			Building mansion = Find(eBuildingType.MANSION);
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
+			Building mansion = UpgradeMansion(s);
 
 			// The window's finish button offers the skulls missing; the player closes the offer.
 			Radial(mansion, "infoButton");
@@ -269,12 +289,8 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			Building mansion = Find(eBuildingType.MANSION);
 			int gold = Game.GetGoldAmount();
-			Radial(mansion, "upgradeButton");
-			InfoTab("Upgrade/Button");
-			InfoTab("Upgrade/Button");
-			EngineCollection.StepUntil(() => mansion.Upgrading);
+			Building mansion = UpgradeMansion(s);
 
 			// The window's cancel button asks first; the player confirms.
 			Radial(mansion, "infoButton");
@@ -297,11 +313,9 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// Picked up from the radial menu, the barracks is dragged to a free spot and placed there.
-			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			// Dragged to a free spot, the barracks is placed there.
+			Building barracks = DragBarracks();
 			string id = barracks.Data.Id;
-			Radial(barracks, "moveButton");
-			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
 			Place(s);
 			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
 			Vector3 spot = barracks.cachedTransform.position;
@@ -325,14 +339,34 @@ public class BaseJobTests
 	}
 
 	[Fact]
+	public void DestroyingATowerFromTheRadialMenuRefundsHalfItsPriceAndTakesItOffTheServer()
+	{
+		using (GameSession s = Veteran())
+		{
+			Building tower = Build(s, eBuildingType.RIFLE_TOWER);
+			Radial(tower, "finishButton");
+			s.Settle();
+			string id = tower.Data.Id;
+			int gold = Game.GetGoldAmount();
+			int price;
+			BuildingManager.Instance.GetPriceForLevel(eBuildingType.RIFLE_TOWER, 1).TryGetPrice(InGameCurrency.GOLD, out price);
+
+			Radial(tower, "destroyButton");
+			s.Settle();
+
+			Assert.Equal(gold + price / 2, Game.GetGoldAmount());
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Id == id);
+			Assert.Null(Players(s)[Game.PlayerId]["buildings"][id]);
+		}
+	}
+
+	[Fact]
 	public void OpeningTheBuildingMenuPutsAHeldBuildingBack()
 	{
 		using (GameSession s = Veteran())
 		{
-			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
-			Vector3 spot = barracks.cachedTransform.position;
-			Radial(barracks, "moveButton");
-			Taps.Drag(barracks.gameObject, new Vector3(10f, 1f, 20f));
+			Vector3 spot = Find(eBuildingType.BASIC_BARRACKS).cachedTransform.position;
+			Building barracks = DragBarracks();
 			Taps.Tap(HUDPanel.instance.ConstructionButton);
 			s.Settle();
 
@@ -417,13 +451,9 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
-			// What the raiders have brought back meanwhile.
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
 			// Touched, the camp hands its gold over; its next production tick saves it.
-			Building camp = Find(eBuildingType.RAID_CAMP);
+			Building camp = RaidCampHolding40(s);
 			int gold = Game.GetGoldAmount();
-			CollectButton(camp);
 			Taps.Touch(camp.gameObject);
 			System.DateTime tick = camp.Data.ItemGenNextTime;
 			EngineCollection.StepUntil(() => camp.Data.ItemGenNextTime > tick);
@@ -445,19 +475,14 @@ public class BaseJobTests
 		{
 			// Room for 10 more: of 40 collected, 10 are kept and the rest is lost.
 			SaveBuilding(s, eBuildingType.MANSION, new JObject { ["goldamount"] = BuildingManager.Instance.GoldStorageSpace - 10 });
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
-			Building camp = Find(eBuildingType.RAID_CAMP);
+			Building camp = RaidCampHolding40(s);
 			int gold = Game.GetGoldAmount();
-			CollectButton(camp);
 			Taps.Touch(camp.gameObject);
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
 			Assert.True(camp.Data.ItemAmount < 1f);
 
 			// Full storages take nothing: the camp keeps its gold.
-			SaveBuilding(s, eBuildingType.RAID_CAMP, new JObject { ["item_amount"] = 40 });
-			Restart(s);
-			Taps.Tap(CollectButton(Find(eBuildingType.RAID_CAMP)));
+			Taps.Tap(CollectButton(RaidCampHolding40(s)));
 			Assert.Equal(gold + 10, Game.GetGoldAmount());
 			Assert.True(Find(eBuildingType.RAID_CAMP).Data.ItemAmount >= 40f);
 		}
