@@ -19,10 +19,18 @@ public static partial class Scenes
 		});
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
+		Host.RegisterPrefab("GUI/Panels/LeagueRewardsDialog", BuildLeagueRewardsDialog);
 		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
 		{
 			go.AddComponent<UIPanel>();
 			FillFields(go.AddComponent<TopLists>(), 1);
+			Button<CloseButton>(Child(go, "CloseButton"));
+		});
+		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<CardStorePanel>());
+			Button<CloseButton>(Child(go, "CloseButton"));
 		});
 		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
 		{
@@ -91,6 +99,7 @@ public static partial class Scenes
 		missions.questItemPrefab = (GameObject)Resources.Load("GUI/Buttons/MissionItem");
 		FillFields(missions);
 		BuildMissionRow(Child(go, "DailyMission"), MissionManager.QuestCategory.TIMED);
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// A mission row: claim when done, swap for skulls, or be shown how.
@@ -118,6 +127,7 @@ public static partial class Scenes
 		FillFields(screen.currencyCard.AddComponent<CurrencyCard>());
 		foreach (GameObject face in new[] { screen.cardBack, screen.cardBase, screen.currencyCard })
 			face.SetActive(false);
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// The opened chest: two card places that take turns showing the rewards, the claim button that
@@ -179,6 +189,22 @@ public static partial class Scenes
 		OnTap(Child(go, "DivisionsButton"), panel.ShowTopList);
 		OnTap(Child(panel.endResult.gameObject, "CollectButton"), panel.endResult.Collect);
 		OnTap(panel.myGroup.rewardsButton, panel.myGroup.RewardsButtonClick);
+		Button<CloseButton>(Child(go, "CloseButton"));
+	}
+
+	// The league's rewards by place: a row a place, the last for the places after, and its close button.
+	static void BuildLeagueRewardsDialog(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		LeagueSkullRewardsDialog dialog = go.AddComponent<LeagueSkullRewardsDialog>();
+		dialog.grid = Child(go, "Grid").AddComponent<UIGrid>();
+		dialog.containers = new LeagueSkullRewardsDialog.Container[5];
+		for (int i = 0; i < dialog.containers.Length; i++)
+		{
+			GameObject row = Child(dialog.grid.gameObject, "Row" + (i + 1));
+			dialog.containers[i] = new LeagueSkullRewardsDialog.Container { gameObject = row, rank = Child(row, "Rank").AddComponent<UILabel>(), skulls = Child(row, "Skulls").AddComponent<UILabel>() };
+		}
+		OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
 	}
 
 	static void BuildTopListArrow(GameObject go, bool up)

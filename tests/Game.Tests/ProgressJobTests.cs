@@ -417,6 +417,11 @@ public class ProgressJobTests
 			Assert.True(group[0]._fightPlayer.gameObject.activeSelf);
 			Assert.False(group[1]._fightPlayer.gameObject.activeSelf);
 			Assert.Equal("lists_bg_stripe_me", group[1]._background.spriteName);
+			// The places' skulls: the first place's heads the list.
+			Taps.Tap("MyGroup/rewardsButton");
+			LeagueSkullRewardsDialog.Container first = UnityEngine.Object.FindObjectOfType<LeagueSkullRewardsDialog>().containers[0];
+			Assert.Equal("1 +50", first.rank.text + " " + first.skulls.text);
+			Taps.Tap("LeagueRewardsDialog/CloseButton");
 
 			Taps.Tap("LeagueMenu/DivisionsButton");
 			s.Settle();
@@ -427,6 +432,9 @@ public class ProgressJobTests
 			Assert.True(league.topList._division2Button._activeButton.activeSelf);
 			Assert.False(league.topList._division1Button._activeButton.activeSelf);
 			Assert.Equal(new[] { "Rival2 1 70" }, Rows(league.topList));
+			Taps.Tap("LeagueMenu/CloseButton");
+			EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 		}
 	}
 
