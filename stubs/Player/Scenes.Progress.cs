@@ -20,18 +20,8 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
 		Host.RegisterPrefab("GUI/Panels/LeagueRewardsDialog", BuildLeagueRewardsDialog);
-		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<TopLists>(), 1);
-			Button<CloseButton>(Child(go, "CloseButton"));
-		});
-		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<CardStorePanel>());
-			Button<CloseButton>(Child(go, "CloseButton"));
-		});
+		Host.RegisterPrefab("GUI/Panels/Toplists", go => Window<TopLists>(go, 1));
+		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go => Window<CardStorePanel>(go));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
 		{
 			TopListItem item = go.AddComponent<TopListItem>();
@@ -81,6 +71,16 @@ public static partial class Scenes
 		mermaid.GetComponent<Building>().canMove = false;
 	}
 
+	// A window: its script, the parts its fields name, and its close button.
+	static T Window<T>(GameObject go, int depth = 0) where T : Component
+	{
+		go.AddComponent<UIPanel>();
+		T window = go.AddComponent<T>();
+		FillFields(window, depth);
+		Button<CloseButton>(Child(go, "CloseButton"));
+		return window;
+	}
+
 	static T Animal<T>(string name) where T : TappableAnimal
 	{
 		GameObject go = Inactive(name);
@@ -116,9 +116,7 @@ public static partial class Scenes
 	// The daily card game: face-down cards that flash when turned, and the faces they turn to.
 	static void BuildDailyRewardScreen(GameObject go)
 	{
-		go.AddComponent<UIPanel>();
-		JalrotiaDailyRewardScreen screen = go.AddComponent<JalrotiaDailyRewardScreen>();
-		FillFields(screen);
+		JalrotiaDailyRewardScreen screen = Window<JalrotiaDailyRewardScreen>(go);
 		screen.cardBack.AddComponent<BoxCollider>();
 		FillFields(screen.cardBack.AddComponent<FlashHighlight>());
 		FillFields(screen.cardBack.AddComponent<CardBack>());
@@ -127,7 +125,6 @@ public static partial class Scenes
 		FillFields(screen.currencyCard.AddComponent<CurrencyCard>());
 		foreach (GameObject face in new[] { screen.cardBack, screen.cardBase, screen.currencyCard })
 			face.SetActive(false);
-		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// The opened chest: two card places that take turns showing the rewards, the claim button that
