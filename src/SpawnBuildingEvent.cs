@@ -28,6 +28,10 @@ public class SpawnBuildingEvent : ReplayEvent
 
 	public override void Execute()
 	{
+		// The stronghold scene has its own mermaid: a base never shows two.
+		if (m_Type == eBuildingType.BRAWL_MERMAID)
+			return;
+
 		GameObject go = BuildingLoader.CreateBuilding(m_Type);
 		if (go == null)
 		{
