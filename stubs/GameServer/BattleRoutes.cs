@@ -308,7 +308,7 @@ public sealed partial class Server
 		{
 			["league_info"] = new JObject { ["brawl_promo"] = level < LeagueTopLevel ? LeaguePromoted : 0, ["brawl_demot"] = level > 0 ? LeagueDemoted : 0 },
 			["league_data"] = new JObject { ["players"] = new JArray(players) },
-			["league_rewards"] = new JArray(LeagueRewards.Select((s, i) => new JObject { ["league_reward_position"] = i + 1, ["league_reward_skulls"] = s * (level + 1) })),
+			["league_rewards"] = new JArray(LeagueRewards.Select((s, i) => new JObject { ["league_reward_position"] = (i + 1) % LeagueRewards.Length, ["league_reward_skulls"] = s * (level + 1) })),
 		};
 	}
 
@@ -342,7 +342,7 @@ public sealed partial class Server
 				bool played = ((int?)r["brawl_pts"] ?? 0) > 0;
 				r["brawl_prevLVL"] = level;
 				r["brawl_prevPOS"] = i;
-				r["brawl_skull"] = ((int?)r["brawl_skull"] ?? 0) + (played && i < LeagueRewards.Length ? LeagueRewards[i] * (level + 1) : 0);
+				r["brawl_skull"] = ((int?)r["brawl_skull"] ?? 0) + (played ? LeagueRewards[Math.Min(i, LeagueRewards.Length - 1)] * (level + 1) : 0);
 				int next = level;
 				if (played && i < LeaguePromoted && level < LeagueTopLevel)
 					next = level + 1;

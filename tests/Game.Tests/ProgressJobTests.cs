@@ -417,10 +417,12 @@ public class ProgressJobTests
 			Assert.True(group[0]._fightPlayer.gameObject.activeSelf);
 			Assert.False(group[1]._fightPlayer.gameObject.activeSelf);
 			Assert.Equal("lists_bg_stripe_me", group[1]._background.spriteName);
-			// The places' skulls: the first place's heads the list.
+			// The places' skulls: the first place's heads the list, the last row pays every place after.
 			Taps.Tap("MyGroup/rewardsButton");
-			LeagueSkullRewardsDialog.Container first = UnityEngine.Object.FindObjectOfType<LeagueSkullRewardsDialog>().containers[0];
-			Assert.Equal("1 +50", first.rank.text + " " + first.skulls.text);
+			LeagueSkullRewardsDialog.Container[] places = UnityEngine.Object.FindObjectOfType<LeagueSkullRewardsDialog>().containers;
+			Assert.Equal("1 +50", places[0].rank.text + " " + places[0].skulls.text);
+			Assert.True(places[places.Length - 1].gameObject.activeSelf);
+			Assert.Equal("+10", places[places.Length - 1].skulls.text);
 			Taps.Tap("LeagueRewardsDialog/CloseButton");
 
 			Taps.Tap("LeagueMenu/DivisionsButton");
