@@ -19,11 +19,9 @@ public static partial class Scenes
 		});
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
-		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<TopLists>(), 1);
-		});
+		Host.RegisterPrefab("GUI/Panels/LeagueRewardsDialog", BuildLeagueRewardsDialog);
+		Host.RegisterPrefab("GUI/Panels/Toplists", go => Window<TopLists>(go, 1));
+		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go => Window<CardStorePanel>(go));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
 		{
 			TopListItem item = go.AddComponent<TopListItem>();
@@ -73,6 +71,16 @@ public static partial class Scenes
 		mermaid.GetComponent<Building>().canMove = false;
 	}
 
+	// A window: its script, the parts its fields name, and its close button.
+	static T Window<T>(GameObject go, int depth = 0) where T : Component
+	{
+		go.AddComponent<UIPanel>();
+		T window = go.AddComponent<T>();
+		FillFields(window, depth);
+		Button<CloseButton>(Child(go, "CloseButton"));
+		return window;
+	}
+
 	static T Animal<T>(string name) where T : TappableAnimal
 	{
 		GameObject go = Inactive(name);
@@ -91,6 +99,7 @@ public static partial class Scenes
 		missions.questItemPrefab = (GameObject)Resources.Load("GUI/Buttons/MissionItem");
 		FillFields(missions);
 		BuildMissionRow(Child(go, "DailyMission"), MissionManager.QuestCategory.TIMED);
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// A mission row: claim when done, swap for skulls, or be shown how.
@@ -107,9 +116,7 @@ public static partial class Scenes
 	// The daily card game: face-down cards that flash when turned, and the faces they turn to.
 	static void BuildDailyRewardScreen(GameObject go)
 	{
-		go.AddComponent<UIPanel>();
-		JalrotiaDailyRewardScreen screen = go.AddComponent<JalrotiaDailyRewardScreen>();
-		FillFields(screen);
+		JalrotiaDailyRewardScreen screen = Window<JalrotiaDailyRewardScreen>(go);
 		screen.cardBack.AddComponent<BoxCollider>();
 		FillFields(screen.cardBack.AddComponent<FlashHighlight>());
 		FillFields(screen.cardBack.AddComponent<CardBack>());
@@ -179,6 +186,22 @@ public static partial class Scenes
 		OnTap(Child(go, "DivisionsButton"), panel.ShowTopList);
 		OnTap(Child(panel.endResult.gameObject, "CollectButton"), panel.endResult.Collect);
 		OnTap(panel.myGroup.rewardsButton, panel.myGroup.RewardsButtonClick);
+		Button<CloseButton>(Child(go, "CloseButton"));
+	}
+
+	// The league's rewards by place: a row a place, the last for the places after, and its close button.
+	static void BuildLeagueRewardsDialog(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		LeagueSkullRewardsDialog dialog = go.AddComponent<LeagueSkullRewardsDialog>();
+		dialog.grid = Child(go, "Grid").AddComponent<UIGrid>();
+		dialog.containers = new LeagueSkullRewardsDialog.Container[5];
+		for (int i = 0; i < dialog.containers.Length; i++)
+		{
+			GameObject row = Child(dialog.grid.gameObject, "Row" + (i + 1));
+			dialog.containers[i] = new LeagueSkullRewardsDialog.Container { gameObject = row, rank = Child(row, "Rank").AddComponent<UILabel>(), skulls = Child(row, "Skulls").AddComponent<UILabel>() };
+		}
+		OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
 	}
 
 	static void BuildTopListArrow(GameObject go, bool up)

@@ -417,6 +417,13 @@ public class ProgressJobTests
 			Assert.True(group[0]._fightPlayer.gameObject.activeSelf);
 			Assert.False(group[1]._fightPlayer.gameObject.activeSelf);
 			Assert.Equal("lists_bg_stripe_me", group[1]._background.spriteName);
+			// The places' skulls: the first place's heads the list, the last row pays every place after.
+			Taps.Tap("MyGroup/rewardsButton");
+			LeagueSkullRewardsDialog.Container[] places = UnityEngine.Object.FindObjectOfType<LeagueSkullRewardsDialog>().containers;
+			Assert.Equal("1 +50", places[0].rank.text + " " + places[0].skulls.text);
+			Assert.True(places[places.Length - 1].gameObject.activeSelf);
+			Assert.Equal("+10", places[places.Length - 1].skulls.text);
+			Taps.Tap("LeagueRewardsDialog/CloseButton");
 
 			Taps.Tap("LeagueMenu/DivisionsButton");
 			s.Settle();
@@ -427,6 +434,9 @@ public class ProgressJobTests
 			Assert.True(league.topList._division2Button._activeButton.activeSelf);
 			Assert.False(league.topList._division1Button._activeButton.activeSelf);
 			Assert.Equal(new[] { "Rival2 1 70" }, Rows(league.topList));
+			Taps.Tap("LeagueMenu/CloseButton");
+			EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+			Assert.Equal(PanelContainer.ContainerID.NONE, GUIManager.Instance.CurrentInGamePanelID);
 		}
 	}
 
