@@ -30,7 +30,11 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/CampaignMissionSelection", BuildCampaignMap);
 		foreach (string mission in CampaignMissionIds)
 			Host.RegisterPrefab("Level/BuildingPlacements/" + mission, BuildCamp);
-		Host.RegisterPrefab("GUI/Panels/BattleLog", go => Child(BattleLogPage(go), "CloseButton").AddComponent<CloseButton>());
+		Host.RegisterPrefab("GUI/Panels/BattleLog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			Button<CloseButton>(Child(BattleLogPage(go), "CloseButton"));
+		});
 		Host.RegisterPrefab("GUI/Buttons/BattleLogItem", BuildBattleLogRow);
 		Host.RegisterPrefab("GUI/Panels/RaidCamp", BuildRaidCamp);
 		BuildingTabs[eBuildingType.RAID_CAMP] = BuildingTabs[eBuildingType.RAID_CAMP_ALIEN] = new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/RaidCamp" };
@@ -207,23 +211,13 @@ public static partial class Scenes
 		}
 	}
 
-	/// <summary>The battle log's page (the BATTLELOG window, the social hub's battle log tab, the top
-	/// lists' battle log): the log fills the grid under "List/Grid" with a row a raid on the player.</summary>
-	public static GameObject BattleLogPage(GameObject go)
+	// The battle log's page (the BATTLELOG window's, the social hub's battle log tab, the top lists'
+	// battle log): the log fills the grid under "List/Grid" with a row a raid on the player.
+	static GameObject BattleLogPage(GameObject go)
 	{
-		if (go.GetComponent<UIPanel>() == null)
-			go.AddComponent<UIPanel>();
-		Child(go, "List/Grid").AddComponent<UIGrid>();
 		go.AddComponent<BattleLog>();
+		Child(go, "List/Grid").AddComponent<UIGrid>();
 		return go;
-	}
-
-	/// <summary>The top lists' battle log: its button shows the page, hidden until then, and marks
-	/// itself selected.</summary>
-	public static void TopListsBattleLog(TopLists lists)
-	{
-		Child(lists.BattleLogButton, "Button_selected").SetActive(false);
-		BattleLogPage(lists.BattleLogPanel).SetActive(false);
 	}
 
 	// A row of the battle log: the attacker's name, level, loot, survivors, result and stars, and

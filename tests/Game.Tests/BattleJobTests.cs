@@ -347,11 +347,10 @@ public class BattleJobTests
 			string pid = GameManager.Instance.PlayerId;
 			BattleMenu(s);
 			// A campaign button each; the first campaign is open, the second stays shut.
-			OpenMap[] campaigns = UnityEngine.Object.FindObjectsOfType<OpenMap>().OrderBy(m => m.CampaignName).ToArray();
-			Assert.Equal("0/6", campaigns[0].starsLabel.text);
-			Taps.Tap(campaigns[1].gameObject);
+			Assert.Equal("0/6", Taps.Find("Missions/MissionUnit[1]").GetComponent<OpenMap>().starsLabel.text);
+			Taps.Tap("Missions/MissionUnit[2]");
 			Assert.Equal(PanelContainer.ContainerID.BATTLE_MENU, GUIManager.Instance.CurrentInGamePanelID);
-			Taps.Tap(campaigns[0].gameObject);
+			Taps.Tap("Missions/MissionUnit[1]");
 			Assert.Equal(PanelContainer.ContainerID.MAP, GUIManager.Instance.CurrentInGamePanelID);
 
 			// A mission picked on the map; its attack button loads its camp.
@@ -415,14 +414,14 @@ public class BattleJobTests
 			Assert.Null(camp.Data.ActiveRaidMission);
 			Assert.Null(Stored(s, "players")[GameManager.Instance.PlayerId]["buildings"][camp.Data.Id]["raidmission"]);
 
-			// Started again, it lasts its hours, after a restart too.
+			// Started again, the short expedition lasts its hour, after a restart too.
 			Taps.Tap(items[0].buttonScript.gameObject);
 			s.Settle();
 			s.Restart();
 			Home(s);
 			camp = Building.GetBuilding(eBuildingType.RAID_CAMP);
 			Assert.Equal(mission.Id, camp.Data.ActiveRaidMission.id);
-			Assert.InRange(camp.Data.GetRaidTimeLeft(), TimeSpan.FromHours(mission.Duration) - TimeSpan.FromMinutes(5), TimeSpan.FromHours(mission.Duration));
+			Assert.InRange(camp.Data.GetRaidTimeLeft(), TimeSpan.FromMinutes(55), TimeSpan.FromHours(1));
 
 			// Its bar's finish button ends it at once for skulls, and the gold it brings is kept.
 			items = Expeditions(s);
