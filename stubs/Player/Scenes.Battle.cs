@@ -46,9 +46,7 @@ public static partial class Scenes
 			item.queueBar.AddComponent<UISlider>();
 			Child(item.queueBar, "Time").AddComponent<UILabel>();
 			Child(item.queueBar, "FinishButton").AddComponent<ConstructionBarFinish>();
-			GameObject start = Child(go, "StartButton");
-			start.AddComponent<UIButton>();
-			FillFields(start.AddComponent<StartRaidCampMission>());
+			FillFields(Button<StartRaidCampMission>(Child(go, "StartButton")));
 		});
 		// The raid's end panel: its button takes the player home.
 		Host.RegisterPrefab("GUI/Panels/Panel - Conquered", go =>
@@ -119,12 +117,10 @@ public static partial class Scenes
 		Highlightable(log, eHLElement.BATTLE_LOG_BUTTON);
 
 		GameObject visit = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
-		GameObject attack = Child(visit, "AttackButton");
-		UIButton attackButton = attack.AddComponent<UIButton>();
-		NextButton next = Child(visit, "NextButton").AddComponent<NextButton>();
-		next.gameObject.AddComponent<UIButton>();
-		next._attackButton = attackButton;
-		next._attackScript = attack.AddComponent<BeginAttack>();
+		BeginAttack attack = Button<BeginAttack>(Child(visit, "AttackButton"));
+		NextButton next = Button<NextButton>(Child(visit, "NextButton"));
+		next._attackButton = attack.GetComponent<UIButton>();
+		next._attackScript = attack;
 		// The visit's own widgets (the other player's name, gang, loot and troops) sit on its layer.
 		foreach (System.Reflection.FieldInfo field in typeof(HUDPanel).GetFields())
 		{
@@ -169,12 +165,10 @@ public static partial class Scenes
 		menu.MissionUnit = unit;
 		menu.MissionGrid = Child(go, "Missions").AddComponent<UIGrid>();
 		menu.MapButtons = new List<GameObject>();
-		GameObject attack = Child(go, "AttackPlayerButton");
-		attack.AddComponent<UIButton>();
-		attack.AddComponent<NextButton>();
+		GameObject attack = Button<NextButton>(Child(go, "AttackPlayerButton")).gameObject;
 		Highlightable(attack, eHLElement.ATTACK_PLAYER);
 		menu._pvpButtonLocked = Child(attack, "Locked");
-		Child(go, "CloseButton").AddComponent<CloseButton>();
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// The campaign map: a button a mission, which selects it, and the attack button, which loads
@@ -190,11 +184,8 @@ public static partial class Scenes
 			button.selectedHighlight.SetActive(false);
 		}
 		Highlightable(Child(go, "Missions/" + CampaignMissionIds[0]), eHLElement.FIRST_EVIL_PIRATE_CAMP);
-		GameObject attack = Child(go, "AttackButton");
-		attack.AddComponent<UIButton>();
-		attack.AddComponent<AttackCampaignMission>();
-		Highlightable(attack, eHLElement.MAP_MENU_ATTACK_BUTTON);
-		Child(go, "CloseButton").AddComponent<CloseButton>();
+		Highlightable(Button<AttackCampaignMission>(Child(go, "AttackButton")).gameObject, eHLElement.MAP_MENU_ATTACK_BUTTON);
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// A camp's placements: the loaders of its buildings, a mansion and a gold storage with its loot.
