@@ -4,4 +4,173 @@ using UnityEngine;
 
 public static partial class Scenes
 {
+	static partial void RegisterSocial()
+	{
+		NamedPrefabs["ChatWindow"] = typeof(SocialHubChat);
+		NamedPrefabs["Search_Item"] = typeof(TribeListItem);
+		NamedPrefabs["TribeMember"] = typeof(TribeMemberPanel);
+		NamedPrefabs["TribeApplication"] = typeof(TribeApplicationPanel);
+		NamedPrefabs["FriendRequestSendDialog"] = typeof(FriendRequestDialog);
+		NamedPrefabs["Friend_Item"] = typeof(FriendItem);
+		NamedPrefabs["TribeChat_DonationRequest"] = typeof(TribeChatDonation);
+		NamedPrefabs["Gift_PopUp"] = typeof(GiftPopUp);
+		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
+		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
+		Host.RegisterPrefab("GUI/Panels/ChatWindow", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<SocialHubChat>(), 1);
+		});
+		// A search result row is a gang's row and a player's row in one; the player's has its
+		// friend request and remove buttons.
+		Host.RegisterPrefab("GUI/Buttons/Search_Item", go =>
+		{
+			FillFields(go.AddComponent<TribeListItem>());
+			FillFields(go.AddComponent<SearchItem>(), 1);
+		});
+		// A chat line's sender name is a label of its own.
+		Host.RegisterPrefab("GUI/Buttons/TribeChat_Item_New", go =>
+		{
+			TribeChatListItem item = go.AddComponent<TribeChatListItem>();
+			FillFields(item);
+			item.nameLabel.AddComponent<UILabel>();
+		});
+		// A donation request's line: its message, sender and age on labels the line finds by name.
+		Host.RegisterPrefab("GUI/Buttons/TribeChat_DonationRequest", go =>
+		{
+			FillFields(go.AddComponent<TribeChatDonation>());
+			foreach (string label in new[] { "Message", "Name", "Timestamp" })
+				Child(go, label).AddComponent<UILabel>();
+		});
+		// The naming panel: the name typed shows on its label; its OK button, in and after the
+		// tutorial, checks the name.
+		Host.RegisterPrefab("GUI/Tutorial/PlayerNaming", go =>
+		{
+			go.AddComponent<UIPanel>();
+			PlayerNaming naming = go.AddComponent<PlayerNaming>();
+			FillFields(naming);
+			naming.InputScript.label = naming.nameLbl;
+			Button(naming._inTutorial, "OkButton", naming, "OkClicked");
+			Button(naming._outOfTutorial, "OkButton", naming, "OkClicked");
+		});
+		// The chest a gang's new member is given opens here: two card places to reveal its cards in
+		// turn, between side panels that slide open.
+		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", go =>
+		{
+			go.AddComponent<UIPanel>();
+			RewardPanel panel = go.AddComponent<RewardPanel>();
+			panel._cards = new ChestOpeningCard[2];
+			for (int i = 0; i < panel._cards.Length; i++)
+			{
+				FillFields(panel._cards[i] = Child(go, "card" + i).AddComponent<ChestOpeningCard>(), 1);
+				panel._cards[i]._chestAnimation.glowObject_1.AddComponent<UISprite>();
+				panel._cards[i]._chestAnimation.glowObject_2.AddComponent<UISprite>();
+			}
+			panel._leftRectPanel = Child(go, "_leftRectPanel").AddComponent<PanelOffsetAnimation>();
+			panel._rightRectPanel = Child(go, "_rightRectPanel").AddComponent<PanelOffsetAnimation>();
+			panel._leftRectPanel.gameObject.AddComponent<UIPanel>();
+			panel._rightRectPanel.gameObject.AddComponent<UIPanel>();
+			FillFields(panel);
+			foreach (TweenAlpha glow in new[] { panel._rewardGlow, panel._topBinary, panel._bottomBinary })
+				glow.gameObject.AddComponent<UISprite>();
+		});
+		// The dialog of a gift: its send and close buttons.
+		Host.RegisterPrefab("GUI/Panels/SendGiftDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			SendGiftDialog dialog = go.AddComponent<SendGiftDialog>();
+			FillFields(dialog);
+			Button(go, "SendButton", dialog, "SendClicked");
+			Button(go, "CloseButton", dialog, "CloseClicked");
+		});
+		// The emblem and colour buttons of the gang editor.
+		Host.RegisterPrefab("GUI/Buttons/TribeColorSelection", go =>
+		{
+			go.AddComponent<UISprite>();
+			FillFields(go.AddComponent<TribeColorSelection>());
+		});
+		// A gift barrel's model: the chest a tap on it opens.
+		Host.RegisterPrefab("GIFT_BARREL_Model", go =>
+		{
+			go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+			FillFields(go.AddComponent<GiftBarrel>());
+		});
+	}
+
+	/// <summary>A button that calls a method of a component when tapped.</summary>
+	static GameObject Button(GameObject parent, string name, MonoBehaviour target, string method)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+		return button;
+	}
+
+	// The hub holds the gang's panels (its creation and its page), the search and the friends. Its
+	// two tab groups, one for a player in a gang and one for a player without, show them by tab:
+	// battle log, gang, search, friends.
+	static void BuildSocialHub(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		SocialHubMenu hub = go.AddComponent<SocialHubMenu>();
+		FillFields(hub, 2);
+		GameObject gang = Child(go, "Gang");
+		hub._creationPanel.transform.parent = gang.transform;
+		hub._profilePanel.transform.parent = gang.transform;
+		foreach (UITabGroup group in new[] { hub._tabGroup, hub._allianceTabGrounp })
+		{
+			Tab(group, "BattleLogTab", null);
+			Tab(group, "GangTab", gang);
+			Tab(group, "SearchTab", hub._searchPanel.gameObject);
+			Tab(group, "FriendsTab", hub._friendsPanel.gameObject);
+		}
+		BuildCreateGang(hub._creationPanel);
+	}
+
+	static void Tab(UITabGroup group, string name, GameObject content)
+	{
+		UITab tab = Child(group.gameObject, name).AddComponent<UITab>();
+		tab.TabGroup = group;
+		tab.Content = content;
+	}
+
+	// The editor's name input is the one its banner follows; its description input shows on the
+	// description label. Its emblem and colour grids scroll.
+	static void BuildCreateGang(CreateGang create)
+	{
+		UnityEngine.Object.DestroyImmediate(create.NameInput.gameObject);
+		create.NameInput = create.nameBoxInput;
+		create.DescriptionInput.label = create.descBoxText;
+		foreach (Transform grid in new[] { create.symbolGrid, create.primaryGrid, create.secondaryGrid })
+		{
+			grid.gameObject.AddComponent<UIGrid>();
+			grid.gameObject.AddComponent<UIScrollView>();
+		}
+	}
+
+	// A player's page: the gang invite button carries its message; the own page's change-name
+	// button opens the naming panel; the visit button loads the player's stronghold.
+	static void BuildPlayerProfile(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		PlayerProfile profile = go.AddComponent<PlayerProfile>();
+		FillFields(profile, 1);
+		profile.playerInviteButton.AddComponent<InviteMessage>();
+		profile._changePlayerName.AddComponent<UIButton>().onClick.Add(new EventDelegate(GUIManager.Instance, "ShowTutorialPlayerNaming"));
+		profile.enterButton.AddComponent<UIButton>();
+		profile.enterButton.AddComponent<LoadFriendStronghold>();
+		profile.playerTribe.AddComponent<OpenTribeInfo>();
+	}
+
+	static partial void BuildHudSocial(HUDPanel hud)
+	{
+		// The hub's button opens it on its first tab.
+		GameObject button = Child(hud.gameObject, "SocialHubButton");
+		button.AddComponent<HUDElement>().ElementType = eHUDElement.SOCIAL_HUB;
+		button.AddComponent<OpenBattleLog>();
+		// A friend's stronghold: the gift barrel to send him.
+		GameObject friendLayer = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
+		GameObject gift = Child(friendLayer, "GiftBarrelItem");
+		gift.AddComponent<BoxCollider>();
+		FillFields(gift.AddComponent<GiftBarrelItem>());
+	}
 }
