@@ -103,6 +103,8 @@ public class GiftBarrel : TouchableObject
             // Skulls have no fallback, so zero stays zero and no skull message is shown.
             m_SkullAmount = m_Building.Data.giftSkullsAmount;
             m_Message = m_Building.Data.messageText;
+            // A tap on the barrel digs it up.
+            onPress += touched => BeginCollect();
         }
         else
         {

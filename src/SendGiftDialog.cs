@@ -3,8 +3,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Dialog to send the daily gift barrel to another player, with an optional message. Sending posts
-/// the gift; OnGiftSent gets the server's reply and the dialog closes.
+/// Dialog to send the daily gift barrel to another player, with an optional message. Sending adds
+/// the barrel to the recipient's buildings; OnGiftSent gets the server's reply and the dialog closes.
 /// </summary>
 public class SendGiftDialog : MonoBehaviour
 {
@@ -42,11 +42,18 @@ public class SendGiftDialog : MonoBehaviour
 			return;
 		}
 		_sending = true;
-		JALROTIA_JSONObject data = new JALROTIA_JSONObject(JALROTIA_JSONObject.Type.OBJECT);
-		data.AddField("recipient", _recipientId);
-		data.AddField("name", GameManager.Instance.PlayerName);
-		data.AddField("message", NetworkManager.SanitizeString(message));
-		NetworkManager.Instance.Request(new UrlRequest("/sendgift/" + GameManager.Instance.PlayerId, new Hashtable { { "data", data.Print(false) } }, OnSent));
+		// The gift is a barrel buried on the recipient's beach, stored under the recipient as every
+		// gift building is.
+		BuildingData gift = new BuildingData();
+		gift.Id = Guid.NewGuid().ToString();
+		gift.Type = eBuildingType.GIFT_BARREL;
+		gift.Level = 1;
+		gift.Position = SpawnZone.instance != null ? SpawnZone.instance.cachedTransform.position : Vector3.zero;
+		gift.Rotation = Quaternion.identity;
+		gift.messageAuthor = GameManager.Instance.PlayerId;
+		gift.messageAuthorName = GameManager.Instance.PlayerName;
+		gift.messageText = message;
+		NetworkManager.Instance.Request(new BuildingAddRequest(gift, new Hashtable { { "id", _recipientId }, { "data", gift.ToJson().Print() } }, (reply, data) => OnSent(reply)));
 	}
 
 	private void OnSent(string reply)

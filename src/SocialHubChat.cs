@@ -68,6 +68,7 @@ public class SocialHubChat : MonoBehaviour {
 	/// </summary>
 	private static GameObject channelSelectionItem = null;
 	private static GameObject chatItemObject = null;
+	private static GameObject donationItemObject = null;
 	
 	private static ChatType previousType = ChatType.TribeChat;
 	private static string previousPlayer = string.Empty;
@@ -139,6 +140,11 @@ public class SocialHubChat : MonoBehaviour {
 		if( chatItemObject == null )
 		{
 			chatItemObject = (GameObject)Resources.Load("GUI/Buttons/TribeChat_Item_New");
+		}
+
+		if( donationItemObject == null )
+		{
+			donationItemObject = (GameObject)Resources.Load("GUI/Buttons/TribeChat_DonationRequest");
 		}
 		
 		if(sendButton) {
@@ -445,6 +451,10 @@ public class SocialHubChat : MonoBehaviour {
 	}
 	
 	void CreateDefaultItem(ChatItem item) {
+		if(item.donationRequest) {
+			CreateDonationItem(item);
+			return;
+		}
 		if(chatItemObject == null) {
 			return;
 		}
@@ -485,6 +495,32 @@ public class SocialHubChat : MonoBehaviour {
 		newElement.layer = chatGrid.gameObject.layer;
 	}
 	
+	/// <summary>
+	/// A gang mate's request for consumables: a line of its own, with the donate button.
+	/// </summary>
+	void CreateDonationItem(ChatItem item) {
+		if(donationItemObject == null) {
+			return;
+		}
+		GameObject newElement = Instantiate(donationItemObject) as GameObject;
+		messages.Add(item);
+		newElement.name = (messageIdx--).ToString();
+		item.gameObject = newElement;
+
+		TribeChatDonation donation = newElement.GetComponentInChildren<TribeChatDonation>();
+		if(!donation) {
+			return;
+		}
+		donation.parentPanel = this;
+		donation.Init(item.senderId, GameManager.Instance.TribeId, item.donationId, chatHandler as TribeChatHandler);
+		donation.Refresh(newElement, item);
+
+		Transform newTransform = newElement.transform;
+		newTransform.parent = chatGrid.transform;
+		newTransform.localScale = Vector3.one;
+		newElement.layer = chatGrid.gameObject.layer;
+	}
+
 	public void RefreshTribeRoles() {
 		if(chatGrid) {
 			foreach(TribeChatListItem chatListItem in chatGrid.GetComponentsInChildren<TribeChatListItem>()) {

@@ -44,6 +44,9 @@ public sealed partial class Server
 			return Error("building exists");
 		if (call.Args.Length > 0 && buildings[buildingId] == null)
 			return Error("no such building");
+		// A gift barrel (type 67) is its sender's gift of the day to the owner.
+		if (call.Args.Length == 0 && (int?)building["type"] == 67 && GiftGiven((string)building["messageauthor"] ?? "", owner) != null)
+			return Error("cannot gift");
 		building["_id"] = buildingId;
 		buildings[buildingId] = building;
 		return building;

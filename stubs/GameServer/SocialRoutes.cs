@@ -42,7 +42,6 @@ public sealed partial class Server
 		On("GET", "/cangiftToFriendOrGang", c => new JObject { ["available"] = CanGift(c.Arg(0), c.Q("recipient"), true) ? "1" : "0" });
 		On("GET", "/isFriendOrGang", c => new JObject { ["value"] = IsFriendOrGang(c.Arg(0), c.Q("recipient")) });
 		On("POST", "/gift_given_special_event", c => GiftGiven((string)c.D("giver") ?? c.Arg(0), (string)c.D("receiver") ?? ""));
-		On("POST", "/sendgift", c => GiftGiven(c.Arg(0), (string)c.D("recipient") ?? ""));
 		On("POST", "/top_list", TopList);
 		On("GET", "/prev_players", c => BrowseRanks(c, -1));
 		On("GET", "/next_players", c => BrowseRanks(c, 1));
@@ -129,7 +128,7 @@ public sealed partial class Server
 		return new JObject
 		{
 			["players"] = new JArray(store.Records()
-				.Where(r => ((string)r["name"] ?? "").Contains(name, StringComparison.OrdinalIgnoreCase) && (string)r["playerid"] != call.Arg(0))
+				.Where(r => ((string)r["name"] ?? "").Contains(name, StringComparison.OrdinalIgnoreCase))
 				.Take(50)
 				.Select(r => new JObject { ["_id"] = r["playerid"], ["name"] = r["name"], ["tribe"] = r["tribe"] ?? "", ["notoriety"] = r["notoriety"] ?? 0, ["facebook_id"] = r["facebook_id"] ?? "" }))
 		};

@@ -20,13 +20,21 @@ public static partial class Scenes
 		{
 			go.AddComponent<UIPanel>();
 			FillFields(go.AddComponent<SocialHubChat>(), 1);
+			Child(go, "CloseButton").AddComponent<CloseButton>();
 		});
-		// A search result row is a gang's row and a player's row in one; the player's has its
-		// friend request and remove buttons.
+		// A search result row is a gang's row and a player's row in one, each with its More button;
+		// the player's has his gang's logo and his friend request and remove buttons.
 		Host.RegisterPrefab("GUI/Buttons/Search_Item", go =>
 		{
-			FillFields(go.AddComponent<TribeListItem>());
-			FillFields(go.AddComponent<SearchItem>(), 1);
+			SearchItem row = go.AddComponent<SearchItem>();
+			FillFields(row, 1);
+			TribeListItem gang = go.AddComponent<TribeListItem>();
+			gang.MoreButton = Child(row._gangObject, "MoreButton");
+			FillFields(gang);
+			TopListItem player = go.AddComponent<TopListItem>();
+			player.MoreButton = Child(row._playerObject, "MoreButton");
+			FillFields(player);
+			FillFields(go.AddComponent<GangLogo>());
 		});
 		// A chat line's sender name is a label of its own.
 		Host.RegisterPrefab("GUI/Buttons/TribeChat_Item_New", go =>
@@ -73,6 +81,30 @@ public static partial class Scenes
 			FillFields(panel);
 			foreach (TweenAlpha glow in new[] { panel._rewardGlow, panel._topBinary, panel._bottomBinary })
 				glow.gameObject.AddComponent<UISprite>();
+		});
+		// A friend request's dialog and a question's: their OK and cancel buttons.
+		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FriendRequestDialog dialog = go.AddComponent<FriendRequestDialog>();
+			FillFields(dialog);
+			Button(go, "OkButton", dialog, "OkClicked");
+			Button(go, "CancelButton", dialog, "CancelClicked");
+		});
+		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go =>
+		{
+			go.AddComponent<UIPanel>();
+			OkCancelDialog dialog = go.AddComponent<OkCancelDialog>();
+			FillFields(dialog);
+			Button(go, "OkButton", dialog, "OkClicked");
+			Button(go, "CancelButton", dialog, "CancelClicked");
+		});
+		// A gang's page opened from a search or a profile, and its close button.
+		Host.RegisterPrefab("GUI/Panels/GangProfile", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<GangProfile>(), 1);
+			Child(go, "CloseButton").AddComponent<CloseButton>();
 		});
 		// The dialog of a gift: its send and close buttons.
 		Host.RegisterPrefab("GUI/Panels/SendGiftDialog", go =>
@@ -124,6 +156,7 @@ public static partial class Scenes
 			Tab(group, "FriendsTab", hub._friendsPanel.gameObject);
 		}
 		BuildCreateGang(hub._creationPanel);
+		Child(go, "CloseButton").AddComponent<CloseButton>();
 	}
 
 	static void Tab(UITabGroup group, string name, GameObject content)
@@ -148,7 +181,8 @@ public static partial class Scenes
 	}
 
 	// A player's page: the gang invite button carries its message; the own page's change-name
-	// button opens the naming panel; the visit button loads the player's stronghold.
+	// button opens the naming panel; the visit button loads the player's stronghold; the gang's
+	// name opens its page.
 	static void BuildPlayerProfile(GameObject go)
 	{
 		go.AddComponent<UIPanel>();
@@ -159,6 +193,9 @@ public static partial class Scenes
 		profile.enterButton.AddComponent<UIButton>();
 		profile.enterButton.AddComponent<LoadFriendStronghold>();
 		profile.playerTribe.AddComponent<OpenTribeInfo>();
+		// Its back button closes it, or returns to the gang page it was opened from.
+		profile.playerBackButton.AddComponent<CloseButton>();
+		profile.playerBackButton.AddComponent<OpenTribeInfo>();
 	}
 
 	static partial void BuildHudSocial(HUDPanel hud)

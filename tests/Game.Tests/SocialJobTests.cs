@@ -54,86 +54,81 @@ public class SocialJobTests
 		s.Settle();
 	}
 
-	/// <summary>The prefabs of the social panels: their game component and their widgets.</summary>
-	static void RegisterSocialPrefabs()
+	/// <summary>Taps a widget, then runs frames until its answers are in.</summary>
+	static void Tap(GameSession s, GameObject widget)
 	{
-		// Placeholders the game loaded before these were known are dropped.
-		ResourceManager.Clear();
-		Host.RegisterPrefab("GUI/Panels/SocialHub", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<SocialHubMenu>()); });
-		Host.RegisterPrefab("GUI/Panels/GangProfile", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<GangProfile>()); });
-		Host.RegisterPrefab("GUI/Panels/PlayerProfile", go =>
-		{
-			go.AddComponent<UIPanel>();
-			PlayerProfile profile = go.AddComponent<PlayerProfile>();
-			Fill(profile);
-			profile.playerInviteButton.AddComponent<InviteMessage>();
-		});
-		Host.RegisterPrefab("GUI/Buttons/Search_Item", go => { Fill(go.AddComponent<TribeListItem>()); Fill(go.AddComponent<SearchItem>()); });
-		Host.RegisterPrefab("GUI/Buttons/TribeMember", go => Fill(go.AddComponent<TribeMemberPanel>()));
-		Host.RegisterPrefab("GUI/Buttons/TribeApplication", go => Fill(go.AddComponent<TribeApplicationPanel>()));
-		Host.RegisterPrefab("GUI/Panels/ChatWindow", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<SocialHubChat>()); });
-		Host.RegisterPrefab("GUI/Buttons/TribeChat_Item_New", go =>
-		{
-			TribeChatListItem item = go.AddComponent<TribeChatListItem>();
-			Fill(item);
-			item.nameLabel.AddComponent<UILabel>();
-		});
-		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => { go.AddComponent<UIPanel>(); Fill(go.AddComponent<FriendRequestDialog>()); });
-		Host.RegisterPrefab("GUI/Friend_Item", go => Fill(go.AddComponent<FriendItem>()));
-		// The squad selection screen a visit passes through, with its three deck slots.
-		Host.RegisterPrefab("GUI/Panels/New/SquadSelection/SquadSelectionScreen", go =>
-		{
-			go.AddComponent<UIPanel>();
-			GameObject slots = new GameObject("Slots");
-			slots.transform.parent = go.transform;
-			SelectionSlots selection = slots.AddComponent<SelectionSlots>();
-			selection.slots = new SelectionSlot[3];
-			for (int i = 0; i < 3; i++)
-			{
-				selection.slots[i] = new GameObject("Slot" + i).AddComponent<SelectionSlot>();
-				selection.slots[i].transform.parent = slots.transform;
-				Fill(selection.slots[i], 0);
-			}
-			Fill(go.AddComponent<SquadSelectionScreen>());
-		});
-		// The gift chest a gang's new member gets opens in this panel.
-		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", go =>
-		{
-			go.AddComponent<UIPanel>();
-			RewardPanel panel = go.AddComponent<RewardPanel>();
-			panel._cards = new ChestOpeningCard[2];
-			for (int i = 0; i < 2; i++)
-			{
-				GameObject card = new GameObject("card" + i);
-				card.transform.parent = go.transform;
-				panel._cards[i] = card.AddComponent<ChestOpeningCard>();
-				Fill(panel._cards[i]);
-			}
-			Fill(panel);
-		});
+		Taps.Tap(widget);
+		Frames(s);
 	}
 
-	/// <summary>Opens the social hub the way its HUD button does.</summary>
-	static SocialHubMenu OpenHub(GameSession s)
+	static void Tap(GameSession s, string path)
+	{
+		Taps.Tap(path);
+		Frames(s);
+	}
+
+	/// <summary>Back at the stronghold: every open window closed by its close button.</summary>
+	static void Home(GameSession s)
 	{
 		Ready(s);
-		RegisterSocialPrefabs();
-		GUIManager.Instance.HideCurrentInGamePanelImmediate();
-		SocialHubMenu hub = GUIManager.Instance.ShowProfile(string.Empty, PanelContainer.ContainerID.SOCIAL_HUB).GetComponent<SocialHubMenu>();
-		Frames(s);
-		return hub;
+		CloseButton close;
+		while ((close = Array.Find(UnityEngine.Object.FindObjectsOfType<CloseButton>(), c => c.enabled && c.gameObject.activeInHierarchy)) != null)
+			Tap(s, close.gameObject);
+	}
+
+	/// <summary>Opens the social hub with the HUD's button, on one of its tabs.</summary>
+	static SocialHubMenu OpenHub(GameSession s, string tab = "GangTab")
+	{
+		Home(s);
+		EngineCollection.StepUntil(() => Taps.Find("HUD/SocialHubButton") != null);
+		Tap(s, "HUD/SocialHubButton");
+		Tap(s, tab);
+		return SocialHubMenu.Instance;
 	}
 
 	/// <summary>Founds a gang through the hub's creation panel: name, description, then Create.</summary>
 	static SocialHubMenu FoundGang(GameSession s, string name, string description = "We sail")
 	{
 		SocialHubMenu hub = OpenHub(s);
-		CreateGang create = hub._creationPanel;
-		create.nameBoxInput.value = name;
-		create.descBoxText.text = description;
-		UICamera.Notify(create.createTribeButton, "OnClick", null);
-		s.Settle();
+		Taps.Type("_creationPanel/nameBoxInput", name);
+		Taps.Type("_creationPanel/DescriptionInput", description);
+		Tap(s, "_creationPanel/createTribeButton");
 		return hub;
+	}
+
+	/// <summary>The hub's search for players or gangs ("_playerButton", "_gangButton").</summary>
+	static SearchPanel Search(GameSession s, string type, string query)
+	{
+		SearchPanel search = OpenHub(s, "SearchTab")._searchPanel;
+		Tap(s, "_searchPanel/" + type);
+		Taps.Type("_searchPanel/_searchNameInput", query);
+		Frames(s);
+		return search;
+	}
+
+	/// <summary>A player's page as the More button of his row in the player search opens it.</summary>
+	static PlayerProfile Profile(GameSession s, string name, string id)
+	{
+		TopListItem row = null;
+		SearchPanel search = Search(s, "_playerButton", name);
+		EngineCollection.StepUntil(() => (row = Array.Find(search._resultList.GetComponentsInChildren<TopListItem>(), r => r.PlayerId == id)) != null);
+		Tap(s, row.MoreButton);
+		return GUIManager.Instance.GetCurrentInGameWindow().GetComponent<PlayerProfile>();
+	}
+
+	/// <summary>Types a name into the naming panel and taps OK. A player without a name is asked
+	/// for one when he founds a gang; a named one opens it from his own page.</summary>
+	static PlayerNaming Name(GameSession s, string name)
+	{
+		PlayerNaming naming = UnityEngine.Object.FindObjectOfType<PlayerNaming>();
+		if (naming == null && !GameManager.Instance.HasPlayerName)
+			FoundGang(s, "");
+		else if (naming == null)
+			Tap(s, Profile(s, GameManager.Instance.PlayerName, GameManager.Instance.PlayerId)._changePlayerName);
+		naming = UnityEngine.Object.FindObjectOfType<PlayerNaming>();
+		Taps.Type("PlayerNaming/InputScript", name);
+		Tap(s, Taps.Find("_inTutorial/OkButton") ?? Taps.Find("_outOfTutorial/OkButton"));
+		return naming;
 	}
 
 	/// <summary>Starts the game on another device against the same server, names that player
@@ -169,31 +164,15 @@ public class SocialJobTests
 		}
 	}
 
-	/// <summary>The gang's page as its list item's More button opens it.</summary>
-	static GangProfile OpenGang(GameSession s, TribeListItem item)
+	static JObject Kept(GameSession s, string pid)
 	{
-		UICamera.Notify(item.MoreButton, "OnClick", null);
-		Frames(s);
-		return GUIManager.Instance.GetCurrentInGameWindow().GetComponent<GangProfile>();
-	}
-
-	/// <summary>Types a name into the naming panel and taps OK.</summary>
-	static PlayerNaming Name(GameSession s, string name)
-	{
-		Ready(s);
-		RegisterSocialPrefabs();
-		PlayerNaming naming = GUIManager.Instance.ShowTutorialPlayerNaming().GetComponent<PlayerNaming>();
-		Host.Step();
-		naming.nameLbl.text = name;
-		naming.OkClicked();
-		s.Settle();
-		return naming;
+		return (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][pid]["record"];
 	}
 
 	// ---- 9. name, faction and profile
 
 	[Fact]
-	public void NamingIsFreeARenameCostsSkullsAndTheServerKeepsTheName()
+	public void NamingIsFreeARenameFromTheOwnPageCostsSkullsAndTheServerKeepsTheName()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
@@ -210,12 +189,7 @@ public class SocialJobTests
 			s.Restart();
 			Assert.Equal("Redbeard", GameManager.Instance.PlayerName);
 			Assert.Equal(0, GameManager.Instance.Skulls);
-
-			// The own profile shows the name the server keeps.
-			Ready(s);
-			PlayerProfile profile = GUIManager.Instance.ShowProfile(GameManager.Instance.PlayerId, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
-			s.Settle();
-			Assert.Contains("Redbeard", profile.playerText.text);
+			Assert.Contains("Redbeard", Profile(s, "Redbeard", GameManager.Instance.PlayerId).playerText.text);
 		}
 	}
 
@@ -262,23 +236,17 @@ public class SocialJobTests
 			string tribe = GameManager.Instance.TribeId;
 			Assert.False(string.IsNullOrEmpty(tribe));
 
-			// Editing: another symbol and colour, then Apply.
-			UICamera.Notify(hub._profilePanel._modifyButton, "OnClick", null);
-			Frames(s);
+			// Editing: another emblem, then Apply.
+			hub = OpenHub(s);
+			Tap(s, hub._profilePanel._modifyButton);
 			CreateGang create = hub._creationPanel;
-			TribeColorSelection symbol = new GameObject("symbol").AddComponent<TribeColorSelection>();
-			symbol.type = TribeColorSelection.Type.Symbol;
-			symbol.emblem = 5;
-			symbol.parentPanel = create;
-			UICamera.Notify(symbol.gameObject, "OnClick", null);
-			create.descBoxText.text = "We sail far";
-			UICamera.Notify(create.applyButton, "OnClick", null);
-			s.Settle();
+			Tap(s, Array.Find(create.symbolGrid.GetComponentsInChildren<TribeColorSelection>(), c => c.emblem == 5).gameObject);
+			Taps.Type("_creationPanel/DescriptionInput", "We sail far");
+			Tap(s, create.applyButton);
 
 			s.Restart();
 			Assert.Equal(tribe, GameManager.Instance.TribeId);
 			GangProfile profile = OpenHub(s)._profilePanel;
-			s.Settle();
 			Assert.Equal("Sea Dogs", profile.clanName.text);
 			Assert.Equal(5, GameManager.Instance.playerData.TribeInfo.emblem);
 		}
@@ -324,16 +292,24 @@ public class SocialJobTests
 		return p;
 	}
 
-	/// <summary>Finds the gang through the hub's search and opens its page.</summary>
+	/// <summary>Finds the gang through the hub's search and opens its page with its row's More button.</summary>
 	static GangProfile FindGang(GameSession s, string query)
 	{
-		SocialHubMenu hub = OpenHub(s);
-		hub._searchPanel.SetSearchType(SearchPanel.eSearchType.GANG);
-		hub._searchPanel._searchNameInput.value = query;
-		hub._searchPanel.Search(null);
-		Frames(s);
-		TribeListItem found = Array.Find(hub._searchPanel._resultList.GetComponentsInChildren<TribeListItem>(true), i => i.ClanNameLabel.text == "Sea Dogs");
-		return found == null ? null : OpenGang(s, found);
+		SearchPanel search = Search(s, "_gangButton", query);
+		TribeListItem found = Array.Find(search._resultList.GetComponentsInChildren<TribeListItem>(true), i => i.ClanNameLabel.text == "Sea Dogs");
+		if (found == null)
+			return null;
+		Tap(s, found.MoreButton);
+		return GUIManager.Instance.GetCurrentInGameWindow().GetComponent<GangProfile>();
+	}
+
+	/// <summary>The row of the own gang's page (members, applications) that fits, once it is shown.</summary>
+	static T Row<T>(GangProfile page, Predicate<T> fits) where T : Component
+	{
+		T row = null;
+		EngineCollection.StepUntil(() => (row = Array.Find(page.memberListGrid.GetComponentsInChildren<T>(true), fits)) != null);
+		Assert.NotNull(row);
+		return row;
 	}
 
 	/// <summary>The newcomer applies from the gang's page; the leader accepts on his device.</summary>
@@ -341,28 +317,18 @@ public class SocialJobTests
 	{
 		GangProfile page = FindGang(s, "sea");
 		EngineCollection.StepUntil(() => page.infoJoinButton.activeSelf);
-		UICamera.Notify(page.infoJoinButton, "OnClick", null);
-		Frames(s);
+		Tap(s, page.infoJoinButton);
 		Assert.Equal(string.Empty, GameManager.Instance.TribeId);
 
 		Play(s, p.Theirs);
-		GangProfile own = OpenHub(s)._profilePanel;
-		TribeApplicationPanel application = null;
-		EngineCollection.StepUntil(() => (application = Array.Find(own.memberListGrid.GetComponentsInChildren<TribeApplicationPanel>(true), a => a.PlayerId == p.Me)) != null);
-		Assert.NotNull(application);
-		UICamera.Notify(application.allowButton, "OnClick", null);
-		Frames(s);
+		Tap(s, Row<TribeApplicationPanel>(OpenHub(s)._profilePanel, a => a.PlayerId == p.Me).allowButton);
 		Play(s, p.Mine);
 	}
 
 	/// <summary>A member's profile as his row's More button in the own gang's page opens it.</summary>
 	static PlayerProfile MemberProfile(GameSession s, string id)
 	{
-		GangProfile own = OpenHub(s)._profilePanel;
-		TribeMemberPanel row = null;
-		EngineCollection.StepUntil(() => (row = Array.Find(own.memberListGrid.GetComponentsInChildren<TribeMemberPanel>(true), m => m.PlayerId == id)) != null);
-		UICamera.Notify(row._moreButton, "OnClick", null);
-		Frames(s);
+		Tap(s, Row<TribeMemberPanel>(OpenHub(s)._profilePanel, m => m.PlayerId == id)._moreButton);
 		return GUIManager.Instance.GetCurrentInGameWindow().GetComponent<PlayerProfile>();
 	}
 
@@ -384,30 +350,13 @@ public class SocialJobTests
 		}
 	}
 
-	/// <summary>The application or invitation row of a gang's page that fits, once it is shown.</summary>
-	static TribeApplicationPanel Row(GangProfile page, Predicate<TribeApplicationPanel> fits)
-	{
-		TribeApplicationPanel row = null;
-		EngineCollection.StepUntil(() => (row = Array.Find(page.memberListGrid.GetComponentsInChildren<TribeApplicationPanel>(true), fits)) != null);
-		Assert.NotNull(row);
-		return row;
-	}
-
 	/// <summary>The leader invites the player from his profile's invite button.</summary>
 	static PlayerProfile Invite(GameSession s, string pid)
 	{
-		Ready(s);
-		RegisterSocialPrefabs();
-		PlayerProfile profile = GUIManager.Instance.ShowProfile(pid, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
+		PlayerProfile profile = Profile(s, "Blackbeard", pid);
 		EngineCollection.StepUntil(() => profile.playerInviteButton.activeSelf);
-		UICamera.Notify(profile.playerInviteButton, "OnClick", null);
-		Frames(s);
+		Tap(s, profile.playerInviteButton);
 		return profile;
-	}
-
-	static JObject Kept(GameSession s, string pid)
-	{
-		return (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][pid]["record"];
 	}
 
 	[Fact]
@@ -419,25 +368,19 @@ public class SocialJobTests
 			Play(s, p.Theirs);
 			Invite(s, p.Me);
 			Assert.Equal(p.Tribe, (string)Kept(s, p.Me)["invitations"][0]);
-			PlayerProfile again = GUIManager.Instance.ShowProfile(p.Me, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
-			Frames(s);
-			Assert.False(again.playerInviteButton.activeSelf);
+			Assert.False(Profile(s, "Blackbeard", p.Me).playerInviteButton.activeSelf);
 
 			// The invited finds the invitation on the gang's page and joins.
 			Play(s, p.Mine);
-			TribeApplicationPanel invitation = Row(FindGang(s, "sea"), r => r.inviteInfo.activeSelf);
-			UICamera.Notify(invitation.joinButton, "OnClick", null);
-			Frames(s);
+			Tap(s, Row<TribeApplicationPanel>(FindGang(s, "sea"), r => r.inviteInfo.activeSelf).joinButton);
 			Assert.Equal(p.Tribe, GameManager.Instance.TribeId);
 			Assert.Empty(Kept(s, p.Me)["invitations"]);
 
-			// Leaving: the own gang's Leave button, then Yes.
+			// Leaving: the own gang's Leave button, then OK.
 			GangProfile own = OpenHub(s)._profilePanel;
 			EngineCollection.StepUntil(() => own.infoJoinButton.activeSelf);
-			UICamera.Notify(own.infoJoinButton, "OnClick", null);
-			Frames(s);
-			UnityEngine.Object.FindObjectOfType<OkCancelDialog>().OkClicked();
-			Frames(s);
+			Tap(s, own.infoJoinButton);
+			Tap(s, "OkCancelDialog/OkButton");
 			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
 			s.Restart();
 			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
@@ -456,32 +399,25 @@ public class SocialJobTests
 			{
 				GangProfile page = FindGang(s, "sea");
 				EngineCollection.StepUntil(() => page.infoJoinButton.activeSelf);
-				UICamera.Notify(page.infoJoinButton, "OnClick", null);
-				Frames(s);
+				Tap(s, page.infoJoinButton);
 				Assert.Equal(p.Me, (string)Tribe()["applications"][0]);
 				return page;
 			}
 
 			// Withdrawn by the applicant on the gang's page.
-			TribeApplicationPanel mine = Row(Apply(), r => r.PlayerId == p.Me);
-			UICamera.Notify(mine.cancelButton, "OnClick", null);
-			Frames(s);
+			Tap(s, Row<TribeApplicationPanel>(Apply(), r => r.PlayerId == p.Me).cancelButton);
 			Assert.Empty(Tribe()["applications"]);
 
 			// Refused by the leader.
 			Apply();
 			Play(s, p.Theirs);
-			TribeApplicationPanel application = Row(OpenHub(s)._profilePanel, r => r.PlayerId == p.Me);
-			UICamera.Notify(application.rejectButton, "OnClick", null);
-			Frames(s);
+			Tap(s, Row<TribeApplicationPanel>(OpenHub(s)._profilePanel, r => r.PlayerId == p.Me).rejectButton);
 			Assert.Empty(Tribe()["applications"]);
 
 			// Declined by the invited.
 			Invite(s, p.Me);
 			Play(s, p.Mine);
-			TribeApplicationPanel invitation = Row(FindGang(s, "sea"), r => r.inviteInfo.activeSelf);
-			UICamera.Notify(invitation.rejectJoinButton, "OnClick", null);
-			Frames(s);
+			Tap(s, Row<TribeApplicationPanel>(FindGang(s, "sea"), r => r.inviteInfo.activeSelf).rejectJoinButton);
 			Assert.Empty(Kept(s, p.Me)["invitations"]);
 			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
 		}
@@ -496,43 +432,50 @@ public class SocialJobTests
 			JoinGang(s, p);
 
 			// A member is offered no kick of his leader.
-			PlayerProfile leader = MemberProfile(s, p.Other);
-			Assert.False(leader.kickButton.activeSelf);
+			Assert.False(MemberProfile(s, p.Other).kickButton.activeSelf);
 
 			Play(s, p.Theirs);
-			PlayerProfile member = MemberProfile(s, p.Me);
-			UICamera.Notify(member.promoteScript.gameObject, "OnClick", null);
-			Frames(s);
+			Tap(s, MemberProfile(s, p.Me).promoteScript.gameObject);
 			Play(s, p.Mine);
 			Assert.Equal(BaseTribePanel.TribeRole.VETERAN, GameManager.Instance.playerData.TribeInfo.role);
 
 			Play(s, p.Theirs);
-			member = MemberProfile(s, p.Me);
-			UICamera.Notify(member.demoteScript.gameObject, "OnClick", null);
-			Frames(s);
-			member = MemberProfile(s, p.Me);
+			Tap(s, MemberProfile(s, p.Me).demoteScript.gameObject);
+			PlayerProfile member = MemberProfile(s, p.Me);
 			Assert.True(member.kickButton.activeSelf);
-			UICamera.Notify(member.kickScript.gameObject, "OnClick", null);
-			Frames(s);
+			Tap(s, member.kickScript.gameObject);
 
 			Play(s, p.Mine);
 			Assert.Equal(string.Empty, GameManager.Instance.TribeId);
 		}
 	}
 
-	// ---- 5. gang chat and reporting a line
+	// ---- 7. friends and private messages
 
-	/// <summary>Opens the chat window on the gang's channel.</summary>
-	static SocialHubChat OpenGangChat(GameSession s)
+	/// <summary>I ask the other from his row in the player search; he accepts in his friends list.</summary>
+	static void BecomeFriends(GameSession s, Pair p)
 	{
-		Ready(s);
-		RegisterSocialPrefabs();
-		GUIManager.Instance.HideCurrentInGamePanelImmediate();
-		SocialHubChat chat = GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.CHAT_WINDOW).GetComponentInChildren<SocialHubChat>();
-		Frames(s);
-		chat.SetChat(SocialHubChat.ChatType.TribeChat);
-		Frames(s);
-		return chat;
+		SearchPanel search = Search(s, "_playerButton", "red");
+		Tap(s, search._resultList.GetComponentsInChildren<SearchItem>(true)[0].addButton.gameObject);
+		Tap(s, "FriendRequestSendDialog/OkButton");
+
+		Play(s, p.Theirs);
+		FriendsPanel friends = OpenHub(s, "FriendsTab")._friendsPanel;
+		FriendItem invite = friends._friendTable.GetComponentsInChildren<FriendItem>(true)[0];
+		Assert.True(invite.isInvite);
+		Tap(s, invite.acceptButton);
+		Assert.True(GameManager.Instance.IsFriend(p.Me));
+
+		Play(s, p.Mine);
+		EngineCollection.StepUntil(() => GameManager.Instance.IsFriend(p.Other));
+		Assert.True(GameManager.Instance.IsFriend(p.Other));
+	}
+
+	/// <summary>The chat with a friend, opened from his page's message button.</summary>
+	static SocialHubChat Chat(GameSession s, string name, string id)
+	{
+		Tap(s, Profile(s, name, id).MSGButton);
+		return UnityEngine.Object.FindObjectOfType<SocialHubChat>();
 	}
 
 	static TribeChatListItem Line(SocialHubChat chat, string text)
@@ -540,93 +483,11 @@ public class SocialJobTests
 		return Array.Find(chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true), i => i.Message.text.Contains(text));
 	}
 
-	[Fact]
-	public void AMemberWritesInTheGangChatWhoseLeaderReadsAndReportsIt()
+	/// <summary>Types a line into the chat and taps Send.</summary>
+	static void Write(GameSession s, SocialHubChat chat, string text)
 	{
-		using (GameSession s = new GameSession(veteran: true))
-		{
-			Pair p = LeaderAndNewcomer(s);
-			JoinGang(s, p);
-
-			SocialHubChat chat = OpenGangChat(s);
-			int lines = chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length;
-			chat.input.value = "   ";
-			UICamera.Notify(chat.sendButton, "OnClick", null);
-			Frames(s);
-			Assert.Equal(lines, chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length);
-
-			chat.input.value = "Ahoy mateys";
-			UICamera.Notify(chat.sendButton, "OnClick", null);
-			EngineCollection.StepUntil(() => Line(chat, "Ahoy mateys") != null);
-			Assert.NotNull(Line(chat, "Ahoy mateys"));
-
-			Play(s, p.Theirs);
-			chat = OpenGangChat(s);
-			EngineCollection.StepUntil(() => Line(chat, "Ahoy mateys") != null);
-			UICamera.Notify(Line(chat, "Ahoy mateys").ReportButton, "OnClick", null);
-			Frames(s);
-			string kept = File.ReadAllText(s.Server.DataFile);
-			Assert.Contains("\"reports\"", kept);
-			Assert.Matches("\"reports\": \\[\\s*\\{[^\\]]*Ahoy mateys", kept);
-		}
-	}
-
-	// ---- 6. donations
-
-	[Fact]
-	public void AMemberWithoutAMadAlchemistCannotAskTheGangForConsumables()
-	{
-		using (GameSession s = new GameSession(veteran: true))
-		{
-			Pair p = LeaderAndNewcomer(s);
-			JoinGang(s, p);
-			SocialHubChat chat = OpenGangChat(s);
-			DateTime asked = GameManager.Instance.DonationRequestTime;
-			UICamera.Notify(chat.requestDonationButton, "OnClick", null);
-			Frames(s);
-			Assert.Equal(asked, GameManager.Instance.DonationRequestTime);
-			Assert.Matches("\"donations\": \\{\\}", File.ReadAllText(s.Server.DataFile));
-		}
-	}
-
-	// ---- 7. friends and private messages
-
-	static SocialHubChat Chat(GameSession s, string with)
-	{
-		Ready(s);
-		RegisterSocialPrefabs();
-		SocialHubChat chat = GUIManager.Instance.ShowPlayerChat(with).GetComponentInChildren<SocialHubChat>();
-		Frames(s);
-		return chat;
-	}
-
-	/// <summary>I ask the other through the player search; he accepts in his friends list.</summary>
-	static void BecomeFriends(GameSession s, Pair p)
-	{
-		SocialHubMenu hub = OpenHub(s);
-		hub._searchPanel.SetSearchType(SearchPanel.eSearchType.PLAYER);
-		hub._searchPanel._searchNameInput.value = "red";
-		hub._searchPanel.Search(null);
-		Frames(s);
-		SearchItem found = hub._searchPanel._resultList.GetComponentsInChildren<SearchItem>(true)[0];
-		UICamera.Notify(found.addButton.gameObject, "OnClick", null);
-		Frames(s);
-		UnityEngine.Object.FindObjectOfType<FriendRequestDialog>().OkClicked();
-		Frames(s);
-
-		Play(s, p.Theirs);
-		FriendsPanel friends = OpenHub(s)._friendsPanel;
-		NGUITools.SetActive(friends.gameObject, true);
-		Frames(s);
-		FriendItem invite = friends._friendTable.GetComponentsInChildren<FriendItem>(true)[0];
-		Assert.True(invite.isInvite);
-		UICamera.Notify(invite.acceptButton, "OnClick", null);
-		Frames(s);
-		Assert.True(GameManager.Instance.IsFriend(p.Me));
-
-		Play(s, p.Mine);
-		EngineCollection.StepUntil(() => GameManager.Instance.IsFriend(p.Other));
-		Assert.True(GameManager.Instance.IsFriend(p.Other));
+		Taps.Type("ChatWindow/input", text);
+		Tap(s, chat.sendButton);
 	}
 
 	[Fact]
@@ -636,13 +497,10 @@ public class SocialJobTests
 		{
 			Pair p = LeaderAndNewcomer(s);
 			BecomeFriends(s, p);
-			SocialHubChat chat = Chat(s, p.Other);
-			chat.input.value = "Fair winds";
-			UICamera.Notify(chat.sendButton, "OnClick", null);
-			Frames(s);
+			Write(s, Chat(s, "Redbeard", p.Other), "Fair winds");
 
 			Play(s, p.Theirs);
-			chat = Chat(s, p.Me);
+			SocialHubChat chat = Chat(s, "Blackbeard", p.Me);
 			EngineCollection.StepUntil(() => Line(chat, "Fair winds") != null);
 			Assert.NotNull(Line(chat, "Fair winds"));
 		}
@@ -655,13 +513,9 @@ public class SocialJobTests
 		{
 			Pair p = LeaderAndNewcomer(s);
 			BecomeFriends(s, p);
-			Ready(s);
-			RegisterSocialPrefabs();
-			PlayerProfile profile = GUIManager.Instance.ShowProfile(p.Other, PanelContainer.ContainerID.PLAYERPROFILE).GetComponent<PlayerProfile>();
-			Frames(s);
+			PlayerProfile profile = Profile(s, "Redbeard", p.Other);
 			Assert.True(profile.removeFriendScript.gameObject.activeSelf);
-			UICamera.Notify(profile.removeFriendScript.gameObject, "OnClick", null);
-			Frames(s);
+			Tap(s, profile.removeFriendScript.gameObject);
 			Assert.False(GameManager.Instance.IsFriend(p.Other));
 
 			s.Restart();
@@ -670,62 +524,124 @@ public class SocialJobTests
 			Play(s, p.Theirs);
 			s.Settle();
 			Assert.False(GameManager.Instance.IsFriend(p.Me));
-			FriendsPanel friends = OpenHub(s)._friendsPanel;
-			NGUITools.SetActive(friends.gameObject, true);
-			Frames(s);
-			Assert.Empty(friends._friendTable.GetComponentsInChildren<FriendItem>(true));
+			Assert.Empty(OpenHub(s, "FriendsTab")._friendsPanel._friendTable.GetComponentsInChildren<FriendItem>(true));
 		}
 	}
 
-	// ---- 8. gifts
+	// ---- 5. gang chat and reporting a line; 6. donations
+
+	/// <summary>The gang's channel of the chat window, opened from a friend's chat.</summary>
+	static SocialHubChat GangChat(GameSession s, string friend, string id)
+	{
+		SocialHubChat chat = Chat(s, friend, id);
+		Tap(s, chat.tribeChatSelection.gameObject);
+		return chat;
+	}
 
 	[Fact]
-	public void AMemberSendsHisLeaderOneGiftADay()
+	public void AMemberWritesInTheGangChatWhoseLeaderReadsAndReportsIt()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Pair p = LeaderAndNewcomer(s);
+			JoinGang(s, p);
+			BecomeFriends(s, p);
+
+			SocialHubChat chat = GangChat(s, "Redbeard", p.Other);
+			int lines = chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length;
+			Write(s, chat, "   ");
+			Assert.Equal(lines, chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length);
+
+			Write(s, chat, "Ahoy mateys");
+			EngineCollection.StepUntil(() => Line(chat, "Ahoy mateys") != null);
+			Assert.NotNull(Line(chat, "Ahoy mateys"));
+			// Asking the gang for consumables without a Mad Alchemist asks nothing.
+			DateTime asked = GameManager.Instance.DonationRequestTime;
+			Tap(s, chat.requestDonationButton);
+			Assert.Equal(asked, GameManager.Instance.DonationRequestTime);
+			Assert.Matches("\"donations\": \\{\\}", File.ReadAllText(s.Server.DataFile));
+
+			Play(s, p.Theirs);
+			chat = GangChat(s, "Blackbeard", p.Me);
+			EngineCollection.StepUntil(() => Line(chat, "Ahoy mateys") != null);
+			Tap(s, Line(chat, "Ahoy mateys").ReportButton);
+			string kept = File.ReadAllText(s.Server.DataFile);
+			Assert.Matches("\"reports\": \\[\\s*\\{[^\\]]*Ahoy mateys", kept);
+		}
+	}
+
+	[Fact]
+	public void AGangMateSeesADonationRequestAsALineHeMayDonateTo()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Pair p = LeaderAndNewcomer(s);
+			JoinGang(s, p);
+			BecomeFriends(s, p);
+			// The leader's request for consumables, as his Mad Alchemist sends it.
+			using (HttpClient http = new HttpClient())
+			{
+				string data = "{\"tribe\":\"" + p.Tribe + "\"}";
+				http.PostAsync(s.Server.Url + "/gang_consumable/request/" + p.Other, new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
+			}
+
+			SocialHubChat chat = GangChat(s, "Redbeard", p.Other);
+			TribeChatDonation line = null;
+			EngineCollection.StepUntil(() => (line = chat.tribeChatGrid.GetComponentInChildren<TribeChatDonation>()) != null && line.DonateButton.activeSelf);
+			Assert.Equal("Redbeard", line.transform.FindChild("Name").GetComponent<UILabel>().text);
+			Assert.True(line.DonateButton.activeSelf);
+		}
+	}
+
+	// ---- 8. gifts and visits
+
+	[Fact]
+	public void AMemberSendsHisLeaderOneGiftADayWhichTheLeaderDigsUp()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
 			Pair p = LeaderAndNewcomer(s);
 			JoinGang(s, p);
 
-			GangProfile own = OpenHub(s)._profilePanel;
-			TribeMemberPanel leader = null;
-			EngineCollection.StepUntil(() => (leader = Array.Find(own.memberListGrid.GetComponentsInChildren<TribeMemberPanel>(true), m => m.PlayerId == p.Other)) != null);
-			UICamera.Notify(leader._giftButton, "OnClick", null);
-			Frames(s);
-			SendGiftDialog dialog = UnityEngine.Object.FindObjectOfType<SendGiftDialog>();
-			dialog.messageInput.value = "For the crew";
-			dialog.SendClicked();
-			Frames(s);
+			Tap(s, Row<TribeMemberPanel>(OpenHub(s)._profilePanel, m => m.PlayerId == p.Other)._giftButton);
+			Taps.Type("SendGiftDialog/messageInput", "For the crew");
+			Tap(s, "SendGiftDialog/SendButton");
 			Assert.Matches("\"barrels_received\": 1\\b", File.ReadAllText(s.Server.DataFile));
 
 			// A second gift the same day: no dialog, the once-a-day message instead.
-			own = OpenHub(s)._profilePanel;
-			EngineCollection.StepUntil(() => (leader = Array.Find(own.memberListGrid.GetComponentsInChildren<TribeMemberPanel>(true), m => m.PlayerId == p.Other)) != null);
-			UICamera.Notify(leader._giftButton, "OnClick", null);
-			Frames(s);
+			Tap(s, Row<TribeMemberPanel>(OpenHub(s)._profilePanel, m => m.PlayerId == p.Other)._giftButton);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<SendGiftDialog>());
 			Assert.Matches("\"barrels_received\": 1\\b", File.ReadAllText(s.Server.DataFile));
+
+			// The leader finds the barrel on his beach, digs it up and takes what it holds.
+			Play(s, p.Theirs);
+			Home(s);
+			int gold = GameManager.Instance.GetGoldAmount();
+			Taps.Touch(Building.GetBuilding(eBuildingType.GIFT_BARREL).GetComponentInChildren<GiftBarrel>().gameObject);
+			EngineCollection.StepUntil(() => Taps.Find("Gift_PopUp/_okButton") != null);
+			Assert.Equal("For the crew", UnityEngine.Object.FindObjectOfType<GiftPopUp>()._messageLabel.text);
+			Tap(s, "Gift_PopUp/_okButton");
+			Assert.True(GameManager.Instance.GetGoldAmount() > gold);
+			s.Restart();
+			Assert.Null(Building.GetBuilding(eBuildingType.GIFT_BARREL));
 		}
 	}
 
-	// ---- 8. visits
-
 	[Fact]
-	public void TheVisitButtonOfAPrivateChatLoadsTheOtherPlayersBase()
+	public void TheVisitButtonOfAFriendsChatLoadsHisBase()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			string mansion = null;
-			string other = OtherPlayer(s, "Redbeard", () => mansion = BuildingManager.Instance.dataList.Find(d => d.Type == eBuildingType.MANSION).Id);
-			SocialHubChat chat = Chat(s, other);
-			UICamera.Notify(chat.visitButton.gameObject, "OnClick", null);
-			Frames(s);
-			// The squad selection screen's Go.
+			Pair p = LeaderAndNewcomer(s);
+			BecomeFriends(s, p);
+			Tap(s, Chat(s, "Redbeard", p.Other).visitButton.gameObject);
+			// The squad selection screen's Go (that screen is the army's).
 			SquadSelectionScreen.instance.Go();
 			EngineCollection.StepUntil(() => GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND_STRONGHOLD && BuildingManager.Instance.FriendBuildingsReceived);
 
-			Assert.Equal(other, GameManager.Instance.CurrentLevel.PlayerId);
-			Assert.Contains(Building.AllInstances, b => b.Data != null && b.Data.Id == mansion);
+			Assert.Equal(p.Other, GameManager.Instance.CurrentLevel.PlayerId);
+			JObject his = (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][p.Other]["buildings"];
+			Assert.Contains(Building.AllInstances, b => b.Data != null && his[b.Data.Id] != null);
 		}
 	}
 
