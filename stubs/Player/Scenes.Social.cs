@@ -6,13 +6,9 @@ public static partial class Scenes
 {
 	static partial void RegisterSocial()
 	{
-		NamedPrefabs["ChatWindow"] = typeof(SocialHubChat);
-		NamedPrefabs["Search_Item"] = typeof(TribeListItem);
 		NamedPrefabs["TribeMember"] = typeof(TribeMemberPanel);
 		NamedPrefabs["TribeApplication"] = typeof(TribeApplicationPanel);
-		NamedPrefabs["FriendRequestSendDialog"] = typeof(FriendRequestDialog);
 		NamedPrefabs["Friend_Item"] = typeof(FriendItem);
-		NamedPrefabs["TribeChat_DonationRequest"] = typeof(TribeChatDonation);
 		NamedPrefabs["Gift_PopUp"] = typeof(GiftPopUp);
 		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
 		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
@@ -83,22 +79,8 @@ public static partial class Scenes
 				glow.gameObject.AddComponent<UISprite>();
 		});
 		// A friend request's dialog and a question's: their OK and cancel buttons.
-		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FriendRequestDialog dialog = go.AddComponent<FriendRequestDialog>();
-			FillFields(dialog);
-			Button(go, "OkButton", dialog, "OkClicked");
-			Button(go, "CancelButton", dialog, "CancelClicked");
-		});
-		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go =>
-		{
-			go.AddComponent<UIPanel>();
-			OkCancelDialog dialog = go.AddComponent<OkCancelDialog>();
-			FillFields(dialog);
-			Button(go, "OkButton", dialog, "OkClicked");
-			Button(go, "CancelButton", dialog, "CancelClicked");
-		});
+		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => Dialog<FriendRequestDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
+		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => Dialog<OkCancelDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
 		// A gang's page opened from a search or a profile, and its close button.
 		Host.RegisterPrefab("GUI/Panels/GangProfile", go =>
 		{
@@ -107,14 +89,7 @@ public static partial class Scenes
 			Child(go, "CloseButton").AddComponent<CloseButton>();
 		});
 		// The dialog of a gift: its send and close buttons.
-		Host.RegisterPrefab("GUI/Panels/SendGiftDialog", go =>
-		{
-			go.AddComponent<UIPanel>();
-			SendGiftDialog dialog = go.AddComponent<SendGiftDialog>();
-			FillFields(dialog);
-			Button(go, "SendButton", dialog, "SendClicked");
-			Button(go, "CloseButton", dialog, "CloseClicked");
-		});
+		Host.RegisterPrefab("GUI/Panels/SendGiftDialog", go => Dialog<SendGiftDialog>(go, "SendButton", "SendClicked", "CloseButton", "CloseClicked"));
 		// The emblem and colour buttons of the gang editor.
 		Host.RegisterPrefab("GUI/Buttons/TribeColorSelection", go =>
 		{
@@ -127,6 +102,17 @@ public static partial class Scenes
 			go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 			FillFields(go.AddComponent<GiftBarrel>());
 		});
+	}
+
+	/// <summary>A dialog: its panel, its component and its buttons, each given as a name and the
+	/// method of the component it calls.</summary>
+	static void Dialog<T>(GameObject go, params string[] buttons) where T : MonoBehaviour
+	{
+		go.AddComponent<UIPanel>();
+		T dialog = go.AddComponent<T>();
+		FillFields(dialog);
+		for (int i = 0; i + 1 < buttons.Length; i += 2)
+			Button(go, buttons[i], dialog, buttons[i + 1]);
 	}
 
 	/// <summary>A button that calls a method of a component when tapped.</summary>

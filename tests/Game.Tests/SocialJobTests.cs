@@ -154,16 +154,6 @@ public class SocialJobTests
 		s.Restart();
 	}
 
-	/// <summary>A raid the attacker won with three stars, as the game reports it to the server.</summary>
-	static void WonRaid(GameSession s, string attacker, string defender)
-	{
-		using (HttpClient http = new HttpClient())
-		{
-			string data = "{\"attacker\":\"" + attacker + "\",\"defender\":\"" + defender + "\",\"stars\":3}";
-			http.PostAsync(s.Server.Url + "/notoriety", new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
-		}
-	}
-
 	static JObject Kept(GameSession s, string pid)
 	{
 		return (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][pid]["record"];
@@ -286,7 +276,6 @@ public class SocialJobTests
 		Name(s, "Redbeard");
 		FoundGang(s, "Sea Dogs");
 		p.Tribe = GameManager.Instance.TribeId;
-		WonRaid(s, p.Other, p.Me);
 		Play(s, p.Mine);
 		Name(s, "Blackbeard");
 		return p;
