@@ -152,6 +152,12 @@ public class SocialJobTests
 		((System.Collections.IDictionary)typeof(Cache).GetField("s_Entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
 		s.Restart();
+		// A new device's player is a veteran too, as the session's own is.
+		if (TutorialsManager.Instance.AnyMainTutorialsLeftToDo())
+		{
+			GameSession.CompleteTutorials();
+			s.Restart();
+		}
 	}
 
 	static JObject Kept(GameSession s, string pid)
