@@ -282,6 +282,12 @@ public class SocialJobTests
 		Name(s, "Redbeard");
 		FoundGang(s, "Sea Dogs");
 		p.Tribe = GameManager.Instance.TribeId;
+		// The leader has won a raid against me: the search lists no gang without glory.
+		using (HttpClient http = new HttpClient())
+		{
+			string data = "{\"attacker\":\"" + p.Other + "\",\"defender\":\"" + p.Me + "\",\"stars\":3}";
+			http.PostAsync(s.Server.Url + "/notoriety", new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
+		}
 		Play(s, p.Mine);
 		Name(s, "Blackbeard");
 		return p;
