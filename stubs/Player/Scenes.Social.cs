@@ -54,33 +54,11 @@ public static partial class Scenes
 			PlayerNaming naming = go.AddComponent<PlayerNaming>();
 			FillFields(naming);
 			naming.InputScript.label = naming.nameLbl;
-			Button(naming._inTutorial, "OkButton", naming, "OkClicked");
-			Button(naming._outOfTutorial, "OkButton", naming, "OkClicked");
+			Button(Child(naming._inTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
+			Button(Child(naming._outOfTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
 		});
-		// The chest a gang's new member is given opens here: two card places to reveal its cards in
-		// turn, between side panels that slide open.
-		Host.RegisterPrefab("GUI/Panels/ChestOpeningPanel", go =>
-		{
-			go.AddComponent<UIPanel>();
-			RewardPanel panel = go.AddComponent<RewardPanel>();
-			panel._cards = new ChestOpeningCard[2];
-			for (int i = 0; i < panel._cards.Length; i++)
-			{
-				FillFields(panel._cards[i] = Child(go, "card" + i).AddComponent<ChestOpeningCard>(), 1);
-				panel._cards[i]._chestAnimation.glowObject_1.AddComponent<UISprite>();
-				panel._cards[i]._chestAnimation.glowObject_2.AddComponent<UISprite>();
-			}
-			panel._leftRectPanel = Child(go, "_leftRectPanel").AddComponent<PanelOffsetAnimation>();
-			panel._rightRectPanel = Child(go, "_rightRectPanel").AddComponent<PanelOffsetAnimation>();
-			panel._leftRectPanel.gameObject.AddComponent<UIPanel>();
-			panel._rightRectPanel.gameObject.AddComponent<UIPanel>();
-			FillFields(panel);
-			foreach (TweenAlpha glow in new[] { panel._rewardGlow, panel._topBinary, panel._bottomBinary })
-				glow.gameObject.AddComponent<UISprite>();
-		});
-		// A friend request's dialog and a question's: their OK and cancel buttons.
+		// A friend request's dialog: its OK and cancel buttons.
 		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => Dialog<FriendRequestDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
-		Host.RegisterPrefab("GUI/Panels/OkCancelDialog", go => Dialog<OkCancelDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
 		// A gang's page opened from a search or a profile, and its close button.
 		Host.RegisterPrefab("GUI/Panels/GangProfile", go =>
 		{
@@ -102,25 +80,6 @@ public static partial class Scenes
 			go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 			FillFields(go.AddComponent<GiftBarrel>());
 		});
-	}
-
-	/// <summary>A dialog: its panel, its component and its buttons, each given as a name and the
-	/// method of the component it calls.</summary>
-	static void Dialog<T>(GameObject go, params string[] buttons) where T : MonoBehaviour
-	{
-		go.AddComponent<UIPanel>();
-		T dialog = go.AddComponent<T>();
-		FillFields(dialog);
-		for (int i = 0; i + 1 < buttons.Length; i += 2)
-			Button(go, buttons[i], dialog, buttons[i + 1]);
-	}
-
-	/// <summary>A button that calls a method of a component when tapped.</summary>
-	static GameObject Button(GameObject parent, string name, MonoBehaviour target, string method)
-	{
-		GameObject button = Child(parent, name);
-		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
-		return button;
 	}
 
 	// The hub holds the gang's panels (its creation and its page), the search and the friends. Its
