@@ -74,11 +74,13 @@ public static partial class Scenes
 			go.AddComponent<UISprite>();
 			FillFields(go.AddComponent<TribeColorSelection>());
 		});
-		// A gift barrel's model: the chest a tap on it opens.
+		// A gift barrel's model: the buried chest, which a tap digs up; its box holds the building's
+		// own (four high), so a tap lands on the chest.
 		Host.RegisterPrefab("GIFT_BARREL_Model", go =>
 		{
-			go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
-			FillFields(go.AddComponent<GiftBarrel>());
+			GameObject chest = Child(go, "Chest");
+			chest.AddComponent<BoxCollider>().size = new Vector3(2f, 5f, 2f);
+			FillFields(chest.AddComponent<GiftBarrel>());
 		});
 	}
 

@@ -160,6 +160,13 @@ public class SocialJobTests
 		}
 	}
 
+	/// <summary>Sets up state through the server stand-in's route: posts the data to the path.</summary>
+	static void Post(GameSession s, string path, string data)
+	{
+		using (HttpClient http = new HttpClient())
+			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
+	}
+
 	static JObject Kept(GameSession s, string pid)
 	{
 		return (JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][pid]["record"];
@@ -283,11 +290,7 @@ public class SocialJobTests
 		FoundGang(s, "Sea Dogs");
 		p.Tribe = GameManager.Instance.TribeId;
 		// The leader has won a raid against me: the search lists no gang without glory.
-		using (HttpClient http = new HttpClient())
-		{
-			string data = "{\"attacker\":\"" + p.Other + "\",\"defender\":\"" + p.Me + "\",\"stars\":3}";
-			http.PostAsync(s.Server.Url + "/notoriety", new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
-		}
+		Post(s, "/notoriety", "{\"attacker\":\"" + p.Other + "\",\"defender\":\"" + p.Me + "\",\"stars\":3}");
 		Play(s, p.Mine);
 		Name(s, "Blackbeard");
 		return p;
@@ -614,7 +617,9 @@ public class SocialJobTests
 			Assert.Null(UnityEngine.Object.FindObjectOfType<SendGiftDialog>());
 			Assert.Matches("\"barrels_received\": 1\\b", File.ReadAllText(s.Server.DataFile));
 
-			// The leader finds the barrel on his beach, digs it up and takes what it holds.
+			// The leader, who has spent half his gold and rum, finds the barrel on his beach, digs it
+			// up and takes what it holds.
+			Post(s, "/players/" + p.Other, "{\"gold\":500,\"rum\":500}");
 			Play(s, p.Theirs);
 			Home(s);
 			int gold = GameManager.Instance.GetGoldAmount();
