@@ -588,7 +588,7 @@ public class CreateGang : BaseTribePanel
 
 		JALROTIA_JSONObject json = new JALROTIA_JSONObject(JALROTIA_JSONObject.Type.OBJECT);
 		json.AddField("action", "updateinfo");
-		json.AddField("name", name );
+		json.AddField("name", bannerNameText.text );
 		json.AddField("description", gangDescription);
 		json.AddField("primary_color", _newTribePrimaryColor.ToString());
 		json.AddField("secondary_color", _newTribeSecondaryColor.ToString());

@@ -1366,6 +1366,7 @@ public class GameManager : Singleton<GameManager>
             if (playerData.PlayerId == playerId)
             {
                 Debug.Log(name + ": Player loaded already, abort.");
+                PlayerLoaded = true;
                 return;
             }
 

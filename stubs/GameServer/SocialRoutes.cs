@@ -313,7 +313,7 @@ public sealed partial class Server
 
 	/// <summary>
 	/// The gang actions: requestjoin (joins at once when invited, else applies), acceptjoin,
-	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers; not the name).
+	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers).
 	/// </summary>
 	private object ModifyTribe(Call call)
 	{
@@ -405,10 +405,9 @@ public sealed partial class Server
 				string editor = call.F("id").Length > 0 ? call.F("id") : pid;
 				if (RoleRank(RoleOf(editor)) < RoleRank("OFFICER"))
 					return Error("not allowed");
-				// The name stays as founded: the client's edit form has no name box (its "name" is the panel's).
 				foreach (string field in TribeFields)
 				{
-					if (call.D(field) != null && field != "name")
+					if (call.D(field) != null)
 						tribe[field] = call.D(field).DeepClone();
 				}
 				return new JObject { ["tribe"] = tid };

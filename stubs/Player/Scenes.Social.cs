@@ -10,6 +10,7 @@ public static partial class Scenes
 		NamedPrefabs["TribeApplication"] = typeof(TribeApplicationPanel);
 		NamedPrefabs["Friend_Item"] = typeof(FriendItem);
 		NamedPrefabs["Gift_PopUp"] = typeof(GiftPopUp);
+		NamedPrefabs["ChatChannelSelection"] = typeof(ChannelSelectionItem);
 		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
 		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
 		Host.RegisterPrefab("GUI/Panels/ChatWindow", go =>
@@ -47,12 +48,12 @@ public static partial class Scenes
 				Child(go, label).AddComponent<UILabel>();
 		});
 		// The naming panel: the name typed shows on its label; its OK button, in and after the
-		// tutorial, checks the name.
+		// tutorial, checks the name while its rudder turns.
 		Host.RegisterPrefab("GUI/Tutorial/PlayerNaming", go =>
 		{
 			go.AddComponent<UIPanel>();
 			PlayerNaming naming = go.AddComponent<PlayerNaming>();
-			FillFields(naming);
+			FillFields(naming, 1);
 			naming.InputScript.label = naming.nameLbl;
 			Button(Child(naming._inTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
 			Button(Child(naming._outOfTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
@@ -151,6 +152,9 @@ public static partial class Scenes
 		GameObject button = Child(hud.gameObject, "SocialHubButton");
 		button.AddComponent<HUDElement>().ElementType = eHUDElement.SOCIAL_HUB;
 		button.AddComponent<OpenBattleLog>();
+		// The chat's button opens the chat window on its rooms: the global, the gang's, the friends'.
+		hud.chatButton.AddComponent<HUDElement>().ElementType = eHUDElement.CHAT;
+		hud.chatButton.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CHAT_WINDOW;
 		// A friend's stronghold: the gift barrel to send him.
 		GameObject friendLayer = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
 		GameObject gift = Child(friendLayer, "GiftBarrelItem");

@@ -76,12 +76,18 @@ public class SocialJobTests
 			Tap(s, close.gameObject);
 	}
 
+	/// <summary>Back at the stronghold, taps a button of the HUD once it shows.</summary>
+	static void TapHud(GameSession s, string button)
+	{
+		Home(s);
+		EngineCollection.StepUntil(() => Taps.Find("HUD/" + button) != null);
+		Tap(s, "HUD/" + button);
+	}
+
 	/// <summary>Opens the social hub with the HUD's button, on one of its tabs.</summary>
 	static SocialHubMenu OpenHub(GameSession s, string tab = "GangTab")
 	{
-		Home(s);
-		EngineCollection.StepUntil(() => Taps.Find("HUD/SocialHubButton") != null);
-		Tap(s, "HUD/SocialHubButton");
+		TapHud(s, "SocialHubButton");
 		Tap(s, tab);
 		return SocialHubMenu.Instance;
 	}
@@ -152,19 +158,24 @@ public class SocialJobTests
 		((System.Collections.IDictionary)typeof(Cache).GetField("s_Entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
 		s.Restart();
-		// A new device's player is a veteran too, as the session's own is.
-		if (TutorialsManager.Instance.AnyMainTutorialsLeftToDo())
-		{
+		// A new device's player is a veteran too, as the session's own is, who has told the age gate
+		// of his first start that he is old enough for the chat.
+		bool newcomer = TutorialsManager.Instance.AnyMainTutorialsLeftToDo();
+		if (newcomer)
 			GameSession.CompleteTutorials();
+		if (newcomer || !GameManager.Instance.IsValidAge())
+		{
+			s.Settle();
+			Post(s, "/players/" + GameManager.Instance.PlayerId, GameManager.Instance.PlayerId, "{\"age_gate\":true}");
 			s.Restart();
 		}
 	}
 
-	/// <summary>Sets up state through the server stand-in's route: posts the data to the path.</summary>
-	static void Post(GameSession s, string path, string data)
+	/// <summary>Sets up state through the server stand-in's route: posts the player's id and the data to the path.</summary>
+	static void Post(GameSession s, string path, string id, string data)
 	{
 		using (HttpClient http = new HttpClient())
-			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
+			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(new Dictionary<string, string> { { "id", id }, { "data", data } })).Result.EnsureSuccessStatusCode();
 	}
 
 	static JObject Kept(GameSession s, string pid)
@@ -290,7 +301,7 @@ public class SocialJobTests
 		FoundGang(s, "Sea Dogs");
 		p.Tribe = GameManager.Instance.TribeId;
 		// The leader has won a raid against me: the search lists no gang without glory.
-		Post(s, "/notoriety", "{\"attacker\":\"" + p.Other + "\",\"defender\":\"" + p.Me + "\",\"stars\":3}");
+		Post(s, "/notoriety", p.Other, "{\"attacker\":\"" + p.Other + "\",\"defender\":\"" + p.Me + "\",\"stars\":3}");
 		Play(s, p.Mine);
 		Name(s, "Blackbeard");
 		return p;
@@ -534,10 +545,11 @@ public class SocialJobTests
 
 	// ---- 5. gang chat and reporting a line; 6. donations
 
-	/// <summary>The gang's channel of the chat window, opened from a friend's chat.</summary>
-	static SocialHubChat GangChat(GameSession s, string friend, string id)
+	/// <summary>The gang's room of the chat window, which the HUD's chat button opens.</summary>
+	static SocialHubChat GangChat(GameSession s)
 	{
-		SocialHubChat chat = Chat(s, friend, id);
+		TapHud(s, "chatButton");
+		SocialHubChat chat = UnityEngine.Object.FindObjectOfType<SocialHubChat>();
 		Tap(s, chat.tribeChatSelection.gameObject);
 		return chat;
 	}
@@ -549,9 +561,8 @@ public class SocialJobTests
 		{
 			Pair p = LeaderAndNewcomer(s);
 			JoinGang(s, p);
-			BecomeFriends(s, p);
 
-			SocialHubChat chat = GangChat(s, "Redbeard", p.Other);
+			SocialHubChat chat = GangChat(s);
 			int lines = chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length;
 			Write(s, chat, "   ");
 			Assert.Equal(lines, chat.tribeChatGrid.GetComponentsInChildren<TribeChatListItem>(true).Length);
@@ -566,7 +577,7 @@ public class SocialJobTests
 			Assert.Matches("\"donations\": \\{\\}", File.ReadAllText(s.Server.DataFile));
 
 			Play(s, p.Theirs);
-			chat = GangChat(s, "Blackbeard", p.Me);
+			chat = GangChat(s);
 			EngineCollection.StepUntil(() => Line(chat, "Ahoy mateys") != null);
 			Tap(s, Line(chat, "Ahoy mateys").ReportButton);
 			string kept = File.ReadAllText(s.Server.DataFile);
@@ -581,15 +592,19 @@ public class SocialJobTests
 		{
 			Pair p = LeaderAndNewcomer(s);
 			JoinGang(s, p);
-			BecomeFriends(s, p);
-			// The leader's request for consumables, as his Mad Alchemist sends it.
-			using (HttpClient http = new HttpClient())
+			// The leader, whose other device has built a Mad Alchemist, asks his gang for consumables.
+			JObject alchemist = new JObject
 			{
-				string data = "{\"tribe\":\"" + p.Tribe + "\"}";
-				http.PostAsync(s.Server.Url + "/gang_consumable/request/" + p.Other, new FormUrlEncodedContent(new Dictionary<string, string> { { "data", data } })).Result.EnsureSuccessStatusCode();
-			}
+				["_id"] = Guid.NewGuid().ToString(), ["type"] = (int)eBuildingType.MAD_ALCHEMIST, ["building"] = "MAD_ALCHEMIST", ["level"] = 1,
+				["position"] = new JObject { ["x"] = 0, ["y"] = 1, ["z"] = 20 }, ["rotation"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0, ["w"] = 1 },
+				["hitpoints"] = 100, ["upgrading"] = false
+			};
+			Post(s, "/buildings", p.Other, alchemist.ToString());
+			Play(s, p.Theirs);
+			Tap(s, GangChat(s).requestDonationButton);
 
-			SocialHubChat chat = GangChat(s, "Redbeard", p.Other);
+			Play(s, p.Mine);
+			SocialHubChat chat = GangChat(s);
 			TribeChatDonation line = null;
 			EngineCollection.StepUntil(() => (line = chat.tribeChatGrid.GetComponentInChildren<TribeChatDonation>()) != null && line.DonateButton.activeSelf);
 			Assert.Equal("Redbeard", line.transform.FindChild("Name").GetComponent<UILabel>().text);
@@ -619,7 +634,7 @@ public class SocialJobTests
 
 			// The leader, who has spent half his gold and rum, finds the barrel on his beach, digs it
 			// up and takes what it holds.
-			Post(s, "/players/" + p.Other, "{\"gold\":500,\"rum\":500}");
+			Post(s, "/players/" + p.Other, p.Other, "{\"gold\":500,\"rum\":500}");
 			Play(s, p.Theirs);
 			Home(s);
 			int gold = GameManager.Instance.GetGoldAmount();
@@ -640,9 +655,14 @@ public class SocialJobTests
 		{
 			Pair p = LeaderAndNewcomer(s);
 			BecomeFriends(s, p);
+			// My squad of scallywags, as the tutorial gives it, stands in my battle deck.
+			s.Settle();
+			Post(s, "/cardsystem/card/" + p.Me, p.Me, "{\"card_id\":\"SQUAD1\",\"amount\":1}");
+			Post(s, "/cardsystem/player_deck/" + p.Me, p.Me, "[{\"card\":\"SQUAD1\",\"slot\":0}]");
+			s.Restart();
 			Tap(s, Chat(s, "Redbeard", p.Other).visitButton.gameObject);
-			// The squad selection screen's Go (that screen is the army's).
-			SquadSelectionScreen.instance.Go();
+			// The battle deck opens on the way: its Go button sets sail.
+			Tap(s, "goButtons/Go");
 			EngineCollection.StepUntil(() => GameManager.Instance.CurrentLevel.LevelType == LevelType.FRIEND_STRONGHOLD && BuildingManager.Instance.FriendBuildingsReceived);
 
 			Assert.Equal(p.Other, GameManager.Instance.CurrentLevel.PlayerId);
