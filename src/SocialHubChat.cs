@@ -451,14 +451,12 @@ public class SocialHubChat : MonoBehaviour {
 	}
 	
 	void CreateDefaultItem(ChatItem item) {
-		if(item.donationRequest) {
-			CreateDonationItem(item);
+		// A gang mate's request for consumables is a line of its own, with the donate button.
+		GameObject itemObject = item.donationRequest ? donationItemObject : chatItemObject;
+		if(itemObject == null) {
 			return;
 		}
-		if(chatItemObject == null) {
-			return;
-		}
-		GameObject newElement = Instantiate(chatItemObject) as GameObject;
+		GameObject newElement = Instantiate(itemObject) as GameObject;
 		// Adding can evict and destroy the oldest row, so the grid stays bounded at the buffer
 		// capacity.
 		messages.Add(item);
@@ -466,6 +464,20 @@ public class SocialHubChat : MonoBehaviour {
 		newElement.name = (messageIdx--).ToString();
 		item.gameObject = newElement;
 		
+		Transform newTransform = newElement.transform;
+		newTransform.parent = chatGrid.transform;
+		newTransform.localScale = Vector3.one;
+
+		newElement.layer = chatGrid.gameObject.layer;
+
+		TribeChatDonation donation = newElement.GetComponentInChildren<TribeChatDonation>();
+		if(donation) {
+			donation.parentPanel = this;
+			donation.Init(item.senderId, GameManager.Instance.TribeId, item.donationId, chatHandler as TribeChatHandler);
+			donation.Refresh(newElement, item);
+			return;
+		}
+
 		TribeChatListItem chatListItem = newElement.GetComponentInChildren<TribeChatListItem>();
 		if(!chatListItem) {
 			return;
@@ -487,40 +499,8 @@ public class SocialHubChat : MonoBehaviour {
 		chatListItem.parentPanel = this;
 		chatListItem.Refresh(newElement, item);
 		chatListItem.CloseOptions();
-		
-		Transform newTransform = newElement.transform;
-		newTransform.parent = chatGrid.transform;
-		newTransform.localScale = Vector3.one;
-
-		newElement.layer = chatGrid.gameObject.layer;
 	}
 	
-	/// <summary>
-	/// A gang mate's request for consumables: a line of its own, with the donate button.
-	/// </summary>
-	void CreateDonationItem(ChatItem item) {
-		if(donationItemObject == null) {
-			return;
-		}
-		GameObject newElement = Instantiate(donationItemObject) as GameObject;
-		messages.Add(item);
-		newElement.name = (messageIdx--).ToString();
-		item.gameObject = newElement;
-
-		TribeChatDonation donation = newElement.GetComponentInChildren<TribeChatDonation>();
-		if(!donation) {
-			return;
-		}
-		donation.parentPanel = this;
-		donation.Init(item.senderId, GameManager.Instance.TribeId, item.donationId, chatHandler as TribeChatHandler);
-		donation.Refresh(newElement, item);
-
-		Transform newTransform = newElement.transform;
-		newTransform.parent = chatGrid.transform;
-		newTransform.localScale = Vector3.one;
-		newElement.layer = chatGrid.gameObject.layer;
-	}
-
 	public void RefreshTribeRoles() {
 		if(chatGrid) {
 			foreach(TribeChatListItem chatListItem in chatGrid.GetComponentsInChildren<TribeChatListItem>()) {
