@@ -165,15 +165,16 @@ public class SocialJobTests
 			GameSession.CompleteTutorials();
 		if (newcomer || !GameManager.Instance.IsValidAge())
 		{
-			s.Settle();
 			Post(s, "/players/" + GameManager.Instance.PlayerId, GameManager.Instance.PlayerId, "{\"age_gate\":true}");
 			s.Restart();
 		}
 	}
 
-	/// <summary>Sets up state through the server stand-in's route: posts the player's id and the data to the path.</summary>
+	/// <summary>Sets up state through the server stand-in's route, once the game has sent all it had
+	/// to: posts the player's id and the data to the path.</summary>
 	static void Post(GameSession s, string path, string id, string data)
 	{
+		s.Settle();
 		using (HttpClient http = new HttpClient())
 			http.PostAsync(s.Server.Url + path, new FormUrlEncodedContent(new Dictionary<string, string> { { "id", id }, { "data", data } })).Result.EnsureSuccessStatusCode();
 	}
@@ -656,7 +657,6 @@ public class SocialJobTests
 			Pair p = LeaderAndNewcomer(s);
 			BecomeFriends(s, p);
 			// My squad of scallywags, as the tutorial gives it, stands in my battle deck.
-			s.Settle();
 			Post(s, "/cardsystem/card/" + p.Me, p.Me, "{\"card_id\":\"SQUAD1\",\"amount\":1}");
 			Post(s, "/cardsystem/player_deck/" + p.Me, p.Me, "[{\"card\":\"SQUAD1\",\"slot\":0}]");
 			s.Restart();
