@@ -4166,6 +4166,12 @@ public class BuildingManager : MonoBehaviour
 
 		NetworkManager.Instance.Request(new GameParameterRequest("SPECIAL_EVENT_RUNNING_ALTERNATE", OnEventRunningLoaded, true));
 
+		// The league's mermaid stands in the scene; its marker opens the league.
+		Building mermaid = Building.GetBuilding(eBuildingType.BRAWL_MERMAID);
+		GameObject brawlIndicator = mermaid != null ? GUIManager.Instance.AddBrawlIndicator() : null;
+		if (brawlIndicator != null)
+			brawlIndicator.GetComponent<BrawlIndicator>().Building = mermaid;
+
 		InvalidateStorages ();
 
 		yield return null;
@@ -4688,7 +4694,7 @@ public class BuildingManager : MonoBehaviour
             LevelData levelData = GameManager.Instance.CurrentLevel;
             if (levelData != null && levelData.LevelType == LevelType.FRIEND_STRONGHOLD)
             {
-                string scene = Application.loadedLevelName.ToLower();
+                string scene = BuildScenes.Instance.GetSceneNameByID(levelData.LevelIdx).ToLower();
                 // alien scene?
                 if (scene.Contains("alien"))
                 {

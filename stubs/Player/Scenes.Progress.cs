@@ -19,18 +19,16 @@ public static partial class Scenes
 		});
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
-		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<TopLists>(), 1);
-		});
+		Host.RegisterPrefab("GUI/Panels/LeagueRewardsDialog", BuildLeagueRewardsDialog);
+		Host.RegisterPrefab("GUI/Panels/Toplists", go => Window<TopLists>(go, 1));
+		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go => Window<CardStorePanel>(go));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
 		{
 			TopListItem item = go.AddComponent<TopListItem>();
 			FillFields(item);
 			item.BGGrey.AddComponent<UISprite>();
-			Button(item.MoreButton);
-			Button(item.AttackButton).gameObject.AddComponent<LoadFriendStronghold>();
+			item.MoreButton.AddComponent<UIButton>();
+			Button<LoadFriendStronghold>(item.AttackButton);
 		});
 		Host.RegisterPrefab("GUI/Buttons/Toplist_UpArrow", go => BuildTopListArrow(go, true));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_DownArrow", go => BuildTopListArrow(go, false));
@@ -55,18 +53,32 @@ public static partial class Scenes
 	static partial void BuildHudProgress(HUDPanel hud)
 	{
 		GameObject missions = Child(hud.gameObject, "MissionsButton");
-		Button(missions).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.MISSIONS_PANEL;
+		Button<OpenInGamePanel>(missions).panel = PanelContainer.ContainerID.MISSIONS_PANEL;
 		hud.NewMissionIndicator.transform.parent = missions.transform;
 		hud.NewMissionIndicatorLabel = Child(hud.NewMissionIndicator, "Label").AddComponent<UILabel>();
-		Button(hud.topList).gameObject.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.TOPLISTS;
+		Button<OpenInGamePanel>(hud.topList).panel = PanelContainer.ContainerID.TOPLISTS;
 		hud.topListIcon.transform.parent = hud.topList.transform;
 	}
 
-	// The stronghold's rat, which counts for missions when popped, and the seasonal event's animal.
+	// The stronghold's rat, which counts for missions when popped, the seasonal event's animal, and the
+	// league's mermaid, a building of the scene that stays where it stands.
 	static partial void BuildStrongholdProgress()
 	{
 		Animal<RatAI>("Rat").StatType = MissionManager.StatsTypes.RATS_POPPED;
 		Animal<EventAI>("EventAnimal");
+		GameObject mermaid = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(BuildingLoader.GetPrefabPath(eBuildingType.BRAWL_MERMAID)));
+		mermaid.transform.position = new Vector3(30f, 1f, 30f);
+		mermaid.GetComponent<Building>().canMove = false;
+	}
+
+	// A window: its script, the parts its fields name, and its close button.
+	static T Window<T>(GameObject go, int depth = 0) where T : Component
+	{
+		go.AddComponent<UIPanel>();
+		T window = go.AddComponent<T>();
+		FillFields(window, depth);
+		Button<CloseButton>(Child(go, "CloseButton"));
+		return window;
 	}
 
 	static T Animal<T>(string name) where T : TappableAnimal
@@ -87,6 +99,7 @@ public static partial class Scenes
 		missions.questItemPrefab = (GameObject)Resources.Load("GUI/Buttons/MissionItem");
 		FillFields(missions);
 		BuildMissionRow(Child(go, "DailyMission"), MissionManager.QuestCategory.TIMED);
+		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 
 	// A mission row: claim when done, swap for skulls, or be shown how.
@@ -103,9 +116,7 @@ public static partial class Scenes
 	// The daily card game: face-down cards that flash when turned, and the faces they turn to.
 	static void BuildDailyRewardScreen(GameObject go)
 	{
-		go.AddComponent<UIPanel>();
-		JalrotiaDailyRewardScreen screen = go.AddComponent<JalrotiaDailyRewardScreen>();
-		FillFields(screen);
+		JalrotiaDailyRewardScreen screen = Window<JalrotiaDailyRewardScreen>(go);
 		screen.cardBack.AddComponent<BoxCollider>();
 		FillFields(screen.cardBack.AddComponent<FlashHighlight>());
 		FillFields(screen.cardBack.AddComponent<CardBack>());
@@ -131,7 +142,7 @@ public static partial class Scenes
 			FillFields(animation);
 			animation.glowObject_1.AddComponent<UISprite>();
 			animation.glowObject_2.AddComponent<UISprite>();
-			ChestOpeningCard card = place.AddComponent<ChestOpeningCard>();
+			ChestOpeningCard card = panel._cards[i] = place.AddComponent<ChestOpeningCard>();
 			card._chestAnimation = animation;
 			FillFields(card);
 			card._upgradeReady.AddComponent<UILabel>();
@@ -175,6 +186,22 @@ public static partial class Scenes
 		OnTap(Child(go, "DivisionsButton"), panel.ShowTopList);
 		OnTap(Child(panel.endResult.gameObject, "CollectButton"), panel.endResult.Collect);
 		OnTap(panel.myGroup.rewardsButton, panel.myGroup.RewardsButtonClick);
+		Button<CloseButton>(Child(go, "CloseButton"));
+	}
+
+	// The league's rewards by place: a row a place, the last for the places after, and its close button.
+	static void BuildLeagueRewardsDialog(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		LeagueSkullRewardsDialog dialog = go.AddComponent<LeagueSkullRewardsDialog>();
+		dialog.grid = Child(go, "Grid").AddComponent<UIGrid>();
+		dialog.containers = new LeagueSkullRewardsDialog.Container[5];
+		for (int i = 0; i < dialog.containers.Length; i++)
+		{
+			GameObject row = Child(dialog.grid.gameObject, "Row" + (i + 1));
+			dialog.containers[i] = new LeagueSkullRewardsDialog.Container { gameObject = row, rank = Child(row, "Rank").AddComponent<UILabel>(), skulls = Child(row, "Skulls").AddComponent<UILabel>() };
+		}
+		OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
 	}
 
 	static void BuildTopListArrow(GameObject go, bool up)
@@ -188,6 +215,6 @@ public static partial class Scenes
 	// A widget whose tap calls the method, as a prefab's button wired to it in its click list does.
 	static void OnTap(GameObject go, EventDelegate.Callback call)
 	{
-		Button(go).onClick.Add(new EventDelegate(call));
+		go.AddComponent<UIButton>().onClick.Add(new EventDelegate(call));
 	}
 }
