@@ -66,12 +66,12 @@ public class ArmyJobTests
 		return ("/players/" + Pid, fields);
 	}
 
-	// A finished building of the type, standing at a free place.
-	private static (string, JToken) Built(eBuildingType type, float x)
+	// A finished building of the type and level, standing at a free place.
+	private static (string, JToken) Built(eBuildingType type, float x, int level = 1)
 	{
 		JObject building = new JObject
 		{
-			["_id"] = System.Guid.NewGuid().ToString(), ["type"] = (int)type, ["building"] = type.ToString(), ["level"] = 1,
+			["_id"] = System.Guid.NewGuid().ToString(), ["type"] = (int)type, ["building"] = type.ToString(), ["level"] = level,
 			["position"] = new JObject { ["x"] = x, ["y"] = 1, ["z"] = 20 }, ["rotation"] = new JObject { ["x"] = 0, ["y"] = 0, ["z"] = 0, ["w"] = 1 },
 			["hitpoints"] = 100, ["upgrading"] = false
 		};
@@ -96,7 +96,7 @@ public class ArmyJobTests
 	// Touches a building and taps a button of its radial menu.
 	private static void Radial(eBuildingType type, string button)
 	{
-		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn && HUDPanel.instance != null && HUDPanel.instance.gameObject.activeInHierarchy);
+		EngineCollection.StepUntil(() => !GUIManager.Instance.loadingSreenIsOn && !GUIManager.Instance.AnyInGameWindowVisible() && HUDPanel.instance != null && HUDPanel.instance.gameObject.activeInHierarchy);
 		Taps.Touch(Find(type).gameObject);
 		Tap("RadialMenu/" + button);
 	}
@@ -244,6 +244,389 @@ public class ArmyJobTests
 			Reopen(s);
 			Assert.Equal(1, LeaderManager.Instance.Leader_Points_Active1);
 			Assert.Equal(5, GameManager.Instance.Skulls);
+		}
+	}
+
+	// The Mad Alchemist's tab (its radial menu's info button opens the window on it).
+	private static void Alchemist()
+	{
+		Radial(eBuildingType.MAD_ALCHEMIST, "infoButton");
+		EngineCollection.StepUntil(() => Object.FindObjectOfType<BuyPowerupPanel>() != null);
+	}
+
+	// A button of the alchemist's panel of a consumable.
+	private static GameObject Consumable(PowerupType type, string button)
+	{
+		return Object.FindObjectsOfType<BuyPowerupPanel>().First(p => p.powerupType == type).transform.FindChild(button).gameObject;
+	}
+
+	// Brewing at the Mad Alchemist (the consumable's brew button → BuyPowerupPanel.BuyPowerup →
+	// /brewing_consumables/), kept, then finished at once for skulls (→ /powerups/purchased/); a
+	// consumable above the alchemist's level is not offered.
+	[Fact]
+	public void BrewedConsumableIsPaidKeptAndFinishedForSkulls()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20));
+			Alchemist();
+			Assert.Throws<System.InvalidOperationException>(() => Taps.Tap(Consumable(PowerupType.GrenadeBomb, "Buy/Brew")));
+			int rum = GameManager.Instance.GetRumAmount();
+			int price = int.Parse(Consumable(PowerupType.BottleOfGrog, "Buy/Price Text").GetComponent<UILabel>().text);
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Buy/Brew"));
+			s.Settle();
+			Assert.True(UnitManager.Instance.isBrewingConsumable(PowerupType.BottleOfGrog));
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+
+			Reopen(s);
+			Assert.Equal("BottleOfGrog", (string)Saved(s)["brewing_consumables"][0]["type"]);
+			int skulls = GameManager.Instance.Skulls;
+			Alchemist();
+			Tap("Top/Progress/InstaFinish");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.Equal(1, (int)Saved(s)["powerups"]["BOTTLEOFGROG"]["count"]);
+
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+		}
+	}
+
+	// A consumable upgrade (its upgrade button: the first tap shows the gain, the second starts it →
+	// /consumable_upgrades/), no brewing meanwhile (the dialog offering to finish it instead is
+	// closed), kept, then cancelled from the progress bar, once confirmed.
+	[Fact]
+	public void ConsumableUpgradeIsKeptAndCanBeCancelled()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20));
+			Alchemist();
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Upgrade/UpgradeButton"));
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Upgrade/UpgradeButton"));
+			s.Settle();
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			Taps.Tap(Consumable(PowerupType.BottleOfGrog, "Buy/Brew"));
+			Tap("UseSkullsDialog/CloseButton");
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingBrewed());
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.IsUpgradingConsumable(PowerupType.BottleOfGrog));
+			Alchemist();
+			Tap("Top/Progress/Cancel");
+			Tap("OkDialog/OkButton");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+			Assert.Empty((JArray)Saved(s)["consumable_upgrades"]);
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsAnyConsumableBeingUpgraded());
+		}
+	}
+
+	// Asking the gang for consumables (the alchemist's gang category, its request button →
+	// UnitManager.CanRequestConsumable → /gang_consumable/request/), once per cooldown.
+	[Fact]
+	public void ConsumablesAreAskedOfTheGangOncePerCooldown()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.MAD_ALCHEMIST, -20), ("/tribes", new JObject { ["name"] = "Brewers" }));
+			Alchemist();
+			Tap("ConsumableSelectionButton[" + Language.Get("MAD_ALCHEMIST_GANG_TITLE", "Text") + "]");
+			Tap("GangTopObject/RequestDonationButton");
+			s.Settle();
+			Tap("GangTopObject/RequestDonationButton");
+			s.Settle();
+			JProperty request = Assert.Single(((JObject)JObject.Parse(File.ReadAllText(s.Server.DataFile))["donations"]).Properties());
+			Assert.Equal(Pid, (string)request.Value["requester"]);
+			Assert.Equal(GameManager.Instance.TribeId, (string)request.Value["tribe"]);
+		}
+	}
+
+	// The buy button of a buff in the buff shop (its radial menu's veteran hall button opens it).
+	private static GameObject BuyBuff(eBuildingType shop, BuffID buff)
+	{
+		Radial(shop, "veteranHallButton");
+		EngineCollection.StepUntil(() => Object.FindObjectsOfType<BuffShopItem>().Any(i => i._buffID == buff));
+		return Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == buff)._buttonScript.gameObject;
+	}
+
+	// A base buff bought in the buff shop (its buy button → BuffManager.AddNewBuff → /buffs/add/); a buff
+	// above the shop's level is not sold.
+	[Fact]
+	public void BoughtBuffIsActiveAndKeptOnTheServer()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BUFF_SHOP, 0));
+			int rum = GameManager.Instance.GetRumAmount();
+			GameObject buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.BOLSTER_LOCKS);
+			Assert.Throws<System.InvalidOperationException>(() => Taps.Tap(Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == BuffID.SHARPEN_SWORDS)._buttonScript.gameObject));
+			int price = int.Parse(buy.GetComponent<BuyBuffButton>()._currencyLabel.text);
+			Taps.Tap(buy);
+			s.Settle();
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.BOLSTER_LOCKS));
+			Assert.True(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+
+			Reopen(s);
+			buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.BOLSTER_LOCKS);
+			s.Settle();
+			Assert.True(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.BOLSTER_LOCKS));
+			Assert.Equal("BOLSTER_LOCKS", (string)Saved(s)["buffs"][0]["buffid"]);
+			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+		}
+	}
+
+	// A buff is refused without its gold (the dialog offering skulls for it is closed); a buff whose time
+	// was up an hour ago is dropped on the next start, on the server too.
+	[Fact]
+	public void BuffIsRefusedWithoutTheGoldAndRunsOutWhenItsTimeIsUp()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BUFF_SHOP, 0, 2), Record(new JObject { ["gold"] = 10 }));
+			Taps.Tap(BuyBuff(eBuildingType.BUFF_SHOP, BuffID.SHARPEN_SWORDS));
+			Tap("UseSkullsDialog/CloseButton");
+			s.Settle();
+			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
+			Assert.Equal(10, GameManager.Instance.GetGoldAmount());
+
+			string hourAgo = System.DateTime.UtcNow.AddHours(-1).ToString(new System.Globalization.CultureInfo("fi-FI"));
+			Setup(s, ("/buffs/add/" + Pid, new JObject { ["buffid"] = "SHARPEN_SWORDS", ["endtime"] = hourAgo }));
+			GameObject buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.SHARPEN_SWORDS);
+			s.Settle();
+			Assert.False(buy.GetComponent<BuyBuffButton>()._bought.activeSelf);
+			Assert.False(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
+			Assert.Empty((JArray)Saved(s)["buffs"]);
+		}
+	}
+
+	// The mansion's country tab: its radial menu's info button opens the window, the second tab shows it.
+	private static void CountryTab()
+	{
+		Radial(eBuildingType.MANSION, "infoButton");
+		Tap("Tabs/Tab2");
+	}
+
+	// A country chosen, its flag raised and confirmed.
+	private static void RaiseFlag(GameSession s, string country)
+	{
+		CountryTab();
+		Tap("buttonGrid/" + country);
+		Tap("CountryBuffPanel/RaiseFlagButton");
+		Tap("CountryConfirmDialog/OkButton");
+		s.Settle();
+	}
+
+	// The flag opens at player level 5; the first one raised is free, a change costs skulls
+	// (CountryBuffPanel's raise button → the confirm dialog → BuffManager.ChangeCountry); both are kept.
+	[Fact]
+	public void RaisingAFlagIsFreeFirstThenCostsSkullsAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			s.Settle();
+			CountryTab();
+			Assert.NotNull(Taps.Find("buttonGrid/UK"));
+			Assert.Null(Taps.Find("CountryBuffPanel/RaiseFlagButton"));
+
+			Setup(s, Record(new JObject { ["xplevel"] = 5, ["skulls"] = 150 }));
+			RaiseFlag(s, "UK");
+			Assert.Equal(COUNTRY.UK, GameManager.Instance.Country);
+			Assert.Equal(150, GameManager.Instance.Skulls);
+			RaiseFlag(s, "FRANCE");
+			Assert.Equal(COUNTRY.FRANCE, GameManager.Instance.Country);
+			Assert.Equal(50, GameManager.Instance.Skulls);
+
+			Reopen(s);
+			Assert.Equal(COUNTRY.FRANCE, GameManager.Instance.Country);
+			Assert.Equal(50, GameManager.Instance.Skulls);
+		}
+	}
+
+	// The battle deck as the server keeps it, as "card:slot".
+	private static string[] Deck()
+	{
+		return CardManager.BattleDeck.Select(t => t.First + ":" + t.Second).ToArray();
+	}
+
+	// Choosing the battle deck (the HUD's battle button opens the squad selection): a card tapped in the
+	// pages of the selected slot's kind shows its info, its use button puts it in the slot; a slot tapped
+	// twice shows its remove button; Go saves the deck (→ /cardsystem/player_deck/) and opens the battle menu.
+	[Fact]
+	public void ChosenBattleDeckIsSavedAndComesBackAfterARestart()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), Cards("SQUAD2", 1));
+			Tap("BattleMenuButton");
+			Tap("page_0/Grid/0002");
+			Assert.EndsWith("SQUAD2", Label("SquadSelectionScreen/unitInfoName"));
+			Tap("0002/CardBase/UseButton");
+			Tap("page_0/Grid/0001");
+			Tap("0001/CardBase/UseButton");
+			Assert.NotNull(Taps.Find("Slots/Slot1/ContentRoot/0002"));
+			Assert.NotNull(Taps.Find("Slots/Slot2/ContentRoot/0001"));
+			Tap("Slots/Slot1");
+			Tap("Slots/Slot1/removeButton");
+			Assert.Null(Taps.Find("Slots/Slot1/ContentRoot/0002"));
+			Tap("goButtons/Go");
+			s.Settle();
+			Assert.Equal(new[] { "SQUAD1:1" }, Deck());
+			Assert.Equal(PanelContainer.ContainerID.BATTLE_MENU, GUIManager.Instance.CurrentInGamePanelID);
+
+			Reopen(s);
+			Assert.Equal(new[] { "SQUAD1:1" }, Deck());
+			Assert.Equal("SQUAD1", (string)Saved(s)["deck"].Single()["card"]);
+			Tap("BattleMenuButton");
+			Assert.NotNull(Taps.Find("Slots/Slot2/ContentRoot/0001"));
+			Assert.Null(Taps.Find("Slots/Slot1/ContentRoot/0001"));
+		}
+	}
+
+	// A damaged squad in the deck is healed at once for skulls from the squad selection (its heal button →
+	// the barracks' queue → UnitManager.InstantHealBattleUnit → /cardsystem/card_healed/).
+	[Fact]
+	public void DamagedSquadInTheDeckIsHealedAndTheServerKeepsItHealed()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), Wounded("SQUAD1"), ("/cardsystem/player_deck/" + Pid, new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 })));
+			int skulls = GameManager.Instance.Skulls;
+			Tap("BattleMenuButton");
+			Tap("SquadSelectionScreen/instantHeal");
+			s.Settle();
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.Equal(new[] { "SQUAD1:0" }, Deck());
+
+			Reopen(s);
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Assert.Empty((JArray)Saved(s)["cards"]["SQUAD1"]["damage"]);
+		}
+	}
+
+	// The blacksmith's units tab (its radial menu's blacksmith button opens the window on it).
+	private static void Blacksmith()
+	{
+		Radial(eBuildingType.BLACKSMITH, "info2Button");
+		Tap("Tabs/Tab2");
+	}
+
+	// A unit's next level started at the blacksmith for its gold (UpgradeUnitPanel's button →
+	// UnitManager.StartUpgrading → /ongoing_upgrades/), kept, then finished for skulls when another unit's
+	// upgrade is asked for meanwhile (the dialog's apply → UnitManager.InstantFinishUpgrade → /upgrades/).
+	[Fact]
+	public void UnitUpgradeStartsForItsGoldAndFinishesForSkullsAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BLACKSMITH, 20));
+			int level = UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG);
+			int gold = GameManager.Instance.GetGoldAmount();
+			Blacksmith();
+			Tap("Units/SCALLYWAG/upgradeButton");
+			s.Settle();
+			Assert.True(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(gold - 300, GameManager.Instance.GetGoldAmount());
+
+			Reopen(s);
+			Assert.True(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			int skulls = GameManager.Instance.Skulls;
+			Blacksmith();
+			Tap("Units/CLUBBER/upgradeButton");
+			Tap("UseSkullsDialog/ApplyButton");
+			EngineCollection.StepUntil(() => UnitManager.Instance.IsUpgrading(UnitTypes.CLUBBER, UpgradeType.Level));
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));
+			Assert.True(GameManager.Instance.Skulls < skulls);
+
+			Reopen(s);
+			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));
+			Assert.Equal(level + 1, (int)Saved(s)["upgrades"]["SCALLYWAG/LEVEL"]["level"]);
+		}
+	}
+
+	// A running unit upgrade cancelled from the blacksmith's radial menu, once confirmed, gives half its
+	// gold back and is dropped on the server.
+	[Fact]
+	public void CancelledUnitUpgradeIsDroppedOnTheServer()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.BLACKSMITH, 20));
+			int gold = GameManager.Instance.GetGoldAmount();
+			Blacksmith();
+			Tap("Units/SCALLYWAG/upgradeButton");
+			s.Settle();
+			Tap("Building_Window_Group/Window/CloseButton");
+			Radial(eBuildingType.BLACKSMITH, "cancelButton");
+			Tap("OkDialog/OkButton");
+			s.Settle();
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+			Assert.Equal(gold - 150, GameManager.Instance.GetGoldAmount());
+			Assert.Empty((JArray)Saved(s)["ongoing_upgrades"]);
+			Reopen(s);
+			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
+		}
+	}
+
+	// The card's details from its slot in the battle deck (its face's upgrade button), and their upgrade
+	// button (CardDetailsPanel → CardManager.UpgradeCard → /cardsystem/upgrade/).
+	private static void UpgradeCard(GameSession s)
+	{
+		Tap("BattleMenuButton");
+		Tap("Slots/Slot1/ContentRoot/0001/Card/UpgradeButton");
+		Tap("CardDetailsWindow/_upgradeButton");
+		s.Settle();
+	}
+
+	// The squad in the first deck slot.
+	private static (string, JToken) InDeck(string card)
+	{
+		return ("/cardsystem/player_deck/" + Pid, new JArray(new JObject { ["card"] = card, ["slot"] = 0 }));
+	}
+
+	// A card upgrade spends its copies and gold, and is kept.
+	[Fact]
+	public void UpgradingACardSpendsItsCopiesAndGoldAndIsKept()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 3), InDeck("SQUAD1"));
+			int gold = GameManager.Instance.GetGoldAmount();
+			UpgradeCard(s);
+			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+
+			Reopen(s);
+			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+		}
+	}
+
+	// Without the copies the next level asks for, or without its gold, the card stays as it is.
+	[Fact]
+	public void CardUpgradeIsRefusedWithoutTheCopiesOrTheGold()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Cards("SQUAD1", 1), InDeck("SQUAD1"));
+			UpgradeCard(s);
+			Assert.Equal(1, CardManager.GetCardLevel(eCardName.SQUAD1));
+
+			Setup(s, Cards("SQUAD1", 2), Record(new JObject { ["gold"] = 150 }));
+			UpgradeCard(s);
+			Assert.Equal(1, CardManager.GetCardLevel(eCardName.SQUAD1));
+			Assert.Equal(3, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
+			Assert.Equal(150, GameManager.Instance.GetGoldAmount());
 		}
 	}
 }
