@@ -13,12 +13,7 @@ public static partial class Scenes
 		NamedPrefabs["ChatChannelSelection"] = typeof(ChannelSelectionItem);
 		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
 		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
-		Host.RegisterPrefab("GUI/Panels/ChatWindow", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<SocialHubChat>(), 1);
-			Child(go, "CloseButton").AddComponent<CloseButton>();
-		});
+		Host.RegisterPrefab("GUI/Panels/ChatWindow", go => Window<SocialHubChat>(go, 1));
 		// A search result row is a gang's row and a player's row in one, each with its More button;
 		// the player's has his gang's logo and his friend request and remove buttons.
 		Host.RegisterPrefab("GUI/Buttons/Search_Item", go =>
@@ -55,18 +50,13 @@ public static partial class Scenes
 			PlayerNaming naming = go.AddComponent<PlayerNaming>();
 			FillFields(naming, 1);
 			naming.InputScript.label = naming.nameLbl;
-			Button(Child(naming._inTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
-			Button(Child(naming._outOfTutorial, "OkButton")).onClick.Add(new EventDelegate(naming, "OkClicked"));
+			Wired(Child(naming._inTutorial, "OkButton"), naming, "OkClicked");
+			Wired(Child(naming._outOfTutorial, "OkButton"), naming, "OkClicked");
 		});
 		// A friend request's dialog: its OK and cancel buttons.
 		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => Dialog<FriendRequestDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
 		// A gang's page opened from a search or a profile, and its close button.
-		Host.RegisterPrefab("GUI/Panels/GangProfile", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<GangProfile>(), 1);
-			Child(go, "CloseButton").AddComponent<CloseButton>();
-		});
+		Host.RegisterPrefab("GUI/Panels/GangProfile", go => Window<GangProfile>(go, 1));
 		// The dialog of a gift: its send and close buttons.
 		Host.RegisterPrefab("GUI/Panels/SendGiftDialog", go => Dialog<SendGiftDialog>(go, "SendButton", "SendClicked", "CloseButton", "CloseClicked"));
 		// The emblem and colour buttons of the gang editor.
@@ -90,9 +80,7 @@ public static partial class Scenes
 	// battle log, gang, search, friends.
 	static void BuildSocialHub(GameObject go)
 	{
-		go.AddComponent<UIPanel>();
-		SocialHubMenu hub = go.AddComponent<SocialHubMenu>();
-		FillFields(hub, 2);
+		SocialHubMenu hub = Window<SocialHubMenu>(go, 2);
 		GameObject gang = Child(go, "Gang");
 		hub._creationPanel.transform.parent = gang.transform;
 		hub._profilePanel.transform.parent = gang.transform;
@@ -104,7 +92,6 @@ public static partial class Scenes
 			Tab(group, "FriendsTab", hub._friendsPanel.gameObject);
 		}
 		BuildCreateGang(hub._creationPanel);
-		Child(go, "CloseButton").AddComponent<CloseButton>();
 	}
 
 	static void Tab(UITabGroup group, string name, GameObject content)
@@ -137,9 +124,8 @@ public static partial class Scenes
 		PlayerProfile profile = go.AddComponent<PlayerProfile>();
 		FillFields(profile, 1);
 		profile.playerInviteButton.AddComponent<InviteMessage>();
-		profile._changePlayerName.AddComponent<UIButton>().onClick.Add(new EventDelegate(GUIManager.Instance, "ShowTutorialPlayerNaming"));
-		profile.enterButton.AddComponent<UIButton>();
-		profile.enterButton.AddComponent<LoadFriendStronghold>();
+		Wired(profile._changePlayerName, GUIManager.Instance, "ShowTutorialPlayerNaming");
+		Button<LoadFriendStronghold>(profile.enterButton);
 		profile.playerTribe.AddComponent<OpenTribeInfo>();
 		// Its back button closes it, or returns to the gang page it was opened from.
 		profile.playerBackButton.AddComponent<CloseButton>();
@@ -151,10 +137,10 @@ public static partial class Scenes
 		// The hub's button opens it on its first tab.
 		GameObject button = Child(hud.gameObject, "SocialHubButton");
 		button.AddComponent<HUDElement>().ElementType = eHUDElement.SOCIAL_HUB;
-		button.AddComponent<OpenBattleLog>();
+		Button<OpenBattleLog>(button);
 		// The chat's button opens the chat window on its rooms: the global, the gang's, the friends'.
 		hud.chatButton.AddComponent<HUDElement>().ElementType = eHUDElement.CHAT;
-		hud.chatButton.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CHAT_WINDOW;
+		Button<OpenInGamePanel>(hud.chatButton).panel = PanelContainer.ContainerID.CHAT_WINDOW;
 		// A friend's stronghold: the gift barrel to send him.
 		GameObject friendLayer = hud.layers[(int)HUDPanel.Layer.FRIEND_STRONGHOLD].layerObject;
 		GameObject gift = Child(friendLayer, "GiftBarrelItem");
