@@ -6,11 +6,32 @@ public static partial class Scenes
 {
 	static partial void RegisterSocial()
 	{
-		NamedPrefabs["TribeMember"] = typeof(TribeMemberPanel);
-		NamedPrefabs["TribeApplication"] = typeof(TribeApplicationPanel);
-		NamedPrefabs["Friend_Item"] = typeof(FriendItem);
 		NamedPrefabs["Gift_PopUp"] = typeof(GiftPopUp);
 		NamedPrefabs["ChatChannelSelection"] = typeof(ChannelSelectionItem);
+		// The rows of a gang's page and of the friends list: each layout holds its own buttons (the
+		// gift to a mate of the own gang; the applicant's cancel, the leader's allow and reject, the
+		// invited's join and decline, the accepted's OK; a friend request's accept and decline).
+		Host.RegisterPrefab("GUI/Buttons/TribeMember", go =>
+		{
+			TribeMemberPanel row = go.AddComponent<TribeMemberPanel>();
+			FillFields(row);
+			Into(row._ownTribeInfo, row._giftButton);
+		});
+		Host.RegisterPrefab("GUI/Buttons/TribeApplication", go =>
+		{
+			TribeApplicationPanel row = go.AddComponent<TribeApplicationPanel>();
+			FillFields(row);
+			Into(row.playerInfo, row.cancelButton);
+			Into(row.otherInfo, row.allowButton, row.rejectButton);
+			Into(row.inviteInfo, row.joinButton, row.rejectJoinButton);
+			Into(row.acceptInfo, row.okButton);
+		});
+		Host.RegisterPrefab("GUI/Friend_Item", go =>
+		{
+			FriendItem row = go.AddComponent<FriendItem>();
+			FillFields(row);
+			Into(row.inviteGroup, row.acceptButton, row.declineButton);
+		});
 		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
 		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
 		Host.RegisterPrefab("GUI/Panels/ChatWindow", go => Window<SocialHubChat>(go, 1));
@@ -94,6 +115,12 @@ public static partial class Scenes
 		BuildCreateGang(hub._creationPanel);
 	}
 
+	static void Into(GameObject group, params GameObject[] parts)
+	{
+		foreach (GameObject part in parts)
+			part.transform.parent = group.transform;
+	}
+
 	static void Tab(UITabGroup group, string name, GameObject content)
 	{
 		UITab tab = Child(group.gameObject, name).AddComponent<UITab>();
@@ -115,13 +142,16 @@ public static partial class Scenes
 		}
 	}
 
-	// A player's page: the gang invite button carries its message; the own page's change-name
-	// button opens the naming panel; the visit button loads the player's stronghold; the gang's
-	// name opens its page.
+	// A player's page: its rank buttons carry the scripts that promote, demote and kick; the gang
+	// invite button carries its message; the own page's change-name button opens the naming panel;
+	// the visit button loads the player's stronghold; the gang's name opens its page.
 	static void BuildPlayerProfile(GameObject go)
 	{
 		go.AddComponent<UIPanel>();
 		PlayerProfile profile = go.AddComponent<PlayerProfile>();
+		profile.promoteScript = Button<PromoteMember>(profile.promoteButton = Child(go, "promoteButton"));
+		profile.demoteScript = Button<DemoteMember>(profile.demoteButton = Child(go, "demoteButton"));
+		profile.kickScript = Button<KickMember>(profile.kickButton = Child(go, "kickButton"));
 		FillFields(profile, 1);
 		profile.playerInviteButton.AddComponent<InviteMessage>();
 		Wired(profile._changePlayerName, GUIManager.Instance, "ShowTutorialPlayerNaming");
