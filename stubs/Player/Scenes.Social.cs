@@ -34,7 +34,15 @@ public static partial class Scenes
 		});
 		Host.RegisterPrefab("GUI/Panels/SocialHub", BuildSocialHub);
 		Host.RegisterPrefab("GUI/Panels/PlayerProfile", BuildPlayerProfile);
-		Host.RegisterPrefab("GUI/Panels/ChatWindow", go => Window<SocialHubChat>(go, 1));
+		// The chat window: each kind of room shows its own options and its own lines.
+		Host.RegisterPrefab("GUI/Panels/ChatWindow", go =>
+		{
+			SocialHubChat chat = Window<SocialHubChat>(go, 1);
+			Into(chat.playerOptions, chat.playerProfileButton, chat.visitButton.gameObject);
+			Into(chat.tribeOptions, chat.requestDonationButton, chat.chatFilterButton, chat.viewGangInfoButton);
+			Into(chat.globalChatScroll.gameObject, chat.globalChatGrid.gameObject);
+			Into(chat.tribeChatScroll.gameObject, chat.tribeChatGrid.gameObject);
+		});
 		// A search result row is a gang's row and a player's row in one, each with its More button;
 		// the player's has his gang's logo and his friend request and remove buttons.
 		Host.RegisterPrefab("GUI/Buttons/Search_Item", go =>
