@@ -42,7 +42,6 @@ public sealed partial class Server
 		On("GET", "/cangiftToFriendOrGang", c => new JObject { ["available"] = CanGift(c.Arg(0), c.Q("recipient"), true) ? "1" : "0" });
 		On("GET", "/isFriendOrGang", c => new JObject { ["value"] = IsFriendOrGang(c.Arg(0), c.Q("recipient")) });
 		On("POST", "/gift_given_special_event", c => GiftGiven((string)c.D("giver") ?? c.Arg(0), (string)c.D("receiver") ?? ""));
-		On("POST", "/sendgift", c => GiftGiven(c.Arg(0), (string)c.D("recipient") ?? ""));
 		On("POST", "/top_list", TopList);
 		On("GET", "/prev_players", c => BrowseRanks(c, -1));
 		On("GET", "/next_players", c => BrowseRanks(c, 1));
@@ -129,7 +128,7 @@ public sealed partial class Server
 		return new JObject
 		{
 			["players"] = new JArray(store.Records()
-				.Where(r => ((string)r["name"] ?? "").Contains(name, StringComparison.OrdinalIgnoreCase) && (string)r["playerid"] != call.Arg(0))
+				.Where(r => ((string)r["name"] ?? "").Contains(name, StringComparison.OrdinalIgnoreCase))
 				.Take(50)
 				.Select(r => new JObject { ["_id"] = r["playerid"], ["name"] = r["name"], ["tribe"] = r["tribe"] ?? "", ["notoriety"] = r["notoriety"] ?? 0, ["facebook_id"] = r["facebook_id"] ?? "" }))
 		};
@@ -314,7 +313,7 @@ public sealed partial class Server
 
 	/// <summary>
 	/// The gang actions: requestjoin (joins at once when invited, else applies), acceptjoin,
-	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers; not the name).
+	/// rejectjoin, leave (also a kick by an officer), promote, demote and updateinfo (officers).
 	/// </summary>
 	private object ModifyTribe(Call call)
 	{
@@ -406,10 +405,9 @@ public sealed partial class Server
 				string editor = call.F("id").Length > 0 ? call.F("id") : pid;
 				if (RoleRank(RoleOf(editor)) < RoleRank("OFFICER"))
 					return Error("not allowed");
-				// The name stays as founded: the client's edit form has no name box (its "name" is the panel's).
 				foreach (string field in TribeFields)
 				{
-					if (call.D(field) != null && field != "name")
+					if (call.D(field) != null)
 						tribe[field] = call.D(field).DeepClone();
 				}
 				return new JObject { ["tribe"] = tid };
