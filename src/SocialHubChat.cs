@@ -68,6 +68,7 @@ public class SocialHubChat : MonoBehaviour {
 	/// </summary>
 	private static GameObject channelSelectionItem = null;
 	private static GameObject chatItemObject = null;
+	private static GameObject donationItemObject = null;
 	
 	private static ChatType previousType = ChatType.TribeChat;
 	private static string previousPlayer = string.Empty;
@@ -139,6 +140,11 @@ public class SocialHubChat : MonoBehaviour {
 		if( chatItemObject == null )
 		{
 			chatItemObject = (GameObject)Resources.Load("GUI/Buttons/TribeChat_Item_New");
+		}
+
+		if( donationItemObject == null )
+		{
+			donationItemObject = (GameObject)Resources.Load("GUI/Buttons/TribeChat_DonationRequest");
 		}
 		
 		if(sendButton) {
@@ -445,10 +451,12 @@ public class SocialHubChat : MonoBehaviour {
 	}
 	
 	void CreateDefaultItem(ChatItem item) {
-		if(chatItemObject == null) {
+		// A gang mate's request for consumables is a line of its own, with the donate button.
+		GameObject itemObject = item.donationRequest ? donationItemObject : chatItemObject;
+		if(itemObject == null) {
 			return;
 		}
-		GameObject newElement = Instantiate(chatItemObject) as GameObject;
+		GameObject newElement = Instantiate(itemObject) as GameObject;
 		// Adding can evict and destroy the oldest row, so the grid stays bounded at the buffer
 		// capacity.
 		messages.Add(item);
@@ -456,6 +464,20 @@ public class SocialHubChat : MonoBehaviour {
 		newElement.name = (messageIdx--).ToString();
 		item.gameObject = newElement;
 		
+		Transform newTransform = newElement.transform;
+		newTransform.parent = chatGrid.transform;
+		newTransform.localScale = Vector3.one;
+
+		newElement.layer = chatGrid.gameObject.layer;
+
+		TribeChatDonation donation = newElement.GetComponentInChildren<TribeChatDonation>();
+		if(donation) {
+			donation.parentPanel = this;
+			donation.Init(item.senderId, GameManager.Instance.TribeId, item.donationId, chatHandler as TribeChatHandler);
+			donation.Refresh(newElement, item);
+			return;
+		}
+
 		TribeChatListItem chatListItem = newElement.GetComponentInChildren<TribeChatListItem>();
 		if(!chatListItem) {
 			return;
@@ -477,12 +499,6 @@ public class SocialHubChat : MonoBehaviour {
 		chatListItem.parentPanel = this;
 		chatListItem.Refresh(newElement, item);
 		chatListItem.CloseOptions();
-		
-		Transform newTransform = newElement.transform;
-		newTransform.parent = chatGrid.transform;
-		newTransform.localScale = Vector3.one;
-
-		newElement.layer = chatGrid.gameObject.layer;
 	}
 	
 	public void RefreshTribeRoles() {
