@@ -48,12 +48,25 @@ public static partial class Scenes
 			Child(item.queueBar, "FinishButton").AddComponent<ConstructionBarFinish>();
 			FillFields(Button<StartRaidCampMission>(Child(go, "StartButton")));
 		});
-		// The raid's end panel: its button takes the player home.
-		Host.RegisterPrefab("GUI/Panels/Panel - Conquered", go =>
-		{
-			BuildConqueredPanel(go);
-			go.GetComponent<PanelConquered>().button.AddComponent<ReturnHome>();
-		});
+		Host.RegisterPrefab("GUI/Panels/Panel - Conquered", BuildConqueredPanel);
+	}
+
+	// A raid's result panel: its loot and damage sections animate in; the stars and percentage sit
+	// under the loot, damaged cards fill the damage section's grid.
+	static void BuildConqueredPanel(GameObject go)
+	{
+		go.AddComponent<UIPanel>();
+		PanelConquered panel = go.AddComponent<PanelConquered>();
+		FillFields(panel);
+		panel.NoDamageLabel.AddComponent<UILabel>();
+		Child(panel.Stage2, "Loot").AddComponent<PanelAnimation>();
+		Child(panel.Stage2, "DamageInfo").AddComponent<PanelAnimation>();
+		Child(panel.Stage2, "DamageInfo/content/ScrollView/Grid").AddComponent<UIGrid>();
+		foreach (string star in new[] { "One", "Two", "Three" })
+			Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/" + star).AddComponent<UISprite>();
+		Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/PercentLabel").AddComponent<UILabel>();
+		// Its button takes the player home.
+		panel.button.AddComponent<ReturnHome>();
 	}
 
 	// The button of a consumable on the battle HUD's bar: the game's placeable item named after it
@@ -130,8 +143,8 @@ public static partial class Scenes
 				part.transform.parent = visit.transform;
 		}
 		// A troop's entry is a prefab of its own, not a child of the HUD.
-		hud._troopDisplayPrefab.transform.parent = null;
-		hud._consumableDisplayPrefab.transform.parent = null;
+		UnityEngine.Object.DestroyImmediate(hud._troopDisplayPrefab);
+		UnityEngine.Object.DestroyImmediate(hud._consumableDisplayPrefab);
 		hud._troopDisplayPrefab = (GameObject)Resources.Load("GUI/Panels/CombatTroopDisplay");
 		hud._consumableDisplayPrefab = hud._troopDisplayPrefab;
 		hud._troops.transform.parent = visit.transform;

@@ -20,7 +20,13 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
 		Host.RegisterPrefab("GUI/Panels/LeagueRewardsDialog", BuildLeagueRewardsDialog);
-		Host.RegisterPrefab("GUI/Panels/Toplists", go => Window<TopLists>(go, 1));
+		Host.RegisterPrefab("GUI/Panels/Toplists", go =>
+		{
+			// Its battle log: the page its button shows, and the button's selected look.
+			TopLists lists = Window<TopLists>(go, 1);
+			BattleLogPage(lists.BattleLogPanel).SetActive(false);
+			Child(lists.BattleLogButton, "Button_selected").SetActive(false);
+		});
 		Host.RegisterPrefab("GUI/Panels/CardStoreScreen", go => Window<CardStorePanel>(go));
 		Host.RegisterPrefab("GUI/Buttons/Toplist_Item", go =>
 		{

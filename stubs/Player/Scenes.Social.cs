@@ -113,9 +113,10 @@ public static partial class Scenes
 		GameObject gang = Child(go, "Gang");
 		hub._creationPanel.transform.parent = gang.transform;
 		hub._profilePanel.transform.parent = gang.transform;
+		GameObject log = BattleLogPage(Child(go, "BattleLog"));
 		foreach (UITabGroup group in new[] { hub._tabGroup, hub._allianceTabGrounp })
 		{
-			Tab(group, "BattleLogTab", null);
+			Tab(group, "BattleLogTab", log);
 			Tab(group, "GangTab", gang);
 			Tab(group, "SearchTab", hub._searchPanel.gameObject);
 			Tab(group, "FriendsTab", hub._friendsPanel.gameObject);

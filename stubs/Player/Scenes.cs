@@ -30,7 +30,6 @@ public static partial class Scenes
 			new GameObject("Label").AddComponent<UILabel>().transform.parent = message.showMeHowButton.transform;
 		});
 		Host.RegisterPrefab("Misc/Plane_Rigged", BuildRiggedPlane);
-		Host.RegisterPrefab("GUI/Panels/Panel - Conquered", BuildConqueredPanel);
 		// A card's face; a dead squad's card dims the widget it sits on.
 		Host.RegisterPrefab("GUI/Panels/Cards/CardBase", go =>
 		{
@@ -125,22 +124,6 @@ public static partial class Scenes
 				}
 			}
 		};
-	}
-
-	// A raid's result panel: its loot and damage sections animate in; the stars and percentage sit
-	// under the loot, damaged cards fill the damage section's grid.
-	static void BuildConqueredPanel(GameObject go)
-	{
-		go.AddComponent<UIPanel>();
-		PanelConquered panel = go.AddComponent<PanelConquered>();
-		FillFields(panel);
-		panel.NoDamageLabel.AddComponent<UILabel>();
-		Child(panel.Stage2, "Loot").AddComponent<PanelAnimation>();
-		Child(panel.Stage2, "DamageInfo").AddComponent<PanelAnimation>();
-		Child(panel.Stage2, "DamageInfo/content/ScrollView/Grid").AddComponent<UIGrid>();
-		foreach (string star in new[] { "One", "Two", "Three" })
-			Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/" + star).AddComponent<UISprite>();
-		Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/PercentLabel").AddComponent<UILabel>();
 	}
 
 	// The object at a path of names under a root, made where missing.

@@ -27,7 +27,7 @@ namespace UnityEngine
 		public override bool Equals(object other)
 		{
 			Object o = other as Object;
-			if (o == null && other != null) return false;
+			if ((object)o == null && other != null) return false;
 			return this == o;
 		}
 
