@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -13,31 +12,6 @@ using Xunit;
 public class SocialJobTests
 {
 	// ---- helpers
-
-	/// <summary>Fills a component's serialized widget fields with children of their own, as the
-	/// prefab's children would be; the game's own panels among them get theirs too (two levels).</summary>
-	static void Fill(Component component, int depth = 2)
-	{
-		for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), false);
-				Type ft = field.FieldType;
-				bool engine = ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract
-					&& (ft.Assembly == typeof(GameObject).Assembly || ft.Name.StartsWith("UI") || ft.Name.StartsWith("Tween")));
-				bool panel = depth > 0 && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(GameManager).Assembly;
-				if (!serialized || !(engine || panel) || field.GetValue(component) as UnityEngine.Object != null)
-					continue;
-				GameObject child = new GameObject(field.Name);
-				child.transform.parent = component.transform;
-				object value = ft == typeof(GameObject) ? (object)child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
-				field.SetValue(component, value);
-				if (panel && !engine)
-					Fill((Component)value, depth - 1);
-			}
-		}
-	}
 
 	/// <summary>Waits until the stronghold is loaded, so that no scene change closes the panels a test opens.</summary>
 	static void Ready(GameSession s)
@@ -154,8 +128,6 @@ public class SocialJobTests
 	/// <summary>Plays on the given device from now on (the game starts again there).</summary>
 	static void Play(GameSession s, string device)
 	{
-		// Another device is another process: the game's in-memory cache of answers starts empty.
-		((System.Collections.IDictionary)typeof(Cache).GetField("s_Entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
 		s.Restart();
 		// A new device's player is a veteran too, as the session's own is, who has told the age gate
