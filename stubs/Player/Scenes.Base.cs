@@ -73,13 +73,16 @@ public static partial class Scenes
 		RadialMenu menu = go.AddComponent<RadialMenu>();
 		FillFields(menu);
 		Button<StartUpgrade>(menu.upgradeButton);
+		Highlightable(menu.upgradeButton, eHLElement.UPGRADE_BUILDING_BUTTON);
 		Button<FinishConstruction>(menu.finishButton);
+		Highlightable(menu.finishButton, eHLElement.INSTANT_FINISH);
 		foreach (GameObject info in new[] { menu.infoButton, menu.info2Button, menu.veteranHallButton })
 		{
 			Button<OpenBuildingInfo>(info);
 			Child(info, "Icon").AddComponent<UISprite>();
 		}
 		menu.infoButton.GetComponent<OpenBuildingInfo>().tab = 1;
+		Highlightable(menu.infoButton, eHLElement.RADIAL_INFO_BUTTON);
 		menu.cancelButton.AddComponent<UIButton>();
 		Button<MoveSelectedBuilding>(menu.moveButton);
 		Button<DestroySelectedBuilding>(menu.destroyButton);
@@ -136,7 +139,7 @@ public static partial class Scenes
 		FillFields(item);
 		GameObject background = Child(go, "selectionBackGround");
 		Button<SelectItem>(background).shopItem = item;
-		Highlightable(background, eHLElement.BUILDING);
+		Highlightable(background, eHLElement.STORE_ITEM_BUTTON);
 	}
 
 	// The window of a building: its three tabs (each shows a prefab of the building's), its titles,
@@ -167,6 +170,7 @@ public static partial class Scenes
 		panel.UpgradeElements = Child(go, "Contents/UpgradePanel/content/Upgrade");
 		panel.InstantUpgradeElements = Child(go, "Contents/UpgradePanel/content/InstantUpgrade");
 		panel.InstantUpgradeBtn = Child(panel.InstantUpgradeElements, "InstantUpgradeBtn").AddComponent<UIButton>();
+		Highlightable(panel.InstantUpgradeBtn.gameObject, eHLElement.INSTANT_FINISH);
 		panel.cancelButton = Child(panel.InstantUpgradeElements, "cancelButton");
 		panel.cancelButton.AddComponent<UIButton>();
 		FillFields(panel);
@@ -175,6 +179,7 @@ public static partial class Scenes
 		Child(go, "Contents/UnLockPanel/content/Panel/Drag/Panel/Grid").AddComponent<UIGrid>();
 		GameObject upgrade = Child(go, "Contents/UpgradePanel/content/Upgrade/Button");
 		Button<UpgradeButton>(upgrade);
+		Highlightable(upgrade, eHLElement.UPGRADE_BUILDING_BUTTON);
 		Child(upgrade, "Icon").AddComponent<UISprite>();
 		for (int i = 0; i < BuildingInfoPanel.BAR_AMOUNT; i++)
 		{

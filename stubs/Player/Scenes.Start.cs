@@ -80,6 +80,12 @@ public static partial class Scenes
 		});
 	}
 
+	// The panel over the UI on which the tutorials' pointers stand.
+	static partial void SetUpStart(GUIManager manager)
+	{
+		manager.foregroundPanel = Child(manager.uiAnchor, "ForegroundPanel").AddComponent<UIPanel>();
+	}
+
 	// The HUD's own buttons in the stronghold: the shop, the settings, the offers (shown while
 	// there are some) and the video ad; and the shield's bar, a tap on which goes online for battles.
 	static partial void BuildHudStart(HUDPanel hud)

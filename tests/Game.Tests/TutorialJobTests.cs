@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -15,8 +16,21 @@ public class TutorialJobTests
 		Taps.Tap("Tutorial_Human");
 	}
 
+	// Waits for the tutorial to point at the widget or the building and taps or touches it.
+	static void Pointed(GameObject target, Action<GameObject> tap)
+	{
+		EngineCollection.StepUntil(() => GUIManager.Instance.IsHighlightedByTutorial(target.GetInstanceID()));
+		tap(target);
+	}
+
+	static void Pointed(string path)
+	{
+		EngineCollection.StepUntil(() => Taps.Find(path) != null);
+		Pointed(Taps.Find(path), Taps.Tap);
+	}
+
 	[Fact]
-	public void NewPlayerPassesTheAgeGateAndTheGuideStepsOnWithTapsToTheNaming()
+	public void NewPlayerPassesTheAgeGateTheNamingAndTheStoragesWithTaps()
 	{
 		using (GameSession s = new GameSession())
 		{
@@ -41,12 +55,49 @@ public class TutorialJobTests
 			Assert.Equal(TutorialsManager.Tutorial.FTUE_Narrative, TutorialsManager.Instance.GetCurrentRunningTutorial());
 			s.Settle();
 
-			// Coming back, the age and the faction are kept; the story starts again.
+			// The name typed is confirmed and the guide greets the captain.
+			Taps.Type("PlayerNaming/InputScript", "Blackbeard");
+			Taps.Tap("_inTutorial/OkButton");
+			Dismiss("HUMAN_TUTORIAL_03");
+			Assert.Equal("Blackbeard", GameManager.Instance.PlayerName);
+
+			// The guide points the way to a gold storage: the construction button, the production
+			// tab, the storage's card and its build button; placed, it is built.
+			Dismiss("HUMAN_TUTORIAL_04");
+			Pointed("HUD/ConstructionButton");
+			Pointed("BuildingMenu/_production");
+			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectsOfType<ShopItem>().Any(i => i._buildingType == eBuildingType.GOLD_STORAGE));
+			Pointed(UnityEngine.Object.FindObjectsOfType<ShopItem>().First(i => i._buildingType == eBuildingType.GOLD_STORAGE).transform.Find("selectionBackGround").gameObject, Taps.Tap);
+			Pointed("productionMenu/BuildButton");
+			EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
+			Taps.Tap("HUD/placeBuildingButton");
+
+			// Then the distillery: its upgrade from the radial menu and its window (asked, then
+			// started), finished at once from the radial menu.
+			Dismiss("HUMAN_TUTORIAL_06");
+			Assert.Equal(1, BuildingManager.Instance.GetBuildingLevel(eBuildingType.GOLD_STORAGE));
+			Pointed(Building.GetBuilding(eBuildingType.DISTILLERY).gameObject, Taps.Touch);
+			Pointed("RadialMenu/upgradeButton");
+			Pointed("Upgrade/Button");
+			Taps.Tap("Upgrade/Button");
+			Pointed(Building.GetBuilding(eBuildingType.DISTILLERY).gameObject, Taps.Touch);
+			Pointed("RadialMenu/finishButton");
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Storages));
+			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.DISTILLERY));
+			s.Settle();
+
+			// Coming back, the age, the faction, the name, the storages and the tutorials done are
+			// kept; the first attack's tutorial is next.
 			s.Restart();
 			Assert.True(GameManager.Instance.IsValidAge());
 			Assert.Equal(Faction.HUMANS, GameManager.Instance.Faction);
-			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_SelectFaction));
-			Dismiss("HUMAN_TUTORIAL_01");
+			Assert.Equal("Blackbeard", GameManager.Instance.PlayerName);
+			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Narrative));
+			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Storages));
+			Assert.Equal(1, BuildingManager.Instance.GetBuildingLevel(eBuildingType.GOLD_STORAGE));
+			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.DISTILLERY));
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.GetCurrentRunningTutorial() == TutorialsManager.Tutorial.FTUE_FirstAttack);
+			Assert.Equal(TutorialsManager.Tutorial.FTUE_FirstAttack, TutorialsManager.Instance.GetCurrentRunningTutorial());
 		}
 	}
 }
