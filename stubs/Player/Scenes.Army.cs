@@ -95,6 +95,8 @@ public static partial class Scenes
 		CardFace(damaged);
 		FillFields(damaged);
 		Wired(damaged.purchaseButton.gameObject, screen, "EnqueueProductClicked", damaged, "cardName");
+		Highlightable(damaged.purchaseButton.gameObject, eHLElement.CARD_HEAL);
+		damaged._tutorialElement = damaged.purchaseButton.GetComponent<TutorialElement>();
 		ProductItem queued = screen.productQueueItem.AddComponent<ProductItem>();
 		queued.gameObject.AddComponent<UIWidget>();
 		CardFace(queued);
@@ -126,6 +128,7 @@ public static partial class Scenes
 			SelectionSlot slot = slotObject.AddComponent<SelectionSlot>();
 			slot.cardType = kinds[i];
 			FillFields(slot);
+			Highlightable(slotObject, eHLElement.CARD_SLOT).cardType = kinds[i];
 			slots.slots[i] = slot;
 		}
 		AttributeScreen attributes = Child(go, "UnitInfo/Attributes").AddComponent<AttributeScreen>();
@@ -136,7 +139,7 @@ public static partial class Scenes
 		row._infoCount = new List<UILabel> { Child(row.gameObject, "Count").AddComponent<UILabel>() };
 		row._infoBonus = new List<UILabel> { Child(row.gameObject, "Bonus").AddComponent<UILabel>() };
 		screen.attributeScreen = attributes;
-		Wired(Child(screen.goButtons, "Go"), screen, "Go");
+		Highlightable(Wired(Child(screen.goButtons, "Go"), screen, "Go").gameObject, eHLElement.CARD_APPLY);
 		Wired(screen.applyButton, screen, "ApplyBattleDeck");
 		Wired(screen.instantHeal, screen, "HealAllCards");
 		Wired(screen.RepairButton, screen, "GoToHangar");

@@ -83,6 +83,7 @@ public static partial class Scenes
 		}
 		menu.infoButton.GetComponent<OpenBuildingInfo>().tab = 1;
 		Highlightable(menu.infoButton, eHLElement.RADIAL_INFO_BUTTON);
+		Highlightable(menu.info2Button, eHLElement.QUICK_HIRE_UNIT_BUTTON);
 		menu.cancelButton.AddComponent<UIButton>();
 		Button<MoveSelectedBuilding>(menu.moveButton);
 		Button<DestroySelectedBuilding>(menu.destroyButton);

@@ -197,7 +197,10 @@ public static partial class Scenes
 			button.selectedHighlight.SetActive(false);
 		}
 		Highlightable(Child(go, "Missions/" + CampaignMissionIds[0]), eHLElement.FIRST_EVIL_PIRATE_CAMP);
-		Highlightable(Button<AttackCampaignMission>(Child(go, "AttackButton")).gameObject, eHLElement.MAP_MENU_ATTACK_BUTTON);
+		GameObject attack = Button<AttackCampaignMission>(Child(go, "AttackButton")).gameObject;
+		Highlightable(attack, eHLElement.MAP_MENU_ATTACK_BUTTON);
+		// While the attack is pointed at, the missions take taps too (the camp is chosen first).
+		attack.GetComponent<TutorialElement>().onlyClickHighLightObj = go;
 		Button<CloseButton>(Child(go, "CloseButton"));
 	}
 

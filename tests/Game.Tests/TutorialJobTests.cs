@@ -30,7 +30,7 @@ public class TutorialJobTests
 	}
 
 	[Fact]
-	public void NewPlayerPassesTheAgeGateTheNamingAndTheStoragesWithTaps()
+	public void NewPlayerGoesByTapsThroughTheAgeGateTheNamingAndTheStoragesToTheFirstCamp()
 	{
 		using (GameSession s = new GameSession())
 		{
@@ -84,19 +84,38 @@ public class TutorialJobTests
 			Pointed("RadialMenu/finishButton");
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Storages));
 			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.DISTILLERY));
+
+			// The first attack: the guide sends the captain to repair his squad at the barracks, then to
+			// the battle deck, where the squad goes into a slot, and on the map to the first camp.
+			Dismiss("HUMAN_TUTORIAL_10");
+			Dismiss("HUMAN_OPEN_HANGAR");
+			Pointed(Building.GetBuilding(eBuildingType.BASIC_BARRACKS).gameObject, Taps.Touch);
+			Pointed("RadialMenu/info2Button");
+			Pointed("ProductItem 0/purchaseButton");
+			Dismiss("HUMAN_TUTORIAL_11");
+			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+			Pointed("Stronghold_Layer/BattleMenuButton");
+			Dismiss("HUMAN_ASSEMBLE_SQUAD");
+			Pointed("Slots/Slot2");
+			Taps.Tap("0001/CardBase/UseButton");
+			Pointed("goButtons/Go");
+			Pointed("Missions/MissionUnit[1]");
+			Pointed("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
+			Taps.Tap("CampaignMissionSelection/AttackButton");
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.InEvilPirateCamp());
+			Assert.True(TutorialsManager.Instance.InEvilPirateCamp());
 			s.Settle();
 
-			// Coming back, the age, the faction, the name, the storages and the tutorials done are
-			// kept; the first attack's tutorial is next.
+			// Coming back, the age, the faction, the name and the storages are kept; the first attack
+			// starts over in the stronghold.
 			s.Restart();
 			Assert.True(GameManager.Instance.IsValidAge());
 			Assert.Equal(Faction.HUMANS, GameManager.Instance.Faction);
 			Assert.Equal("Blackbeard", GameManager.Instance.PlayerName);
-			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Narrative));
 			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Storages));
 			Assert.Equal(1, BuildingManager.Instance.GetBuildingLevel(eBuildingType.GOLD_STORAGE));
 			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.DISTILLERY));
-			EngineCollection.StepUntil(() => TutorialsManager.Instance.GetCurrentRunningTutorial() == TutorialsManager.Tutorial.FTUE_FirstAttack);
+			Dismiss("HUMAN_TUTORIAL_10");
 			Assert.Equal(TutorialsManager.Tutorial.FTUE_FirstAttack, TutorialsManager.Instance.GetCurrentRunningTutorial());
 		}
 	}

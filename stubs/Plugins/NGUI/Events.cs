@@ -399,7 +399,8 @@ public class UICamera : MonoBehaviour
 	public static VoidDelegate onClick;
 	/// <summary>Blocks all UI input while true.</summary>
 	public static bool inputDisabled;
-	/// <summary>While set (tutorials), only this object and its children take clicks.</summary>
+	/// <summary>While set (tutorials), only this object and its children take clicks; a click on them
+	/// releases it.</summary>
 	public static GameObject HasHightLightObj;
 
 	public static bool isOverUI
@@ -446,6 +447,7 @@ public class UICamera : MonoBehaviour
 	internal static bool Click(GameObject go)
 	{
 		if (!Accepts(go)) return false;
+		HasHightLightObj = null;
 		currentTouch.current = go;
 		currentTouch.pressed = go;
 		hoveredObject = go;
