@@ -65,8 +65,10 @@ public static partial class Scenes
 		foreach (string star in new[] { "One", "Two", "Three" })
 			Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/" + star).AddComponent<UISprite>();
 		Child(panel.Stage2, "Loot/JALROTIA_Stars/VictoryRoot/PercentLabel").AddComponent<UILabel>();
-		// Its button takes the player home.
+		// Its button takes the player home; so does the reward section's, shown while chests wait.
 		panel.button.AddComponent<ReturnHome>();
+		panel.Reward.transform.parent = panel.Stage2.transform;
+		Child(panel.Reward, "RewardButton").AddComponent<ReturnHome>();
 	}
 
 	// The button of a consumable on the battle HUD's bar: the game's placeable item named after it

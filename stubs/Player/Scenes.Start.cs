@@ -1,6 +1,6 @@
-// Stands in for the prefabs of the game's screens for the HUD's own buttons, the tutorial's guide and
-// age gate, the settings window (its pop-ups and About tab), the offers window, and the special
-// shop's building and window.
+// Stands in for the prefabs of the game's screens for the HUD's own buttons, the tutorial's guide,
+// age gate, progress, reward window and "show me how" panel, the restart dialog, the settings window
+// (its pop-ups and About tab), the offers window, and the special shop's building and window.
 using System;
 using UnityEngine;
 
@@ -40,6 +40,19 @@ public static partial class Scenes
 			gate.ContinueBtn.gameObject.AddComponent<BoxCollider>();
 			EventDelegate.Add(gate.ContinueBtn.onClick, gate.OnClickContinue);
 		});
+		// The tutorial's end: its reward window (it closes itself once the reward is paid) and the
+		// "show me how" panel, whose close button the tutorial points at last.
+		Host.RegisterPrefab("GUI/Panels/Tutorial_Complete", go =>
+		{
+			go.AddComponent<UIPanel>();
+			FillFields(go.AddComponent<TutorialCompleteWindow>());
+		});
+		Host.RegisterPrefab("GUI/Panels/New/LilysRecommendations", go =>
+		{
+			go.AddComponent<UIPanel>();
+			Highlightable(Button<CloseButton>(Child(go, "CloseButton")).gameObject, eHLElement.CLOSE_SHOW_ME_HOW);
+		});
+		Host.RegisterPrefab("GUI/Panels/RestartDialog", go => Dialog<RestartDialog>(go, "OkButton", "OkClicked"));
 		Host.RegisterPrefab("GUI/Panels/SettingsWindow", BuildSettingsWindow);
 		// The offers window lists the current offer's rewards, a row each.
 		Host.RegisterPrefab("GUI/Panels/Offers/OfferItem", go => FillFields(go.AddComponent<OfferItem>()));
@@ -87,10 +100,15 @@ public static partial class Scenes
 	}
 
 	// The HUD's own buttons in the stronghold: the shop, the settings, the offers (shown while
-	// there are some) and the video ad; and the shield's bar, a tap on which goes online for battles.
+	// there are some), the video ad and "show me how"; the shield's bar, a tap on which goes online
+	// for battles; and the tutorial's progress.
 	static partial void BuildHudStart(HUDPanel hud)
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
+		GameObject showMeHow = HudButton(stronghold, "ShowMeHowButton", eHUDElement.SHOW_ME_HOW);
+		showMeHow.AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SHOW_ME_HOW;
+		Highlightable(showMeHow, eHLElement.SHOW_ME_HOW);
+		FillFields(Child(hud.gameObject, "TutorialProgress").AddComponent<TutorialProgress>());
 		HudButton(stronghold, "ShopButton", eHUDElement.BLACK_MARKET).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.CONSTRUCTION_MENU;
 		HudButton(stronghold, "SettingsButton", eHUDElement.SETTINGS).AddComponent<OpenInGamePanel>().panel = PanelContainer.ContainerID.SETTINGS;
 		hud.OffersButton.transform.parent = stronghold.transform;

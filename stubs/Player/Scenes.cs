@@ -261,6 +261,8 @@ public static partial class Scenes
 		UIRoot uiRoot = root.AddComponent<UIRoot>();
 		GameObject camera = Inactive("Camera", root.transform);
 		Camera cam = camera.AddComponent<Camera>();
+		// NGUI's camera sees the UI flat, as its widgets lie.
+		cam.orthographic = true;
 		camera.AddComponent<UICamera>();
 		GameObject anchor = Inactive("Anchor", camera.transform);
 		anchor.AddComponent<UIAnchor>();

@@ -1,7 +1,7 @@
-// Stands in for the device's touch screen and keys. A tap on a widget is what NGUI makes of a touch on
-// it (press, release, click); a touch on an object of the world is a finger put down and lifted at its
+// Stands in for the device's touch screen and keys. A tap on a widget is a finger put down and lifted
+// at its place on the screen, which NGUI makes a press, release and click; a touch on an object of the world is a finger put down and lifted at its
 // place on the screen, which the game's TouchManager casts into the scene; typing fills an input as its
-// keyboard does; "back" is the device's back key. The player takes these as commands on its standard
+// keyboard does; "back" is the device's back key, "home" its home key. The player takes these as commands on its standard
 // input; the tests call them.
 using System;
 using System.Collections.Generic;
@@ -64,13 +64,57 @@ public static class Taps
 	}
 
 	/// <summary>Taps a widget: refused while it is hidden or disabled, or input is blocked (a tutorial
-	/// lets only its highlighted widget be tapped).</summary>
+	/// lets only its highlighted widgets be tapped). The finger touches the screen either way.</summary>
 	public static void Tap(GameObject go)
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		Collider collider = go.GetComponent<Collider>();
-		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled) || !UICamera.Click(go))
+		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled))
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
+		Vector3 screen = WidgetPoint(go);
+		Finger(screen, TouchPhase.Began);
+		bool taken = UICamera.Click(go);
+		Finger(screen, TouchPhase.Ended);
+		Host.SetTouches();
+		if (!taken)
+			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
+	}
+
+	/// <summary>Drags a widget (a battle card) onto an object of the world: pressed, dragged by NGUI
+	/// while the finger moves to the object's place on the screen, released there.</summary>
+	public static void Drag(GameObject widget, GameObject target)
+	{
+		Vector3 from = WidgetPoint(widget);
+		Vector3 to = ScreenPoint(target);
+		Finger(from, TouchPhase.Began);
+		bool taken = UICamera.Press(widget, true);
+		for (int i = 1; taken && i <= 10; i++)
+		{
+			UICamera.Drag(widget, (to - from) / 10f);
+			Finger(Vector3.Lerp(from, to, i / 10f), TouchPhase.Moved);
+		}
+		Finger(taken ? to : from, TouchPhase.Ended);
+		if (taken)
+		{
+			UICamera.EndDrag(widget);
+			UICamera.Press(widget, false);
+		}
+		Host.SetTouches();
+		Host.Step();
+		if (!taken)
+			throw new InvalidOperationException(PathOf(widget) + " takes no drag now");
+	}
+
+	// Where a widget is on the screen: NGUI's widgets take touches through their colliders on the UI's
+	// layer, which the UI camera sees (the touch manager's ray stops there and leaves the world alone).
+	static Vector3 WidgetPoint(GameObject go)
+	{
+		Collider collider = go.GetComponent<Collider>();
+		if (collider == null)
+			collider = go.AddComponent<BoxCollider>();
+		go.layer = LayerMask.NameToLayer("NGUI");
+		Camera camera = GUIManager.Instance != null ? GUIManager.Instance.uiCamera : null;
+		return camera != null ? camera.WorldToScreenPoint(collider.bounds.center) : Vector3.zero;
 	}
 
 	/// <summary>Puts a finger on an object of the world and lifts it, a frame each.</summary>
@@ -128,8 +172,24 @@ public static class Taps
 		Host.SetKey(KeyCode.Escape, false);
 	}
 
+	/// <summary>The device's home key: the app goes to the background (paused) or comes back.</summary>
+	public static void Home(bool leave)
+	{
+		Host.Pause(leave);
+		Host.Step();
+	}
+
+	/// <summary>The texts the labels under the path show, a line each ("name: text").</summary>
+	public static List<string> Read(string path)
+	{
+		GameObject go = Find(path);
+		if (go == null)
+			throw new InvalidOperationException("Nothing to read at " + path);
+		return go.GetComponentsInChildren<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)).Select(l => l.name + ": " + l.text).ToList();
+	}
+
 	/// <summary>The paths of the active widgets that take taps: those with a button, a listener, or a
-	/// script that answers a click or press.</summary>
+	/// script that answers a click or press; "[N]" picks one of several at the same path.</summary>
 	public static List<string> Tappable()
 	{
 		const System.Reflection.BindingFlags methods = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
@@ -141,7 +201,10 @@ public static class Taps
 				|| t.GetMethod("OnClick", methods, null, System.Type.EmptyTypes, null) != null
 				|| t.GetMethod("OnPress", methods, null, new[] { typeof(bool) }, null) != null;
 			if (taps && NGUITools.FindInParents<UIRoot>(b.gameObject) != null)
-				paths.Add(PathOf(b.gameObject));
+			{
+				List<GameObject> same = FindAll(PathOf(b.gameObject));
+				paths.Add(PathOf(b.gameObject) + (same.Count > 1 ? "[" + (same.IndexOf(b.gameObject) + 1) + "]" : ""));
+			}
 		}
 		return paths.Distinct().ToList();
 	}
@@ -155,7 +218,8 @@ public static class Taps
 	}
 
 	/// <summary>Runs one command of the player's console: tap PATH, touch NAME (an object of the world, or
-	/// a building's type), drag NAME X Z, type PATH TEXT, back, list [TEXT].</summary>
+	/// a building's type), drag NAME X Z, drag PATH NAME (a widget onto an object), type PATH TEXT, back,
+	/// home, resume, list [TEXT], read PATH.</summary>
 	public static void Command(string line)
 	{
 		string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -174,7 +238,13 @@ public static class Taps
 					break;
 				case "drag":
 					string[] a = rest.Split(' ');
-					Drag(WorldObject(a[0]), new Vector3(float.Parse(a[1], CultureInfo.InvariantCulture), 1f, float.Parse(a[2], CultureInfo.InvariantCulture)));
+					float x, z;
+					if (a.Length == 3 && float.TryParse(a[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(a[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+						Drag(WorldObject(a[0]), new Vector3(x, 1f, z));
+					else if (Find(a[0]) != null)
+						Drag(Find(a[0]), WorldObject(rest.Substring(a[0].Length).Trim()));
+					else
+						throw new InvalidOperationException("Nothing to drag at " + a[0]);
 					break;
 				case "type":
 					string[] b = rest.Split(new[] { ' ' }, 2);
@@ -183,12 +253,20 @@ public static class Taps
 				case "back":
 					Back();
 					break;
+				case "home":
+				case "resume":
+					Home(words[0].ToLowerInvariant() == "home");
+					break;
+				case "read":
+					foreach (string text in Read(rest))
+						Console.WriteLine("  " + text);
+					break;
 				case "list":
 					foreach (string path in Tappable().Where(p => p.IndexOf(rest, StringComparison.OrdinalIgnoreCase) >= 0))
 						Console.WriteLine("  " + path);
 					break;
 				default:
-					Console.WriteLine("Commands: tap PATH | touch NAME | drag NAME X Z | type PATH TEXT | back | list [TEXT]");
+					Console.WriteLine("Commands: tap PATH | touch NAME | drag NAME X Z | drag PATH NAME | type PATH TEXT | back | home | resume | list [TEXT] | read PATH");
 					break;
 			}
 		}

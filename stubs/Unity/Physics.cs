@@ -116,7 +116,7 @@ namespace UnityEngine
 		int m_Mask;
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
-		static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Ground", "SpawnZone" };
+		static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Ground", "SpawnZone", "NGUI" };
 		internal static readonly string[] s_Layers = Enumerable.Range(0, 32).Select(i => i < s_Names.Length ? s_Names[i] : "").ToArray();
 		public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_Layers, layerName); }
 	}

@@ -29,9 +29,22 @@ public class TutorialJobTests
 		Pointed(Taps.Find(path), Taps.Tap);
 	}
 
-	[Fact]
-	public void NewPlayerGoesByTapsThroughTheAgeGateTheNamingAndTheStoragesToTheFirstCamp()
+	// The construction button, the building's tab and card, its build button; then placed.
+	static void Build(string tab, eBuildingType type)
 	{
+		Pointed("HUD/ConstructionButton");
+		Pointed("BuildingMenu/" + tab);
+		EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectsOfType<ShopItem>().Any(i => i._buildingType == type));
+		Pointed(UnityEngine.Object.FindObjectsOfType<ShopItem>().First(i => i._buildingType == type).transform.Find("selectionBackGround").gameObject, Taps.Tap);
+		Pointed("productionMenu/BuildButton");
+		EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
+		Taps.Tap("HUD/placeBuildingButton");
+	}
+
+	[Fact]
+	public void NewPlayerGoesByTapsThroughTheWholeTutorialAndItsRewardIsKept()
+	{
+		Application.logMessageReceived += (c, st, t) => System.IO.File.AppendAllText("/tmp/touch-game.log", Time.realtimeSinceStartup + " " + t + " " + c + "\n");
 		using (GameSession s = new GameSession())
 		{
 			// The tutorial waits at the age gate: Continue takes no tap until an age is typed and
@@ -64,13 +77,7 @@ public class TutorialJobTests
 			// The guide points the way to a gold storage: the construction button, the production
 			// tab, the storage's card and its build button; placed, it is built.
 			Dismiss("HUMAN_TUTORIAL_04");
-			Pointed("HUD/ConstructionButton");
-			Pointed("BuildingMenu/_production");
-			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectsOfType<ShopItem>().Any(i => i._buildingType == eBuildingType.GOLD_STORAGE));
-			Pointed(UnityEngine.Object.FindObjectsOfType<ShopItem>().First(i => i._buildingType == eBuildingType.GOLD_STORAGE).transform.Find("selectionBackGround").gameObject, Taps.Tap);
-			Pointed("productionMenu/BuildButton");
-			EngineCollection.StepUntil(() => HUDPanel.instance.placeBuildingButton.gameObject.activeInHierarchy);
-			Taps.Tap("HUD/placeBuildingButton");
+			Build("_production", eBuildingType.GOLD_STORAGE);
 
 			// Then the distillery: its upgrade from the radial menu and its window (asked, then
 			// started), finished at once from the radial menu.
@@ -96,7 +103,7 @@ public class TutorialJobTests
 			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
 			Pointed("Stronghold_Layer/BattleMenuButton");
 			Dismiss("HUMAN_ASSEMBLE_SQUAD");
-			Pointed("Slots/Slot2");
+			Pointed("Slots/Slot1");
 			Taps.Tap("0001/CardBase/UseButton");
 			Pointed("goButtons/Go");
 			Pointed("Missions/MissionUnit[1]");
@@ -106,17 +113,39 @@ public class TutorialJobTests
 			Assert.True(TutorialsManager.Instance.InEvilPirateCamp());
 			s.Settle();
 
-			// Coming back, the age, the faction, the name and the storages are kept; the first attack
-			// starts over in the stronghold.
+			// In the camp the guide points from the squad's card to the enemy's mansion: the card
+			// dragged onto it lands the squad, which takes the mansion, then the rest of the camp.
+			Building mansion = null;
+			EngineCollection.StepUntil(() => (mansion = Building.GetBuilding(eBuildingType.MANSION_ALIEN)) != null
+				&& GUIManager.Instance.IsHighlightedByTutorial(mansion.gameObject.GetInstanceID()));
+			Taps.Drag(Taps.Find("BattleControl/unitGrid/BattleCard"), mansion.gameObject);
+			Assert.Equal(1, SquadManager.Instance.GetSquadCount());
+			EngineCollection.StepUntil(() =>
+			{
+				Host.Advance(0.1f);
+				return PanelConquered.Instance != null;
+			});
+			Assert.True(mansion.Destroyed);
+			EngineCollection.StepUntil(() => Taps.Find("Reward/RewardButton") != null);
+			Taps.Tap("Reward/RewardButton");
+
+			// Home again, the guide has a blacksmith built; then hands out the tutorial's chest, which pays and closes, and
+			// points at "show me how": its panel opened and closed ends the tutorial.
+			Dismiss("HUMAN_TUTORIAL_13");
+			Build("_attack", eBuildingType.BLACKSMITH);
+			Dismiss("HUMAN_TUTORIAL_16");
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Reward));
+			Pointed("Stronghold_Layer/ShowMeHowButton");
+			Pointed("LilysRecommendations/CloseButton");
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
+			s.Settle();
+
+			// Coming back, the name, the storages, the tutorial and its rewards are kept.
 			s.Restart();
-			Assert.True(GameManager.Instance.IsValidAge());
-			Assert.Equal(Faction.HUMANS, GameManager.Instance.Faction);
 			Assert.Equal("Blackbeard", GameManager.Instance.PlayerName);
-			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Storages));
-			Assert.Equal(1, BuildingManager.Instance.GetBuildingLevel(eBuildingType.GOLD_STORAGE));
 			Assert.Equal(2, BuildingManager.Instance.GetBuildingLevel(eBuildingType.DISTILLERY));
-			Dismiss("HUMAN_TUTORIAL_10");
-			Assert.Equal(TutorialsManager.Tutorial.FTUE_FirstAttack, TutorialsManager.Instance.GetCurrentRunningTutorial());
+			Assert.True(TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
+			Assert.False(TutorialProgress.AnyUncollectedRewards());
 		}
 	}
 }

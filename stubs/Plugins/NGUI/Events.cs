@@ -399,8 +399,8 @@ public class UICamera : MonoBehaviour
 	public static VoidDelegate onClick;
 	/// <summary>Blocks all UI input while true.</summary>
 	public static bool inputDisabled;
-	/// <summary>While set (tutorials), only this object and its children take clicks; a click on them
-	/// releases it.</summary>
+	/// <summary>While set (tutorials), only this object and its children take clicks, with the other
+	/// widgets the tutorial highlights and the source of a drag to this one; a click releases it.</summary>
 	public static GameObject HasHightLightObj;
 
 	public static bool isOverUI
@@ -422,8 +422,24 @@ public class UICamera : MonoBehaviour
 	static bool Accepts(GameObject go)
 	{
 		if (inputDisabled || go == null || !go.activeInHierarchy) return false;
-		if (HasHightLightObj != null && go != HasHightLightObj && !go.transform.IsChildOf(HasHightLightObj.transform)) return false;
-		return true;
+		if (HasHightLightObj == null) return true;
+		GameObject source = HighlightSource();
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			if (t.gameObject == HasHightLightObj || t.gameObject == source) return true;
+			if (t.GetComponent<TutorialElement>() != null && GUIManager.Instance != null && GUIManager.Instance.IsHighlightedByTutorial(t.gameObject.GetInstanceID())) return true;
+		}
+		return false;
+	}
+
+	// The widget a tutorial's highlight of the locked object is drawn from (a drag's start), if any.
+	static GameObject HighlightSource()
+	{
+		TutorialElement element = HasHightLightObj.GetComponent<TutorialElement>();
+		if (element == null || TutorialsManager.Instance == null) return null;
+		Tuple<TutorialElementDescriptor, TutorialElementDescriptor> highlight = TutorialsManager.Instance.ShouldHighlight(ref element.descriptor);
+		TutorialElement source = highlight != null && highlight.Second != null ? TutorialElement.GetElement(highlight.Second) : null;
+		return source != null ? source.gameObject : null;
 	}
 
 	/// <summary>Presses or releases a touch on the object: OnPress(true/false) and the onPress hook. False when input refuses it.</summary>
