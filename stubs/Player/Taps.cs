@@ -13,7 +13,8 @@ public static class Taps
 {
 	/// <summary>The active object whose name and the names of its parents, from the last, are the parts of
 	/// the path ("(Clone)" left out, case ignored); the first of several in the scene's order. A path may
-	/// end in "[N]", the N-th of them from 1, or in "[text]", the first that shows the text on a label.</summary>
+	/// end in "[N]", the N-th of them from 1, or in "[text]", the first that shows the text on a label;
+	/// a part before the last may be "NAME[text]", a parent that shows the text.</summary>
 	public static GameObject Find(string path)
 	{
 		int open = path.EndsWith("]", StringComparison.Ordinal) ? path.LastIndexOf('[') : -1;
@@ -36,7 +37,7 @@ public static class Taps
 		{
 			Transform at = t;
 			int i = parts.Length - 1;
-			while (i >= 0 && at != null && Matches(at.name, parts[i]))
+			while (i >= 0 && at != null && Matches(at, parts[i]))
 			{
 				at = at.parent;
 				i--;
@@ -47,11 +48,21 @@ public static class Taps
 		return found;
 	}
 
-	static bool Matches(string name, string part)
+	// A part of a path names the object ("(Clone)" left out); "NAME[TEXT]" one that shows the text.
+	static bool Matches(Transform at, string part)
 	{
-		if (name.EndsWith("(Clone)", StringComparison.Ordinal))
-			name = name.Substring(0, name.Length - "(Clone)".Length);
-		return string.Equals(name.Trim(), part.Trim(), StringComparison.OrdinalIgnoreCase);
+		int open = part.EndsWith("]", StringComparison.Ordinal) ? part.LastIndexOf('[') : -1;
+		string text = open > 0 ? part.Substring(open + 1, part.Length - open - 2) : null;
+		if (open > 0)
+			part = part.Substring(0, open);
+		if (!string.Equals(Unclone(at.name).Trim(), Unclone(part).Trim(), StringComparison.OrdinalIgnoreCase))
+			return false;
+		return text == null || at.GetComponentsInChildren<UILabel>().Any(l => l.text != null && l.text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+	}
+
+	static string Unclone(string name)
+	{
+		return name.EndsWith("(Clone)", StringComparison.Ordinal) ? name.Substring(0, name.Length - "(Clone)".Length) : name;
 	}
 
 	/// <summary>Taps the widget the path names; throws when there is none or it takes no taps.</summary>

@@ -44,7 +44,6 @@ public class TutorialJobTests
 	[Fact]
 	public void NewPlayerGoesByTapsThroughTheWholeTutorialAndItsRewardIsKept()
 	{
-		Application.logMessageReceived += (c, st, t) => System.IO.File.AppendAllText("/tmp/touch-game.log", Time.realtimeSinceStartup + " " + t + " " + c + "\n");
 		using (GameSession s = new GameSession())
 		{
 			// The tutorial waits at the age gate: Continue takes no tap until an age is typed and
@@ -129,12 +128,24 @@ public class TutorialJobTests
 			EngineCollection.StepUntil(() => Taps.Find("Reward/RewardButton") != null);
 			Taps.Tap("Reward/RewardButton");
 
-			// Home again, the guide has a blacksmith built; then hands out the tutorial's chest, which pays and closes, and
-			// points at "show me how": its panel opened and closed ends the tutorial.
+			// Home again, the guide has a blacksmith built, then hands out the tutorial's chest, a tap
+			// a reward (the skulls paid), and points at "show me how": its panel opened and closed ends
+			// the tutorial.
 			Dismiss("HUMAN_TUTORIAL_13");
-			Build("_attack", eBuildingType.BLACKSMITH);
+			Build("_production", eBuildingType.BLACKSMITH);
 			Dismiss("HUMAN_TUTORIAL_16");
+			EngineCollection.StepUntil(() => Taps.Find("ChestOpeningPanel") != null);
+			for (int card = 0; card < 10 && Taps.Find("ChestOpeningPanel") != null; card++)
+			{
+				RewardPanel chest = UnityEngine.Object.FindObjectOfType<RewardPanel>();
+				EngineCollection.StepUntil(() => chest == null || chest._button.enabled);
+				if (chest != null)
+					Taps.Tap("ChestOpeningPanel/_button");
+				Host.Step();
+			}
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Reward));
+			Assert.Equal(110, GameManager.Instance.Skulls);
+			Dismiss("HUMAN_TUTORIAL_19");
 			Pointed("Stronghold_Layer/ShowMeHowButton");
 			Pointed("LilysRecommendations/CloseButton");
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
