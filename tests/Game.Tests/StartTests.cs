@@ -48,6 +48,7 @@ public class StartTests
 			List<string> sent = new List<string>();
 			session.Server.Log = line => { lock (sent) sent.Add(line); };
 
+			EngineCollection.StepUntil(() => Taps.Find("Stronghold_Layer/SettingsButton") != null);
 			// Five minutes of the frame clock with a tap a minute: the settings opened and closed.
 			for (int minute = 0; minute < 5; minute++)
 			{

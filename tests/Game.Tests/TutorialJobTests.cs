@@ -145,8 +145,8 @@ public class TutorialJobTests
 			}
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_Reward));
 			Assert.Equal(110, GameManager.Instance.Skulls);
-			Dismiss("HUMAN_TUTORIAL_19");
 			Pointed("Stronghold_Layer/ShowMeHowButton");
+			Dismiss("HUMAN_TUTORIAL_19");
 			Pointed("LilysRecommendations/CloseButton");
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
 			s.Settle();
