@@ -33,6 +33,8 @@ public static partial class Scenes
 			FillFields(go.AddComponent<ConsumableSelectionButton>());
 			Child(go, "Label").AddComponent<UILabel>();
 		});
+		// The dialog giving a gang mate consumables from the chat, and its close button.
+		Host.RegisterPrefab("GUI/Panels/DonateConsumablesDialog", go => Dialog<DonateConsumable>(go, "CloseButton", "CloseClicked"));
 		// The leaders' lounge's first tab, choosing and unlocking leaders.
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderShop", go => FillFields(go.AddComponent<LeaderShopLeaderTab>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/LeaderTalents", BuildLeaderTalents);
@@ -105,7 +107,7 @@ public static partial class Scenes
 		screen.productQueueItem.AddComponent<TweenAlpha>().enabled = false;
 		Wired(queued.cancelButton, screen, "DequeueProductClicked", queued, "cardName");
 		Wired(Child(screen.QueueInfo, "InstantFinish"), screen, "InstantFinishQueueClicked");
-		screen.closeButton.AddComponent<CloseButton>();
+		Button<CloseButton>(screen.closeButton);
 	}
 
 	// The battle deck: three squad slots (two for squads, one for a consumable), the pages of cards of the
@@ -143,7 +145,7 @@ public static partial class Scenes
 		Wired(screen.applyButton, screen, "ApplyBattleDeck");
 		Wired(screen.instantHeal, screen, "HealAllCards");
 		Wired(screen.RepairButton, screen, "GoToHangar");
-		Child(go, "Close").AddComponent<CloseButton>();
+		Button<CloseButton>(Child(go, "Close"));
 	}
 
 	// The blacksmith's tab: a row a unit, whose buttons start and cancel the unit's next level.

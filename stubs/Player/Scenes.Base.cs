@@ -192,7 +192,8 @@ public static partial class Scenes
 		}
 	}
 
-	// A dialog: its labels, and buttons (name, then the handler it calls) joined to its handlers.
+	// A dialog: its labels, and buttons (name, then the handler it calls) joined to its handlers; the
+	// last closes it, as does the back key.
 	static void Dialog<T>(GameObject go, params string[] buttons) where T : MonoBehaviour
 	{
 		go.AddComponent<UIPanel>();
@@ -200,6 +201,7 @@ public static partial class Scenes
 		FillFields(dialog);
 		for (int i = 0; i < buttons.Length; i += 2)
 			Child(go, buttons[i]).AddComponent<UIButton>().onClick.Add(new EventDelegate(dialog, buttons[i + 1]));
+		Back(Child(go, buttons[buttons.Length - 2]), AndroidBackType.DIALOG);
 	}
 
 	// A widget a tutorial can point at: the element it is.
@@ -211,10 +213,12 @@ public static partial class Scenes
 		return tutorial.descriptor;
 	}
 
-	// A button and the script that answers its taps.
+	// A button and the script that answers its taps; a window's close button answers the back key too.
 	static T Button<T>(GameObject go) where T : Component
 	{
 		go.AddComponent<UIButton>();
+		if (typeof(T) == typeof(CloseButton))
+			Back(go, AndroidBackType.WINDOW);
 		return go.AddComponent<T>();
 	}
 }

@@ -13,9 +13,13 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/Cards/CardDetailsWindow", go =>
 		{
 			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<CardDetailsPanel>(), 1);
+			CardDetailsPanel details = go.AddComponent<CardDetailsPanel>();
+			FillFields(details, 1);
 			Child(go, "Alpha");
 			Child(go, "BGPanel");
+			// Its close button, which the back key taps too.
+			Back(details.closeButton.gameObject, AndroidBackType.WINDOW);
+			details.closeButton.onClick.Add(new EventDelegate(details.CloseClicked));
 		});
 		Host.RegisterPrefab("GUI/Panels/LeagueMenu", BuildLeagueMenu);
 		Host.RegisterPrefab("GUI/Buttons/LeaguePlayerDisplay", go => FillFields(go.AddComponent<LeaguePlayerDisplay>(), 1));
@@ -207,7 +211,7 @@ public static partial class Scenes
 			GameObject row = Child(dialog.grid.gameObject, "Row" + (i + 1));
 			dialog.containers[i] = new LeagueSkullRewardsDialog.Container { gameObject = row, rank = Child(row, "Rank").AddComponent<UILabel>(), skulls = Child(row, "Skulls").AddComponent<UILabel>() };
 		}
-		OnTap(Child(go, "CloseButton"), dialog.CloseClicked);
+		OnTap(Back(Child(go, "CloseButton"), AndroidBackType.DIALOG), dialog.CloseClicked);
 	}
 
 	static void BuildTopListArrow(GameObject go, bool up)

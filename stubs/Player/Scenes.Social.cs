@@ -6,7 +6,14 @@ public static partial class Scenes
 {
 	static partial void RegisterSocial()
 	{
-		NamedPrefabs["Gift_PopUp"] = typeof(GiftPopUp);
+		// A gift's pop-up: its close button, which the back key taps too.
+		Host.RegisterPrefab("GUI/Panels/Gift_PopUp", go =>
+		{
+			go.AddComponent<UIPanel>();
+			GiftPopUp popUp = go.AddComponent<GiftPopUp>();
+			FillFields(popUp);
+			Back(popUp._closeButton, AndroidBackType.POP_UP);
+		});
 		NamedPrefabs["ChatChannelSelection"] = typeof(ChannelSelectionItem);
 		// The rows of a gang's page and of the friends list: each layout holds its own buttons (the
 		// gift to a mate of the own gang; the applicant's cancel, the leader's allow and reject, the
@@ -57,12 +64,13 @@ public static partial class Scenes
 			FillFields(player);
 			FillFields(go.AddComponent<GangLogo>());
 		});
-		// A chat line's sender name is a label of its own.
+		// A chat line's sender name is a label of its own, which the line writes by its path.
 		Host.RegisterPrefab("GUI/Buttons/TribeChat_Item_New", go =>
 		{
 			TribeChatListItem item = go.AddComponent<TribeChatListItem>();
-			FillFields(item);
+			item.nameLabel = Child(go, "Root/Name");
 			item.nameLabel.AddComponent<UILabel>();
+			FillFields(item);
 		});
 		// A donation request's line: its message, sender and age on labels the line finds by name.
 		Host.RegisterPrefab("GUI/Buttons/TribeChat_DonationRequest", go =>
@@ -82,8 +90,13 @@ public static partial class Scenes
 			Wired(Child(naming._inTutorial, "OkButton"), naming, "OkClicked");
 			Wired(Child(naming._outOfTutorial, "OkButton"), naming, "OkClicked");
 		});
-		// A friend request's dialog: its OK and cancel buttons.
-		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go => Dialog<FriendRequestDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked"));
+		// A friend request's dialog: its OK and cancel buttons; the note typed shows on its message label.
+		Host.RegisterPrefab("GUI/Panels/FriendRequestSendDialog", go =>
+		{
+			Dialog<FriendRequestDialog>(go, "OkButton", "OkClicked", "CancelButton", "CancelClicked");
+			FriendRequestDialog dialog = go.GetComponent<FriendRequestDialog>();
+			dialog.messageInput.label = dialog.messageLabel;
+		});
 		// A gang's page opened from a search or a profile, and its close button.
 		Host.RegisterPrefab("GUI/Panels/GangProfile", go => Window<GangProfile>(go, 1));
 		// The dialog of a gift: its send and close buttons.
@@ -167,7 +180,7 @@ public static partial class Scenes
 		Button<LoadFriendStronghold>(profile.enterButton);
 		profile.playerTribe.AddComponent<OpenTribeInfo>();
 		// Its back button closes it, or returns to the gang page it was opened from.
-		profile.playerBackButton.AddComponent<CloseButton>();
+		Button<CloseButton>(profile.playerBackButton);
 		profile.playerBackButton.AddComponent<OpenTribeInfo>();
 	}
 

@@ -49,7 +49,7 @@ public static partial class Scenes
 			OffersWindow window = go.AddComponent<OffersWindow>();
 			window.rewardPrefab = (GameObject)Resources.Load("GUI/Panels/Offers/OfferItem");
 			FillFields(window);
-			Child(go, "CloseButton").AddComponent<CloseButton>();
+			Button<CloseButton>(Child(go, "CloseButton"));
 		});
 		// The event's shop building: its sparkles are a particle system under their source.
 		Action<GameObject> specialShop = PrefabOf("Buildings/SPECIAL_SHOP");
@@ -71,7 +71,7 @@ public static partial class Scenes
 			FillFields(tab);
 			window.Tab2.Content = store;
 			FillFields(window);
-			Child(go, "CloseButton").AddComponent<CloseButton>();
+			Button<CloseButton>(Child(go, "CloseButton"));
 		});
 		Host.RegisterPrefab("GUI/Buttons/LanguageButton", go =>
 		{
@@ -129,7 +129,7 @@ public static partial class Scenes
 			tab.TabGroup = tabs.TabGroup;
 			tab.Content = content;
 		}
-		Child(go, "CloseButton").AddComponent<CloseButton>();
+		Button<CloseButton>(Child(go, "CloseButton"));
 
 		SettingsScreen settings = settingsTab.AddComponent<SettingsScreen>();
 		FillFields(settings);

@@ -154,6 +154,16 @@ public static partial class Scenes
 		go.AddComponent<SoldierAnimations>();
 	}
 
+	// A close button that the device's back key taps too (the game's AndroidBack sends it the tap that
+	// closes), while its screen (a window, dialog or pop-up) is the topmost of its type open.
+	static GameObject Back(GameObject button, AndroidBackType screen)
+	{
+		AndroidBack back = button.AddComponent<AndroidBack>();
+		back.androidBackState = screen;
+		back.BackFunName = "OnClick";
+		return button;
+	}
+
 	/// <summary>The prefab paths of the tabs a building's window shows, by building type (NONE: every other
 	/// building's); the groups fill it as they register their tabs.</summary>
 	static readonly Dictionary<eBuildingType, string[]> BuildingTabs = new Dictionary<eBuildingType, string[]>();
@@ -165,8 +175,6 @@ public static partial class Scenes
 		{ "CardStoreScreen", typeof(CardStorePanel) },
 		{ "ChestOpeningPanel", typeof(RewardPanel) },
 		{ "Collectible", typeof(CollectResource) },
-		{ "CardDetailsWindow", typeof(CardDetailsPanel) },
-		{ "DonateConsumablesDialog", typeof(DonateConsumable) },
 		{ "MissionsPanel", typeof(RecommendationUI) },
 		{ "Panel - Conquered", typeof(PanelConquered) },
 		{ "BlacksmithScreen", typeof(BuildingBlacksmithPanel) },

@@ -601,10 +601,17 @@ public class ArmyJobTests
 		{
 			Setup(s, Cards("SQUAD1", 3), InDeck("SQUAD1"));
 			int gold = GameManager.Instance.GetGoldAmount();
+			// The deck closes by the back key; the card's details by their close button.
+			Tap("BattleMenuButton");
+			Taps.Back();
+			Host.Step();
+			Assert.Null(Taps.Find("SquadSelectionScreen"));
 			UpgradeCard(s);
 			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
 			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
 			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+			Tap("CardDetailsWindow/closeButton");
+			Assert.Null(Taps.Find("CardDetailsWindow"));
 
 			Reopen(s);
 			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
@@ -622,6 +629,10 @@ public class ArmyJobTests
 			Setup(s, Cards("SQUAD1", 1), InDeck("SQUAD1"));
 			UpgradeCard(s);
 			Assert.Equal(1, CardManager.GetCardLevel(eCardName.SQUAD1));
+			// The details close by the back key.
+			Taps.Back();
+			Host.Step();
+			Assert.Null(Taps.Find("CardDetailsWindow"));
 
 			Setup(s, Cards("SQUAD1", 2), Record(new JObject { ["gold"] = 150 }));
 			UpgradeCard(s);

@@ -445,7 +445,9 @@ public class SocialJobTests
 	{
 		SearchPanel search = Search(s, "_playerButton", "red");
 		Tap(s, search._resultList.GetComponentsInChildren<SearchItem>(true)[0].addButton.gameObject);
+		Taps.Type("FriendRequestSendDialog/messageInput", "Sail with me");
 		Tap(s, "FriendRequestSendDialog/OkButton");
+		Assert.Equal("Sail with me", (string)JObject.Parse(File.ReadAllText(s.Server.DataFile))["players"][p.Other]["friend_requests"][0]["message"]);
 
 		Play(s, p.Theirs);
 		FriendsPanel friends = OpenHub(s, "FriendsTab")._friendsPanel;
@@ -490,7 +492,7 @@ public class SocialJobTests
 			Play(s, p.Theirs);
 			SocialHubChat chat = Chat(s, "Blackbeard", p.Me);
 			EngineCollection.StepUntil(() => Line(chat, "Fair winds") != null);
-			Assert.NotNull(Line(chat, "Fair winds"));
+			Assert.Equal("Blackbeard:", Line(chat, "Fair winds").transform.FindChild("Root/Name").GetComponent<UILabel>().text);
 		}
 	}
 
@@ -582,6 +584,15 @@ public class SocialJobTests
 			EngineCollection.StepUntil(() => (line = chat.tribeChatGrid.GetComponentInChildren<TribeChatDonation>()) != null && line.DonateButton.activeSelf);
 			Assert.Equal("Redbeard", line.transform.FindChild("Name").GetComponent<UILabel>().text);
 			Assert.True(line.DonateButton.activeSelf);
+			// The donation dialog closes by its close button, and by the back key.
+			Tap(s, line.DonateButton);
+			Tap(s, "DonateConsumablesDialog/CloseButton");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<DonateConsumable>());
+			Tap(s, GangChat(s).tribeChatGrid.GetComponentInChildren<TribeChatDonation>().DonateButton);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<DonateConsumable>());
+			Taps.Back();
+			Frames(s);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<DonateConsumable>());
 		}
 	}
 
