@@ -154,8 +154,9 @@ public static partial class Scenes
 		go.AddComponent<SoldierAnimations>();
 	}
 
-	// A close button that the device's back key taps too (the game's AndroidBack sends it the tap that
-	// closes), while its screen (a window, dialog or pop-up) is the topmost of its type open.
+	// A close button that the device's back key taps too: the game's AndroidBack registers it with the
+	// type of its screen (window, dialog, pop-up), and the back key sends its tap to the open screens of
+	// the first type, pop-ups first.
 	static GameObject Back(GameObject button, AndroidBackType screen)
 	{
 		AndroidBack back = button.AddComponent<AndroidBack>();
