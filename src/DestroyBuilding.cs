@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// HUD button shown while a new building is being placed: gives the placement up and removes the
-/// building.
+/// HUD button shown while a building is being placed: gives a new building up and removes it; a
+/// placed building being moved goes back where it stood.
 /// </summary>
 public class DestroyBuilding : MonoBehaviour
 {
@@ -13,9 +13,13 @@ public class DestroyBuilding : MonoBehaviour
 			return;
 		}
 		Building building = BuildingManager.Instance.MovedBuildings[0];
-		if (building != null && TutorialsManager.Instance.CanDestroyBuilding(building))
+		if (building != null && building.Placed)
 		{
-			BuildingManager.Instance.DestroyBuilding(building);
+			BuildingManager.Instance.CancelMovement();
+		}
+		else if (building != null && TutorialsManager.Instance.CanDestroyBuilding(building))
+		{
+			BuildingManager.Instance.DestroyBuilding(building, false);
 		}
 		BuildingManager.Instance.ShowPlacementGrid(false);
 	}

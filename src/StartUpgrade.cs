@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Upgrade button of the radial menu: opens the selected building's panel showing the next level.
+/// Upgrade button of the radial menu: opens the selected building's panel on its first tab, showing the
+/// next level.
 /// While disabled (e.g. a raid mission runs) a tap only says why.
 /// </summary>
 public class StartUpgrade : MonoBehaviour
@@ -24,7 +25,7 @@ public class StartUpgrade : MonoBehaviour
 		{
 			return;
 		}
-		RadialMenu.current.SelectedBuilding.OpenBuildingPanel();
+		RadialMenu.current.SelectedBuilding.OpenBuildingPanel(1);
 		if (BuildingInfoPanel.instance != null)
 		{
 			BuildingInfoPanel.instance.ShowUpgradeInfos(true);

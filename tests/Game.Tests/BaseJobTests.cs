@@ -69,8 +69,9 @@ public class BaseJobTests
 	}
 
 	// Opens the construction menu from the HUD (once the stronghold is up), the building's category, its
-	// card, and taps the build button; the new building is placed, or held where it stands when refused.
-	internal static Building Build(GameSession s, eBuildingType type)
+	// card, and taps the build button; the new building is placed (unless asked not to), or held where
+	// it stands when refused.
+	internal static Building Build(GameSession s, eBuildingType type, bool place = true)
 	{
 		Spawned(s);
 		Taps.Tap(HUDPanel.instance.ConstructionButton);
@@ -81,7 +82,7 @@ public class BaseJobTests
 		Taps.Tap("productionMenu/BuildButton");
 		EngineCollection.StepUntil(() => BuildingManager.Instance.IsBuildingBeingMoved() || GUIManager.Instance.NotEnoughCarpentersDialogOpen);
 		Building building = BuildingManager.Instance.MovedBuildings.FirstOrDefault();
-		if (building != null)
+		if (building != null && place)
 			Place(s);
 		return building;
 	}
@@ -228,6 +229,14 @@ public class BaseJobTests
 	{
 		using (GameSession s = Veteran())
 		{
+			// The barracks' upgrade button opens its window on the upgrade, as every building's does.
+			Building barracks = Find(eBuildingType.BASIC_BARRACKS);
+			Radial(barracks, "upgradeButton");
+			EngineCollection.StepUntil(() => BuildingInfoPanel.instance != null && BuildingInfoPanel.instance.ParentBuilding == barracks);
+			Assert.Same(barracks, BuildingInfoPanel.instance.ParentBuilding);
+			Assert.True(Taps.Find("BuildingInfoPanel/Contents/UpgradePanel/content/Upgrade/Button").activeInHierarchy);
+			Taps.Tap("Building_Window_Group/Window/CloseButton");
+
 			int gold = Game.GetGoldAmount();
 			UpgradeMansion(s);
 
@@ -308,8 +317,16 @@ public class BaseJobTests
 		}
 	}
 
+	// Taps the HUD's destroy button, shown while buildings are held.
+	private static void TapDestroy(GameSession s)
+	{
+		EngineCollection.StepUntil(() => HUDPanel.instance.destroyBuildingButton.gameObject.activeInHierarchy);
+		Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
+		s.Settle();
+	}
+
 	[Fact]
-	public void MovingABuildingKeepsItsNewSpotAndRemovingItTakesItOffTheServer()
+	public void MovingABuildingKeepsItsNewSpotAndTheDestroyButtonPutsItBack()
 	{
 		using (GameSession s = Veteran())
 		{
@@ -325,16 +342,29 @@ public class BaseJobTests
 			Assert.Equal(spot.x, (float)kept["x"]);
 			Assert.Equal(spot.z, (float)kept["z"]);
 
-			// Picked up again, the HUD's destroy button takes it down.
+			// Picked up and dragged again, the HUD's destroy button puts it back where it stood and
+			// the HUD leaves the move.
+			int gold = Game.GetGoldAmount();
 			Radial(barracks, "moveButton");
-			EngineCollection.StepUntil(() => HUDPanel.instance.destroyBuildingButton.gameObject.activeInHierarchy);
-			Taps.Tap(HUDPanel.instance.destroyBuildingButton.gameObject);
-			s.Settle();
-			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Id == id);
-			Assert.Null(Players(s)[Game.PlayerId]["buildings"][id]);
+			Taps.Drag(barracks.gameObject, new Vector3(-10f, 1f, 20f));
+			TapDestroy(s);
+			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.False(HUDPanel.instance.destroyBuildingButton.gameObject.activeInHierarchy);
+			Assert.Equal(spot, barracks.cachedTransform.position);
+			Assert.Equal(gold, Game.GetGoldAmount());
+			Assert.Equal(spot.x, (float)Players(s)[Game.PlayerId]["buildings"][id]["position"]["x"]);
+
+			// A new building, held before it was ever placed, is given up: unpaid, not kept.
+			Building storage = Build(s, eBuildingType.RUM_STORAGE, place: false);
+			TapDestroy(s);
+			Assert.DoesNotContain(storage, global::Building.AllInstances);
+			Assert.Null(Players(s)[Game.PlayerId]["buildings"][storage.Data.Id]);
+			Assert.False(BuildingManager.Instance.IsBuildingBeingMoved());
+			Assert.Equal(gold, Game.GetGoldAmount());
 
 			Reopen(s);
-			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Type == eBuildingType.BASIC_BARRACKS);
+			Assert.Contains(BuildingManager.Instance.dataList, d => d.Id == id);
+			Assert.DoesNotContain(BuildingManager.Instance.dataList, d => d.Type == eBuildingType.RUM_STORAGE);
 		}
 	}
 
