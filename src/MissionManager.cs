@@ -1530,7 +1530,8 @@ public class MissionManager : MonoBehaviour
 		}
 		
 		// The reply is matched to local quests with ==. For timed quests, the first match takes
-		// the server ID and any later matches are deleted as duplicates.
+		// the server ID and any later matches are deleted as duplicates; the active quest, also
+		// held in the list after a load, is one quest.
 		if (receivedQuest.Category == QuestCategory.TIMED)
 		{		
 			bool foundQuest = false;
@@ -1546,7 +1547,7 @@ public class MissionManager : MonoBehaviour
 			for (int i=_currentTimedQuests.Count-1; i>=0; i--)
 			{
 				BaseQuest quest = _currentTimedQuests[i];
-				if (quest == receivedQuest)
+				if (quest == receivedQuest && !ReferenceEquals(quest, _currentActiveTimedQuest))
 				{
 					if (foundQuest)
 					{

@@ -1692,6 +1692,7 @@ public class RaidManager : MonoBehaviour
                         MissionManager.Instance.IncStat(MissionManager.StatsTypes.ENEMIES_RAIDED, 1);
                     break;
                 case LevelType.EVIL_PIRATE_CAMP:
+                    MissionManager.Instance.IncStat(MissionManager.StatsTypes.STARS_COLLECTED, Instance.GetStarAmount());
                     if(Instance.GetCollectedGold() > 0)
                         MissionManager.Instance.IncStat(MissionManager.StatsTypes.EVIL_PIRATES_RAIDED, 1);
                     break;

@@ -75,15 +75,27 @@ public class ProgressJobTests
 		{
 			s.Settle();
 			DailyMission();
-			// Today's mission was played to its goal (on the server, as by another session).
+			// Today's mission, to collect rum, was played to 2 short of its goal (on the server, as by
+			// another session); the distillery holds 40.
 			OnServer(s, "Player", p =>
 			{
-				foreach (JObject mission in ((JObject)p["daily_missions"]).Values())
-					mission["progress"] = mission["rarity"]["requirement"];
+				JObject mission = ((JObject)p["daily_missions"]).Values().Cast<JObject>().Single(m => (bool)m["visible"]);
+				mission["type"] = "COLLECT_RUM";
+				mission["progress"] = (int)mission["rarity"]["requirement"] - 2;
+				((JObject)p["buildings"]).Values().Single(b => (string)b["building"] == "DISTILLERY")["item_amount"] = 40;
 			});
 			s.Restart();
 			s.Settle();
+			string id = DailyMission().ID;
+			// The rum collected brings it to its goal; saved, it stays the day's mission.
+			EngineCollection.StepUntil(() => UnityEngine.Object.FindObjectsOfType<CollectResource>().Any(c => c.OwnerBuilding.buildingType == eBuildingType.DISTILLERY));
+			Taps.Tap(UnityEngine.Object.FindObjectsOfType<CollectResource>().First(c => c.OwnerBuilding.buildingType == eBuildingType.DISTILLERY).gameObject);
+			Assert.True(DailyMission().Completed());
+			Assert.Equal(DailyMission().Progress, (int)Saved(s)["daily_missions"][id]["progress"]);
+			s.Restart();
+			s.Settle();
 			BaseQuest quest = DailyMission();
+			Assert.Equal(id, quest.ID);
 			int skulls = GameManager.Instance.Skulls;
 			int xp = GameManager.Instance.XP;
 
@@ -106,6 +118,55 @@ public class ProgressJobTests
 			Assert.Null(MissionManager.Instance.CurrentActiveTimedQuest);
 			Assert.Equal(skulls + quest.Rarity._reward, GameManager.Instance.Skulls);
 			Assert.Equal(xp + quest.Rarity._xpReward, GameManager.Instance.XP);
+		}
+	}
+
+	// Runs frames until the missions panel shows a row of the mission.
+	private static DailyMissionItem MissionRow(MissionManager.QuestTypes type)
+	{
+		Func<DailyMissionItem> row = () => UnityEngine.Object.FindObjectsOfType<DailyMissionItem>().FirstOrDefault(r => r.GetMission() != null && r.GetMission().QuestType == type);
+		EngineCollection.StepUntil(() => row() != null);
+		return row();
+	}
+
+	[Fact]
+	public void AGeneralMissionCountsTheStarsOfACampWonAndIsClaimedFromTheMissions()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			// The squad card in the battle deck (on the server, as a chest and the deck leave it).
+			OnServer(s, "Player", p =>
+			{
+				p["cards"] = new JObject { ["SQUAD1"] = new JObject { ["card"] = "SQUAD1", ["level"] = 1, ["amount"] = 1, ["damage"] = new JArray() } };
+				p["deck"] = new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 });
+			});
+			s.Restart();
+			s.Settle();
+
+			// The first camp from the battle menu's map; the squad lands and wins it, three stars.
+			TapWhenShown("Stronghold_Layer/BattleMenuButton");
+			EngineCollection.StepUntil(() => SelectionSlots.instance != null && SelectionSlots.instance.slots.Any(slot => slot.cardName != eCardName.NONE));
+			Taps.Tap("goButtons/Go");
+			s.Settle();
+			Taps.Tap("Missions/MissionUnit[1]");
+			Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
+			Taps.Tap("CampaignMissionSelection/AttackButton");
+			EngineCollection.StepUntil(() => RaidManager.Instance.startRaidTimer && Taps.Find("BattleControl/unitGrid/BattleCard") != null);
+			Taps.Tap("BattleControl/unitGrid/BattleCard");
+			Taps.Touch(SpawnZone.instance.gameObject);
+			EngineCollection.StepUntil(() => { Host.Advance(0.1f); return PanelConquered.Instance != null; });
+			Assert.Equal(3, RaidManager.Instance.GetStarAmount());
+
+			s.Restart();
+			s.Settle();
+			int skulls = GameManager.Instance.Skulls;
+			TapWhenShown("HUD/MissionsButton");
+			DailyMissionItem row = MissionRow(MissionManager.QuestTypes.RAID_PVE);
+			BaseQuest mission = row.GetMission();
+			Assert.Equal(3, mission.Progress);
+			Taps.Tap(row._claim);
+			Assert.Equal(skulls + mission.Rarity._reward, GameManager.Instance.Skulls);
+			Assert.Contains(Saved(s)["daily_missions"].Values(), m => (string)m["type"] == "RAID_PVE" && (bool)m["collected"]);
 		}
 	}
 
@@ -479,12 +540,16 @@ public class ProgressJobTests
 		using (GameSession s = new GameSession(veteran: true))
 		{
 			s.Settle();
-			// The mansion's upgrade ended while the player was away.
+			DailyMission();
+			// The mansion's upgrade ended while the player was away; today's mission is to raise it to
+			// level 2.
 			OnServer(s, "Player", p =>
 			{
 				JObject mansion = ((JObject)p["buildings"]).PropertyValues().Cast<JObject>().First(b => (int)b["type"] == (int)eBuildingType.MANSION);
 				mansion["upgrading"] = true;
 				mansion["construction_started"] = "1.1.2020 0.00.00";
+				JObject mission = ((JObject)p["daily_missions"]).Values().Cast<JObject>().Single(m => (bool)m["visible"]);
+				mission.Merge(new JObject { ["type"] = "UPGRADE_BUILDING", ["building"] = "MANSION", ["rarity"] = new JObject { ["requirement"] = 2 } });
 			});
 			s.Restart();
 			EngineCollection.StepUntil(() => Taps.Find("ChestOpeningPanel") != null);
@@ -499,8 +564,10 @@ public class ProgressJobTests
 			EngineCollection.StepUntil(() => Taps.Find("ChestOpeningPanel") == null);
 			Assert.Equal(2, CardManager.GetCurrentCardAmount(eCardName.SQUAD1));
 			Assert.Equal(1, CardManager.GetCurrentCardAmount(eCardName.SQUAD2));
-			// The upgrade's experience comes once the chest is closed.
+			// The upgrade's experience comes once the chest is closed; the missions show today's done.
 			Assert.True(GameManager.Instance.XP > xp);
+			TapWhenShown("HUD/MissionsButton");
+			Assert.True(MissionRow(MissionManager.QuestTypes.UPGRADE_BUILDING).GetMission().Completed());
 
 			s.Restart();
 			s.Settle();
