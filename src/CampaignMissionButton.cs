@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Campaign mission on the map: a tap makes it the selected mission (one at a time) and the raid
-/// manager's current colony.
+/// Campaign mission on the map: shown on the map of its own campaign, the one chosen on the battle
+/// menu; a tap makes it the selected mission (one at a time) and the raid manager's current colony.
 /// </summary>
 public class CampaignMissionButton : MonoBehaviour
 {
@@ -14,6 +14,15 @@ public class CampaignMissionButton : MonoBehaviour
 	public bool IsSelected()
 	{
 		return s_Selected == this;
+	}
+
+	void Awake()
+	{
+		CampaignMission mission = GameManager.Instance.CampaignMissions.FindMissionWithId(missionId);
+		if (mission == null || mission.Campaign != OpenMap.selectedCampaign)
+		{
+			NGUITools.SetActive(gameObject, false);
+		}
 	}
 
 	void OnClick()

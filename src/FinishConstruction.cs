@@ -10,7 +10,7 @@ public class FinishConstruction : SkullFinishButton
 	{
 		if (FinishWithSkulls())
 		{
-			GUIManager.Instance.HideCurrentInGamePanel();
+			GUIManager.Instance.CloseRadialMenu();
 		}
 	}
 }

@@ -118,7 +118,7 @@ public static partial class Scenes
 
 	// The HUD's battle buttons on the stronghold layer (the battle menu, whose first step is the
 	// squad selection, and the battle log window); the visit layer's next and attack buttons with
-	// the loot and troops of the visit; the replay layer's speed and home buttons.
+	// the loot and troops of the visit, and its home button; the replay layer's speed and home buttons.
 	static partial void BuildHudBattle(HUDPanel hud)
 	{
 		GameObject stronghold = hud.layers[(int)HUDPanel.Layer.STRONGHOLD].layerObject;
@@ -148,6 +148,7 @@ public static partial class Scenes
 		hud._troopDisplayPrefab = (GameObject)Resources.Load("GUI/Panels/CombatTroopDisplay");
 		hud._consumableDisplayPrefab = hud._troopDisplayPrefab;
 		hud._troops.transform.parent = visit.transform;
+		Child(visit, "HomeButton").AddComponent<ReturnHome>();
 
 		GameObject replay = hud.layers[(int)HUDPanel.Layer.REPLAY].layerObject;
 		FillFields(Child(replay, "SpeedButton").AddComponent<ReplaySpeedButton>());

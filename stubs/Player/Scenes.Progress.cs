@@ -1,4 +1,4 @@
-// Stands in for the prefabs of the game's screens for missions, the daily card game, chests, the league, top lists and seasonal events.
+// Stands in for the prefabs of the game's screens for missions, the daily card game, chests, the league, top lists, seasonal events, the level-up window and the rate prompt.
 using System;
 using UnityEngine;
 
@@ -52,6 +52,14 @@ public static partial class Scenes
 		{
 			go.AddComponent<BoxCollider>();
 			FillFields(go.AddComponent<EventPickup>());
+		});
+		Host.RegisterPrefab("GUI/Panels/Level_Up", BuildLevelUpWindow);
+		// The rate prompt: its question's buttons turn to the answer's page; its close button.
+		Host.RegisterPrefab("GUI/Panels/RateGamePrompt", go =>
+		{
+			RateGamePrompt prompt = Window<RateGamePrompt>(go);
+			OnTap(Child(prompt._initialPrompt, "YesButton"), prompt.ShowPositiveFeedback);
+			OnTap(Child(prompt._initialPrompt, "NoButton"), prompt.ShowNegativeFeedback);
 		});
 	}
 
@@ -159,6 +167,23 @@ public static partial class Scenes
 			tween.gameObject.AddComponent<UISprite>();
 		foreach (PanelOffsetAnimation slide in new[] { panel._leftRectPanel, panel._rightRectPanel })
 			slide.gameObject.AddComponent<UIPanel>();
+	}
+
+	// The level-up window: its reward labels and icons, the parts its opening animation reveals
+	// (feathers, wings, logos, the close button's look, the blur cameras and the textures showing
+	// them), which it looks up by name, and its close button.
+	static void BuildLevelUpWindow(GameObject go)
+	{
+		LevelUpWindow window = Window<LevelUpWindow>(go);
+		foreach (GameObject icon in new[] { window.m_GoldImage, window.m_SkullImage, window.m_RumImage })
+			icon.AddComponent<UISprite>();
+		foreach (string part in new[] { "feather_right", "feather_left", "feather_center", "BigLogo", "Logo", "Wing_right", "Wing_left", "CloseButton/Button_Group/button_image" })
+			Child(go, part).AddComponent<UISprite>();
+		Child(go, "CloseButton/Button_Group/Label").AddComponent<UILabel>();
+		Child(go, "Camera_Blur_1").AddComponent<Camera>();
+		Child(go, "Camera_Blur_2").AddComponent<Camera>();
+		foreach (string show in new[] { "Show1", "Show2", "Show3" })
+			Child(go, show).AddComponent<UITexture>();
 	}
 
 	// The league window: last league's result, the player's group and the divisions' top lists,

@@ -162,6 +162,12 @@ public class BattleJobTests
 			Assert.Equal("60", HUDPanel.instance._pbLootRumLabel.text);
 			Assert.Equal(attacker, GameManager.Instance.PlayerId);
 			Assert.Equal(rum, GameManager.Instance.GetRumAmount());
+
+			// The visit's home button takes the player home.
+			Taps.Tap("FriendStronghold_Layer/HomeButton");
+			Home(s);
+			Assert.Equal(LevelType.PLAYER_STRONGHOLD, GameManager.Instance.CurrentLevel.LevelType);
+			Assert.Equal(attacker, GameManager.Instance.CurrentLevel.PlayerId);
 		}
 	}
 
@@ -352,6 +358,8 @@ public class BattleJobTests
 			Assert.Equal(PanelContainer.ContainerID.BATTLE_MENU, GUIManager.Instance.CurrentInGamePanelID);
 			Taps.Tap("Missions/MissionUnit[1]");
 			Assert.Equal(PanelContainer.ContainerID.MAP, GUIManager.Instance.CurrentInGamePanelID);
+			// It shows the first campaign's camps only: the second's takes no tap.
+			Assert.Throws<InvalidOperationException>(() => Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN2_MISSION1"));
 
 			// A mission picked on the map; its attack button loads its camp.
 			Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");

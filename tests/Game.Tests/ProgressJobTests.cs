@@ -109,6 +109,47 @@ public class ProgressJobTests
 		}
 	}
 
+	[Fact]
+	public void LevelReachedShowsTheLevelUpWindowWhoseCloseButtonPaysTheRewardsAndTheServerKeepsThem()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			// A point short of the second level, the distillery's upgrade is finished at once.
+			OnServer(s, "Record", r => { r["xp"] = 99; r["xplevel"] = 1; });
+			s.Restart();
+			BaseJobTests.Spawned(s);
+			Building distillery = Building.GetBuilding(eBuildingType.DISTILLERY);
+			Taps.Touch(distillery.gameObject);
+			TapWhenShown("RadialMenu/upgradeButton");
+			EngineCollection.StepUntil(() => BuildingInfoPanel.instance != null && BuildingInfoPanel.instance.ParentBuilding != null);
+			Taps.Tap("UpgradePanel/content/Upgrade/Button");
+			Taps.Tap("UpgradePanel/content/Upgrade/Button");
+			EngineCollection.StepUntil(() => distillery.Upgrading && GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+			for (int i = 0; i < 20 && Taps.Find("RadialMenu/finishButton") == null; i++)
+			{
+				Taps.Touch(distillery.gameObject);
+				Wait();
+			}
+			Taps.Tap("RadialMenu/finishButton");
+			Assert.Equal(2, GameManager.Instance.XPLevel);
+			LevelUpWindow window = UnityEngine.Object.FindObjectOfType<LevelUpWindow>();
+			Assert.Equal(new[] { "400", "400", "5" }, new[] { window.m_GoldLabel.text, window.m_RumLabel.text, window.m_SkullLabel.text });
+			int gold = GameManager.Instance.GetGoldAmount();
+			int rum = GameManager.Instance.GetRumAmount();
+			int skulls = GameManager.Instance.Skulls;
+
+			// Its close button pays them.
+			TapWhenShown("Level_Up/CloseButton");
+			EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+			Assert.Equal(new[] { gold + 400, rum + 400, skulls + 5 }, new[] { GameManager.Instance.GetGoldAmount(), GameManager.Instance.GetRumAmount(), GameManager.Instance.Skulls });
+			Assert.Equal(skulls + 5, (int)Saved(s)["record"]["skulls"]);
+			s.Restart();
+			BaseJobTests.Spawned(s);
+			Assert.Equal(2, GameManager.Instance.XPLevel);
+			Assert.Equal(new[] { gold + 400, rum + 400, skulls + 5 }, new[] { GameManager.Instance.GetGoldAmount(), GameManager.Instance.GetRumAmount(), GameManager.Instance.Skulls });
+		}
+	}
+
 	// Opens the missions from the HUD and asks to swap today's mission for skulls.
 	private static void SwapDailyMission()
 	{

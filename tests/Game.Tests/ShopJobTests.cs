@@ -383,6 +383,15 @@ public class ShopJobTests
 				Tap("Settings/musicButton");
 
 				Assert.Equal(0f, PlayerPrefs.GetFloat("music_volume", 1f));
+				// The rate button asks whether the game is liked; an answer shows its page.
+				Tap("Settings/rateUsMenuButton");
+				Tap("RateGamePrompt/_initialPrompt/YesButton");
+				RateGamePrompt prompt = UnityEngine.Object.FindObjectOfType<RateGamePrompt>();
+				Assert.True(prompt._positiveFeedback.activeSelf);
+				Assert.False(prompt._initialPrompt.activeSelf);
+				Tap("RateGamePrompt/CloseButton");
+				EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+				Assert.Null(Taps.Find("RateGamePrompt"));
 				s.Restart();
 				Assert.Equal(0f, MusicManager.sharedInstance.GetComponent<AudioSource>().volume);
 			}
