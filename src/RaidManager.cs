@@ -1303,6 +1303,8 @@ public class RaidManager : MonoBehaviour
             message.AddField("key", ToolKit.Md5Sum(GameManager.Instance.PlayerId + "vs" + GameManager.Instance.CurrentLevel.PlayerId + m_iCollectedRum.ToString() + m_iCollectedGold.ToString() + shieldTime.ToString()));
             Debug.Log(message.Print());
             NetworkManager.Instance.SecureRequest(new UrlRequest("/afterattack/" + GameManager.Instance.PlayerId, new Hashtable { { "data", message.Print() } }));
+            GameManager.Instance.AddGold(m_iCollectedGold + m_iGoldFromChests, false);
+            GameManager.Instance.AddRum(m_iCollectedRum, false);
 
             PirateEventCreator.ResourcesLost("Lost in battle", GameManager.Instance.CurrentLevel.PlayerId, enemyPlayerMansionLevel, m_iCollectedGold, m_iCollectedRum);
 

@@ -176,15 +176,15 @@ public class ArmyJobTests
 	}
 
 	// The player's first leader after a few raids: level 3, his three talent points spent as given.
-	private static (string, JToken) Leader(int active1)
+	private static (string, JToken) Leader(int active1, string name = "LEADER_WALKER_LE_PLANC")
 	{
 		JObject leader = new JObject
 		{
-			["leader"] = "LEADER_WALKER_LE_PLANC", ["lockstate"] = "BOUGHT", ["xp"] = 600, ["xplevel"] = 3, ["skillpoints"] = 3,
+			["leader"] = name, ["lockstate"] = "BOUGHT", ["xp"] = 600, ["xplevel"] = 3, ["skillpoints"] = 3,
 			["points_damage"] = 0, ["points_hitpoints"] = 0, ["points_movement"] = 0, ["points_active1"] = active1,
 			["points_active2"] = 0, ["points_passive1"] = 0, ["points_passive2"] = 0, ["resets"] = 0
 		};
-		return ("/leaders/" + Pid, new JObject { ["version"] = 3, ["playerid"] = Pid, ["selected_leader"] = "LEADER_WALKER_LE_PLANC", ["leaders"] = new JArray(leader) });
+		return ("/leaders/" + Pid, new JObject { ["version"] = 3, ["playerid"] = Pid, ["selected_leader"] = name, ["leaders"] = new JArray(leader) });
 	}
 
 	// The HUD's leader button (shown while he has points to spend) opens the leaders' lounge on its talents.
@@ -201,8 +201,12 @@ public class ArmyJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			Setup(s, Built(eBuildingType.LEADERS_LOUNGE, -40), Leader(0));
+			Setup(s, Built(eBuildingType.LEADERS_LOUNGE, -40), Leader(0, "LEADER_CAPTAIN_JACK_BARREL"));
 			Lounge();
+			// A talent pressed shows its tooltip, from the leader's own table of it.
+			Tap("Talents/PASSIVE2");
+			SimpleTooltip tooltip = Taps.Find("Talents/PASSIVE2").GetComponentsInChildren<SimpleTooltip>(true).Single();
+			Assert.Contains(tooltip.GetComponentsInChildren<UILabel>(true), l => l.text == Language.Get("LEADER_SKILL_NAME_ARMORED", "Text"));
 			Tap("Talents/ACTIVE1");
 			Tap("LeaderTalents/cancelButton");
 			Assert.Null(Taps.Find("LeaderTalents/applyButton"));
@@ -217,7 +221,7 @@ public class ArmyJobTests
 
 			Reopen(s);
 			Assert.Equal(3, LeaderManager.Instance.Leader_Points_Active1);
-			Assert.Equal(3, (int)Saved(s)["leaders"]["leaders"][0]["points_active1"]);
+			Assert.Equal(3, (int)Saved(s)["leaders"]["leaders"].Single(l => (string)l["leader"] == "LEADER_CAPTAIN_JACK_BARREL")["points_active1"]);
 		}
 	}
 
@@ -354,14 +358,16 @@ public class ArmyJobTests
 		return Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == buff)._buttonScript.gameObject;
 	}
 
-	// A base buff bought in the buff shop (its buy button → BuffManager.AddNewBuff → /buffs/add/); a buff
-	// above the shop's level is not sold.
+	// A base buff bought in the buff shop, built from its card in the construction menu (its buy button →
+	// BuffManager.AddNewBuff → /buffs/add/); a buff above the shop's level is not sold.
 	[Fact]
 	public void BoughtBuffIsActiveAndKeptOnTheServer()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			Setup(s, Built(eBuildingType.BUFF_SHOP, 0));
+			BaseJobTests.Build(s, eBuildingType.BUFF_SHOP);
+			Radial(eBuildingType.BUFF_SHOP, "finishButton");
+			s.Settle();
 			int rum = GameManager.Instance.GetRumAmount();
 			GameObject buy = BuyBuff(eBuildingType.BUFF_SHOP, BuffID.BOLSTER_LOCKS);
 			Assert.Throws<System.InvalidOperationException>(() => Taps.Tap(Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == BuffID.SHARPEN_SWORDS)._buttonScript.gameObject));
@@ -610,6 +616,13 @@ public class ArmyJobTests
 			Assert.Equal(2, CardManager.GetCardLevel(eCardName.SQUAD1));
 			Assert.Equal(1, CardManager.GetPlayerCardAmount(eCardName.SQUAD1));
 			Assert.Equal(gold - 200, GameManager.Instance.GetGoldAmount());
+
+			// The squad selection shows its info, the repair priced at this level and the next.
+			Tap("BattleMenuButton");
+			string cost = Language.Get("ATTRIBUTE_REPAIR_COST", "Text");
+			EngineCollection.StepUntil(() => Object.FindObjectsOfType<DetailsInfo>().Any(i => i._infoName.text == cost));
+			DetailsInfo repair = Object.FindObjectsOfType<DetailsInfo>().Single(i => i._infoName.text == cost);
+			Assert.StartsWith("+", repair._infoBonus[0].text);
 		}
 	}
 

@@ -220,7 +220,14 @@ public class BattleJobTests
 	{
 		using (GameSession s = Veteran())
 		{
+			string defender = GameManager.Instance.PlayerId;
 			string attacker = NewPlayer(s, "SQUAD1");
+			JObject mansion = (JObject)((JObject)Stored(s, "players")[defender]["buildings"]).Properties().Select(p => p.Value).First(b => (string)b["building"] == "MANSION");
+			mansion["goldamount"] = 80;
+			mansion["rumamount"] = 60;
+			Post(s, "/buildings/" + mansion["_id"], mansion, defender);
+			int gold = GameManager.Instance.GetGoldAmount();
+			int rum = GameManager.Instance.GetRumAmount();
 			Attack(s);
 			Building[] targets = EnemyBuildings();
 
@@ -236,13 +243,28 @@ public class BattleJobTests
 			Fight(() => targets.Any(b => b.Hitpoints < b.maxHitpoints));
 			Assert.Contains(targets, b => b.Hitpoints < b.maxHitpoints && !b.Destroyed);
 			Fight(() => targets.Any(b => b.Destroyed));
+			Assert.True(RaidManager.Instance.RaidProgressPercent > 0);
+
+			// The fallen mansion wins the raid and leaves a treasure chest.
+			Fight(() => RaidManager.Instance.IsMainbuildingDestroyed());
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<TreasurePickup>());
 			int percent = RaidManager.Instance.RaidProgressPercent;
-			Assert.True(percent > 0);
 
 			// The retreat button calls the squad back to the ships and the raid ends.
 			Retreat(s);
 			Assert.Equal(attacker, (string)Raid(s)["attacker"]);
 			Assert.Equal(percent, (int)Raid(s)["percent"]);
+			Assert.True((int)Raid(s)["stars"] >= 1);
+
+			// The loot and the chest's gold reach the attacker's storages, also after a restart.
+			int loot = (int)Raid(s)["gold"] + RaidManager.Instance.GetGoldFromChests();
+			Assert.True((int)Raid(s)["gold"] > 0 && RaidManager.Instance.GetGoldFromChests() > 0);
+			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + (int)Raid(s)["rum"], GameManager.Instance.GetRumAmount());
+			s.Restart();
+			Home(s);
+			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + (int)Raid(s)["rum"], GameManager.Instance.GetRumAmount());
 		}
 	}
 

@@ -257,6 +257,10 @@ public class ShopJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
+			// The server's own offer, sold for gold, is behind the HUD's offers button from the start.
+			Tap("Stronghold_Layer/OffersButton");
+			Assert.True(OffersManager.Instance.Offers.Single().SoftCurrency);
+			Tap("OffersWindow/CloseButton");
 			Ship(s, "offers", JArray.Parse("[ { '_id': 'offer-1', 'localization': 'OFFER_STARTER', 'type': 'UNIQUE', 'currency': 'SKULLS', 'price': 50,"
 				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 }, { 'type': 'BUILDING_UPGRADE', 'building': 'DISTILLERY' } ] } ]"));
 			int skulls = GameManager.Instance.Skulls;
