@@ -162,6 +162,12 @@ public class BattleJobTests
 			Assert.Equal("60", HUDPanel.instance._pbLootRumLabel.text);
 			Assert.Equal(attacker, GameManager.Instance.PlayerId);
 			Assert.Equal(rum, GameManager.Instance.GetRumAmount());
+
+			// The visit's home button takes the player home.
+			Taps.Tap("FriendStronghold_Layer/HomeButton");
+			Home(s);
+			Assert.Equal(LevelType.PLAYER_STRONGHOLD, GameManager.Instance.CurrentLevel.LevelType);
+			Assert.Equal(attacker, GameManager.Instance.CurrentLevel.PlayerId);
 		}
 	}
 
@@ -220,7 +226,14 @@ public class BattleJobTests
 	{
 		using (GameSession s = Veteran())
 		{
+			string defender = GameManager.Instance.PlayerId;
 			string attacker = NewPlayer(s, "SQUAD1");
+			JObject mansion = (JObject)((JObject)Stored(s, "players")[defender]["buildings"]).Properties().Select(p => p.Value).First(b => (string)b["building"] == "MANSION");
+			mansion["goldamount"] = 80;
+			mansion["rumamount"] = 60;
+			Post(s, "/buildings/" + mansion["_id"], mansion, defender);
+			int gold = GameManager.Instance.GetGoldAmount();
+			int rum = GameManager.Instance.GetRumAmount();
 			Attack(s);
 			Building[] targets = EnemyBuildings();
 
@@ -236,13 +249,28 @@ public class BattleJobTests
 			Fight(() => targets.Any(b => b.Hitpoints < b.maxHitpoints));
 			Assert.Contains(targets, b => b.Hitpoints < b.maxHitpoints && !b.Destroyed);
 			Fight(() => targets.Any(b => b.Destroyed));
+			Assert.True(RaidManager.Instance.RaidProgressPercent > 0);
+
+			// The fallen mansion wins the raid and leaves a treasure chest.
+			Fight(() => RaidManager.Instance.IsMainbuildingDestroyed());
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<TreasurePickup>());
 			int percent = RaidManager.Instance.RaidProgressPercent;
-			Assert.True(percent > 0);
 
 			// The retreat button calls the squad back to the ships and the raid ends.
 			Retreat(s);
 			Assert.Equal(attacker, (string)Raid(s)["attacker"]);
 			Assert.Equal(percent, (int)Raid(s)["percent"]);
+			Assert.True((int)Raid(s)["stars"] >= 1);
+
+			// The loot and the chest's gold reach the attacker's storages, also after a restart.
+			int loot = (int)Raid(s)["gold"] + RaidManager.Instance.GetGoldFromChests();
+			Assert.True((int)Raid(s)["gold"] > 0 && RaidManager.Instance.GetGoldFromChests() > 0);
+			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + (int)Raid(s)["rum"], GameManager.Instance.GetRumAmount());
+			s.Restart();
+			Home(s);
+			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + (int)Raid(s)["rum"], GameManager.Instance.GetRumAmount());
 		}
 	}
 
@@ -352,6 +380,8 @@ public class BattleJobTests
 			Assert.Equal(PanelContainer.ContainerID.BATTLE_MENU, GUIManager.Instance.CurrentInGamePanelID);
 			Taps.Tap("Missions/MissionUnit[1]");
 			Assert.Equal(PanelContainer.ContainerID.MAP, GUIManager.Instance.CurrentInGamePanelID);
+			// It shows the first campaign's camps only: the second's takes no tap.
+			Assert.Throws<InvalidOperationException>(() => Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN2_MISSION1"));
 
 			// A mission picked on the map; its attack button loads its camp.
 			Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");

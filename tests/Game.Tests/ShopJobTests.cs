@@ -257,6 +257,10 @@ public class ShopJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
+			// The server's own offer, sold for gold, is behind the HUD's offers button from the start.
+			Tap("Stronghold_Layer/OffersButton");
+			Assert.True(OffersManager.Instance.Offers.Single().SoftCurrency);
+			Tap("OffersWindow/CloseButton");
 			Ship(s, "offers", JArray.Parse("[ { '_id': 'offer-1', 'localization': 'OFFER_STARTER', 'type': 'UNIQUE', 'currency': 'SKULLS', 'price': 50,"
 				+ " 'rewards': [ { 'type': 'SKULLS', 'amount': 100 }, { 'type': 'BUILDING_UPGRADE', 'building': 'DISTILLERY' } ] } ]"));
 			int skulls = GameManager.Instance.Skulls;
@@ -383,6 +387,15 @@ public class ShopJobTests
 				Tap("Settings/musicButton");
 
 				Assert.Equal(0f, PlayerPrefs.GetFloat("music_volume", 1f));
+				// The rate button asks whether the game is liked; an answer shows its page.
+				Tap("Settings/rateUsMenuButton");
+				Tap("RateGamePrompt/_initialPrompt/YesButton");
+				RateGamePrompt prompt = UnityEngine.Object.FindObjectOfType<RateGamePrompt>();
+				Assert.True(prompt._positiveFeedback.activeSelf);
+				Assert.False(prompt._initialPrompt.activeSelf);
+				Tap("RateGamePrompt/CloseButton");
+				EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+				Assert.Null(Taps.Find("RateGamePrompt"));
 				s.Restart();
 				Assert.Equal(0f, MusicManager.sharedInstance.GetComponent<AudioSource>().volume);
 			}
