@@ -270,8 +270,10 @@ public static partial class Scenes
 		UIRoot uiRoot = root.AddComponent<UIRoot>();
 		GameObject camera = Inactive("Camera", root.transform);
 		Camera cam = camera.AddComponent<Camera>();
-		// NGUI's camera sees the UI flat, as its widgets lie.
+		// NGUI's camera sees the UI flat, as its widgets lie, from in front of them to behind.
 		cam.orthographic = true;
+		cam.nearClipPlane = -10f;
+		cam.farClipPlane = 10f;
 		camera.AddComponent<UICamera>();
 		GameObject anchor = Inactive("Anchor", camera.transform);
 		anchor.AddComponent<UIAnchor>();

@@ -1,5 +1,5 @@
-// Stands in for the device's touch screen and keys. A tap on a widget is a finger put down and lifted
-// at its place on the screen, which NGUI makes a press, release and click; a touch on an object of the world is a finger put down and lifted at its
+// Stands in for the device's touch screen and keys. A tap on a widget is what NGUI makes of a touch on
+// it (press, release, click); a touch on an object of the world is a finger put down and lifted at its
 // place on the screen, which the game's TouchManager casts into the scene; typing fills an input as its
 // keyboard does; "back" is the device's back key, "home" its home key. The player takes these as commands on its standard
 // input; the tests call them.
@@ -75,19 +75,14 @@ public static class Taps
 	}
 
 	/// <summary>Taps a widget: refused while it is hidden or disabled, or input is blocked (a tutorial
-	/// lets only its highlighted widgets be tapped). The finger touches the screen either way.</summary>
+	/// lets only its highlighted widgets be tapped).</summary>
 	public static void Tap(GameObject go)
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		Collider collider = go.GetComponent<Collider>();
 		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled))
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
-		Vector3 screen = WidgetPoint(go);
-		Finger(screen, TouchPhase.Began);
-		bool taken = UICamera.Click(go);
-		Finger(screen, TouchPhase.Ended);
-		Host.SetTouches();
-		if (!taken)
+		if (!UICamera.Click(go))
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
 	}
 
@@ -95,16 +90,19 @@ public static class Taps
 	/// while the finger moves to the object's place on the screen, released there.</summary>
 	public static void Drag(GameObject widget, GameObject target)
 	{
-		Vector3 from = WidgetPoint(widget);
 		Vector3 to = ScreenPoint(target);
-		Finger(from, TouchPhase.Began);
-		bool taken = UICamera.Press(widget, true);
-		for (int i = 1; taken && i <= 10; i++)
+		bool taken = false;
+		OnScreen(widget, from =>
 		{
-			UICamera.Drag(widget, (to - from) / 10f);
-			Finger(Vector3.Lerp(from, to, i / 10f), TouchPhase.Moved);
-		}
-		Finger(taken ? to : from, TouchPhase.Ended);
+			Finger(from, TouchPhase.Began);
+			taken = UICamera.Press(widget, true);
+			for (int i = 1; taken && i <= 10; i++)
+			{
+				UICamera.Drag(widget, (to - from) / 10f);
+				Finger(Vector3.Lerp(from, to, i / 10f), TouchPhase.Moved);
+			}
+			Finger(taken ? to : from, TouchPhase.Ended);
+		});
 		if (taken)
 		{
 			UICamera.EndDrag(widget);
@@ -116,16 +114,22 @@ public static class Taps
 			throw new InvalidOperationException(PathOf(widget) + " takes no drag now");
 	}
 
-	// Where a widget is on the screen: NGUI's widgets take touches through their colliders on the UI's
-	// layer, which the UI camera sees (the touch manager's ray stops there and leaves the world alone).
-	static Vector3 WidgetPoint(GameObject go)
+	// Puts the finger on a widget's place on the screen. NGUI's widgets take touches through their
+	// colliders on the UI's layer, which the UI camera sees (the touch manager's ray stops there and leaves
+	// the world alone); the stand-in's widgets all lie at the UI's middle, so the widget is on that layer
+	// only while the finger is on it.
+	static void OnScreen(GameObject go, Action<Vector3> finger)
 	{
-		Collider collider = go.GetComponent<Collider>();
-		if (collider == null)
-			collider = go.AddComponent<BoxCollider>();
+		Collider added = go.GetComponent<Collider>() == null ? go.AddComponent<BoxCollider>() : null;
+		int layer = go.layer;
 		go.layer = LayerMask.NameToLayer("NGUI");
 		Camera camera = GUIManager.Instance != null ? GUIManager.Instance.uiCamera : null;
-		return camera != null ? camera.WorldToScreenPoint(collider.bounds.center) : Vector3.zero;
+		finger(camera != null ? camera.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center) : Vector3.zero);
+		if (go == null)
+			return;
+		go.layer = layer;
+		if (added != null)
+			UnityEngine.Object.DestroyImmediate(added);
 	}
 
 	/// <summary>Puts a finger on an object of the world and lifts it, a frame each.</summary>

@@ -103,6 +103,8 @@ public class TutorialJobTests
 			Pointed("Stronghold_Layer/BattleMenuButton");
 			Dismiss("HUMAN_ASSEMBLE_SQUAD");
 			Pointed("Slots/Slot1");
+			// The slot shows the squad's cards anew.
+			Host.Step();
 			Taps.Tap("0001/CardBase/UseButton");
 			Pointed("goButtons/Go");
 			Pointed("Missions/MissionUnit[1]");
