@@ -42,11 +42,7 @@ public static partial class Scenes
 		});
 		// The tutorial's end: its reward window (it closes itself once the reward is paid) and the
 		// "show me how" panel, whose close button the tutorial points at last.
-		Host.RegisterPrefab("GUI/Panels/Tutorial_Complete", go =>
-		{
-			go.AddComponent<UIPanel>();
-			FillFields(go.AddComponent<TutorialCompleteWindow>());
-		});
+		NamedPrefabs["Tutorial_Complete"] = typeof(TutorialCompleteWindow);
 		Host.RegisterPrefab("GUI/Panels/New/LilysRecommendations", go =>
 		{
 			go.AddComponent<UIPanel>();

@@ -1,8 +1,8 @@
 // Stands in for the device's touch screen and keys. A tap on a widget is what NGUI makes of a touch on
 // it (press, release, click); a touch on an object of the world is a finger put down and lifted at its
 // place on the screen, which the game's TouchManager casts into the scene; typing fills an input as its
-// keyboard does; "back" is the device's back key, "home" its home key. The player takes these as commands on its standard
-// input; the tests call them.
+// keyboard does; "back" is the device's back key, "home" its home key. The player takes these as
+// commands on its standard input; the tests call them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,9 +80,7 @@ public static class Taps
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		Collider collider = go.GetComponent<Collider>();
-		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled))
-			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
-		if (!UICamera.Click(go))
+		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled) || !UICamera.Click(go))
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
 	}
 
