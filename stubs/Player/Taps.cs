@@ -1,8 +1,8 @@
-// Stands in for the device's touch screen and keys. A tap on a widget is what NGUI makes of a touch on
-// it (press, release, click); a touch on an object of the world is a finger put down and lifted at its
-// place on the screen, which the game's TouchManager casts into the scene; typing fills an input as its
-// keyboard does; "back" is the device's back key, "home" its home key. The player takes these as
-// commands on its standard input; the tests call them.
+// Stands in for the device's touch screen and keys. A tap on a widget is a finger put down and lifted at
+// its place on the screen, which NGUI makes a press, release and click; a touch on an object of the world
+// is a finger put down and lifted at its place on the screen, which the game's TouchManager casts into
+// the scene; typing fills an input as its keyboard does; "back" is the device's back key, "home" its
+// home key. The player takes these as commands on its standard input; the tests call them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -75,19 +75,18 @@ public static class Taps
 	}
 
 	/// <summary>Taps a widget: refused while it is hidden or disabled, or input is blocked (a tutorial
-	/// lets only its highlighted widgets be tapped).</summary>
+	/// lets only its highlighted widgets be tapped). The finger touches the screen either way.</summary>
 	public static void Tap(GameObject go)
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		Collider collider = go.GetComponent<Collider>();
 		bool taken = false;
-		if ((button == null || button.isEnabled) && (collider == null || collider.enabled))
-			OnScreen(go, at =>
-			{
-				Finger(at, TouchPhase.Began);
-				taken = UICamera.Click(go);
-				Finger(at, TouchPhase.Ended);
-			});
+		OnScreen(go, at =>
+		{
+			Finger(at, TouchPhase.Began);
+			taken = (button == null || button.isEnabled) && (collider == null || collider.enabled) && UICamera.Click(go);
+			Finger(at, TouchPhase.Ended);
+		});
 		Host.SetTouches();
 		if (!taken)
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");

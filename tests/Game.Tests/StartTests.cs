@@ -69,6 +69,8 @@ public class StartTests
 			EngineCollection.StepUntil(() => RestartDialog.instance != null);
 			Taps.Tap("RestartDialog/OkButton");
 			Assert.Null(RestartDialog.instance);
+			Assert.True(GameManager.ApplicationIsRestarting);
+			EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
 		}
 	}
 }
