@@ -1,8 +1,8 @@
-// Stands in for the device's touch screen and keys. A tap on a widget is what NGUI makes of a touch on
-// it (press, release, click); a touch on an object of the world is a finger put down and lifted at its
-// place on the screen, which the game's TouchManager casts into the scene; typing fills an input as its
-// keyboard does; "back" is the device's back key, "home" its home key. The player takes these as
-// commands on its standard input; the tests call them.
+// Stands in for the device's touch screen and keys. A tap on a widget is a finger put down and lifted at
+// its place on the screen, which NGUI makes a press, release and click; a touch on an object of the world
+// is a finger put down and lifted at its place on the screen, which the game's TouchManager casts into
+// the scene; typing fills an input as its keyboard does; "back" is the device's back key, "home" its
+// home key. The player takes these as commands on its standard input; the tests call them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -75,12 +75,20 @@ public static class Taps
 	}
 
 	/// <summary>Taps a widget: refused while it is hidden or disabled, or input is blocked (a tutorial
-	/// lets only its highlighted widgets be tapped).</summary>
+	/// lets only its highlighted widgets be tapped). The finger touches the screen either way.</summary>
 	public static void Tap(GameObject go)
 	{
 		UIButton button = go.GetComponent<UIButton>();
 		Collider collider = go.GetComponent<Collider>();
-		if ((button != null && !button.isEnabled) || (collider != null && !collider.enabled) || !UICamera.Click(go))
+		bool taken = false;
+		OnScreen(go, at =>
+		{
+			Finger(at, TouchPhase.Began);
+			taken = (button == null || button.isEnabled) && (collider == null || collider.enabled) && UICamera.Click(go);
+			Finger(at, TouchPhase.Ended);
+		});
+		Host.SetTouches();
+		if (!taken)
 			throw new InvalidOperationException(PathOf(go) + " takes no tap now");
 	}
 
@@ -114,20 +122,18 @@ public static class Taps
 
 	// Puts the finger on a widget's place on the screen. NGUI's widgets take touches through their
 	// colliders on the UI's layer, which the UI camera sees (the touch manager's ray stops there and leaves
-	// the world alone); the stand-in's widgets all lie at the UI's middle, so the widget is on that layer
-	// only while the finger is on it.
+	// the world alone); the stand-in's widgets all lie at the UI's middle, so the one under the finger gets
+	// its collider there while the finger is down, whatever the tap does to the widget.
 	static void OnScreen(GameObject go, Action<Vector3> finger)
 	{
-		Collider added = go.GetComponent<Collider>() == null ? go.AddComponent<BoxCollider>() : null;
-		int layer = go.layer;
-		go.layer = LayerMask.NameToLayer("NGUI");
+		GameObject glass = new GameObject(go.name + " under the finger");
+		glass.layer = LayerMask.NameToLayer("NGUI");
+		glass.transform.position = go.transform.position;
+		glass.transform.localScale = go.transform.lossyScale;
+		glass.AddComponent<BoxCollider>();
 		Camera camera = GUIManager.Instance != null ? GUIManager.Instance.uiCamera : null;
-		finger(camera != null ? camera.WorldToScreenPoint(go.GetComponent<Collider>().bounds.center) : Vector3.zero);
-		if (go == null)
-			return;
-		go.layer = layer;
-		if (added != null)
-			UnityEngine.Object.DestroyImmediate(added);
+		finger(camera != null ? camera.WorldToScreenPoint(glass.transform.position) : Vector3.zero);
+		UnityEngine.Object.DestroyImmediate(glass);
 	}
 
 	/// <summary>Puts a finger on an object of the world and lifts it, a frame each.</summary>

@@ -527,9 +527,10 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			// Loaded assets outlive the scenes, as in a player: only the scenes' objects go.
+			// The scenes' objects go; the loaded assets leave the engine's list with the resource cache, as in a new app
+			// (one a static of the game still holds stays usable, but the next load makes a new one).
 			foreach (GameObject g in s_Objects.ToList()) if (!g.m_Destroyed && !g.m_IsAsset && g.transform.m_Parent == null) DestroyNow(g);
-			s_Objects.RemoveAll(g => g.m_Destroyed || !g.m_IsAsset); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_DestroyQueue.Clear(); s_TimedDestroy.Clear(); s_Tickers.Clear(); s_SceneLoads.Clear();
+			s_Objects.Clear(); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_DestroyQueue.Clear(); s_TimedDestroy.Clear(); s_Tickers.Clear(); s_SceneLoads.Clear();
 			s_Scenes.Clear(); s_BuildScenes.Clear();
 			s_FixedAccum = 0;
 		}

@@ -67,7 +67,7 @@ namespace UnityEngine
 		public static void SetMousePosition(Vector3 position) { Input.mousePosition = position; }
 		/// <summary>Sends OnApplicationPause(paused) to every active behaviour.</summary>
 		public static void Pause(bool paused) { Engine.BroadcastAll("OnApplicationPause", paused); }
-		/// <summary>Destroys every object of the scenes (loaded assets stay, as the game caches them) and clears engine state (scenes, prefabs, time, quit flag, coroutines, input), as after a restart: PlayerPrefs are saved and read back from their file.</summary>
+		/// <summary>Destroys every object of the scenes and forgets the loaded assets (one the game still holds stays usable) and clears engine state (scenes, prefabs, time, quit flag, coroutines, input), as after a restart: PlayerPrefs are saved and read back from their file.</summary>
 		public static void Reset()
 		{
 			Engine.Reset();

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using UnityEngine;
 
@@ -35,6 +37,40 @@ public class StartTests
 			Assert.True(HUDPanel.instance.gameObject.activeInHierarchy);
 			Assert.Equal(HUDPanel.Layer.STRONGHOLD, HUDPanel.instance.CurrentLayer);
 			Assert.NotNull(Taps.Find("Stronghold_Layer/SettingsButton"));
+		}
+	}
+
+	[Fact]
+	public void TapsKeepTheGameFromGoingIdleSoItsRequestsStillGoOutAfterFourMinutes()
+	{
+		using (GameSession session = new GameSession(veteran: true))
+		{
+			List<string> sent = new List<string>();
+			session.Server.Log = line => { lock (sent) sent.Add(line); };
+
+			EngineCollection.StepUntil(() => Taps.Find("Stronghold_Layer/SettingsButton") != null);
+			// Five minutes of the frame clock with a tap a minute: the settings opened and closed.
+			for (int minute = 0; minute < 5; minute++)
+			{
+				Host.Advance(60f);
+				Taps.Tap("Stronghold_Layer/SettingsButton");
+				Taps.Tap("SettingsWindow/CloseButton");
+			}
+			Assert.Null(RestartDialog.instance);
+
+			// The shield's bar goes online for battles, and the request reaches the server.
+			Taps.Tap("HUD/immunity");
+			EngineCollection.StepUntil(() => { lock (sent) return sent.Any(l => l.Contains("/activate_pvp/")); });
+			lock (sent)
+				Assert.Contains(sent, l => l.Contains("/activate_pvp/"));
+
+			// Four minutes without a touch, though, and the game asks for a restart, which a tap gives.
+			Host.Advance(241f);
+			EngineCollection.StepUntil(() => RestartDialog.instance != null);
+			Taps.Tap("RestartDialog/OkButton");
+			Assert.Null(RestartDialog.instance);
+			Assert.True(GameManager.ApplicationIsRestarting);
+			EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
 		}
 	}
 }
