@@ -350,9 +350,11 @@ public class ArmyJobTests
 		}
 	}
 
-	// The buy button of a buff in the buff shop (its radial menu's veteran hall button opens it).
+	// The buy button of a buff in the buff shop (its radial menu's veteran hall button opens it). The shop
+	// lists the buffs the game has loaded when it opens, so it is opened once they are in.
 	private static GameObject BuyBuff(eBuildingType shop, BuffID buff)
 	{
+		EngineCollection.StepUntil(() => BuffManager.Instance._dataLoaded);
 		Radial(shop, "veteranHallButton");
 		EngineCollection.StepUntil(() => Object.FindObjectsOfType<BuffShopItem>().Any(i => i._buffID == buff));
 		return Object.FindObjectsOfType<BuffShopItem>().First(i => i._buffID == buff)._buttonScript.gameObject;
