@@ -4516,6 +4516,11 @@ public class GameManager : Singleton<GameManager>
 
     internal void AddReward(RewardEventTypes reward, int amount = 0)
     {
+        int pearls = reward == RewardEventTypes.RAT ? pearl_reward_rat : amount;
+        if (pearls > 0)
+        {
+            SpecialCurrency += pearls;
+        }
     }
 
     internal void UpdateShieldTime(DateTime endTime)

@@ -1303,8 +1303,6 @@ public class RaidManager : MonoBehaviour
             message.AddField("key", ToolKit.Md5Sum(GameManager.Instance.PlayerId + "vs" + GameManager.Instance.CurrentLevel.PlayerId + m_iCollectedRum.ToString() + m_iCollectedGold.ToString() + shieldTime.ToString()));
             Debug.Log(message.Print());
             NetworkManager.Instance.SecureRequest(new UrlRequest("/afterattack/" + GameManager.Instance.PlayerId, new Hashtable { { "data", message.Print() } }));
-            GameManager.Instance.AddGold(m_iCollectedGold + m_iGoldFromChests, false);
-            GameManager.Instance.AddRum(m_iCollectedRum, false);
 
             PirateEventCreator.ResourcesLost("Lost in battle", GameManager.Instance.CurrentLevel.PlayerId, enemyPlayerMansionLevel, m_iCollectedGold, m_iCollectedRum);
 
@@ -1361,6 +1359,8 @@ public class RaidManager : MonoBehaviour
         MissionManager.Instance.IncStat(MissionManager.StatsTypes.GOLD_LOOTED, gold);
         int rum = m_iCollectedRum;
         MissionManager.Instance.IncStat(MissionManager.StatsTypes.RUM_LOOTED, rum);
+        GameManager.Instance.AddGold(gold, false);
+        GameManager.Instance.AddRum(rum, false);
 
         int totalUnitLoss = 0;
         foreach (KeyValuePair<UnitTypes, int> kvp in lostUnits)

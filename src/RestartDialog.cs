@@ -20,6 +20,8 @@ public class RestartDialog : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+		// A tutorial's lock on input would keep the button from its tap; the restart starts the tutorial over.
+		UICamera.HasHightLightObj = null;
 	}
 
 	void OnDestroy()

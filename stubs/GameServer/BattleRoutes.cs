@@ -99,13 +99,19 @@ public sealed partial class Server
 		JObject d = store.Player(defender);
 		if (a == null || d == null)
 			return new JObject { ["gold"] = 0, ["rum"] = 0, ["notoriety"] = 0 };
+		List<(JObject building, int gold, int rum)> shares = LootShares(a, d);
+		return new JObject { ["gold"] = shares.Sum(s => s.gold), ["rum"] = shares.Sum(s => s.rum), ["notoriety"] = Glory(attacker, defender)[3] };
+	}
+
+	// Each of the defender's buildings with the gold and rum a raid by the attacker can take of it.
+	private List<(JObject building, int gold, int rum)> LootShares(JObject a, JObject d)
+	{
 		JObject game = (JObject)parameters["game_parameters"];
 		int defenderMansion = MansionLevel(d);
 		int diff = MansionLevel(a) - defenderMansion;
 		string penalty = diff == 0 ? "LOOT_PENALTY_STANDARD" : diff > 0 ? "LOOT_PENALTY_" + Math.Min(diff, 4) + "LOWER" : "LOOT_PENALTY_" + Math.Min(-diff, 4) + "HIGHER";
 		string storage = defenderMansion < 6 ? "STORAGE_MULTIPLIER_BELOW6" : "STORAGE_MULTIPLIER_" + Math.Min(defenderMansion, 10);
-		int gold = 0;
-		int rum = 0;
+		List<(JObject building, int gold, int rum)> shares = new List<(JObject building, int gold, int rum)>();
 		foreach (JObject building in Buildings(d))
 		{
 			string type = ((string)building["building"] ?? "").Replace("_ALIEN", "");
@@ -115,10 +121,28 @@ public sealed partial class Server
 			share *= (double?)game[penalty] ?? 1.0;
 			// A producer's uncollected yield (gold at the raid camp, rum at the distillery), up to its room.
 			double uncollected = producer ? Math.Min((double?)building["item_amount"] ?? 0, (double?)building["item_storage_space"] ?? 0) : 0;
-			gold += Loot(((double?)building["goldamount"] ?? 0) + (type == "RAID_CAMP" ? uncollected : 0), share);
-			rum += Loot(((double?)building["rumamount"] ?? 0) + (type == "DISTILLERY" ? uncollected : 0), share);
+			shares.Add((building, Loot(((double?)building["goldamount"] ?? 0) + (type == "RAID_CAMP" ? uncollected : 0), share),
+				Loot(((double?)building["rumamount"] ?? 0) + (type == "DISTILLERY" ? uncollected : 0), share)));
 		}
-		return new JObject { ["gold"] = gold, ["rum"] = rum, ["notoriety"] = Glory(attacker, defender)[3] };
+		return shares;
+	}
+
+	// Takes what a raid carried off from the defender's buildings, each giving in proportion to its
+	// share: from what it stores, then from a producer's uncollected yield.
+	private static void TakeLoot(List<(JObject building, int gold, int rum)> shares, Func<(JObject building, int gold, int rum), int> share, int carried, string field)
+	{
+		int total = shares.Sum(share);
+		int taken = Math.Clamp(carried, 0, total);
+		int left = taken;
+		foreach ((JObject building, int gold, int rum) s in shares)
+		{
+			int part = Math.Min(left, (int)Math.Ceiling((double)taken * share(s) / Math.Max(1, total)));
+			int stored = Math.Min(part, (int?)s.building[field] ?? 0);
+			s.building[field] = ((int?)s.building[field] ?? 0) - stored;
+			if (part > stored)
+				s.building["item_amount"] = ((double?)s.building["item_amount"] ?? 0) - (part - stored);
+			left -= part;
+		}
 	}
 
 	private static IEnumerable<JObject> Buildings(JObject player)
@@ -199,7 +223,7 @@ public sealed partial class Server
 		return null;
 	}
 
-	/// <summary>The defender loses what was carried off and, after a win, gets a day's shield.</summary>
+	/// <summary>The defender's buildings lose what was carried off and, after a win, he gets a day's shield.</summary>
 	private object AfterAttack(Call call)
 	{
 		string pid = call.Arg(0);
@@ -210,8 +234,12 @@ public sealed partial class Server
 		int shield = (int?)call.D("sh") ?? 0;
 		if (d == null || (string)call.D("key") != Md5(pid + "vs" + defender + rum + gold + shield))
 			return Error("bad attack result");
-		d["gold"] = Math.Max(0, ((int?)d["gold"] ?? 0) - Math.Max(0, gold));
-		d["rum"] = Math.Max(0, ((int?)d["rum"] ?? 0) - Math.Max(0, rum));
+		if (store.Player(pid) is JObject attacker)
+		{
+			List<(JObject building, int gold, int rum)> shares = LootShares(attacker, store.Player(defender));
+			TakeLoot(shares, s => s.gold, gold, "goldamount");
+			TakeLoot(shares, s => s.rum, rum, "rumamount");
+		}
 		if (shield > 0 && !HasShield(d))
 			d["shield"] = Date(DateTime.UtcNow.AddDays(shield));
 		return null;

@@ -44,11 +44,12 @@ public static partial class Scenes
 		Host.RegisterPrefab("GUI/Panels/Tabs/BuffShopHeader", go => FillFields(go.AddComponent<BuffShopItemHeader>()));
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountryBuffPanel", BuildCountryBuffPanel);
 		Host.RegisterPrefab("GUI/Panels/Tabs/CountrySelectButton", go => FillFields(go.AddComponent<CountrySelectButton>()));
-		// The tabs of the army's buildings' windows, either faction's (the mansion's country tab beside its info).
-		WindowTabs(new[] { "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" }, eBuildingType.LEADERS_LOUNGE, eBuildingType.LEADERS_LOUNGE_ALIEN);
+		// The tabs of the army's buildings' windows, either faction's, each led by the building's info with
+		// its upgrade (the mansion's country tab beside it).
+		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/LeaderShop", "GUI/Panels/Tabs/LeaderTalents" }, eBuildingType.LEADERS_LOUNGE, eBuildingType.LEADERS_LOUNGE_ALIEN);
 		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/MadAlchemist" }, eBuildingType.MAD_ALCHEMIST, eBuildingType.MAD_ALCHEMIST_ALIEN);
 		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/New/Blacksmith/BlacksmithScreen" }, eBuildingType.BLACKSMITH, eBuildingType.BLACKSMITH_ALIEN);
-		WindowTabs(new[] { "GUI/Panels/Tabs/BuffShop" }, eBuildingType.BUFF_SHOP, eBuildingType.BUFF_SHOP_ALIEN);
+		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/BuffShop" }, eBuildingType.BUFF_SHOP, eBuildingType.BUFF_SHOP_ALIEN);
 		WindowTabs(new[] { "GUI/Panels/New/BuildingInfoPanel", "GUI/Panels/Tabs/CountryBuffPanel" }, eBuildingType.MANSION, eBuildingType.MANSION_ALIEN);
 	}
 

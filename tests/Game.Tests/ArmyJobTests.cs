@@ -361,9 +361,10 @@ public class ArmyJobTests
 	}
 
 	// A base buff bought in the buff shop, built from its card in the construction menu (its buy button →
-	// BuffManager.AddNewBuff → /buffs/add/); a buff above the shop's level is not sold.
+	// BuffManager.AddNewBuff → /buffs/add/); a buff above the shop's level is not sold until the shop is
+	// upgraded from its radial menu.
 	[Fact]
-	public void BoughtBuffIsActiveAndKeptOnTheServer()
+	public void BoughtBuffIsActiveAndKeptOnTheServerAndTheUpgradedShopSellsTheNextLevelsBuff()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
@@ -387,6 +388,23 @@ public class ArmyJobTests
 			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.BOLSTER_LOCKS));
 			Assert.Equal("BOLSTER_LOCKS", (string)Saved(s)["buffs"][0]["buffid"]);
 			Assert.Equal(rum - price, GameManager.Instance.GetRumAmount());
+
+			// With the mansion at level 2 and the gold for the upgrade and the buff (from another device),
+			// the shop's upgrade button opens its info, whose button asks, then upgrades; finished for
+			// skulls, the shop sells the level-2 buff.
+			JObject mansion = (JObject)((JObject)Saved(s)["buildings"]).Properties().Select(p => p.Value).First(b => (string)b["building"] == "MANSION");
+			mansion["level"] = 2;
+			Setup(s, ("/buildings/" + mansion["_id"], mansion), Record(new JObject { ["gold"] = 1100 }));
+			Radial(eBuildingType.BUFF_SHOP, "upgradeButton");
+			Tap("Upgrade/Button");
+			Tap("Upgrade/Button");
+			EngineCollection.StepUntil(() => Find(eBuildingType.BUFF_SHOP).Upgrading);
+			Radial(eBuildingType.BUFF_SHOP, "finishButton");
+			s.Settle();
+			Assert.Equal(2, Find(eBuildingType.BUFF_SHOP).Level);
+			Taps.Tap(BuyBuff(eBuildingType.BUFF_SHOP, BuffID.SHARPEN_SWORDS));
+			s.Settle();
+			Assert.True(BuffManager.Instance.GetBuffStatusByID(true, BuffID.SHARPEN_SWORDS));
 		}
 	}
 

@@ -134,6 +134,15 @@ public class BattleJobTests
 		});
 	}
 
+	// The gold and rum the player's buildings hold on the server: stored, and uncollected at the raid camp
+	// and the distillery.
+	private static (double gold, double rum) Held(GameSession s, string pid)
+	{
+		JObject[] buildings = ((JObject)Stored(s, "players")[pid]["buildings"]).Properties().Select(p => (JObject)p.Value).ToArray();
+		Func<string, string, double> held = (field, producer) => buildings.Sum(b => ((double?)b[field] ?? 0) + ((string)b["building"] == producer ? (double?)b["item_amount"] ?? 0 : 0));
+		return (held("goldamount", "RAID_CAMP"), held("rumamount", "DISTILLERY"));
+	}
+
 	private static Building[] EnemyBuildings()
 	{
 		return Building.AllInstances.Where(b => b != null && b.enemyBuilding).ToArray();
@@ -234,6 +243,8 @@ public class BattleJobTests
 			Post(s, "/buildings/" + mansion["_id"], mansion, defender);
 			int gold = GameManager.Instance.GetGoldAmount();
 			int rum = GameManager.Instance.GetRumAmount();
+			int pearls = GameManager.Instance.SpecialCurrency;
+			(double gold, double rum) held = Held(s, defender);
 			Attack(s);
 			Building[] targets = EnemyBuildings();
 
@@ -267,6 +278,11 @@ public class BattleJobTests
 			Assert.True((int)Raid(s)["gold"] > 0 && RaidManager.Instance.GetGoldFromChests() > 0);
 			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());
 			Assert.Equal(rum + (int)Raid(s)["rum"], GameManager.Instance.GetRumAmount());
+			// The chest pays its pearls (the server's PEARL_REWARD_CHEST, 5 a chest).
+			Assert.True(RaidManager.Instance.GetCollectedPearls() > 0);
+			Assert.Equal(pearls + RaidManager.Instance.GetCollectedPearls(), GameManager.Instance.SpecialCurrency);
+			// What was carried off is gone from the defender's buildings.
+			Assert.Equal((held.gold - (int)Raid(s)["gold"], held.rum - (int)Raid(s)["rum"]), Held(s, defender));
 			s.Restart();
 			Home(s);
 			Assert.Equal(gold + loot, GameManager.Instance.GetGoldAmount());

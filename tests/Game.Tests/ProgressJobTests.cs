@@ -134,14 +134,20 @@ public class ProgressJobTests
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			// The squad card in the battle deck (on the server, as a chest and the deck leave it).
+			// The squad card in the battle deck (on the server, as a chest and the deck leave it); the gold
+			// and rum spent on another device, to make room for the loot.
 			OnServer(s, "Player", p =>
 			{
+				foreach (JToken b in ((JObject)p["buildings"]).Values())
+					b["goldamount"] = b["rumamount"] = 0;
+				p["record"]["gold"] = p["record"]["rum"] = 0;
 				p["cards"] = new JObject { ["SQUAD1"] = new JObject { ["card"] = "SQUAD1", ["level"] = 1, ["amount"] = 1, ["damage"] = new JArray() } };
 				p["deck"] = new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 });
 			});
 			s.Restart();
 			s.Settle();
+			int gold = GameManager.Instance.GetGoldAmount();
+			int rum = GameManager.Instance.GetRumAmount();
 
 			// The first camp from the battle menu's map; the squad lands and wins it, three stars.
 			TapWhenShown("Stronghold_Layer/BattleMenuButton");
@@ -156,9 +162,17 @@ public class ProgressJobTests
 			Taps.Touch(SpawnZone.instance.gameObject);
 			EngineCollection.StepUntil(() => { Host.Advance(0.1f); return PanelConquered.Instance != null; });
 			Assert.Equal(3, RaidManager.Instance.GetStarAmount());
+			// Its loot, the chests' gold with it, is in the storages, also after a restart.
+			int lootGold = RaidManager.Instance.GetCollectedGold() + RaidManager.Instance.GetGoldFromChests();
+			int lootRum = RaidManager.Instance.GetCollectedRum();
+			Assert.True(lootGold > 0 && lootRum > 0);
+			Assert.Equal(gold + lootGold, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + lootRum, GameManager.Instance.GetRumAmount());
 
 			s.Restart();
-			s.Settle();
+			BaseJobTests.Spawned(s);
+			Assert.Equal(gold + lootGold, GameManager.Instance.GetGoldAmount());
+			Assert.Equal(rum + lootRum, GameManager.Instance.GetRumAmount());
 			int skulls = GameManager.Instance.Skulls;
 			TapWhenShown("HUD/MissionsButton");
 			DailyMissionItem row = MissionRow(MissionManager.QuestTypes.RAID_PVE);
@@ -633,7 +647,7 @@ public class ProgressJobTests
 	}
 
 	[Fact]
-	public void PoppingTheRatCountsForMissionsAndSendsItAway()
+	public void PoppingTheRatCountsForMissionsPaysItsPearlsAndSendsItAway()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
@@ -642,10 +656,14 @@ public class ProgressJobTests
 			Assert.Null(UnityEngine.Object.FindObjectOfType<EventAI>());
 			RatAI rat = UnityEngine.Object.FindObjectOfType<RatAI>();
 			int popped = MissionManager.Instance.GetStat(MissionManager.StatsTypes.RATS_POPPED);
+			int pearls = GameManager.Instance.SpecialCurrency;
 
 			TouchWhenInSight(rat);
 			Assert.Equal(popped + 1, MissionManager.Instance.GetStat(MissionManager.StatsTypes.RATS_POPPED));
 			Assert.False(rat.GetComponent<Collider>().enabled);
+			// The server's PEARL_REWARD_RAT, 1, kept on the server.
+			Assert.Equal(pearls + 1, GameManager.Instance.SpecialCurrency);
+			Assert.Equal(pearls + 1, (int)Saved(s)["record"]["special_event_valentine"]);
 		}
 	}
 

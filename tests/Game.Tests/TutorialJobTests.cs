@@ -153,6 +153,18 @@ public class TutorialJobTests
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.FTUE_End));
 			s.Settle();
 
+			// The tavern's tutorial follows: after the guide's line its pointer locks the screen to the
+			// construction button. Four minutes without a touch bring the idle dialog, whose OK still takes
+			// its tap and restarts the game.
+			Dismiss("HUMAN_CONSTRUCT_TAVERN");
+			EngineCollection.StepUntil(() => UICamera.HasHightLightObj != null);
+			Assert.NotNull(UICamera.HasHightLightObj);
+			Host.Advance(241f);
+			EngineCollection.StepUntil(() => RestartDialog.instance != null);
+			Taps.Tap("RestartDialog/OkButton");
+			Assert.True(GameManager.ApplicationIsRestarting);
+			EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
+
 			// Coming back, the name, the storages, the tutorial and its rewards are kept.
 			s.Restart();
 			Assert.Equal("Blackbeard", GameManager.Instance.PlayerName);
