@@ -87,10 +87,11 @@ public class LeaderTalents : LeaderStatsBase
       myUITabGroup = GUIManager.Instance.GetCurrentInGameWindow().GetComponentInChildren<UITabGroup>();
       if (myUITabGroup != null)
       {
-        Transform shop = myUITabGroup.cachedTransform.FindChild("Tab1");
+        // The lounge's window shows its info, then the leader shop, then the talents.
+        Transform shop = myUITabGroup.cachedTransform.FindChild("Tab2");
         if (shop != null)
           shopUITab = shop.GetComponent<UITab>();
-        Transform skill = myUITabGroup.cachedTransform.FindChild("Tab2");
+        Transform skill = myUITabGroup.cachedTransform.FindChild("Tab3");
         if (skill != null)
           talentUITab = skill.GetComponent<UITab>();
       }

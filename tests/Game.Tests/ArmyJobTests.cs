@@ -194,6 +194,25 @@ public class ArmyJobTests
 		Tap("LeaderXP/leader_levelUp");
 	}
 
+	// Without a leader the lounge's info button opens its leader shop, the talents' tab hidden; its radial
+	// upgrade button opens the lounge's info with the upgrade.
+	[Fact]
+	public void LoungeOpensOnItsLeaderShopWithoutALeaderAndOnItsInfoForAnUpgrade()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			Setup(s, Built(eBuildingType.LEADERS_LOUNGE, -40));
+			Radial(eBuildingType.LEADERS_LOUNGE, "infoButton");
+			EngineCollection.StepUntil(() => Taps.Find("Tab2/LeaderShop") != null || Taps.Find("Tab1/BuildingInfoPanel") != null);
+			Assert.NotNull(Taps.Find("Tab2/LeaderShop"));
+			Assert.Null(Taps.Find("Tabs/Tab3"));
+			Tap("Building_Window_Group/Window/CloseButton");
+
+			Radial(eBuildingType.LEADERS_LOUNGE, "upgradeButton");
+			Assert.NotNull(Taps.Find("Tab1/BuildingInfoPanel/Contents/UpgradePanel/content/Upgrade/Button"));
+		}
+	}
+
 	// Talents chosen and applied in the lounge (a talent's button → LeaderTalents.SkillSelected, apply →
 	// LeaderManager.SaveLeaderData → /leaders/), cancelled choices spending nothing.
 	[Fact]
