@@ -3,6 +3,7 @@ using System.Collections;
 using System.Reflection;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// A player on a device of its own, against a server stand-in of its own: starts the game as the
@@ -41,6 +42,18 @@ internal sealed class GameSession : IDisposable
 			if (type != null && !TutorialsManager.Instance.IsTutorialComplete(tutorial))
 				TutorialsManager.Instance.CompleteTutorial((TutorialBase)Activator.CreateInstance(type));
 		}
+	}
+
+	/// <summary>Four minutes without a touch bring the idle dialog; its OK restarts the game, and frames
+	/// run until the restart is done.</summary>
+	internal static void RestartWhenIdle()
+	{
+		Host.Advance(241f);
+		EngineCollection.StepUntil(() => RestartDialog.instance != null);
+		Taps.Tap("RestartDialog/OkButton");
+		Assert.Null(RestartDialog.instance);
+		Assert.True(GameManager.ApplicationIsRestarting);
+		EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
 	}
 
 	/// <summary>Starts the game again on the same device, as after closing the app.</summary>

@@ -65,12 +65,7 @@ public class StartTests
 				Assert.Contains(sent, l => l.Contains("/activate_pvp/"));
 
 			// Four minutes without a touch, though, and the game asks for a restart, which a tap gives.
-			Host.Advance(241f);
-			EngineCollection.StepUntil(() => RestartDialog.instance != null);
-			Taps.Tap("RestartDialog/OkButton");
-			Assert.Null(RestartDialog.instance);
-			Assert.True(GameManager.ApplicationIsRestarting);
-			EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
+			GameSession.RestartWhenIdle();
 		}
 	}
 }

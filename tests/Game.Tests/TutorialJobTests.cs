@@ -159,11 +159,7 @@ public class TutorialJobTests
 			Dismiss("HUMAN_CONSTRUCT_TAVERN");
 			EngineCollection.StepUntil(() => UICamera.HasHightLightObj != null);
 			Assert.NotNull(UICamera.HasHightLightObj);
-			Host.Advance(241f);
-			EngineCollection.StepUntil(() => RestartDialog.instance != null);
-			Taps.Tap("RestartDialog/OkButton");
-			Assert.True(GameManager.ApplicationIsRestarting);
-			EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
+			GameSession.RestartWhenIdle();
 
 			// Coming back, the name, the storages, the tutorial and its rewards are kept.
 			s.Restart();
