@@ -267,6 +267,7 @@ public static partial class Scenes
 	static void BuildLoader()
 	{
 		GameObject root = Inactive("UI Root");
+		root.AddComponent<DontDestroyOnLoad>();
 		UIRoot uiRoot = root.AddComponent<UIRoot>();
 		GameObject camera = Inactive("Camera", root.transform);
 		Camera cam = camera.AddComponent<Camera>();
@@ -279,13 +280,13 @@ public static partial class Scenes
 		anchor.AddComponent<UIAnchor>();
 		GameObject indicators = Inactive("IndicatorPanel", anchor.transform);
 		UIPanel indicatorPanel = indicators.AddComponent<UIPanel>();
-		root.SetActive(true);
 		camera.SetActive(true);
 		anchor.SetActive(true);
 		indicators.SetActive(true);
 
-		GameObject gui = Inactive("GUIManager");
-		GUIManager manager = gui.AddComponent<GUIManager>();
+		// The GUIManager sits on the UI root: a later copy of the scene (every level change passes
+		// through it) goes with its own GUIManager, and a restart destroys the interface with the session.
+		GUIManager manager = root.AddComponent<GUIManager>();
 		manager.uiRoot = uiRoot;
 		manager.uiCamera = cam;
 		manager.uiAnchor = anchor;
@@ -309,7 +310,7 @@ public static partial class Scenes
 		SetUpBattle(manager);
 		SetUpSocial(manager);
 		SetUpProgress(manager);
-		gui.SetActive(true);
+		root.SetActive(true);
 
 		new GameObject("Loader").AddComponent<Loader>();
 	}
@@ -352,40 +353,49 @@ public static partial class Scenes
 		return name + "_Layer";
 	}
 
+	// The Management scene's managers, like the Loader scene's interface, belong to one session of
+	// the game: a restart destroys every object that carries DontDestroyOnLoad, and the Loader builds
+	// them anew, as when the app starts.
+	static GameObject Session(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<DontDestroyOnLoad>();
+		return go;
+	}
+
 	static void BuildManagement()
 	{
-		new GameObject("GameDataManager").AddComponent<GameDataManager>();
-		new GameObject("NetworkManager").AddComponent<NetworkManager>();
-		GameObject game = new GameObject("GameManager");
-		game.AddComponent<DontDestroyOnLoad>();
+		Session("GameDataManager").AddComponent<GameDataManager>();
+		Session("NetworkManager").AddComponent<NetworkManager>();
+		GameObject game = Session("GameManager");
 		game.AddComponent<GameManager>();
 		game.AddComponent<FuseboxxAppParameters>();
-		new GameObject("TutorialsManager").AddComponent<TutorialsManager>();
-		new GameObject("UnitManager").AddComponent<UnitManager>();
-		new GameObject("BuildingManager").AddComponent<BuildingManager>();
-		new GameObject("BlockerManager").AddComponent<BlockerManager>();
-		new GameObject("MissionManager").AddComponent<MissionManager>();
-		new GameObject("NotificationManager").AddComponent<NotificationManager>();
-		new GameObject("SocialManager").AddComponent<SocialManager>();
-		new GameObject("ReplayManager").AddComponent<ReplayManager>();
-		GameObject music = new GameObject("MusicManager");
+		Session("TutorialsManager").AddComponent<TutorialsManager>();
+		Session("UnitManager").AddComponent<UnitManager>();
+		Session("BuildingManager").AddComponent<BuildingManager>();
+		Session("BlockerManager").AddComponent<BlockerManager>();
+		Session("MissionManager").AddComponent<MissionManager>();
+		Session("NotificationManager").AddComponent<NotificationManager>();
+		Session("SocialManager").AddComponent<SocialManager>();
+		Session("ReplayManager").AddComponent<ReplayManager>();
+		GameObject music = Session("MusicManager");
 		music.AddComponent<AudioSource>();
 		music.AddComponent<MusicManager>();
 		// The atlases that card art and icons are looked up in.
-		FillFields(new GameObject("QualitySetter").AddComponent<QualitySetter>());
-		new GameObject("PirateEventCreator").AddComponent<PirateEventCreator>();
-		new GameObject("OffersManager").AddComponent<OffersManager>();
-		new GameObject("LeaderManager").AddComponent<LeaderManager>();
-		new GameObject("PurchaseManager").AddComponent<PurchaseManager>();
-		new GameObject("RaidManager").AddComponent<RaidManager>();
-		new GameObject("SquadManager").AddComponent<SquadManager>();
-		new GameObject("ShowMeHowManager").AddComponent<ShowMeHowManager>();
-		GameObject touch = new GameObject("TouchManager");
+		FillFields(Session("QualitySetter").AddComponent<QualitySetter>());
+		Session("PirateEventCreator").AddComponent<PirateEventCreator>();
+		Session("OffersManager").AddComponent<OffersManager>();
+		Session("LeaderManager").AddComponent<LeaderManager>();
+		Session("PurchaseManager").AddComponent<PurchaseManager>();
+		Session("RaidManager").AddComponent<RaidManager>();
+		Session("SquadManager").AddComponent<SquadManager>();
+		Session("ShowMeHowManager").AddComponent<ShowMeHowManager>();
+		GameObject touch = Session("TouchManager");
 		// A finger is cast into the scene's default layer, where the buildings and the blocked land stand.
 		touch.AddComponent<TouchManager>().Mask = 1 << LayerMask.NameToLayer("Default");
 		touch.AddComponent<Spawner>();
-		new GameObject("ParticleManager").AddComponent<ParticleManager>();
-		new GameObject("BtnEffectManager").AddComponent<BtnEffectManager>();
+		Session("ParticleManager").AddComponent<ParticleManager>();
+		Session("BtnEffectManager").AddComponent<BtnEffectManager>();
 	}
 
 	// The spots where a new base gets the buildings every base must have, and the tutorial's first ones.

@@ -416,6 +416,19 @@ public class BattleJobTests
 			Home(s);
 			Assert.True(GameManager.Instance.CampaignMissions.HasLevelBeenPlayed("CAMPAIGN1_MISSION1"));
 			Assert.False(GameManager.Instance.CampaignMissions.IsLevelConquered("CAMPAIGN1_MISSION1"));
+
+			// Attacked again and left untouched: the raid's time runs out with the idle dialog's four
+			// minutes, whose OK brings the stronghold back with the player's gold.
+			int gold = GameManager.Instance.GetGoldAmount();
+			BattleMenu(s);
+			Taps.Tap("Missions/MissionUnit[1]");
+			Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
+			Taps.Tap("CampaignMissionSelection/AttackButton");
+			EngineCollection.StepUntil(() => RaidManager.Instance.startRaidTimer);
+			GameSession.RestartWhenIdle();
+			Home(s);
+			Assert.Equal(LevelType.PLAYER_STRONGHOLD, GameManager.Instance.CurrentLevel.LevelType);
+			Assert.Equal(gold, GameManager.Instance.GetGoldAmount());
 		}
 	}
 

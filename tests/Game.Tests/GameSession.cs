@@ -44,16 +44,23 @@ internal sealed class GameSession : IDisposable
 		}
 	}
 
-	/// <summary>Four minutes without a touch bring the idle dialog; its OK restarts the game, and frames
-	/// run until the restart is done.</summary>
+	/// <summary>Four minutes without a touch bring the idle dialog; its OK restarts the game.</summary>
 	internal static void RestartWhenIdle()
 	{
 		Host.Advance(241f);
 		EngineCollection.StepUntil(() => RestartDialog.instance != null);
 		Taps.Tap("RestartDialog/OkButton");
 		Assert.Null(RestartDialog.instance);
+		Restarted();
+	}
+
+	/// <summary>Runs frames through the game's own restart until the game is back, with one GameManager.</summary>
+	internal static void Restarted()
+	{
 		Assert.True(GameManager.ApplicationIsRestarting);
 		EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
+		Started();
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<GameManager>());
 	}
 
 	/// <summary>Starts the game again on the same device, as after closing the app.</summary>
@@ -72,6 +79,11 @@ internal sealed class GameSession : IDisposable
 		BlockerManager.grid.Reset();
 		Scenes.Register(NetworkManager.SERVER_URL);
 		Host.LoadFirstScene("Loader");
+		Started();
+	}
+
+	private static void Started()
+	{
 		// A new player's tutorial starts; a veteran's game waits for a tip's moment, or has none left.
 		EngineCollection.StepUntil(() => TutorialsManager.Instance != null && TutorialsManager.Instance.m_ProgressLoaded
 			&& (TutorialsManager.Instance.CurrentMode == TutorialsManager.Mode.IN_TUTORIAL

@@ -450,10 +450,7 @@ public class ShopJobTests
 				Tap("Graphics/powerConsumptionButton");
 				Assert.Equal(quality, QualitySettings.GetQualityLevel());
 				Tap("Graphics/applyButton");
-				Assert.True(GameManager.ApplicationIsRestarting);
-				EngineCollection.StepUntil(() => !GameManager.ApplicationIsRestarting);
-
-				s.Restart();
+				GameSession.Restarted();
 				Assert.Equal(quality - 1, QualitySettings.GetQualityLevel());
 				Assert.Equal(!shadows, QualitySetter.Instance.DynamicShadows);
 				Assert.Equal(!powerSaving, Application.targetFrameRate == 30);

@@ -93,26 +93,34 @@ public class TutorialJobTests
 
 			// The first attack: the guide sends the captain to repair his squad at the barracks, then to
 			// the battle deck, where the squad goes into a slot, and on the map to the first camp.
-			Dismiss("HUMAN_TUTORIAL_10");
-			Dismiss("HUMAN_OPEN_HANGAR");
-			Pointed(Building.GetBuilding(eBuildingType.BASIC_BARRACKS).gameObject, Taps.Touch);
-			Pointed("RadialMenu/info2Button");
-			Pointed("ProductItem 0/purchaseButton");
-			Dismiss("HUMAN_TUTORIAL_11");
-			Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
-			Pointed("Stronghold_Layer/BattleMenuButton");
-			Dismiss("HUMAN_ASSEMBLE_SQUAD");
-			Pointed("Slots/Slot1");
-			// The slot shows the squad's cards anew.
-			Host.Step();
-			Taps.Tap("0001/CardBase/UseButton");
-			Pointed("goButtons/Go");
-			Pointed("Missions/MissionUnit[1]");
-			Pointed("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
-			Taps.Tap("CampaignMissionSelection/AttackButton");
-			EngineCollection.StepUntil(() => TutorialsManager.Instance.InEvilPirateCamp());
-			Assert.True(TutorialsManager.Instance.InEvilPirateCamp());
-			s.Settle();
+			Action toTheFirstCamp = () =>
+			{
+				Dismiss("HUMAN_TUTORIAL_10");
+				Dismiss("HUMAN_OPEN_HANGAR");
+				Pointed(Building.GetBuilding(eBuildingType.BASIC_BARRACKS).gameObject, Taps.Touch);
+				Pointed("RadialMenu/info2Button");
+				Pointed("ProductItem 0/purchaseButton");
+				Dismiss("HUMAN_TUTORIAL_11");
+				Assert.False(CardManager.GetPlayerCard(eCardName.SQUAD1).IsDamaged());
+				Pointed("Stronghold_Layer/BattleMenuButton");
+				Dismiss("HUMAN_ASSEMBLE_SQUAD");
+				Pointed("Slots/Slot1");
+				// The slot shows the squad's cards anew.
+				Host.Step();
+				Taps.Tap("0001/CardBase/UseButton");
+				Pointed("goButtons/Go");
+				Pointed("Missions/MissionUnit[1]");
+				Pointed("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
+				Taps.Tap("CampaignMissionSelection/AttackButton");
+				EngineCollection.StepUntil(() => TutorialsManager.Instance.InEvilPirateCamp());
+				Assert.True(TutorialsManager.Instance.InEvilPirateCamp());
+				s.Settle();
+			};
+			toTheFirstCamp();
+			// Left there untouched, the idle dialog's OK restarts the game: the first attack starts over
+			// and leads to the camp again.
+			GameSession.RestartWhenIdle();
+			toTheFirstCamp();
 
 			// In the camp the guide points from the squad's card to the enemy's mansion: the card
 			// dragged onto it lands the squad, which takes the mansion, then the rest of the camp.
@@ -160,6 +168,16 @@ public class TutorialJobTests
 			EngineCollection.StepUntil(() => UICamera.HasHightLightObj != null);
 			Assert.NotNull(UICamera.HasHightLightObj);
 			GameSession.RestartWhenIdle();
+
+			// Back, the guide starts the tavern's tutorial over; the tavern built completes it once.
+			System.Collections.Generic.List<string> sent = new System.Collections.Generic.List<string>();
+			s.Server.Log = line => { lock (sent) sent.Add(line); };
+			Dismiss("HUMAN_CONSTRUCT_TAVERN");
+			Build("_production", eBuildingType.TAVERN);
+			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.ConstructingTavern));
+			s.Settle();
+			lock (sent)
+				Assert.Single(sent, line => line.StartsWith("POST /tutorialprogress"));
 
 			// Coming back, the name, the storages, the tutorial and its rewards are kept.
 			s.Restart();

@@ -6,10 +6,13 @@ using UnityEngine;
 
 namespace DeltaDNA
 {
-	/// <summary>MonoBehaviour singleton: Instance finds the live component of type T or creates one on a new persistent object.</summary>
+	/// <summary>MonoBehaviour singleton: Instance finds the live component of type T or creates one on a new persistent object.
+	/// A type that a scene holds is never created: while the scene's one is gone (a restart destroyed it and the scene is
+	/// not loaded again yet), Instance is null.</summary>
 	public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		static T _instance;
+		static bool _inScene;
 
 		public static T Instance
 		{
@@ -17,8 +20,13 @@ namespace DeltaDNA
 			{
 				if (_instance == null)
 				{
-					_instance = (T)FindObjectOfType(typeof(T));
-					if (_instance == null)
+					T found = (T)FindObjectOfType(typeof(T));
+					if (found != null)
+					{
+						_instance = found;
+						_inScene = true;
+					}
+					else if (!_inScene)
 					{
 						GameObject singleton = new GameObject("(singleton) " + typeof(T));
 						_instance = singleton.AddComponent<T>();
