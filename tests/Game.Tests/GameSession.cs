@@ -91,6 +91,14 @@ internal sealed class GameSession : IDisposable
 			&& BuildingManager.Instance.GetBuildingLevel(eBuildingType.MANSION) > 0);
 	}
 
+	/// <summary>The calls the server stand-in handles from now on (locked while read).</summary>
+	internal System.Collections.Generic.List<string> Calls()
+	{
+		System.Collections.Generic.List<string> calls = new System.Collections.Generic.List<string>();
+		Server.Log = line => { lock (calls) calls.Add(line); };
+		return calls;
+	}
+
 	/// <summary>Runs frames until the game has sent every request and had its answer.</summary>
 	internal void Settle()
 	{

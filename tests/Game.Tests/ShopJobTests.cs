@@ -33,14 +33,6 @@ public class ShopJobTests
 		return UnityEngine.Object.FindObjectOfType<OkDialog>();
 	}
 
-	// The calls the server stand-in handles from now on.
-	static List<string> Calls(GameSession s)
-	{
-		List<string> calls = new List<string>();
-		s.Server.Log = line => { lock (calls) calls.Add(line); };
-		return calls;
-	}
-
 	// Runs a session whose player uses the game's own billing store (its bundle id).
 	static void WithStore(Action<GameSession> run)
 	{
@@ -179,7 +171,7 @@ public class ShopJobTests
 
 			// With 5 skulls left, the next shield asks the player to buy skulls instead.
 			Keep(s, new JObject { ["skulls"] = 5 });
-			List<string> calls = Calls(s);
+			List<string> calls = s.Calls();
 			OpenShop("_immunity");
 			Buy("shield_1");
 			s.Settle();
@@ -197,7 +189,7 @@ public class ShopJobTests
 		WithStore(s =>
 		{
 			int skulls = GameManager.Instance.Skulls;
-			List<string> calls = Calls(s);
+			List<string> calls = s.Calls();
 			OpenShop("_skulls");
 
 			Buy("com.lk.jalrotia.20000");
@@ -218,7 +210,7 @@ public class ShopJobTests
 		WithStore(s =>
 		{
 			int skulls = GameManager.Instance.Skulls;
-			List<string> calls = Calls(s);
+			List<string> calls = s.Calls();
 			List<string> consumed = new List<string>();
 			Action<GooglePurchase> consume = p => consumed.Add(p.productId);
 			GoogleIABManager.consumePurchaseSucceededEvent += consume;

@@ -45,8 +45,7 @@ public class StartTests
 	{
 		using (GameSession session = new GameSession(veteran: true))
 		{
-			List<string> sent = new List<string>();
-			session.Server.Log = line => { lock (sent) sent.Add(line); };
+			List<string> sent = session.Calls();
 
 			EngineCollection.StepUntil(() => Taps.Find("Stronghold_Layer/SettingsButton") != null);
 			// Five minutes of the frame clock with a tap a minute: the settings opened and closed.

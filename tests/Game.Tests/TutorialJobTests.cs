@@ -170,8 +170,7 @@ public class TutorialJobTests
 			GameSession.RestartWhenIdle();
 
 			// Back, the guide starts the tavern's tutorial over; the tavern built completes it once.
-			System.Collections.Generic.List<string> sent = new System.Collections.Generic.List<string>();
-			s.Server.Log = line => { lock (sent) sent.Add(line); };
+			System.Collections.Generic.List<string> sent = s.Calls();
 			Dismiss("HUMAN_CONSTRUCT_TAVERN");
 			Build("_production", eBuildingType.TAVERN);
 			EngineCollection.StepUntil(() => TutorialsManager.Instance.IsTutorialComplete(TutorialsManager.Tutorial.ConstructingTavern));
