@@ -108,12 +108,12 @@ public class ActiveBuffContainer
         {
             if (buffID == _activeBuffs[i].staticBuff.ID)
             {
-                // Only the first entry with this ID is looked at; if it has expired the search
-                // stops even when a later entry with the same ID is still running.
+                // An expired entry with this ID is skipped, so a later entry with the same ID
+                // that is still running is found.
                 if (_activeBuffs[i].endTime > NetworkManager.Now)
                     return true;
                 else
-                    break;
+                    continue;
             }
         }
         return false;
@@ -129,7 +129,7 @@ public class ActiveBuffContainer
                 if (_activeBuffs[i].endTime > NetworkManager.Now)
                     return _activeBuffs[i];
                 else
-                    break;
+                    continue;
             }
 
         }
@@ -190,7 +190,10 @@ public class ActiveBuffContainer
             /// Check that the manager is there.
             /// Guards against the manager being destroyed before the data arrives.
             if (BuffManager.Instance == null || BuffManager.Instance._buffStats == null)
+            {
+                activeBuffRequestID = -1;
                 return;
+            }
         }
 
 
@@ -199,14 +202,15 @@ public class ActiveBuffContainer
         {
             // A reply for anything other than the most recently completed request is dropped, so a
             // late reply cannot overwrite a newer player's buffs.
+            activeBuffRequestID = -1;
             return;
         }
 
         if (_activeBuffs.Count > 0)
         {
-            // For the local player, existing buffs are also removed on the back end before the
-            // fresh list is applied; for an enemy only the local list is cleared.
-            RemoveAllBuffs(!isEnemy);
+            // Existing buffs are cleared from the local list only before the fresh list is
+            // applied; the back end keeps them.
+            RemoveAllBuffs(false);
         }
 
         // The request ID is copied before the pending marker resets, so listeners still learn
