@@ -492,8 +492,8 @@ public class AttributeScreen : MonoBehaviour
 		}
 		detailsInfo4._infoName.text = Language.Get("ATTRIBUTE_NUMBER_OF_USE", "Text");
 		int amount = powerupCardData.GetAmount(cardLevel);
-		int amount2 = powerupCardData.GetAmount(powerupLevel2);
-		if (flag)
+		int amount2 = powerupCardData.GetAmount(cardLevel + 1);
+		if (flag && amount2 != 0)
 		{
 			detailsInfo4.AddValue(amount, amount2 - amount);
 		}
@@ -619,7 +619,7 @@ public class AttributeScreen : MonoBehaviour
 			flag = true;
 			for (int j = 0; j < units2.Length; j++)
 			{
-				dictionary2[units[j]] = unitCardData.GetUnitAmount(units2[j], cardLevel + 1);
+				dictionary2[units2[j]] = unitCardData.GetUnitAmount(units2[j], cardLevel + 1);
 			}
 		}
 		info._infoName.text = Language.Get("ATTRIBUTE_UNITS", "Text");
@@ -639,7 +639,7 @@ public class AttributeScreen : MonoBehaviour
 			string value = Language.Get(UnitLocalization.GetUnitName(item.Key), "Units");
 			// Gains are hidden for unowned cards, checked against the real card level rather than
 			// the clamped one.
-			if (flag && dictionary2[item.Key] - item.Value != 0 && cardLevel2 != 0)
+			if (flag && dictionary2.ContainsKey(item.Key) && dictionary2[item.Key] - item.Value != 0 && cardLevel2 != 0)
 			{
 				int num2 = dictionary2[item.Key];
 				info.AddValue(value, "+" + (num2 - item.Value), item.Value.ToString());
