@@ -163,11 +163,11 @@ public class BaseSoldierAI : MonoBehaviour {
 	float _walkSpeedLimit = float.MaxValue;
 	public void SetSpeedLimit(float limit) {
 		_walkSpeedLimit = limit;
-		SetNavAgentSpeed((walkSpeed));
+		if (!stunned) SetNavAgentSpeed((walkSpeed));
 	}
 	public void ResetSpeedLimit() {
 		_walkSpeedLimit = float.MaxValue;
-		SetNavAgentSpeed((walkSpeed));
+		if (!stunned) SetNavAgentSpeed((walkSpeed));
 	}
 
 	float originalBaseOffset = 0.0f;
@@ -448,7 +448,7 @@ public class BaseSoldierAI : MonoBehaviour {
 			slowdownDuration -= deltaTime;
 			if (slowdownDuration <= 0.0f) {
 				this.walkSpeed = walkSpeed / slowdownAmount;
-				SetNavAgentSpeed(walkSpeed);
+				if (!stunned) SetNavAgentSpeed(walkSpeed);
 				isSlowedDown = false;
 			}
 		}
@@ -456,7 +456,7 @@ public class BaseSoldierAI : MonoBehaviour {
 			speedUpDuration -= deltaTime;
 			if (speedUpDuration <= 0.0f) {
 				walkSpeed = walkSpeed / speedUpAmount;
-				SetNavAgentSpeed(walkSpeed);
+				if (!stunned) SetNavAgentSpeed(walkSpeed);
 				ZombiePowderDamageInc = 0.0f;
 				ZombiePowderDamageTaken = 0.0f;
 				isSpedUp = false;
@@ -1174,7 +1174,7 @@ public class BaseSoldierAI : MonoBehaviour {
 		if (BuffManager.Instance != null) {
 			if ((IsEnemy() && (isEnemy != false)) || (!IsEnemy() && isEnemy == false)) {
 				if (buffID == BuffID.SHARPEN_SWORDS) {
-					SharpenSwordsDamageInc = BuffManager.Instance.GetBuffAmountByID(!isEnemy,BuffID.SHARPEN_SWORDS);
+					SharpenSwordsDamageInc = BuffManager.Instance.GetBuffAmountByID(!isEnemy,BuffID.SHARPEN_SWORDS) - 1.0f;
 				} 
 				if (buffID == BuffID.KELPLAR_VESTS) {
 					KelpLarVestsHealthMul = BuffManager.Instance.GetBuffAmountByID(!isEnemy,BuffID.KELPLAR_VESTS);
@@ -1202,7 +1202,7 @@ public class BaseSoldierAI : MonoBehaviour {
 		this.walkSpeed *= speedUp;
 		this.speedUpAmount = speedUp;
 		isSpedUp = true;
-		SetNavAgentSpeed(walkSpeed);
+		if (!stunned) SetNavAgentSpeed(walkSpeed);
 	}
 
 	public void SetMitigate(float value, bool activate) {
@@ -1224,8 +1224,8 @@ public class BaseSoldierAI : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Saves the agent's actual speed before zeroing it, so any limit or slowdown in effect is
-	/// restored afterwards. The particle prefab is loaded once and shared by all units.
+	/// Zeroes the agent's speed and afterwards restores it from the current walk speed, so any limit
+	/// or slowdown in effect then is applied. The particle prefab is loaded once and shared by all units.
 	/// </summary>
 	private IEnumerator Stunned (float fTime) {
 		stunned = true;
@@ -1264,7 +1264,7 @@ public class BaseSoldierAI : MonoBehaviour {
 		}
 		
 		if(navAgent) {
-			SetNavAgentSpeed(originalSpeed);
+			SetNavAgentSpeed(walkSpeed);
 		}
 		stunned = false;
 	}
