@@ -114,10 +114,8 @@ public class BattleCardButton : MonoBehaviour
             int cardAmount = playerCard.Amount;
             int nextLevelCardAmount = CardManager.GetNextLevelAmountRequirement(_cardName);
             CardUIBase.SetProgress(playerCard.Amount, nextLevelCardAmount);
+            CardUIBase.SetWeaponCountPanel(false);
         }
-
-        // This call is outside the null check above, so a missing CardUIBase throws here.
-        CardUIBase.SetWeaponCountPanel(false);
 
         if (_cardType == eCardType.NONE)
         {
@@ -169,14 +167,14 @@ public class BattleCardButton : MonoBehaviour
                 Debug.LogError("Failed BC init #3.8 " + _cardName);
                 return false;
             }
-            // The leader check is skipped when LeaderManager has no instance, but the assignment
-            // below then uses it without a check.
+            // The leader check and the assignment below are both skipped when LeaderManager has
+            // no instance.
             if (LeaderManager.Instance != null && !LeaderManager.Instance.UnitIsLeader(_units[0]))
             {
                 Debug.LogError("Failed BC init #3.9 " + _units[0].ToString() + " " + _cardName);
                 return false;
             }
-            if (units.Length > 0)
+            if (units.Length > 0 && LeaderManager.Instance != null)
             {
                 // Initialising a leader card sets the current leader as a side effect.
                 LeaderManager.Instance.Leader = _units[0];
@@ -265,6 +263,9 @@ public class BattleCardButton : MonoBehaviour
         // disabled card.
         TouchManager.onRelease += OnRelease;
         SquadBuilder.onSquadSpawnEvent += OnSquadBuilder;
+
+        if (cooldown)
+            cooldownTask = new Task(CoolDownLoop(), true);
     }
 
     void OnDisable()
@@ -272,7 +273,7 @@ public class BattleCardButton : MonoBehaviour
         TouchManager.onRelease -= OnRelease;
         SquadBuilder.onSquadSpawnEvent -= OnSquadBuilder;
 
-        // Stops the running cooldown; a re-enabled card does not resume it.
+        // Stops the running cooldown; a re-enabled card resumes it in OnEnable.
         if (cooldownTask != null)
             cooldownTask.Stop();
     }
