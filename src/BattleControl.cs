@@ -266,7 +266,10 @@ public class BattleControl : MonoBehaviour
         btn.selected = true;
 
         // highlight
-        btn.CardUIBase.ShowHighlight(true);
+        if (btn.CardUIBase != null)
+        {
+            btn.CardUIBase.ShowHighlight(true);
+        }
     }
 
     internal void OnSquadSelectAll()
@@ -390,8 +393,11 @@ public class BattleControl : MonoBehaviour
 
         battleCardButton.SetCardDepth(false);
         battleCardButton.selected = false;
-        // The highlight is turned off even when CardUIBase was null above.
-        battleCardButton.CardUIBase.ShowHighlight(false);
+        // The highlight is turned off again when CardUIBase exists.
+        if (battleCardButton.CardUIBase != null)
+        {
+            battleCardButton.CardUIBase.ShowHighlight(false);
+        }
 
         // Only consumable cards have a pending activation to cancel.
         if (battleCardButton.itemButton)
@@ -546,17 +552,23 @@ public class BattleControl : MonoBehaviour
                     Debug.LogError("Failed BC init #4");
                     deleteCard = true;
                 }
-                // Any failed check marks the card for deletion. It is destroyed after its item
-                // instance is parented.
+                // Any failed check marks the card for deletion. It is destroyed before its item
+                // instance is created.
                 if (!itemDict.ContainsKey(button.powerupType))
                 {
                     Debug.LogError("Failed BC init #5");
                     deleteCard = true;
                 }
-                if (itemDict[button.powerupType] == null)
+                else if (itemDict[button.powerupType] == null)
                 {
                     Debug.LogError("Failed BC init #6");
                     deleteCard = true;
+                }
+                if (deleteCard)
+                {
+                    Debug.LogError("Failed BC init #8");
+                    GameObject.Destroy(buttonGo);
+                    continue;
                 }
                 
                 GameObject itemPrefab = (GameObject)GameObject.Instantiate(itemDict[button.powerupType]);
