@@ -12,6 +12,17 @@ public class BattleEndXPBar : MonoBehaviour
 	public UILabel	xpLevel;					//Level label
 	public Transform master;					//master object to attach particles to
 
+	private GameObject fillAudio;				//looping fill sound object while the bar animates
+
+	void OnDestroy()
+	{
+		if(fillAudio != null)
+		{
+			Destroy(fillAudio);
+			fillAudio = null;
+		}
+	}
+
 	public void Fill()
 	{
 		// With no leader the bar is cleared and no animation or sound starts.
@@ -77,6 +88,7 @@ public class BattleEndXPBar : MonoBehaviour
 
 
 		GameObject audioObj = new GameObject();
+		fillAudio = audioObj;
 		audioObj.transform.position = Vector3.zero;
 		AudioSource source = audioObj.AddComponent<AudioSource>();
 		source.clip = Resources.Load("SFX/gain_xp") as AudioClip;
