@@ -276,8 +276,16 @@ public class BattleLog : MonoBehaviour
             if (!survivor.HasField("type") || !survivor.HasField("count"))
                 continue;
 
-            // Enum.Parse throws on a type name that is not in UnitTypes.
-            UnitTypes type  = (UnitTypes)System.Enum.Parse(typeof(UnitTypes),survivor["type"].str);
+            // Enum.Parse throws on a type name that is not in UnitTypes; such entries are skipped.
+            UnitTypes type;
+            try
+            {
+                type = (UnitTypes)System.Enum.Parse(typeof(UnitTypes),survivor["type"].str);
+            }
+            catch (System.ArgumentException)
+            {
+                continue;
+            }
             int       count = (int)survivor["count"].n;
             GameObject survivorUnit = null;
             UnityEngine.Object obj = Resources.Load("GUI/Panels/RaidSurvivor");
