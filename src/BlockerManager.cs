@@ -433,8 +433,8 @@ public class BlockerManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Scans for other sections that list the parent among their ANY-dependencies. Every path
-    /// returns true.
+    /// Scans for other sections that list the parent among their ANY-dependencies. Returns false
+    /// when an unlocked one has no other unlocked ANY-dependency.
     /// </summary>
     public bool CanParentBeLocked(GridBlocker parent) {
         // check if another grid has this as an unlock criteria
@@ -449,12 +449,16 @@ public class BlockerManager : MonoBehaviour {
                 HasParentAsUnlockedDependancy = true;
             }
             if( false == HasParentAsUnlockedDependancy ) continue;
+            if( false == IsBlockerUnlocked( Grid.UniqueID ) ) continue;
+            bool HasOtherUnlockedDependancy = false;
             foreach( string UnlockedDependancyID in Grid.UnlockDependancyANY ) {
                 if( UnlockedDependancyID == parent.UniqueID ) continue;
-                if( IsBlockerUnlocked( Grid.UniqueID ) ) {
-                    return true;
+                if( IsBlockerUnlocked( UnlockedDependancyID ) ) {
+                    HasOtherUnlockedDependancy = true;
+                    break;
                 }
             }
+            if( false == HasOtherUnlockedDependancy ) return false;
         }
         return true;
     }
@@ -957,16 +961,18 @@ public class BlockerManager : MonoBehaviour {
             }
 
             int columnWeIstdHeightForRow = 0;
+            stack.Clear();
             heightCache.Aggregate(grid.grid[row]);
-            // Unlike FindFreeSlots, this loop stops before gridHeight and wraps, so runs still
-            // open at the end of a row are not closed.
-            for(int v = 0; v < grid.gridHeight; v++) {
+            // This loop wraps, so open runs are closed with a zero height at the grid end and
+            // again after the last wrapped column.
+            for(int v = 0; v <= grid.gridHeight + 1; v++) {
                 int wall = v + min_col;
-                if(wall >= grid.gridHeight) {
-                    wall -= grid.gridHeight;
+                bool closing = wall == grid.gridHeight || v == grid.gridHeight + 1;
+                if(wall > grid.gridHeight) {
+                    wall -= grid.gridHeight + 1;
                 }
 
-                int directAlongArrayPotentialBlockHeight = heightCache.Get(wall);
+                int directAlongArrayPotentialBlockHeight = closing ? 0 : heightCache.Get(wall);
                 if(directAlongArrayPotentialBlockHeight > columnWeIstdHeightForRow) {
                     stack.Push(new Cell(wall, columnWeIstdHeightForRow));
                     columnWeIstdHeightForRow = directAlongArrayPotentialBlockHeight;
