@@ -66,7 +66,7 @@ public class Building : TouchableObject
 
 	public static GameObject GetGameobjectOfBuildingType(eBuildingType type)
 	{
-		foreach(Building building in allInstances)
+		foreach(Building building in AllInstances)
 		{
 			if(building != null && building.buildingType == type && building.cachedGameObject != null)
 			{
@@ -3788,6 +3788,7 @@ public class Building : TouchableObject
 	private int m_Level = 0;
 	
 	private float m_StunTimer;
+	private Coroutine m_StunRoutine;
 
 	public float BuildingTime
 	{
@@ -4052,12 +4053,13 @@ public class Building : TouchableObject
 	public GameObject FreeUpgradeIndicator;
 
 	public bool IsControlled { get; private set;}
+	private Coroutine m_ControlledRoutine;
 	
 	public void SetControlled(float fDuration)
 	{
-		if ( this.IsControlled )
+		if ( this.IsControlled && m_ControlledRoutine != null )
 		{
-			base.StopCoroutine("ControlledCoroutine");
+			base.StopCoroutine(m_ControlledRoutine);
 		}
 		
 		UnityEngine.Object pPrefab = Resources.Load("Particles/SpaceWeapons/MindControl");
@@ -4068,7 +4070,7 @@ public class Building : TouchableObject
 			Destroy (tmp, fDuration);
 		}
 
-		base.StartCoroutine( ControlledCoroutine( fDuration ) );
+		m_ControlledRoutine = base.StartCoroutine( ControlledCoroutine( fDuration ) );
 	}
 	
 	public IEnumerator ControlledCoroutine( float fDuration )
@@ -4087,11 +4089,11 @@ public class Building : TouchableObject
 		{
 			// A new stun only replaces a running one if it lasts longer.
 			if ( fTime < m_StunTimer ) return;
-			StopCoroutine( "StunLoop" );
+			if ( m_StunRoutine != null ) StopCoroutine( m_StunRoutine );
 		}
 		
 		m_StunTimer = fTime;
-		StartCoroutine( StunLoop() );
+		m_StunRoutine = StartCoroutine( StunLoop() );
 	}
 
 	public void Stun( float fTime, Vector3 vSource )
@@ -4103,7 +4105,7 @@ public class Building : TouchableObject
 		if( m_StunTimer > 0.0f )
 		{
 			if ( fTime < m_StunTimer ) return;
-			StopCoroutine( "StunLoop" );
+			if ( m_StunRoutine != null ) StopCoroutine( m_StunRoutine );
 		}
 
 		m_StunTimer = fTime;
@@ -4118,7 +4120,7 @@ public class Building : TouchableObject
 		if( vv.magnitude == 0.0f )
 			fDelay = 0.0f;
 			
-		StartCoroutine( StunLoop( fDelay ) );
+		m_StunRoutine = StartCoroutine( StunLoop( fDelay ) );
 	
 	}
 	
