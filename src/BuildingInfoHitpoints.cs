@@ -55,7 +55,9 @@ public class BuildingInfoHitpoints : MonoBehaviour
 		}
 
         //Set the suffix
-        Suffix = Language.Get("PER_HOUR", Language.Sections.Buildings).Replace("{X}", string.Empty);
+        if (Name == "RUMPRODUCTION" || Name == "GOLDPRODUCTION") {
+            Suffix = Language.Get("PER_HOUR", Language.Sections.Buildings).Replace("{X}", string.Empty);
+        }
     }
 
     void Start () {
