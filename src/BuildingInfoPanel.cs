@@ -266,9 +266,7 @@ public class BuildingInfoPanel : MonoBehaviour
         {
             UIEventListener.Get(InstantUpgradeBtn.gameObject).onClick -= this.FinishUpgrade;
         }
-        if(building){
-            BuildingManager.onBuildingUpgraded -= UpgradeFinished;
-        }
+        BuildingManager.onBuildingUpgraded -= UpgradeFinished;
         
         if(cancelButton){
             UIEventListener.Get(cancelButton).onClick -= OnCancelClicked;
@@ -1043,15 +1041,19 @@ public class BuildingInfoPanel : MonoBehaviour
                 {
                     _priceLabel.text = Language.Get("LEADER_SELECT_FREE", "Text");
 
-                    TweenScale tweenScale = _priceLabel.cachedGameObject.AddComponent<TweenScale>();
-                    tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
-                    tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
-                    tweenScale.duration = 1.0f;
-                    tweenScale.style = UITweener.Style.PingPong;
-                    tweenScale.method = UITweener.Method.EaseInOut;
-                    tweenScale.ResetToBeginning();
-                    tweenScale.enabled = true;
-                    tweenScale.PlayForward();
+                    TweenScale tweenScale = _priceLabel.cachedGameObject.GetComponent<TweenScale>();
+                    if (tweenScale == null)
+                    {
+                        tweenScale = _priceLabel.cachedGameObject.AddComponent<TweenScale>();
+                        tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
+                        tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
+                        tweenScale.duration = 1.0f;
+                        tweenScale.style = UITweener.Style.PingPong;
+                        tweenScale.method = UITweener.Method.EaseInOut;
+                        tweenScale.ResetToBeginning();
+                        tweenScale.enabled = true;
+                        tweenScale.PlayForward();
+                    }
 
                     // material the price bg is gone 
                     if (_priceImage)
@@ -1138,15 +1140,19 @@ public class BuildingInfoPanel : MonoBehaviour
                 {
                     InstantUpgradeLabel.text = Language.Get("LEADER_SELECT_FREE", "Text");
 
-                    TweenScale tweenScale = InstantUpgradeLabel.cachedGameObject.AddComponent<TweenScale>();
-                    tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
-                    tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
-                    tweenScale.duration = 1.0f;
-                    tweenScale.style = UITweener.Style.PingPong;
-                    tweenScale.method = UITweener.Method.EaseInOut;
-                    tweenScale.ResetToBeginning();
-                    tweenScale.enabled = true;
-                    tweenScale.PlayForward();
+                    TweenScale tweenScale = InstantUpgradeLabel.cachedGameObject.GetComponent<TweenScale>();
+                    if (tweenScale == null)
+                    {
+                        tweenScale = InstantUpgradeLabel.cachedGameObject.AddComponent<TweenScale>();
+                        tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
+                        tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
+                        tweenScale.duration = 1.0f;
+                        tweenScale.style = UITweener.Style.PingPong;
+                        tweenScale.method = UITweener.Method.EaseInOut;
+                        tweenScale.ResetToBeginning();
+                        tweenScale.enabled = true;
+                        tweenScale.PlayForward();
+                    }
                 }
                 else
                 {
