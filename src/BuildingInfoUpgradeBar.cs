@@ -72,17 +72,26 @@ public class BuildingInfoUpgradeBar : MonoBehaviour
                 {
                     priceLabel.text = Language.Get("LEADER_SELECT_FREE", "Text");
 
-                    // Each pass with a price under one adds another TweenScale to the label, so
-                    // they pile up while it stays free.
-                    TweenScale ts = priceLabel.cachedGameObject.AddComponent<TweenScale>();
-                    ts.from = new Vector3(1f, 1f, 1f);
-                    ts.to = new Vector3(1.25f, 1.25f, 1.25f);
-                    ts.duration = 1f;
-                    ts.style = UITweener.Style.PingPong;
-                    ts.method = UITweener.Method.BounceOut;
-                    ts.ResetToBeginning();
-                    ts.enabled = true;
-                    ts.PlayForward();
+                    // The label gets a single TweenScale, added the first time the price drops
+                    // under one and reused on later passes.
+                    TweenScale ts = priceLabel.cachedGameObject.GetComponent<TweenScale>();
+                    if (ts == null)
+                    {
+                        ts = priceLabel.cachedGameObject.AddComponent<TweenScale>();
+                        ts.from = new Vector3(1f, 1f, 1f);
+                        ts.to = new Vector3(1.25f, 1.25f, 1.25f);
+                        ts.duration = 1f;
+                        ts.style = UITweener.Style.PingPong;
+                        ts.method = UITweener.Method.BounceOut;
+                        ts.ResetToBeginning();
+                        ts.enabled = true;
+                        ts.PlayForward();
+                    }
+                    else if (!ts.enabled)
+                    {
+                        ts.enabled = true;
+                        ts.PlayForward();
+                    }
                 }
                 else
                 {
