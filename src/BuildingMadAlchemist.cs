@@ -508,15 +508,19 @@ public class BuildingMadAlchemist : MonoBehaviour
 		if (num2 < 1)
 		{
 			ProgressInstaCostLbl.text = Language.Get("LEADER_SELECT_FREE", "Text");
-			TweenScale tweenScale = ProgressInstaCostLbl.cachedGameObject.AddComponent<TweenScale>();
-			tweenScale.from = new Vector3(1f, 1f, 1f);
-			tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
-			tweenScale.duration = 1f;
-			tweenScale.style = UITweener.Style.PingPong;
-			tweenScale.method = UITweener.Method.BounceIn;
-			tweenScale.ResetToBeginning();
-			tweenScale.enabled = true;
-			tweenScale.PlayForward();
+			TweenScale tweenScale = ProgressInstaCostLbl.cachedGameObject.GetComponent<TweenScale>();
+			if (tweenScale == null)
+			{
+				tweenScale = ProgressInstaCostLbl.cachedGameObject.AddComponent<TweenScale>();
+				tweenScale.from = new Vector3(1f, 1f, 1f);
+				tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
+				tweenScale.duration = 1f;
+				tweenScale.style = UITweener.Style.PingPong;
+				tweenScale.method = UITweener.Method.BounceIn;
+				tweenScale.ResetToBeginning();
+				tweenScale.enabled = true;
+				tweenScale.PlayForward();
+			}
 		}
 		else
 		{
@@ -527,14 +531,14 @@ public class BuildingMadAlchemist : MonoBehaviour
 	public void InstaFinishClicked()
 	{
 		AudioManager.sharedInstance.PlaySound("SFX/instant_finish", SoundInterruptType.DontInterrupt, pitchShift: false);
-		// When both are active, brews are finished first and the upgrade is left running.
-		if (UnitManager.Instance.IsAnyConsumableBeingBrewed())
-		{
-			UnitManager.Instance.InstantFinishConsumableBrews();
-		}
-		else if (UnitManager.Instance.IsAnyConsumableBeingUpgraded())
+		// When both are active, the upgrade shown in the panel is finished first and the brews are left running.
+		if (UnitManager.Instance.IsAnyConsumableBeingUpgraded())
 		{
 			UnitManager.Instance.InstantFinishConsumableUpgrades();
+		}
+		else if (UnitManager.Instance.IsAnyConsumableBeingBrewed())
+		{
+			UnitManager.Instance.InstantFinishConsumableBrews();
 		}
 	}
 
