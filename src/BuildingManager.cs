@@ -539,6 +539,8 @@ public class BuildingManager : MonoBehaviour
 
     private bool _optimizerRunning = false;
 
+    private Coroutine optimizerCoroutine = null;
+
     private bool _playerBuildingsReceived = false;
 
     public bool FriendBuildingsReceived
@@ -3510,7 +3512,8 @@ public class BuildingManager : MonoBehaviour
 	{
         if(iMaxBuildingsInOptimizer > 0)
         {
-			StartCoroutine(OptimizeBuildings());
+			if (!optimizerRunning)
+				optimizerCoroutine = StartCoroutine(OptimizeBuildings());
         }
 
 		if (ReplayManager.Instance.IsRecording())
@@ -4004,9 +4007,10 @@ public class BuildingManager : MonoBehaviour
 	{
 		if (optimizerRunning)
 		{
-			// StopCoroutine is given a new enumerator here, so the running optimization may keep
-			// going. The flag is still cleared.
-			StopCoroutine(OptimizeBuildings());
+			// The running optimization is stopped through its handle, and the flag is cleared.
+			if (optimizerCoroutine != null)
+				StopCoroutine(optimizerCoroutine);
+			optimizerCoroutine = null;
 			optimizerRunning = false;
 		}
 
