@@ -121,6 +121,7 @@ public class BuildingMoved : MonoBehaviour {
 			plane.SetActive(true);
 		}
 		ChangeArrowColor(true);
+		lastCanPlace = true;
 		arrowsVisible = true;
 	}
 
