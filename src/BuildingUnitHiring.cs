@@ -90,7 +90,7 @@ public class BuildingUnitHiring : Building
 			}
 			else if (healIcon != null && !CardManager.IsDamagedCard())
 			{
-				RemoveCollectible();
+				DestroyHealIcon();
 			}
 			else if (healIcon != null && healIconTrans != null)
 			{
@@ -102,8 +102,14 @@ public class BuildingUnitHiring : Building
 		}
 		else if (healIcon != null)
 		{
-			RemoveCollectible();
+			DestroyHealIcon();
 		}
+	}
+
+	private void DestroyHealIcon()
+	{
+		GameObject.Destroy(healIcon);
+		healIcon = null;
 	}
 	
 	public override bool CanHireUnits()
