@@ -639,10 +639,10 @@ public class Buildings
 		// Unit types at level - 1 are compared with those at this level to find what this level
 		// adds.
 		List<UnitTypes> prevUnitTypes = GetUnitTypes(building, level - 1);
-		// When the previous level lists no units, the empty previous list is returned, not the
-		// current one, so the first level that has units reports nothing as newly unlocked.
+		// When the previous level lists no units, the current list is returned, so the first level
+		// that has units reports all of them as newly unlocked.
 		if(prevUnitTypes.Count <= 0) {
-			return prevUnitTypes;
+			return unitTypes;
 		}
 		
 		List<UnitTypes> unlockedUnitTypes = new List<UnitTypes>();
