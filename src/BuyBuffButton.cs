@@ -19,6 +19,7 @@ public class BuyBuffButton : MonoBehaviour
     protected BuffID _buffID;
     protected int _currencyAmount;
     protected InGameCurrency _currency = InGameCurrency.RUM;
+    private Coroutine _buyRoutine;
 
     internal void Init(BuffShopItem parentPanel, BuffID buffID, InGameCurrency currency, int currencyAmount)
     {
@@ -59,10 +60,10 @@ public class BuyBuffButton : MonoBehaviour
             _boxCollider.enabled = false;
         }
 
-        // StopCoroutine with a new enumerator instance does not stop an earlier purchase; the
-        // collider disabled above is what blocks repeat clicks.
-        StopCoroutine(BuyPowerup());
-        StartCoroutine(BuyPowerup());   
+        // An earlier purchase still waiting is stopped through its handle before the new one starts.
+        if (_buyRoutine != null)
+            StopCoroutine(_buyRoutine);
+        _buyRoutine = StartCoroutine(BuyPowerup());
     }
 
     internal void SetEnabled(bool enabled)
@@ -164,12 +165,16 @@ public class BuyBuffButton : MonoBehaviour
             }
 
             // The balance is read again because the player may have bought more gold in the
-            // dialog. If it is still short, nothing is charged and the collider stays disabled.
+            // dialog. If it is still short, nothing is charged and the collider is enabled again.
             iAmount = DeltaDNA.Singleton<GameManager>.Instance.GetGoldAmount();
             if (integerPrice <= iAmount)
             {
                 DeltaDNA.Singleton<GameManager>.Instance.RemoveGold(integerPrice);
                 GiveBuff();
+            }
+            else if (_boxCollider)
+            {
+                _boxCollider.enabled = true;
             }
         }
         else if (_currency == InGameCurrency.RUM)
@@ -199,6 +204,10 @@ public class BuyBuffButton : MonoBehaviour
             {
                 DeltaDNA.Singleton<GameManager>.Instance.RemoveRum(integerPrice);
                 GiveBuff();
+            }
+            else if (_boxCollider)
+            {
+                _boxCollider.enabled = true;
             }
         }  
     }
