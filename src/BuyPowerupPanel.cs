@@ -497,6 +497,15 @@ public class BuyPowerupPanel : MonoBehaviour
         StartCoroutine(BrewCoroutine());
     }
 
+    // Unity stops this object's coroutines on disable, so their guard flags are cleared here.
+    void OnDisable()
+    {
+        BrewCoroutineRunning = false;
+        UpgradeCoroutineRunning = false;
+        buying = false;
+        upgrading = false;
+    }
+
     /// <summary>
     /// Updates the instant-finish price while the upgrade runs; a cost below 1 is shown as free,
     /// and the final Refresh puts the upgrade button back.
