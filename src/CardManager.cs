@@ -538,17 +538,7 @@ public class CardManager
             return;
         }
         
-        // The local level is raised before the request is sent. The UI can show the new level
-        // right away, and a failed local upgrade stops the request from going out at all.
-        if (!playerCard.Upgrade())
-        {
-            if (callback != null)
-            {
-                callback(false);
-            }
-            return;
-        }
-
+        // The local level is raised only once the server confirms the upgrade.
         JALROTIA_JSONObject payload = new JALROTIA_JSONObject();
         payload.AddField("card", card.ToString());
 
@@ -561,9 +551,9 @@ public class CardManager
 
                 if (success)
                 {
-                    // The cards and the currency are only taken once the server confirms the
-                    // upgrade. By then the level has already been raised locally, and it stays
-                    // raised even if the server reply is false.
+                    // The level is raised and the cards and the currency are only taken once the
+                    // server confirms the upgrade.
+                    playerCard.Upgrade();
                     playerCard.Amount -= amountRequired;
                     DeltaDNA.Singleton<GameManager>.Instance.Pay(price);
 
