@@ -195,10 +195,10 @@ public class CardUIBase : MonoBehaviour
         {
             TotalProgress.text = total.ToString();
         }
-        // With a total of 0 the bar keeps whatever value it already had.
-        if (LevelProgressBar != null && total != 0)
+        // The bar always shows the given percent, whatever the total is.
+        if (LevelProgressBar != null)
         {
-            LevelProgressBar.value = Mathf.Clamp01((float)current / total);
+            LevelProgressBar.value = forcedPercent;
         }
     }
 
