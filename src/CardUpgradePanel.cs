@@ -196,6 +196,8 @@ public class CardUpgradePanel : MonoBehaviour
     void CalculateInfo()
     {
         CardData cardData = CardManager.GetCardData(_card);
+        if (cardData == null)
+            return;
         switch (cardData.Type)
         {
             case eCardType.UNIT:
