@@ -67,14 +67,14 @@ public class CreatePlanarMesh : MonoBehaviour
             if (mesh == null)
                 mesh = gameObject.AddComponent<MeshCollider>();
             // The collider reuses the filter mesh only when it has none yet. Otherwise it gets a
-            // separate newly built mesh.
+            // separate mesh, which is rebuilt in place on later runs.
             if (mesh.sharedMesh == null && meshFliter.sharedMesh != null)
             {
                 mesh.sharedMesh = meshFliter.sharedMesh;
             }
             else
             {
-                mesh.sharedMesh = CMesh();
+                mesh.sharedMesh = CMesh(mesh.sharedMesh != meshFliter.sharedMesh ? mesh.sharedMesh : null);
             }
 
             GenerateMesh = false;
@@ -99,9 +99,14 @@ public class CreatePlanarMesh : MonoBehaviour
         }
 
         // The grid width is half the vertex count. With 8 children, vLength=4 and hLength=4/2=2.
-        // Fewer than 4 children makes the second division divide by zero.
+        // Fewer than 4 children leaves the mesh empty.
         int vLength = ChildVertices.Count / 2;
-        int hLength = vLength / (vLength / 2);
+        if (vLength < 2)
+        {
+            mesh.Clear();
+            return mesh;
+        }
+        int hLength = Mathf.Min(vLength / (vLength / 2), ChildVertices.Count / vLength);
         var vertices = new List<Vector3>(vLength * hLength);
         var uvs = new List<Vector2>(vLength * hLength);
         int Vertex = 0;
@@ -147,6 +152,7 @@ public class CreatePlanarMesh : MonoBehaviour
             }
         }
 
+        mesh.Clear();
         mesh.vertices = vertices.ToArray();
         mesh.triangles = tris.ToArray();
         mesh.uv = uvs.ToArray();

@@ -136,6 +136,7 @@ namespace UnityEngine
 		}
 		public void RecalculateNormals() { normals = new Vector3[vertices.Length]; }
 		public void MarkDynamic() { }
+		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; colors = new Color[0]; colors32 = new Color32[0]; triangles = new int[0]; boneWeights = new BoneWeight[0]; }
 		public void Optimize() { }
 		public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
 		public void SetColors(List<Color32> c) { colors32 = c.ToArray(); }
