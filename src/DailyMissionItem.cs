@@ -277,7 +277,7 @@ public class DailyMissionItem : MissionItem {
 				// it.
 				if(currentDailyMission.Rarity._requirement == 1)
 				{
-					str1 = Language.Get("CONSTRUCT_BUILDING", "DailyMissions");
+					str1 = "CONSTRUCT_BUILDING";
 				}
 			}
 
