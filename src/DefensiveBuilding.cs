@@ -234,7 +234,7 @@ public class DefensiveBuilding : Building
 	
 	internal virtual bool UnHideDefensiveBuilding()
 	{
-		Renderer[] Renderers = GetComponentsInChildren<Renderer>();
+		Renderer[] Renderers = GetComponentsInChildren<Renderer>(true);
 		foreach(Renderer ren in Renderers)
 		{
 			Material tempMaterial = ren.sharedMaterial;
