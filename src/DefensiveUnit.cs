@@ -183,8 +183,9 @@ public class DefensiveUnit : DefensiveBuilding
 		for( int i = 0; i < m_DefenderSquad.GetMemberCount(); i++ )
 		{
 			SquadMemberAI defender = m_DefenderSquad.GetMemberAt(i);
-			// This destroys only the SquadMemberAI component, not the unit's GameObject.
-			GameObject.Destroy(defender);
+			// This destroys the unit's whole GameObject.
+			GameObject.Destroy(defender.gameObject);
 		}
+		GameObject.Destroy(m_DefenderSquad.gameObject);
 	}
 }
