@@ -16,6 +16,7 @@ public class DetailsInfo : MonoBehaviour
     public int bgHight;
     private float _currentValuePadding;
     private float _infoPadding = 50f;
+    private List<GameObject> _clonedRows = new List<GameObject>();
 
     private void Awake()
     {
@@ -42,11 +43,19 @@ public class DetailsInfo : MonoBehaviour
     }
 
     /// <summary>
-    /// Resets only the row offset; clones made earlier are not destroyed, and the next AddValue
+    /// Resets the row offset and destroys the clones made earlier; the next AddValue
     /// writes over the template row.
     /// </summary>
     public void Reset()
     {
+        foreach (GameObject clone in this._clonedRows)
+        {
+            if (clone != null)
+            {
+                UnityEngine.Object.Destroy(clone);
+            }
+        }
+        this._clonedRows.Clear();
         this._currentValuePadding = 0f;
     }
 
@@ -77,6 +86,9 @@ public class DetailsInfo : MonoBehaviour
             obj4.transform.SetParent(this._infoBonus[0].gameObject.transform.parent, false);
             obj4.transform.localPosition += Vector3.down * this._currentValuePadding;
             label3 = obj4.GetComponent<UILabel>();
+            this._clonedRows.Add(obj2);
+            this._clonedRows.Add(obj3);
+            this._clonedRows.Add(obj4);
         }
         label.text = value;
         label2.text = count;
