@@ -118,7 +118,7 @@ public class EventManager : MonoBehaviour
     /// handling it.
     /// </summary>
     public void AddIAPEvent(EMEvent newEvent) {
-        if (!dontForwardEvents && onSendIAPEvent != null) {
+        if (!dontForwardEvents && onSendToIAPEvent != null) {
             onSendToIAPEvent(newEvent);
         }
     }
