@@ -44,11 +44,11 @@ public class EventPickup : Pickup {
 		obj.transform.localScale = Vector3.one;
 		obj.transform.localPosition = Vector3.zero;
 
-		// This changes the main camera's real position to the pickup's height so the chest faces
+		// The chest aims at the main camera's position taken at the pickup's height so it faces
 		// the camera on a level line.
 		Transform camTransform = Camera.main.transform;
-		camTransform.position = new Vector3( camTransform.position.x, transform.position.y, camTransform.position.z );
-		obj.transform.LookAt( camTransform );
+		Vector3 lookTarget = new Vector3( camTransform.position.x, transform.position.y, camTransform.position.z );
+		obj.transform.LookAt( lookTarget );
 
 		if ( m_SpawnParticleResource ) {
 			GameObject go = Instantiate( m_SpawnParticleResource, transform.position + Vector3.up + Vector3.up, Quaternion.identity ) as GameObject;
@@ -83,7 +83,9 @@ public class EventPickup : Pickup {
 			ReplayManager.Instance.RecordEvent( new CollectPickupEvent( gameObject, m_GoldAmount, m_OtherAmount ) );
 		}
 
-		RaidManager.Instance.IncreasePickedUpChests();
+		if ( RaidManager.Instance ) {
+			RaidManager.Instance.IncreasePickedUpChests();
+		}
 
 		GameManager.Instance.EventAnimalTreasure += 1;
 		// EventCurrencyCollected grows but SpecialCurrency does not change here.
