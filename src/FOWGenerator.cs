@@ -303,9 +303,9 @@ public class FOWGenerator : MonoBehaviour
         xc = Mathf.Clamp(xc, 0, textureSize - 1);
         yc = Mathf.Clamp(yc, 0, textureSize - 1);
 
-        // Width equals height, taken from the x extent; e.g. outer 30 at 0.0135 cells/unit gives a
+        // Width equals height, taken from the larger extent; e.g. outer 30 at 0.0135 cells/unit gives a
         // size of 0 or 1 cell.
-        int size = Mathf.FloorToInt(xmax - xmin);
+        int size = Mathf.Max(xmax - xmin, ymax - ymin);
         r.cachedBuffer = new bool[size * size];
         r.cachedSize = size;
         r.cachedX = xmin;
@@ -345,9 +345,9 @@ public class FOWGenerator : MonoBehaviour
                             Vector2 dir = new Vector2(loc_x, loc_y);
                             dir.Normalize();
 
-                            // dir is scaled by inner in world units, not texture units; the ring
+                            // dir is scaled by inner converted to texture units; the ring
                             // cell is revealed only if that point lands inside the texture.
-                            dir *= r.inner;
+                            dir *= r.inner * worldToTex;
 
                             int vx = xc + Mathf.FloorToInt(dir.x);
                             int vy = yc + Mathf.FloorToInt(dir.y);
