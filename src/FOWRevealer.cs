@@ -40,6 +40,7 @@ public class FOWRevealer : MonoBehaviour
     {
         // Deactivating marks the fog as changed; the revealer stays registered until OnDestroy.
         mRevealer.isActive = false;
+        bUpdated = false;
     }
 
     void OnDestroy()
