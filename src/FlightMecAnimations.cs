@@ -309,10 +309,10 @@ public class FlightMecAnimations : MonoBehaviour, ISoldierAnimation
 			// Stop attack if there is not target or enemy already died
 			if (!_FireAction.HasTarget || !squadMemberAI.isAlive)
 			{
-				// Clears the flag before leaving so a later PlayAttack can restart the loop. The
-				// state itself stays ATTACK, so PlayAttack returns early until another Play call
-				// changes it.
+				// Clears the flag and leaves the ATTACK state before leaving so a later PlayAttack
+				// can restart the loop.
 				AttackCoroutineRunning = false;
+				_currentSoldierAnimation = SoldierAnimations.IDLE;
 				StopCoroutine(Attack());
 				yield break;
 			}
