@@ -289,10 +289,9 @@ public class FriendRequestDialog : MonoBehaviour
 
 		if (OnOkClicked != null)
 		{
-			// The callback gets the raw label text, not the cleaned message used only for the
-			// check.
+			// The callback gets the same cleaned message that passed the check.
 			if (messageInput != null && messageInput.label != null)
-				OnOkClicked(messageInput.label.text);
+				OnOkClicked(message);
 			else
 				OnOkClicked(string.Empty);
 		}
