@@ -40,7 +40,7 @@ public class FruitBasketPieces : MonoBehaviour {
         velZ = dist / flightTime;
         // Upward speed chosen so that integrating velY - gravity*t over flightTime returns to
         // start height. Example: flightTime 1 and gravity 10 give velY 5.
-        velY = 0.5f * gravity * flightTime * flightTime;
+        velY = 0.5f * gravity * flightTime;
 
 
         // Translate below uses Space.Self, so local forward must face the target.
