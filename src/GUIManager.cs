@@ -988,8 +988,8 @@ public class GUIManager : MonoBehaviour
 						copy.transform.parent = uiAnchor.transform;
 					}
 
-					// When the copy has a TweenPosition, currentInGameWindow and its ID are not
-					// set here and the method goes on searching and finally returns null.
+					// When the copy has a TweenPosition, it flies in from the last touch and then
+					// becomes the current window like any other copy.
 					TweenPosition tp = copy.gameObject.GetComponent<TweenPosition>();
 					if (tp != null)
 					{
@@ -1023,6 +1023,10 @@ public class GUIManager : MonoBehaviour
 						lastTouch.y = lastTouch.y * screenScaleFactor;
 						lastTouch.x = lastTouch.x * screenScaleFactor;
 						tp.from = lastTouch;
+
+						currentInGameWindow = copy;
+						currentInGameWindowID = ID;
+						return copy;
 					}
 					else
 					{
