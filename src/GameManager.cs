@@ -155,6 +155,7 @@ public class GameManager : Singleton<GameManager>
     private float samsungFreeHighBounds = 0;
     private bool storeDataReceived;
     private bool levelUpPending;
+    private int levelUpRewardsPaidLevel = -1;
     private int _numDraws;
     private int _daysInRow;
     private int _numStreak;
@@ -1343,9 +1344,13 @@ public class GameManager : Singleton<GameManager>
             OnLevelUpPanelClose(level);
         }
         XPLevelData lvl = xpLevels[level];
-        AddGold(lvl.rewardgold, false);
-        AddRum(lvl.rewardrum, false);
-        Skulls += lvl.rewardskulls;
+        if (level != levelUpRewardsPaidLevel)
+        {
+            AddGold(lvl.rewardgold, false);
+            AddRum(lvl.rewardrum, false);
+            Skulls += lvl.rewardskulls;
+        }
+        levelUpRewardsPaidLevel = -1;
         BuildingUpgradeManager.Instance.RemoveUpgradeBuilding();
     }
 
@@ -4015,6 +4020,7 @@ public class GameManager : Singleton<GameManager>
             if (GUIManager.Instance && xpLevels.ContainsKey(XPLevel))
             {
                 XPLevelData lvl = xpLevels[XPLevel];
+                levelUpRewardsPaidLevel = XPLevel;
                 ShowLevelUpScreen(lvl);
             }
         }
