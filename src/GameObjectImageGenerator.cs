@@ -15,6 +15,7 @@ public class GameObjectImageGenerator : MonoBehaviour
     private Transform targetTransform;
     private Transform mTrans;
     private PlayRandomAnimation randomAnimation;
+    private Transform globeOverlay;
     public bool RenderOnlyWhenCameraMoved;
     public float distanceToCenter = 2f;
 
@@ -30,6 +31,13 @@ public class GameObjectImageGenerator : MonoBehaviour
         }
     }
 
+
+    private void DestroyGlobeOverlay()
+    {
+        if (globeOverlay != null)
+            Destroy(globeOverlay.gameObject);
+        globeOverlay = null;
+    }
 
     private void Awake()
     {
@@ -105,6 +113,7 @@ public class GameObjectImageGenerator : MonoBehaviour
             Destroy(TargetObject);
         }
         TargetObject = null;
+        DestroyGlobeOverlay();
         
         int damagePoints = 0;
         int healthPoints = 0;
@@ -217,7 +226,7 @@ public class GameObjectImageGenerator : MonoBehaviour
 
         // Runs after FitTargetToCamera because it overrides the vertical offset that method sets
         // (meshSize / 2).
-        if (type == UnitTypes.FIRST_MAID)
+        if (type == UnitTypes.FIRST_MAID && rtsCamera)
         {
             //move the maid below the field.
             rtsCamera.Offset = new Vector3(rtsCamera.Offset.x, 0, rtsCamera.Offset.z);
@@ -238,6 +247,7 @@ public class GameObjectImageGenerator : MonoBehaviour
 
         TargetObject = null;
         
+        DestroyGlobeOverlay();
         GameObject prefab = null;
 
         if (b.buildingType == eBuildingType.DEFENSIVE_UNIT_CLUBBER ||
@@ -315,6 +325,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         Object prefab = null;
 
 
+        DestroyGlobeOverlay();
         // Unlike SetBuilding(Building), which loads through ResourceManager, this overload loads
         // straight from Resources.
         prefab = Resources.Load(path);
@@ -362,6 +373,7 @@ public class GameObjectImageGenerator : MonoBehaviour
     {
         if(path == null)
             return;
+        DestroyGlobeOverlay();
 
         if(TargetObject != null)
         {
@@ -571,7 +583,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         {
             Vector3 normal = (cachedTransform.position - mCamera.transform.position).normalized;
             mCamera.transform.position = cachedTransform.position - normal * distanceToCenter;
-            mCamera.transform.rotation.SetLookRotation(normal);
+            mCamera.transform.rotation = Quaternion.LookRotation(normal);
         }
         
         // Runs after all extras and scaling have been applied, so that every child, including
@@ -638,6 +650,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         TargetObject = null;
         Object prefab = null;
 
+        DestroyGlobeOverlay();
         prefab = Resources.Load("Globe");
 
         if (prefab == null)
@@ -758,7 +771,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         {
             Vector3 normal = (cachedTransform.position - mCamera.transform.position).normalized;
             mCamera.transform.position = cachedTransform.position - normal * distanceToCenter;
-            mCamera.transform.rotation.SetLookRotation(normal);
+            mCamera.transform.rotation = Quaternion.LookRotation(normal);
         }
         
         SetLayerRecursively(TargetObject, LayerMask.NameToLayer("TextureRenderer"));
@@ -767,6 +780,7 @@ public class GameObjectImageGenerator : MonoBehaviour
         // This throws if globeOverlay is missing.
         Transform overlayTransform = TargetObject.transform.FindChild("globe_geo_01/globeOverlay");
         overlayTransform.parent = mCamera.transform;
+        globeOverlay = overlayTransform;
         overlayTransform.localEulerAngles = Vector3.zero;
         overlayTransform.localPosition = new Vector3(0f, 0f, 5.5f);
         overlayTransform.localScale = new Vector3(2.205f, 2.205f, 2.205f);
