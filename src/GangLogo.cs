@@ -38,14 +38,14 @@ public class GangLogo : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Integer division first, e.g. height 360 gives 360/180*120 = 240 but 179 gives 0.
+	/// Multiplication first, e.g. height 360 gives 360*120/180 = 240 and 179 gives 119.
 	/// </summary>
 	int SymbolWidth
 	{
 		get
 		{
 			if(iconBackground)
-			    return iconBackground.height / 180 * 120;
+			    return iconBackground.height * 120 / 180;
 			else
 				return 0;
 		}
@@ -56,7 +56,7 @@ public class GangLogo : MonoBehaviour
 		get
 		{
 			if(iconBackground)
-			    return iconBackground.height / 218 * 130;
+			    return iconBackground.height * 130 / 218;
 			else
 				return 0;
 		}
