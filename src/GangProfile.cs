@@ -1428,9 +1428,17 @@ public class GangProfile : BaseTribePanel
     internal override void RejectInvite(string playerId, GameObject go)
     {
 
-        // Always clears the first pending invitation, whatever player id is passed. This throws
-        // when the list is empty.
-        ClearInvite(GameManager.Instance.PlayerId, GameManager.Instance.GangInvitations[0]);
+        // Clears the invitation shown by the item (a gang row or the invitation item); without one,
+        // the first pending invitation is cleared, whatever player id is passed. That fallback
+        // throws when the list is empty.
+        GangApplicationItem gangItem = go != null ? go.GetComponent<GangApplicationItem>() : null;
+        TribeApplicationPanel invitePanel = go != null ? go.GetComponent<TribeApplicationPanel>() : null;
+        string tribeId = gangItem != null && !string.IsNullOrEmpty(gangItem._tribeId)
+            ? gangItem._tribeId
+            : invitePanel != null && !string.IsNullOrEmpty(invitePanel._applicationID)
+            ? invitePanel._applicationID
+            : GameManager.Instance.GangInvitations[0];
+        ClearInvite(GameManager.Instance.PlayerId, tribeId);
         MemberItemList.Remove(go);
         DestroyImmediate(go);
         memberListGrid.repositionNow = true;
