@@ -288,6 +288,7 @@ public class GangSearch : BaseTribePanel
 	private void OnDisable()
 	{
 		bRequestData = false;
+		verificationRunning = false;
 	}
 	
 	private void OnAllTribesReceived(string data)
