@@ -134,7 +134,11 @@ public class GridBlocker : TouchableObject
         }
 
         // A kinematic rigidbody lets the collider take raycasts without being moved by physics.
-        var rigidBody = gameObject.AddComponent<Rigidbody>();
+        var rigidBody = GetComponent<Rigidbody>();
+        if(!rigidBody)
+        {
+            rigidBody = gameObject.AddComponent<Rigidbody>();
+        }
         rigidBody.isKinematic = true;
 
         var collider = GetComponent<Collider>();
