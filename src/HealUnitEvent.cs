@@ -74,9 +74,9 @@ public class HealUnitEvent : ReplayEvent
 		if (other.m_ObjectKey != m_ObjectKey )
 			return false;
 
-		// The amounts are added into the other event. A true result tells the caller that this
-		// event was absorbed.
-		other.m_Amount += m_Amount;
+		// The later hit point value replaces the other event's. A true result tells the caller that
+		// this event was absorbed.
+		other.m_Amount = m_Amount;
 
 		return true;
 	}
