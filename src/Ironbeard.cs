@@ -149,6 +149,8 @@ public class Ironbeard : TalentEffectBase
 			return;
 		}
 
+		IronBeardActivated = false;
+
 		if( maxwell == null )
 		{
 			return;	//Get back Maxwell, who is missing!
