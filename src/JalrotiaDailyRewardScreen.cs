@@ -63,6 +63,9 @@ public class JalrotiaDailyRewardScreen : MonoBehaviour
 	{
 		// Five requests run at once; cards are dealt only after all four chests and the draw count
 		// have arrived, in any order.
+		m_chestsLoaded = 0;
+		m_gotDraws = false;
+		m_drawsUsed = 0;
 		ShowLoading();
 		
 		// get chest list by chest, the chest ids are defined by design
@@ -99,8 +102,8 @@ public class JalrotiaDailyRewardScreen : MonoBehaviour
 	
 	void CheckIfReadyToStart()
 	{
-		// The counter only rises, so a second Setup reaches 4 after the first chest reply and can
-		// deal with old chests.
+		// Setup resets the counter and flag, so dealing waits for this session's four chests and
+		// draw count.
 		if (m_chestsLoaded >= 4 && m_gotDraws) 
 			PickCards();
 	}
@@ -334,6 +337,14 @@ public class JalrotiaDailyRewardScreen : MonoBehaviour
 		infoTxt.text = string.Format("AQUIRING INTEL... HOLD ON");
 		timeInfoTxt.text = string.Empty;
 		
+		for (int i = 0; i < m_dailyCards.Count; i++)
+		{
+			if (m_dailyCards[i] != null)
+			{
+				m_dailyCards[i].transform.SetParent(null);
+				Destroy(m_dailyCards[i]);
+			}
+		}
 		m_dailyCards.Clear();
 		InitCards();
 		
