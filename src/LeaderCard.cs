@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class LeaderCard : UnitCard
@@ -65,7 +66,11 @@ public class PlayerCard
         string str = PlayerPrefs.GetString("DamageTime_" + this.Name);
         if (!string.IsNullOrEmpty(str))
         {
-            this.damageTime = Convert.ToDateTime(str);
+            DateTime parsed;
+            if (DateTime.TryParseExact(str, "MM/dd/yy H:mm:ss zzz", CultureInfo.CurrentCulture, DateTimeStyles.None, out parsed))
+            {
+                this.damageTime = parsed;
+            }
         }
     }
 
@@ -199,7 +204,7 @@ public class PlayerCard
     {
         this._damage.Add(new Damage(type, amount));
         this.damageTime = DateTime.Now;
-        // Saved in the format the constructor later reads back with Convert.ToDateTime.
+        // Saved in the format the constructor later reads back with DateTime.TryParseExact.
         string value = string.Format("{0:MM/dd/yy H:mm:ss zzz}", this.damageTime);
         PlayerPrefs.SetString("DamageTime_" + this.Name, value);
     }
