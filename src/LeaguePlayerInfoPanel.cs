@@ -100,9 +100,8 @@ public class LeaguePlayerInfoPanel : BaseTribePanel{
         if(!GameManager.Instance.IsCurrentPlayer(invitePlayer)) {
             if(visitButton)
                 visitButton.isEnabled = true;
-            // visitBtnTransform is still null here, so fs is always null and SetData never runs in
-            // this method.
-            LoadFriendStronghold fs = visitBtnTransform ? visitBtnTransform.GetComponent<LoadFriendStronghold>() : null;
+            // The visit component on the visit button gets the shown player's id and name.
+            LoadFriendStronghold fs = visitButton ? visitButton.GetComponent<LoadFriendStronghold>() : null;
             if(fs != null) {
                 fs.SetData(invitePlayer, name);
                 fs.SetSource(PirateEventCreator.VisitSource.PlayerInfo);
@@ -155,9 +154,7 @@ public class LeaguePlayerInfoPanel : BaseTribePanel{
             if(visitBtnTransform!=null && visitBtnTransform.gameObject != null)
                 NGUITools.SetActive(visitBtnTransform.gameObject,true);
             NetworkManager.Instance.Request(new GetTribeInfoRequest(GameManager.Instance.TribeId,true,YourRank));
-            // canInvite is set by YourRank, whose reply has not arrived yet, so this reads the
-            // value left from an earlier reply or false.
-            if(canInvite) NetworkManager.Instance.SecureRequest(new UrlRequest("/is_invited/"+GameManager.Instance.TribeId+"/"+ invitePlayer,null,OnInviteStatusReceived));
+            // YourRank sets canInvite and then asks for the invite status.
         } else {
             visitBtnTransform = transform.FindChild("PlayerInfo/Invite");
             if(visitBtnTransform!=null && visitBtnTransform.gameObject != null)
@@ -316,6 +313,7 @@ public class LeaguePlayerInfoPanel : BaseTribePanel{
                 if(id == GameManager.Instance.PlayerId) {
                     roleEnum = (TribeRole)Enum.Parse(typeof(TribeRole),GetString(member,"role"),true);
                     this.canInvite = roleEnum == TribeRole.LEADER || roleEnum == TribeRole.OFFICER;
+                    if(canInvite) NetworkManager.Instance.SecureRequest(new UrlRequest("/is_invited/"+GameManager.Instance.TribeId+"/"+ invitePlayer,null,OnInviteStatusReceived));
                 }
             }                    
         }
