@@ -71,6 +71,19 @@ public class LevelUpWindow : MonoBehaviour
 		{
 			m_onPanelCloseCb(m_Level);
 		}
+
+		if (RenderTexture.active == m_RenderTexture1 || RenderTexture.active == m_RenderTexture2)
+		{
+			RenderTexture.active = null;
+		}
+		if (m_RenderTexture1 != null)
+		{
+			Destroy(m_RenderTexture1);
+		}
+		if (m_RenderTexture2 != null)
+		{
+			Destroy(m_RenderTexture2);
+		}
 	}
 
 	private void Start()
