@@ -25,6 +25,7 @@ public class MusicManager : MonoBehaviour
     private AudioClip _clip;
     private bool playing = false;
     private string musicToPlay;
+    private Coroutine _playAssetRoutine;
 
     private AssetBundle m_musicBundle;
     private AudioSource _source;
@@ -113,13 +114,13 @@ public class MusicManager : MonoBehaviour
     public void PlayActionMusic()
     {
         musicToPlay = m_StrongholdClip;
-        StartCoroutine(PlayAsset());
+        _playAssetRoutine = StartCoroutine(PlayAsset());
     }
 
     public void PlayAttackMusic()
     {
         musicToPlay = m_AttackClip;
-        StartCoroutine(PlayAsset());
+        _playAssetRoutine = StartCoroutine(PlayAsset());
     }
 
     public void PlayMenuMusic()
@@ -134,13 +135,13 @@ public class MusicManager : MonoBehaviour
     public void PlayNavalMusic()
     {
         musicToPlay = m_NavalClip;
-        StartCoroutine(PlayAsset());
+        _playAssetRoutine = StartCoroutine(PlayAsset());
     }
 
     public void PlayIntroScreenMusic()
     {
         musicToPlay = m_IntroScreenClip;
-        StartCoroutine(PlayAsset());
+        _playAssetRoutine = StartCoroutine(PlayAsset());
     }
 
     void Fade(float start, float end, float duration)
@@ -209,7 +210,11 @@ public class MusicManager : MonoBehaviour
             yield return null;
         }
 
-        StopCoroutine(PlayAsset());
+        if (_playAssetRoutine != null)
+        {
+            StopCoroutine(_playAssetRoutine);
+            _playAssetRoutine = null;
+        }
         playing = false;
         if (_source)
         {
