@@ -1930,7 +1930,7 @@ public class NetworkManager : MonoBehaviour
 
 				if (fullUrl)
 				{
-					www = new WWW(url, null, headers);
+					www = new WWW(url, wform.data, headers);
 				}
 				else
 				{
