@@ -789,9 +789,8 @@ public class PlayerData {
 			sb.Append("|");
 			sb.Append(campaignLastCompleted);
 			sb.Append("|");
-			// Written without flooring; a fractional value such as 12.5 fails int.TryParse on load
-			// and that field keeps its previous value.
-			sb.Append(dailyMissionPlayTime);			
+			// Floored so the value parses back as int; a play time of 12.5 is written as 12.
+			sb.Append(Mathf.FloorToInt(dailyMissionPlayTime));
 			sb.Append("|");
 			sb.Append(dailyMissionSessionCount);
 			sb.Append("|");
