@@ -1288,7 +1288,7 @@ public class PirateEventCreator : MonoBehaviour
 			}
 			data.Add ("transaction", currentTransaction);
 		}
-		else
+		else if(currentTransaction != null)
 		{
 			data.Add ("productId", currentTransaction.productid);
 		}
