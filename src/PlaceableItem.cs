@@ -188,6 +188,8 @@ public class PlaceableItem : Item {
 		
 		if (SpaceWeaponCamera.Instance != null)
             SpaceWeaponCamera.Instance.StartCutScene(hitPos, this);
+		else
+			ActionFinalize();
 
 	}
 	
