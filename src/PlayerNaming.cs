@@ -137,9 +137,9 @@ public class PlayerNaming : MonoBehaviour
 
         checkingNames = true; //no mutiple calls until current call has finished
 
-        // Checks the balance before any validation or request, so this check also runs while
-        // inTutorial is true.
-        if (Singleton<GameManager>.Instance.Skulls < _renamePrice)
+        // Checks the balance before any validation or request; naming during the tutorial is
+        // free, so this check is skipped while inTutorial is true.
+        if (!inTutorial && Singleton<GameManager>.Instance.Skulls < _renamePrice)
         {
             checkingNames = false;
             GUIManager.Instance.ShowNotEnoughSkullsDialog(_renamePrice - Singleton<GameManager>.Instance.Skulls);
@@ -238,18 +238,18 @@ public class PlayerNaming : MonoBehaviour
         if (rudderScript)
         {
             rudderScript.SetActive(false);
-            
-            if (inTutorial)
+        }
+
+        if (inTutorial)
+        {
+            if (_inTutorial != null)
             {
-                if (_inTutorial != null)
-                {
-                    NGUITools.SetActive(_inTutorial, true);
-                }
+                NGUITools.SetActive(_inTutorial, true);
             }
-            else
-            {
-                NGUITools.SetActive(_outOfTutorial, true);
-            }
+        }
+        else
+        {
+            NGUITools.SetActive(_outOfTutorial, true);
         }
 
         if (nameLbl == null)
