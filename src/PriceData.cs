@@ -133,10 +133,10 @@ public class PriceData
 				case InGameCurrency.GOLD:
 					gm.AddGold(value, allowOverflow);
 					break;
-				// Any other currency ends the whole refund here, so entries listed after it are
-				// not returned either.
+				// Any other currency is skipped here and not refunded; later entries are still
+				// returned.
 				default:
-					return;
+					break;
 			}
 		}
 	}
