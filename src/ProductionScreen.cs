@@ -1261,14 +1261,15 @@ public class ProductionScreen : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only the queue rows are cleared here. Clearing Initialized makes the next Update run Init
-	/// for the new building.
+	/// The queue rows and the damaged list are cleared here. Clearing Initialized makes the next
+	/// Update run Init for the new building.
 	/// </summary>
 	public void SelectBuilding( Building building )
 	{
 		if(! building) return;
 
 		ClearListItems( productQueueItems );
+		ClearListItems( productListItems );
 
 		_currentBuilding = building;
 
