@@ -696,7 +696,7 @@ private int potato = 1;
 			SetShaderMaxLODLevel(maxShaderQuality);
 			PlayerPrefs.SetInt("SafeMode", 0);
 			PlayerPrefs.Save();
-			return LoadQualityLevel();
+			return true;
 		}else if(PlayerPrefs.HasKey("QualityLevel") &&
 		   PlayerPrefs.HasKey("TargetFrameRate") &&
 		   PlayerPrefs.HasKey("DeviceSize") &&
