@@ -1196,7 +1196,7 @@ public class RaidManager : MonoBehaviour
         bool bRaidTimeLapsed = false;
         TimeSpan raidTime = GetRaidTime();
 
-        int compareValue = TimeSpan.Compare(raidTime, maxRaidTime);
+        int compareValue = TimeSpan.Compare(raidTime, maxRaidTimeTemp);
 
         if (compareValue >= 0)
         {
