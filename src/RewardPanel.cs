@@ -150,6 +150,7 @@ public class RewardPanel : MonoBehaviour
                 CurrentCard.PopOut();
                 // On the last press the panel closes only when the card's pop-out ends and raises
                 // OnDisabled.
+                CurrentCard.OnDisabled -= DestroyPanel;
                 CurrentCard.OnDisabled += DestroyPanel;
             }
             else
@@ -421,7 +422,7 @@ public class RewardPanel : MonoBehaviour
             TutorialsManager.Instance.GuideScreen._panel.sortingOrder = -1;
 
         // The Escape or back key advances the reveal just like the claim button.
-        if (Input.GetKeyDown(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape) && (_button == null || _button.enabled))
             NextCard();
     }
 }
