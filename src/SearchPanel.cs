@@ -329,6 +329,9 @@ public class SearchPanel : BaseTribePanel
                 _searchRequestID = NetworkManager.Instance.SecureRequest(new UrlRequest("/tribes?search=" + UnityEngine.WWW.EscapeURL(_query) + "&score=" + _score,null, OnGangSearchCompleted) );
                 break;
 
+            case eSearchType.NONE:
+                return;
+
             case eSearchType.PLAYER:
                 // Spaces are ignored when counting, so "a b" counts as 2 characters and "  a" as
                 // 1, which is rejected with no request sent.
