@@ -545,13 +545,13 @@ public class SettingsScreen : MonoBehaviour
 		}
 		
 		string text = string.Empty;
-		// error.message is read without a null check here, while the fallback below handles a null
-		// message.
-		if(error.message.Contains("SystemLoginDisallowedWithoutError"))
+		// A null error.message skips both checks here and reaches the fallback below, which handles
+		// a null message.
+		if(error.message != null && error.message.Contains("SystemLoginDisallowedWithoutError"))
 		{
 			text = Language.Get("FACEBOOK_ERROR", "Errors");
 		}
-		else if (error.message.Contains("LoginCancelled"))
+		else if (error.message != null && error.message.Contains("LoginCancelled"))
 		{
 			text = Language.Get("FACEBOOK_ERROR_CANCEL", "Errors");
 		}
