@@ -449,7 +449,14 @@ public class ShieldBuilding : MonoBehaviour
         // size; shields are rebuilt only for this building.
         if (thisBuilding != null && thisBuilding.cachedCollider != null)
         {
-            shieldSize = new Tuple<int, int>(Mathf.RoundToInt(thisBuilding.cachedCollider.bounds.size.x), Mathf.RoundToInt(thisBuilding.cachedCollider.bounds.size.z));
+            var newSize = new Tuple<int, int>(Mathf.RoundToInt(thisBuilding.cachedCollider.bounds.size.x), Mathf.RoundToInt(thisBuilding.cachedCollider.bounds.size.z));
+            if (shieldSize != null && (shieldSize.First != newSize.First || shieldSize.Second != newSize.Second))
+            {
+                if (shieldObject != null) { Destroy(shieldObject); shieldObject = null; }
+                if (highlightObject != null) { Destroy(highlightObject); highlightObject = null; }
+                if (shieldHitObject != null && !hitting) { Destroy(shieldHitObject); shieldHitObject = null; }
+            }
+            shieldSize = newSize;
         }
 
         GetPrefabs();
