@@ -119,9 +119,14 @@ public class ShieldOthers : TalentEffectBase
 					}
 				}
 				
-				// The last tick happens before the timer runs out, so units still in range keep
-				// the mitigation after the effect ends.
+				// The last tick happens before the timer runs out, so mitigation is cleared
+				// once the effect ends.
 				yield return new WaitForSeconds(1.0f);
+			}
+
+			for(int i = 0 ; i < units.Count; i++)
+			{
+				units[i].SetMitigate( 1.0f, false );
 			}
 		}
 	}
