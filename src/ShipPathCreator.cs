@@ -364,7 +364,7 @@ public class ShipPathCreator : MonoBehaviour
         // previous and next start on the neighbours of point 0, with the last point as its
         // predecessor, so each point's direction comes from the points around it.
         int previous = WayPoints.Length - 1;
-        int next = 2;
+        int next = 1;
         Vector3[] tempPath = new Vector3[WayPoints.Length];
 
         float InterpStart = UnityEngine.Random.Range(0f, 1f);
