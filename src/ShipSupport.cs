@@ -73,8 +73,9 @@ public class ShipSupport : PlaceableItem
 	protected List<Vector3> randomPositions = new List<Vector3>();
 	
 	/// <summary>
-	/// Spends one charge, resolves shell count and timing, then starts two coroutines that share
-	/// the same random table so each visual shell and its damage land together.
+	/// Spends one charge, resolves shell count and timing, then starts the shell and damage
+	/// coroutines, which share the same random table so each visual shell and its damage land
+	/// together, and the two destruction sound coroutines.
 	/// </summary>
 	public override void ActualAction(Vector3 position)
 	{
@@ -130,6 +131,8 @@ public class ShipSupport : PlaceableItem
 		SpawnInitialParticle();
 		StartCoroutine(SpawnParticles());
 		StartCoroutine(DoDamage());
+		StartCoroutine(PlayInitialEffectDestruction());
+		StartCoroutine(PlaySmallEffectDestruction());
 	}
 
 	/// <summary>
@@ -191,8 +194,9 @@ public class ShipSupport : PlaceableItem
 				particlerotation.x = 0;
 				particlerotation.y = 0;
 				particlerotation.z = 0;		
-				hitPos.y += smallParticleHeight;
-				GameObject particle = ObjectPoolManager.CreatePooledParticle(smallPrefab as GameObject, randomPositions[e], particlerotation, 1, smallParticleDuration );
+				Vector3 spawnPos = randomPositions[e];
+				spawnPos.y += smallParticleHeight;
+				GameObject particle = ObjectPoolManager.CreatePooledParticle(smallPrefab as GameObject, spawnPos, particlerotation, 1, smallParticleDuration );
 
 			}
 		    // The wait runs even without a prefab, so the effect timing still matches the damage
