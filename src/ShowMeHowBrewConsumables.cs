@@ -50,9 +50,9 @@ public class ShowMeHowBrewConsumables : ShowMeHowBase
 					return;
 				}
 			
-				// First throws when no alchemist matches, for example when the only one is
-				// upgrading, so the b != null check never sees null.
-				b = Building.AllInstances.First(x => BuildingManager.IsMadAlchemist(x.buildingType) && !x.Upgrading);
+				// FirstOrDefault returns null when no alchemist matches, for example when the only
+				// one is upgrading, so the b != null check sees null.
+				b = Building.AllInstances.FirstOrDefault(x => BuildingManager.IsMadAlchemist(x.buildingType) && !x.Upgrading);
 				GameObject target = null;
 				if (b != null)
 				{
