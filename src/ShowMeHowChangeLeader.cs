@@ -75,11 +75,17 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 			case 1:
 				if (GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.RADIAL_MENU)
 				{
-					// AbortIfNull still returns null, so a missing panel or menu throws on the
-					// next dereference.
+					// AbortIfNull still returns null, so each result is checked before the next
+					// dereference.
 					panel = AbortIfNull(GUIManager.Instance.GetCurrentInGameWindow());
+					if (panel == null)
+						break;
 					menu = AbortIfNull(panel.GetComponent<RadialMenu>());
+					if (menu == null)
+						break;
 					building = AbortIfNull(menu.SelectedBuilding);
+					if (building == null)
+						break;
 
 					if (BuildingManager.IsLeadersLounge(building.buildingType))
 					{
@@ -129,6 +135,8 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 			// waiting for leader tab
 			case 5:
 				UpdatePanels();
+				if (bPanel == null)
+					break;
 				// Tab index 1 is treated as the leader tab throughout this guide.
 				tabIndex = bPanel.GetSelectedTabIndex();
 				if (tabIndex == 1)
@@ -251,11 +259,15 @@ public class ShowMeHowChangeLeader : ShowMeHowBase
 	private void UpdatePanels()
 	{
 		panel = AbortIfNull(GUIManager.Instance.GetCurrentInGameWindow());
+		if (panel == null)
+			return;
 		bPanel = AbortIfNull(panel.GetComponent<BuildingPanel>());
 	}
 
 	private void CheckIfOutOfTab()
 	{
+		if (bPanel == null)
+			return;
 		tabIndex = bPanel.GetSelectedTabIndex();
 		if (tabIndex != 1)
 		{
