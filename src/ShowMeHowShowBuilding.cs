@@ -70,7 +70,7 @@ public class ShowMeHowShowBuilding : ShowMeHowBase
 						}
 					}
 					
-					// Advances even without a target, and _building then stays null; step 3 aborts
+					// Advances even without a target, and _building then stays null; step 2 aborts
 					// in that case.
 					AdvanceStep();
 				}
@@ -100,6 +100,12 @@ public class ShowMeHowShowBuilding : ShowMeHowBase
 
 				radMenu = panel.GetComponent<RadialMenu>();
 				if (!radMenu)
+				{
+					Abort();
+					return;
+				}
+
+				if(!_building)
 				{
 					Abort();
 					return;
