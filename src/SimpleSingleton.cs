@@ -8,12 +8,16 @@ public class SimpleSingleton<T> : MonoBehaviour where T: MonoBehaviour
 	private static T m_instance;
 
 	/// <summary>
-	/// Creates a persistent host object on first access if none is set.
+	/// Uses an existing instance in the scene, or creates a persistent host object on first access if none exists.
 	/// </summary>
 	public static T Instance
 	{
 		get
 		{
+			if (SimpleSingleton<T>.m_instance == null)
+			{
+				SimpleSingleton<T>.m_instance = FindObjectOfType<T>();
+			}
 			if (SimpleSingleton<T>.m_instance == null)
 			{
 				var go = new GameObject();
