@@ -499,7 +499,7 @@ public class SimpleTooltip : MonoBehaviour
                 int old2 = Mathf.RoundToInt((LeaderManager.Instance.GetTalentByLevel(talent, UnitTypes.LEADER_MADAME_JUJU, level - 1)[SkillModifierType.SPEED_PERCENT] - 1) * 100);
                 oldValue2 = old2.ToString();
 
-                int old3 = Mathf.RoundToInt(LeaderManager.Instance.GetTalentByLevel(talent, UnitTypes.LEADER_MADAME_JUJU, level - 1)[SkillModifierType.RECEIVED_DAMAGE_REDUCE_VALUE]);
+                int old3 = Mathf.RoundToInt(LeaderManager.Instance.GetTalentByLevel(talent, UnitTypes.LEADER_MADAME_JUJU, level - 1)[SkillModifierType.RECEIVED_DAMAGE_REDUCE_VALUE] * 100);
                 oldValue3 = old3.ToString();
             }
 
@@ -511,8 +511,8 @@ public class SimpleTooltip : MonoBehaviour
                 int upgr2 = Mathf.RoundToInt((LeaderManager.Instance.GetTalentByLevel(talent, UnitTypes.LEADER_MADAME_JUJU, level)[SkillModifierType.SPEED_PERCENT] - 1) * 100);
                 newValue2 = upgr2.ToString();
 
-                // The third next-level value is multiplied by 100, while the matching
-                // current-level value is not, so the two numbers are on different scales.
+                // The third next-level value is multiplied by 100, as is the matching
+                // current-level value, so both are shown as percents.
                 int upgr3 = Mathf.RoundToInt(LeaderManager.Instance.GetTalentByLevel(talent, UnitTypes.LEADER_MADAME_JUJU, level)[SkillModifierType.RECEIVED_DAMAGE_REDUCE_VALUE] * 100);
                 newValue3 = upgr3.ToString();
             }
