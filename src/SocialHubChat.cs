@@ -622,13 +622,17 @@ public class SocialHubChat : MonoBehaviour {
 		// The search field appears only when there are friends to filter.
 		if(players.Count > 0) {
 			NGUITools.SetActive(SearchFriendsButton, false);
-			NGUITools.SetActive(SearchInput.gameObject, true);
+			if(SearchInput) {
+				NGUITools.SetActive(SearchInput.gameObject, true);
+			}
 			for(int i=0; i<players.Count; ++i) {
 				AddFriendChatSelection(players[i]);
 			}
 		}
 		else {
-			NGUITools.SetActive(SearchInput.gameObject, false);
+			if(SearchInput) {
+				NGUITools.SetActive(SearchInput.gameObject, false);
+			}
 		}
 
 		_resetChatScroll = true;
