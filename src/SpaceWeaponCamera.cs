@@ -123,10 +123,11 @@ public class SpaceWeaponCamera : MonoBehaviour
         if(spaceWeaponCamera != null && cutSceneAnimator != null)
         {
             spaceCutSceneActive = true;
-            NGUITools.SetActive(spaceWeaponCamera.gameObject, true);
 
             // Cache the active camera
-            currentCamera = Camera.current;
+            currentCamera = Camera.main;
+
+            NGUITools.SetActive(spaceWeaponCamera.gameObject, true);
 
             // Disable camera if one available
             if (currentCamera != null) currentCamera.enabled = false;
