@@ -130,9 +130,9 @@ public class SpawnZone : MonoBehaviour
 
         Vector3 intersectPoint = Vector3.zero;
         float minDist = float.PositiveInfinity;
-        // The two loops together test edges 0-1 through (n-2)-(n-1). For 6 vertices, side1Vert is
-        // 3: edges 0-1 and 1-2, then 2-3, 3-4 and 4-5. The edge from the last vertex back to the
-        // first is not among them.
+        // The two loops together test edges 0-1 through (n-1)-0. For 6 vertices, side1Vert is
+        // 3: edges 0-1 and 1-2, then 2-3, 3-4, 4-5 and 5-0. The edge from the last vertex back to
+        // the first is among them.
         int side1Vert = ChildVertices.Count / 2;
         for (int i = 1; i < side1Vert; i++)
         {
@@ -148,10 +148,10 @@ public class SpawnZone : MonoBehaviour
             }
         }
 
-        for (int i = side1Vert; i < ChildVertices.Count; i++)
+        for (int i = side1Vert; i <= ChildVertices.Count; i++)
         {
             Vector3 start = ChildVertices[i - 1].position;
-            Vector3 end = ChildVertices[i].position;
+            Vector3 end = ChildVertices[i % ChildVertices.Count].position;
             Vector3 intersect = ProjectPointOnLineSegment(start, end, point);
             float distance = ToolKit.SqrDistance2D(intersect, point);
 
@@ -183,10 +183,10 @@ public class SpawnZone : MonoBehaviour
         // Vertices are split by order: the first Count/2 belong to side one and the rest to side
         // two. For 4 vertices, mid1 averages vertices 0 and 1.
         int side1Vert = ChildVertices.Count / 2;
-        int side2Vert = 1;
+        int side2Vert = 0;
 
         Vector3 mid1 = ChildVertices[SIDE1].position;
-        Vector3 mid2 = ChildVertices[side1Vert].position;
+        Vector3 mid2 = Vector3.zero;
 
         for (int i = 1; i < ChildVertices.Count; i++)
         {
