@@ -358,10 +358,11 @@ public class Spawner : MonoBehaviour
 				
 				squad.AddMember(memberAI);
 				
-				if (m_SquadBuilder.onSquadSpawnedDict.ContainsKey(m_SquadBuilder.squadCardName))
-				{
-					m_SquadBuilder.onSquadSpawnedDict[m_SquadBuilder.squadCardName].Invoke(squad);
-				}
+			}
+
+			if (squad != null && m_SquadBuilder.onSquadSpawnedDict.ContainsKey(m_SquadBuilder.squadCardName))
+			{
+				m_SquadBuilder.onSquadSpawnedDict[m_SquadBuilder.squadCardName].Invoke(squad);
 			}
 
 	        // When the level belongs to another player, the free unit is not used.
