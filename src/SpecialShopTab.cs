@@ -148,8 +148,8 @@ public class SpecialShopTab : MonoBehaviour {
 				nextStatLabels[0].text = "+" + (nextBuildingLevel.hitpoints - currentBuildingLevel.hitpoints);
 				
 				
-				// Upgrade time is read from the current level's data, not from nextBuildingLevel.
-				float lTime = (int)currentBuildingLevel.buildingtime/(float)60;
+				// Upgrade time is read from nextBuildingLevel's data.
+				float lTime = (int)nextBuildingLevel.buildingtime/(float)60;
 				if(lTime<1)
 				{
 	            	nextTimeLabel.text = Language.Get("UI_UPGRADETIME", "Text").Replace("{X}",( (int)(lTime*60) + " " + Language.Get("DURATION_SECOND", "Text") ));
