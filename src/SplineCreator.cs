@@ -77,6 +77,7 @@ public class SplineCreator : MonoBehaviour
     public bool ForceUpdate;
     public bool AutoCreateRoad;
 	Mesh roadMesh;
+    private GameObject roadObject;
     void Start()
     {
         if (Application.isPlaying && AutoCreateRoad)
@@ -232,8 +233,9 @@ public class SplineCreator : MonoBehaviour
             else
             {
                 // On the last sample, the direction carries on from the previous step, which
-                // avoids a zero-length forward vector.
-                dir = gizmoPoints[i] + Vector3.Normalize(gizmoPoints[i] - gizmoPoints[i - 1]);
+                // avoids a zero-length forward vector; a lone sample points at the next control
+                // point.
+                dir = i > 0 ? gizmoPoints[i] + Vector3.Normalize(gizmoPoints[i] - gizmoPoints[i - 1]) : controlPoints[1];
             }
 
             forward.x = dir.x - res.x;
@@ -256,7 +258,7 @@ public class SplineCreator : MonoBehaviour
 			uvs[i * 2].x = uvX;
             uvs[i * 2].y = 0;
 
-			uvs[i * 2 + 1].x = uvX + distances[i+1] * UVTile / widths[i];
+			uvs[i * 2 + 1].x = uvX;
             uvs[i * 2 + 1].y = 1;
         }
         mesh.vertices = verts;
@@ -288,8 +290,8 @@ public class SplineCreator : MonoBehaviour
         mR.GetComponent<Renderer>().material = RoadMaterial;
         mF.mesh = mesh;
 		roadMesh = mesh;
-        // The road becomes a child, so OnDestroy removes it along with the control points.
-        obj.transform.parent = transform;
+        // The road is kept as its own object, so OnDestroy removes it along with the control points.
+        roadObject = obj;
     }
 
     void Update()
@@ -467,6 +469,7 @@ public class SplineCreator : MonoBehaviour
 		// The mesh is a created asset rather than a component, so it has to be destroyed on its
 		// own.
 		DestroyImmediate(roadMesh);
+        if (roadObject != null) DestroyImmediate(roadObject);
         foreach (Transform child in transform)
         {
             DestroyImmediate(child.gameObject);
