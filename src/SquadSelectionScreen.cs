@@ -66,6 +66,7 @@ public class SquadSelectionScreen : MonoBehaviour
     private int currentPageIndex;
 	private int pageCount;
     private bool mRefreshPageCount;
+    private bool mPvpRequestSent;
     
     private void Awake()
     {
@@ -92,12 +93,12 @@ public class SquadSelectionScreen : MonoBehaviour
         if (instance == this)
         {
             instance = null;
-        }
         
-        isPvp = false;
-        pvpTarget = null;
-		isPvpABrawl = false;
-		pvpPlayerName = null;
+            isPvp = false;
+            pvpTarget = null;
+            isPvpABrawl = false;
+            pvpPlayerName = null;
+        }
     }
 
     // Use this for initialization
@@ -327,7 +328,7 @@ public class SquadSelectionScreen : MonoBehaviour
     }
     
     /// <summary>
-    /// Hides the window, clears the slot selection and drops all scroll callbacks, including the
+    /// Hides the window, clears the slot selection and drops all scroll callbacks except the
     /// drag handlers set in Awake.
     /// </summary>
     public void ClosePage()
@@ -341,8 +342,8 @@ public class SquadSelectionScreen : MonoBehaviour
         
         if (pageScroll)
         {
-            pageScroll.onDragStarted = null;
-            pageScroll.onDragFinished = null;
+            pageScroll.onDragStarted = OnPageDragStart;
+            pageScroll.onDragFinished = OnPageDragEnd;
             pageScroll.onStoppedMoving = null;
 
             if (pageScroll.centerOnChild)
@@ -709,7 +710,7 @@ public class SquadSelectionScreen : MonoBehaviour
             battleDeckToHeal = true;
         }
 
-        goButtons.SetActive(anyUnitInBattleDeck);
+        goButtons.SetActive(anyUnitInBattleDeck && !mPvpRequestSent);
 
         ShowInstaHeal(battleDeckToHeal);
 		
@@ -960,6 +961,7 @@ public class SquadSelectionScreen : MonoBehaviour
                 
                 // Hidden so Go cannot send a second request while the online check is still
                 // running.
+                mPvpRequestSent = true;
                 goButtons.SetActive(false);
             }
             else
