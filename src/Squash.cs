@@ -42,6 +42,7 @@ public class Squash : MonoBehaviour
 	/// </summary>
 	void OnDisable()
 	{
+		StopAllCoroutines();
 		target.transform.localScale = startSize;
 		target.transform.localPosition = startPos;
 	}
@@ -66,7 +67,7 @@ public class Squash : MonoBehaviour
 	private IEnumerator Action () 
 	{
 		UISprite sprite = this.gameObject.GetComponent<UISprite>();
-		Material mat = this.gameObject.GetComponent<Renderer>().material;
+		Material mat = sprite == null ? this.gameObject.GetComponent<Renderer>().material : null;
 		Vector3 scale = target.transform.localScale;
 		Vector3 startScale = scale;
 		l = scale.x;
