@@ -931,6 +931,7 @@ public class TopLists : BaseTribePanel
         else
         {
             playerRankinList = -1;
+            playerRank = -1;
         }
 
         if ( json.HasField( "playerlist" ) && json[ "playerlist" ].isContainer )
@@ -949,8 +950,8 @@ public class TopLists : BaseTribePanel
             }
         }
 
-        // playerRank is a field and is written only when the response carries "playerrank". The
-        // branch taken here can depend on an earlier response.
+        // playerRank is a field and is set to -1 when the response carries no "playerrank". The
+        // branch taken here depends only on the current response.
         if ( playerRank == -1 )
         {
             foreach( PlayerData dataEvent in topListPlayers )
