@@ -28,8 +28,8 @@ public class TrainingLabel : MonoBehaviour {
 			thisLabel.text = "Units in training: "+queueCount+" ";
 			
 			if(queueCount > 0){
-				// Seconds is only the seconds component of the TimeSpan, so 1 min 5 s shows as 5.
-				thisLabel.text += " time left: "+building.Data.GetTotalQueueTimeLeft(false).Seconds;
+				// TotalSeconds covers the whole TimeSpan, so 1 min 5 s shows as 65.
+				thisLabel.text += " time left: "+(int)building.Data.GetTotalQueueTimeLeft(false).TotalSeconds;
 			}
 			
 		}
