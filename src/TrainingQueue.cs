@@ -409,9 +409,8 @@ public class TrainingQueue
 		
 		for (int i = 0; i < removedList.Count; i++)
 		{
-			// RemoveFromQueue takes off one unit per call and refunds its healing price, so a
-			// stack of several keeps all but one.
-			RemoveFromQueue(removedList[i].type);
+			// Each finished node is taken off whole, with no refund, since its units were healed.
+			_unitQueue.Remove(removedList[i]);
 		}
 		
 		
