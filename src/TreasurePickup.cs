@@ -81,9 +81,9 @@ public class TreasurePickup : Pickup
         if (m_OtherAmount > 0)
         {
             GameManager.Instance.AddReward( RewardEventTypes.CHEST, m_OtherAmount );
-            // Pearls use RaidManager without a null check, unlike the gold branch above.
-            RaidManager.Instance.AddPearlsFromChest( m_OtherAmount );
-            RaidManager.Instance.IncreasePickedUpChests();
+            // Pearls use RaidManager with a null check, like the gold branch above.
+            if (RaidManager.Instance)   RaidManager.Instance.AddPearlsFromChest( m_OtherAmount );
+            if (RaidManager.Instance)   RaidManager.Instance.IncreasePickedUpChests();
         }
 
         // Do visuals
