@@ -122,8 +122,8 @@ public class TribeChatHandler : ChatHandler
 	}
 
 	/// <summary>
-	/// Cached requests are returned synchronously; otherwise callback runs later from the network
-	/// reply, and the fetched request is added to the cache.
+	/// Cached requests are returned synchronously; otherwise callback runs later from a non-empty,
+	/// online network reply, and the fetched request is added to the cache.
 	/// </summary>
 	public void GetDonation(string donationId, Action<DonationRequest> callback)
 	{
@@ -135,8 +135,12 @@ public class TribeChatHandler : ChatHandler
 		{
 			NetworkManager.Instance.Request(new UrlRequest("/gang_consumable/id/" + donationId, null, (string obj) =>
 			{
+				if (string.IsNullOrEmpty(obj) || obj == "offline")
+				{
+					return;
+				}
 				DonationRequest request = new DonationRequest(new JALROTIA_JSONObject(obj));
-				_donationRequests.Add(donationId, request);
+				_donationRequests[donationId] = request;
 				callback(request);
 			}));
 		}
