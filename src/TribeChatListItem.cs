@@ -416,14 +416,15 @@ public class TribeChatListItem : BaseTribePanel
     }
 
     /// <summary>
-    /// Unlike the kick button, this and the demote button are never shown or hidden here; their
-    /// visibility depends on the prefab.
+    /// Like the kick button, this and the demote button are shown only when the viewer's role
+    /// allows the action.
     /// </summary>
     void UpdatePromoteButton(BaseTribePanel.TribeRole selectedRole, BaseTribePanel.TribeRole myRole)
     {
         if (PromoteButton)
         {
             bool a = CanPromote(myRole, selectedRole);
+            NGUITools.SetActive(PromoteButton, a);
             if (a)
             {
                 promoteScript = (PromoteButton.GetComponent<PromoteMember>() ?? PromoteButton.AddComponent<PromoteMember>());
@@ -446,6 +447,7 @@ public class TribeChatListItem : BaseTribePanel
         if (DemoteButton)
         {
             bool a = CanDemote(myRole, selectedRole);
+            NGUITools.SetActive(DemoteButton, a);
             if (a)
             {
                 demoteScript = (DemoteButton.GetComponent<DemoteMember>() ?? DemoteButton.AddComponent<DemoteMember>());
