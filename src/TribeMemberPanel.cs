@@ -75,6 +75,12 @@ public class TribeMemberPanel : MonoBehaviour
 		}
 	}
 	
+	private void OnDisable()
+	{
+		StopAllCoroutines();
+		_isChecking = false;
+	}
+	
 	private void OnMoreClicked(GameObject go)
 	{
 		if (GUIManager.Instance)
