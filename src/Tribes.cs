@@ -308,6 +308,15 @@ public class Tribes : BaseTribePanel
         }
     }
 
+    private void OnEnable()
+    {
+        // Restarts a join button verification that was stopped when the panel was deactivated.
+        if (verificationRunning)
+        {
+            StartCoroutine(CheckForPlayerTribeVerification());
+        }
+    }
+
     private void SetNewTribeButtonLabel()
     {
         if (!TabButtonLabel)
