@@ -246,7 +246,7 @@ public class TutorialGuideBase : MonoBehaviour
 
 	/// <summary>
 	/// Replays the stored click on its target: NGUI targets get OnClick, world targets get the
-	/// press/release pair so TouchManager sees a full tap.
+	/// press/release pair so TouchManager sees a full tap. The target is then forgotten.
 	/// </summary>
 	public void CheckForMessages()
 	{
@@ -273,6 +273,8 @@ public class TutorialGuideBase : MonoBehaviour
 			
 			targetGameObject.SendMessage("OnRelease", SendMessageOptions.DontRequireReceiver);
 		}
+		targetCollider = null;
+		targetGameObject = null;
 	}
 
 	void Update()
@@ -309,6 +311,7 @@ public class TutorialGuideBase : MonoBehaviour
 					{
 						// A staying guide re-arms itself so the next step can dismiss it again.
 						isDismissed = false;
+						if(GetComponent<Collider>()) GetComponent<Collider>().enabled = true;
 					}
 					else
 					{
