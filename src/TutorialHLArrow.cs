@@ -303,6 +303,7 @@ public class TutorialHLArrow : MonoBehaviour
 					else if( PointerObject.alpha <= 0 )
 					{
 						DoRefresh = true;
+						PointerObject.alpha = 1;
 					}
 					break;
 				case eHighlightBehaviour.ONLY_IF_NO_WINDOW_VISIBLE:
@@ -316,6 +317,7 @@ public class TutorialHLArrow : MonoBehaviour
 					else if( PointerObject.alpha <= 0 )
 					{
 						DoRefresh = true;
+						PointerObject.alpha = 1;
 					}
 					break;
 				case eHighlightBehaviour.ONLY_IF_NOT_SELECTED:
@@ -337,6 +339,7 @@ public class TutorialHLArrow : MonoBehaviour
 								else if( PointerObject.alpha <= 0 )
 								{
 									DoRefresh = true;
+									PointerObject.alpha = 1;
 								}
 							}
 						}
@@ -355,6 +358,7 @@ public class TutorialHLArrow : MonoBehaviour
 								else if( PointerObject.alpha <= 0 )
 								{
 									DoRefresh = true;
+									PointerObject.alpha = 1;
 								}
 							}
 						}
@@ -372,6 +376,7 @@ public class TutorialHLArrow : MonoBehaviour
 								else if( PointerObject.alpha <= 0 )
 								{
 									DoRefresh = true;
+									PointerObject.alpha = 1;
 								}
 							}
 						}
