@@ -46,6 +46,7 @@ public class TutorialHLGodrays : MonoBehaviour
 			pos.z = 0;
 			if (prevHighlightPos != pos || DoRefresh)
 			{ // if the pos changed or somebody needs us to do the refresh
+				if (DoRefresh && OnScreenPointer != null) OnScreenPointer.alpha = 1f;
 				DoRefresh = false;
 			}
 			prevHighlightPos = pos;
@@ -86,7 +87,7 @@ public class TutorialHLGodrays : MonoBehaviour
 				case eHighlightBehaviour.ONLY_IF_NOT_SELECTED:					
 					if(toHighlight != null)
 					{							
-						if( toHighlight.GetComponent<ShopItem>() )
+						if( toHighlight.GetComponent<BuildMenuCategory>() )
 						{
 							BuildMenuCategory item = toHighlight.GetComponent<BuildMenuCategory>();
 							if(item != null)
