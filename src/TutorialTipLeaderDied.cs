@@ -205,9 +205,8 @@ public class TutorialTipLeaderDied : TutorialBase
 				
 				if(TutorialsManager.Instance.IsElementClicked(ref toCheckAdvancement) || DeltaDNA.Singleton<GameManager>.Instance.IsLeaderAlive())
 				{
-					// If the leader is alive but the last menu seen was not the lounge, the step
-					// neither advances nor backtracks this frame.
-					if(tutorialContinue)
+					// A living leader advances the step whatever menu was last seen.
+					if(tutorialContinue || DeltaDNA.Singleton<GameManager>.Instance.IsLeaderAlive())
 					{
 						AdvanceStep(1);
 					}
