@@ -128,7 +128,13 @@ public class UIGlow : MonoBehaviour
 		m_uiGlowTex.MakePixelPerfect();
 
 		// The camera is released from the render target so it does not keep drawing into it.
+		RenderTexture usedRenderTexture = GlowCamera.Instance.glowCamera.targetTexture;
 		GlowCamera.Instance.glowCamera.targetTexture = null;
+		if (usedRenderTexture != null)
+		{
+			usedRenderTexture.Release();
+			Destroy(usedRenderTexture);
+		}
 
 		StartGlowAnimation(m_uiGlowTex.gameObject);
 	}	

@@ -67,6 +67,7 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+		public void Release() { }
 	}
 
 	public sealed class Shader : Object
