@@ -34,9 +34,9 @@ public class UIItemFactionChanger : MonoBehaviour
 			}
 		}
 
-		// Unlike the atlas check above, this dereferences GameManager.Instance without a null
-		// check.
-		if(GameManager.Instance.Faction == Faction.ALIENS)
+		// Like the atlas check above, this checks GameManager.Instance for null
+		// first.
+		if(GameManager.Instance != null && GameManager.Instance.Faction == Faction.ALIENS)
 		{
 			for(int i = 0; i < needChangeColorTxts.Count; i++)
 			{
