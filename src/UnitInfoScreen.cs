@@ -225,10 +225,10 @@ public class UnitInfoScreen : MonoBehaviour
 
 	void InitUnitImage(UnitTypes unitType)
 	{
-		// Once a generator is assigned, later Init calls keep the image of the first unit and
-		// never call SetUnit again.
+		// Once a generator is assigned, later Init calls reuse it and only switch the unit shown.
 		if (unitImageGenerator != null)
 		{
+			unitImageGenerator.SetUnit(unitType, string.Empty);
 			return;
 		}
 		unitImageGenerator = (GameObjectImageGenerator) GameObject.FindObjectOfType<GameObjectImageGenerator>();
