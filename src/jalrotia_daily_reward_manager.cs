@@ -157,7 +157,7 @@ public class JALROTIADailyRewardManager
 			}
 			
 			// whether the reward configs's chance is greater than rnd, allotting reward
-			if (reward.Chance >= rnd)
+			if (reward.Chance > rnd)
 			{
 				// not a card, return as it is
 				if (reward.Type != JALROTIADailyReward.RewardType.Card)
