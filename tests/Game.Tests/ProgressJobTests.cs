@@ -129,38 +129,49 @@ public class ProgressJobTests
 		return row();
 	}
 
+	// The squad card in the battle deck (on the server, as a chest and the deck leave it); the gold
+	// and rum spent on another device, to make room for the loot.
+	private static void EmptyStoragesWithASquadInTheDeck(GameSession s, Action<JObject> change)
+	{
+		OnServer(s, "Player", p =>
+		{
+			foreach (JToken b in ((JObject)p["buildings"]).Values())
+				b["goldamount"] = b["rumamount"] = 0;
+			p["record"]["gold"] = p["record"]["rum"] = 0;
+			p["cards"] = new JObject { ["SQUAD1"] = new JObject { ["card"] = "SQUAD1", ["level"] = 1, ["amount"] = 1, ["damage"] = new JArray() } };
+			p["deck"] = new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 });
+			change(p);
+		});
+		s.Restart();
+		s.Settle();
+	}
+
+	// The first camp from the battle menu's map; the squad lands and wins it.
+	private static void WinFirstCamp(GameSession s)
+	{
+		TapWhenShown("Stronghold_Layer/BattleMenuButton");
+		EngineCollection.StepUntil(() => SelectionSlots.instance != null && SelectionSlots.instance.slots.Any(slot => slot.cardName != eCardName.NONE));
+		Taps.Tap("goButtons/Go");
+		s.Settle();
+		Taps.Tap("Missions/MissionUnit[1]");
+		Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
+		Taps.Tap("CampaignMissionSelection/AttackButton");
+		EngineCollection.StepUntil(() => RaidManager.Instance.startRaidTimer && Taps.Find("BattleControl/unitGrid/BattleCard") != null);
+		Taps.Tap("BattleControl/unitGrid/BattleCard");
+		Taps.Touch(SpawnZone.instance.gameObject);
+		EngineCollection.StepUntil(() => { Host.Advance(0.1f); return PanelConquered.Instance != null; });
+	}
+
 	[Fact]
 	public void AGeneralMissionCountsTheStarsOfACampWonAndIsClaimedFromTheMissions()
 	{
 		using (GameSession s = new GameSession(veteran: true))
 		{
-			// The squad card in the battle deck (on the server, as a chest and the deck leave it); the gold
-			// and rum spent on another device, to make room for the loot.
-			OnServer(s, "Player", p =>
-			{
-				foreach (JToken b in ((JObject)p["buildings"]).Values())
-					b["goldamount"] = b["rumamount"] = 0;
-				p["record"]["gold"] = p["record"]["rum"] = 0;
-				p["cards"] = new JObject { ["SQUAD1"] = new JObject { ["card"] = "SQUAD1", ["level"] = 1, ["amount"] = 1, ["damage"] = new JArray() } };
-				p["deck"] = new JArray(new JObject { ["card"] = "SQUAD1", ["slot"] = 0 });
-			});
-			s.Restart();
-			s.Settle();
+			EmptyStoragesWithASquadInTheDeck(s, p => { });
 			int gold = GameManager.Instance.GetGoldAmount();
 			int rum = GameManager.Instance.GetRumAmount();
 
-			// The first camp from the battle menu's map; the squad lands and wins it, three stars.
-			TapWhenShown("Stronghold_Layer/BattleMenuButton");
-			EngineCollection.StepUntil(() => SelectionSlots.instance != null && SelectionSlots.instance.slots.Any(slot => slot.cardName != eCardName.NONE));
-			Taps.Tap("goButtons/Go");
-			s.Settle();
-			Taps.Tap("Missions/MissionUnit[1]");
-			Taps.Tap("CampaignMissionSelection/Missions/CAMPAIGN1_MISSION1");
-			Taps.Tap("CampaignMissionSelection/AttackButton");
-			EngineCollection.StepUntil(() => RaidManager.Instance.startRaidTimer && Taps.Find("BattleControl/unitGrid/BattleCard") != null);
-			Taps.Tap("BattleControl/unitGrid/BattleCard");
-			Taps.Touch(SpawnZone.instance.gameObject);
-			EngineCollection.StepUntil(() => { Host.Advance(0.1f); return PanelConquered.Instance != null; });
+			WinFirstCamp(s);
 			Assert.Equal(3, RaidManager.Instance.GetStarAmount());
 			// Its loot, the chests' gold with it, is in the storages, also after a restart.
 			int lootGold = RaidManager.Instance.GetCollectedGold() + RaidManager.Instance.GetGoldFromChests();
@@ -222,6 +233,28 @@ public class ProgressJobTests
 			BaseJobTests.Spawned(s);
 			Assert.Equal(2, GameManager.Instance.XPLevel);
 			Assert.Equal(new[] { gold + 400, rum + 400, skulls + 5 }, new[] { GameManager.Instance.GetGoldAmount(), GameManager.Instance.GetRumAmount(), GameManager.Instance.Skulls });
+		}
+	}
+
+	// A level reached in a raid pays its rewards there; the window shown at home only tells of them.
+	[Fact]
+	public void LevelReachedInARaidIsPaidOnceAndTheWindowShownAtHomePaysNoMore()
+	{
+		using (GameSession s = new GameSession(veteran: true))
+		{
+			EmptyStoragesWithASquadInTheDeck(s, p => { p["record"]["xp"] = 99; p["record"]["xplevel"] = 1; });
+			int skulls = GameManager.Instance.Skulls;
+			WinFirstCamp(s);
+			Assert.Equal(2, GameManager.Instance.XPLevel);
+			Assert.Equal(skulls + 5, GameManager.Instance.Skulls);
+
+			// The result panel's button, or its reward section's, takes the player home.
+			EngineCollection.StepUntil(() => (Taps.Find("Panel - Conquered/button") ?? Taps.Find("RewardButton")) != null);
+			Taps.Tap(Taps.Find("Panel - Conquered/button") ?? Taps.Find("RewardButton"));
+			TapWhenShown("Level_Up/CloseButton");
+			EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
+			Assert.Equal(skulls + 5, GameManager.Instance.Skulls);
+			Assert.Equal(skulls + 5, (int)Saved(s)["record"]["skulls"]);
 		}
 	}
 
