@@ -64,6 +64,8 @@ public class BuffShopItem : MonoBehaviour
 
 	private WaitForSeconds pollDelay = new WaitForSeconds(1f);
 
+	private Coroutine _barRoutine;
+
 	private void Awake()
 	{
 		BuffManager.OnRefresh += OnBuffRefresh;
@@ -72,8 +74,11 @@ public class BuffShopItem : MonoBehaviour
 	private void OnDestroy()
 	{
 		BuffManager.OnRefresh -= OnBuffRefresh;
-		// StopCoroutine with a new enumerator instance may not stop the one started earlier.
-		StopCoroutine(UpdateBarProgress());
+		if (_barRoutine != null)
+		{
+			StopCoroutine(_barRoutine);
+			_barRoutine = null;
+		}
 	}
 
 	internal void Init(BuffID buffID)
@@ -218,11 +223,12 @@ public class BuffShopItem : MonoBehaviour
 			NGUITools.SetActive(_descriptionLabel.gameObject, enabled);
 			if (!enabled)
 			{
-				StartCoroutine(UpdateBarProgress());
+				_barRoutine = StartCoroutine(UpdateBarProgress());
 			}
-			else
+			else if (_barRoutine != null)
 			{
-				StopCoroutine(UpdateBarProgress());
+				StopCoroutine(_barRoutine);
+				_barRoutine = null;
 			}
 		}
 	}

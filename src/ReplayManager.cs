@@ -25,6 +25,7 @@ public class ReplayManager : MonoBehaviour
 	/// </summary>
 	private ReplayRecord	m_ReplayRecord;
 	private bool			m_Replaying       = false;
+	private Coroutine		m_PlayLoopRoutine = null;
 	/// <summary>
 	/// Server id of the last saved replay. It is cleared on every new recording and on every save
 	/// request, and stays empty until OnReplaySaved gets an "insertId" back.
@@ -347,7 +348,7 @@ public class ReplayManager : MonoBehaviour
 			return;
 		}
 		
-		StartCoroutine(PlayLoop());
+		m_PlayLoopRoutine = StartCoroutine(PlayLoop());
 	}
 	
 	////////////////////////////////////////////////////////////
@@ -467,7 +468,9 @@ public class ReplayManager : MonoBehaviour
 
 		// Reset playback state
 		StopPlayback();
-		StopCoroutine(PlayLoop());
+		if(m_PlayLoopRoutine != null)
+			StopCoroutine(m_PlayLoopRoutine);
+		m_PlayLoopRoutine = null;
 
 		// Clean existing functional objects that we know about
 		object[] existingBSa = 		FindObjectsOfType(typeof (BaseSoldierAI));		foreach(BaseSoldierAI obj 	in existingBSa) 	Destroy(obj.gameObject);	//units

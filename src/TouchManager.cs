@@ -176,6 +176,7 @@ public class TouchManager : MonoBehaviour
     public bool TouchOnGUI;
 
     private bool m_touchDisabled;
+    private Coroutine m_timedEnableRoutine;
 
     // Use this for initialization
     void Awake()
@@ -366,9 +367,12 @@ public class TouchManager : MonoBehaviour
         m_touchDisabled = !state;
         UICamera.inputDisabled = !state;
         if (m_touchDisabled)
-            StartCoroutine(TimedEnable());
-        else
-            StopCoroutine(TimedEnable());
+            m_timedEnableRoutine = StartCoroutine(TimedEnable());
+        else if (m_timedEnableRoutine != null)
+        {
+            StopCoroutine(m_timedEnableRoutine);
+            m_timedEnableRoutine = null;
+        }
     }
 
     /// <summary>
