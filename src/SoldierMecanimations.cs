@@ -175,6 +175,7 @@ public class SoldierMecanimations : MonoBehaviour, ISoldierAnimation {
 
             if(_FireAction.HasTarget == false || squadMemberAI.isAlive == false)
             {
+                _currentAnimation = SoldierAnimations.IDLE;
                 _attackRoutine.Stop();
                 yield break;
             }
