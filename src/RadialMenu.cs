@@ -515,21 +515,25 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                     priceForLevel.TryGetPrice(InGameCurrency.SKULLS, out valueSkulls);
                     var stringBuilder = new StringBuilder();
                     // Zero or negative amounts in all three currencies mean a free upgrade, shown
-                    // with a pulsing "free" label. A TweenScale is added each time this runs.
+                    // with a pulsing "free" label. A TweenScale is added only the first time this runs.
                     if (valueGold < 1 && valueRum < 1 && valueSkulls < 1)
                     {
                         if ((bool) this.upgradePriceLabel)
                         {
                             this.upgradePriceLabel.text = Language.Get("LEADER_SELECT_FREE", "Text");
-                            TweenScale tweenScale = this.upgradePriceLabel.cachedGameObject.AddComponent<TweenScale>();
-                            tweenScale.from = new Vector3(1f, 1f, 1f);
-                            tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
-                            tweenScale.duration = 1f;
-                            tweenScale.style = UITweener.Style.PingPong;
-                            tweenScale.method = UITweener.Method.BounceOut;
-                            tweenScale.ResetToBeginning();
-                            tweenScale.enabled = true;
-                            tweenScale.PlayForward();
+                            TweenScale tweenScale = this.upgradePriceLabel.cachedGameObject.GetComponent<TweenScale>();
+                            if (tweenScale == null)
+                            {
+                                tweenScale = this.upgradePriceLabel.cachedGameObject.AddComponent<TweenScale>();
+                                tweenScale.from = new Vector3(1f, 1f, 1f);
+                                tweenScale.to = new Vector3(1.25f, 1.25f, 1.25f);
+                                tweenScale.duration = 1f;
+                                tweenScale.style = UITweener.Style.PingPong;
+                                tweenScale.method = UITweener.Method.BounceOut;
+                                tweenScale.ResetToBeginning();
+                                tweenScale.enabled = true;
+                                tweenScale.PlayForward();
+                            }
                         }
                         if ((bool) this.upgradeIcon)
                         {
