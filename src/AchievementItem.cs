@@ -31,11 +31,11 @@ public class AchievementItem : MissionItem
 		{
 			return;
 		}
-		if ((bool)_name)
+		if (_name)
 		{
 			_name.text = Language.Get(currentAchievement.Name, "Missions");
 		}
-		if ((bool)_description)
+		if (_description)
 		{
 			// This one achievement uses a second description key with no {X} target value.
 			if (currentAchievement.Name == "MISSION_NAME_SOCIAL_BREAKTHROUGH")
@@ -47,19 +47,19 @@ public class AchievementItem : MissionItem
 				_description.text = Language.Get(currentAchievement.Name + "_DESC", "Missions").Replace("{X}", currentAchievement.GetTargetValue().ToString());
 			}
 		}
-		if ((bool)_skullReward)
+		if (_skullReward)
 		{
 			_skullReward.alpha = ((!((float)currentAchievement.GetSkullAmount() > 0f)) ? 0f : 1f);
 		}
-		if ((bool)_skullRewardLabel)
+		if (_skullRewardLabel)
 		{
 			_skullRewardLabel.text = NumberFormat.ToThousandFormat(currentAchievement.GetSkullAmount());
 		}
-		if ((bool)_xpReward)
+		if (_xpReward)
 		{
 			_xpReward.alpha = ((!((float)currentAchievement.GetXpAmount() > 0f)) ? 0f : 1f);
 		}
-		if ((bool)_xpRewardLabel)
+		if (_xpRewardLabel)
 		{
 			_xpRewardLabel.text = "+" + NumberFormat.ToThousandFormat(currentAchievement.GetXpAmount());
 		}
@@ -83,11 +83,11 @@ public class AchievementItem : MissionItem
 				_xpReward.transform.localPosition = new Vector3(-12f, -86f, 0f);
 			}
 		}
-		if ((bool)_swapPriceLabel)
+		if (_swapPriceLabel)
 		{
 			_swapPriceLabel.text = MissionManager.Instance.SWAP_SKULL_COST.ToString();
 		}
-		if ((bool)_collectButton)
+		if (_collectButton)
 		{
 			bool b = currentAchievement.Completed && !currentAchievement.FullyCompleted;
 			NGUITools.SetActive(_collectButton.cachedGameObject, b);
@@ -98,11 +98,11 @@ public class AchievementItem : MissionItem
 		// Always true here, since a null achievement returned early, so the empty container stays
 		// hidden.
 		bool flag = currentAchievement != null;
-		if ((bool)_emptyContainer)
+		if (_emptyContainer)
 		{
 			_emptyContainer.alpha = ((!flag) ? 1f : 0f);
 		}
-		if ((bool)_achievementContainer)
+		if (_achievementContainer)
 		{
 			_achievementContainer.alpha = ((!flag) ? 0f : 1f);
 		}
@@ -128,7 +128,7 @@ public class AchievementItem : MissionItem
 		{
 			return;
 		}
-		if ((bool)_progressLabel)
+		if (_progressLabel)
 		{
 			if (currentValue < targetValue)
 			{
@@ -139,7 +139,7 @@ public class AchievementItem : MissionItem
 				_progressLabel.text = Language.Get("MISSION_PROGRESS_BAR_COMPLETED", "DailyMissions");
 			}
 		}
-		if ((bool)_progressBar)
+		if (_progressBar)
 		{
 			// Clamped so overshooting the target, e.g. 12 of 10, shows a full bar and not 1.2.
 			_progressBar.value = Mathf.Clamp01((float)currentValue / (float)targetValue);
@@ -151,11 +151,11 @@ public class AchievementItem : MissionItem
 		if (currentAchievement != null)
 		{
 			AudioClip audioClip = Object.Instantiate(Resources.Load("SFX/level_up_chest")) as AudioClip;
-			if ((bool)audioClip)
+			if (audioClip)
 			{
 				NGUITools.PlaySound(audioClip);
 			}
-			if ((bool)_collectButton)
+			if (_collectButton)
 			{
 				GameObject gameObject = Object.Instantiate(Resources.Load("Particles/DailyMissions/CollectDailyMission")) as GameObject;
 				gameObject.transform.parent = _collectButton.cachedTransform;
@@ -174,7 +174,7 @@ public class AchievementItem : MissionItem
 		if (currentAchievement != null && !(GUIManager.Instance == null) && !(ShowMeHowManager.Instance == null))
 		{
 			GUIManager.Instance.HideCurrentInGamePanel();
-			if ((bool)BuildingManager.Instance)
+			if (BuildingManager.Instance)
 			{
 				BuildingManager.Instance.activeBuilding = null;
 			}

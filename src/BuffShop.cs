@@ -32,13 +32,13 @@ public class BuffShop : MonoBehaviour
 	/// </summary>
 	void Start()
 	{
-		if((bool)GUIManager.Instance)
+		if(GUIManager.Instance)
 		{
 			UIPanel _currentInGameWindow = GUIManager.Instance.GetCurrentInGameWindow();
 			if(_currentInGameWindow!=null)
 			{
 				BuildingPanel bp = _currentInGameWindow.GetComponent<BuildingPanel>();
-				if((bool)bp)
+				if(bp)
 				{
 					ParentBuilding = bp.ParentBuilding;
 				}

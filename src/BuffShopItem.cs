@@ -92,7 +92,7 @@ public class BuffShopItem : MonoBehaviour
 		}
 		StaticBuff staticBuff = default(StaticBuff);
 		staticBuff.Init();
-		if ((bool)BuffManager.Instance)
+		if (BuffManager.Instance)
 		{
 			_inUse = BuffManager.Instance.GetBuffStatusByID(inPlayer: true, _buffID);
 			if (BuffManager.Instance.GetBuffStat(_buffID, ref staticBuff))
@@ -126,7 +126,7 @@ public class BuffShopItem : MonoBehaviour
 		{
 			_nameLabel.text = Language.Get(_nameLocalization);
 		}
-		if ((bool)BuffManager.Instance)
+		if (BuffManager.Instance)
 		{
 			BuffManager.Instance.SetBuffShopIcon(_yieldType, _buffSprite);
 			BuffManager.Instance.SetBuffShopIcon(_yieldType, _buffSpriteSmall, setSmallSprite: false);
@@ -164,43 +164,43 @@ public class BuffShopItem : MonoBehaviour
 	private void DisableBuffShopItem()
 	{
 		_disabled = true;
-		if ((bool)_buttonScript)
+		if (_buttonScript)
 		{
 			_buttonScript.SetDisabled();
 		}
-		if ((bool)_nameLabel)
+		if (_nameLabel)
 		{
 			_nameLabel.color = _grayOutColor;
 		}
-		if ((bool)_buffSprite)
+		if (_buffSprite)
 		{
 			_buffSprite.color = _grayOutColor;
 		}
-		if ((bool)_buffSpriteSmall)
+		if (_buffSpriteSmall)
 		{
 			_buffSpriteSmall.color = _grayOutColor;
 		}
-		if ((bool)_descriptionLabel)
+		if (_descriptionLabel)
 		{
 			_descriptionLabel.color = _grayOutColor;
 		}
-		if ((bool)_durationLabel)
+		if (_durationLabel)
 		{
 			_durationLabel.color = _grayOutColor;
 		}
-		if ((bool)_fillBar)
+		if (_fillBar)
 		{
 			_fillBar.color = _grayOutColor;
 		}
-		if ((bool)_emptyBar)
+		if (_emptyBar)
 		{
 			_emptyBar.color = _grayOutColor;
 		}
-		if ((bool)_specularBar)
+		if (_specularBar)
 		{
 			_specularBar.color = _grayOutColor;
 		}
-		if ((bool)_yieldAmountLabel)
+		if (_yieldAmountLabel)
 		{
 			_yieldAmountLabel.color = _grayOutColor;
 		}
@@ -215,7 +215,7 @@ public class BuffShopItem : MonoBehaviour
 	{
 		if (!_disabled)
 		{
-			if ((bool)_buttonScript)
+			if (_buttonScript)
 			{
 				_buttonScript.SetEnabled(enabled);
 			}
@@ -245,7 +245,7 @@ public class BuffShopItem : MonoBehaviour
 		float fTimeTotal = 0f;
 		ActiveBuff activeBuff = default(ActiveBuff);
 		activeBuff.Init();
-		if ((bool)BuffManager.Instance)
+		if (BuffManager.Instance)
 		{
 			activeBuff = BuffManager.Instance.GetActiveBuffByID(inPlayer: true, _buffID);
 		}
@@ -261,14 +261,14 @@ public class BuffShopItem : MonoBehaviour
 		while (_durationBar.activeSelf)
 		{
 			timeLeft = activeBuff.endTime.Subtract(NetworkManager.Now);
-			if ((bool)_durationBarSlider)
+			if (_durationBarSlider)
 			{
 				fTimeLeft = (float)timeLeft.TotalSeconds;
 				// Bar fills with elapsed time, e.g. 1800 s left of 7200 gives 0.75; a past end
 				// time counts as full.
 				_durationBarSlider.value = Mathf.Clamp01(1f - Mathf.Max(fTimeLeft, 0f) / fTimeTotal);
 			}
-			if ((bool)_durationLabel)
+			if (_durationLabel)
 			{
 				_durationLabel.text = timeText.Replace("{X}", ToolKit.GetTimeAsString(timeLeft));
 			}

@@ -9,7 +9,7 @@ public class BuffShopItemHeader : MonoBehaviour
 
 	internal void Init(BuffCategory buffCategory)
 	{
-		if ((bool)_header && (bool)BuffManager.Instance)
+		if (_header && BuffManager.Instance)
 		{
 			_header.text = BuffManager.Instance.GetCategoryLocalization(buffCategory);
 		}

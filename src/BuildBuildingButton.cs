@@ -120,7 +120,7 @@ public class BuildBuildingButton : MonoBehaviour
                 this.buildingType = eBuildingType.WALL_CORNER_ALIEN;
 
             GameObject newBuilding = BuildingManager.Instance.RequestBuilding(this.buildingType, ref pos, ref identity, ref scale);
-            if ((bool)newBuilding)
+            if (newBuilding)
             {
                 Building building = newBuilding.GetComponent<Building>();
                 if (building != null)

@@ -55,14 +55,14 @@ public class BuildBuildingPanel : MonoBehaviour
         {
             this.BuildButton = transform.gameObject;
             BuildBuildingButton component = this.BuildButton.GetComponent<BuildBuildingButton>();
-            if ((bool)component)
+            if (component)
             {
                 // The button must get its type before CheckEnabled, which reads it.
                 component.buildingType = this.buildingBase.BuildingType;
                 component.CheckEnabled();
             }
             UILabel componentInChildren = this.BuildButton.GetComponentInChildren<UILabel>();
-            if ((bool)componentInChildren)
+            if (componentInChildren)
             {
                 componentInChildren.text = Language.Get("BUILD_BUTTON", "Buildings");
             }
@@ -85,7 +85,7 @@ public class BuildBuildingPanel : MonoBehaviour
         transform = base.transform.FindChild("StupidRequirementLabel");
         this._stupidRequirementLabel = ((!(transform != null)) ? null : transform.GetComponent<UILabel>());
         transform = base.transform.FindChild("BG");
-        if ((bool)transform && (bool)transform.transform)
+        if (transform && transform.transform)
         {
             Transform transform2 = transform.FindChild("BG_left");
             if (transform2 != null && transform2.gameObject != null)
@@ -99,7 +99,7 @@ public class BuildBuildingPanel : MonoBehaviour
             }
         }
         transform = base.transform.FindChild("DefensePointIcon");
-        if ((bool)transform)
+        if (transform)
         {
             this._defensivePointIcon = transform.gameObject;
         }
@@ -121,15 +121,15 @@ public class BuildBuildingPanel : MonoBehaviour
 
     public void Refresh()
     {
-        if ((bool)this._defensivePointIcon)
+        if (this._defensivePointIcon)
         {
             NGUITools.SetActive(this._defensivePointIcon, this.buildingBase.BuildingShopCategory == eBuildingShopCategory.DEFENSE);
         }
-        if ((bool)this.InfoLabel)
+        if (this.InfoLabel)
         {
             this.InfoLabel.text = Language.Get(BuildingLocalization.GetBuildingDescription(this.buildingBase.BuildingType), "Buildings");
         }
-        if ((bool)this.AmountLabel)
+        if (this.AmountLabel)
         {
             int buildingCount = BuildingManager.Instance.GetAmountOfBuilding(this.buildingBase.BuildingType, true);
             int maxAmountOfBuilding = BuildingManager.Instance.GetMaxAmountOfBuilding(this.buildingBase.BuildingType);
@@ -141,7 +141,7 @@ public class BuildBuildingPanel : MonoBehaviour
                 maxAmountOfBuilding
             });
         }
-        if ((bool)this._stupidRequirementLabel)
+        if (this._stupidRequirementLabel)
         {
             bool flag = BuildingManager.Instance.CanBuild(this.buildingBase.BuildingType, 0);
             string disabledReason = BuildingManager.Instance.GetDisabledReason(this.buildingBase.BuildingType);
@@ -156,7 +156,7 @@ public class BuildBuildingPanel : MonoBehaviour
                 this._stupidRequirementLabel.text = disabledReason;
             }
         }
-        if ((bool)this.ConstructionTimeLabel)
+        if (this.ConstructionTimeLabel)
         {
             BuildingLevel buildingLevelDataFor = BuildingManager.Instance.GetBuildingLevelDataFor(this.buildingBase.BuildingType, 1);
             if (buildingLevelDataFor != null)
@@ -197,15 +197,15 @@ public class BuildBuildingPanel : MonoBehaviour
         {
             flag3 = false;
         }
-        if ((bool)this.BGLeft)
+        if (this.BGLeft)
         {
             this.BGLeft.spriteName = ((!flag3) ? "bluebg_disabled_leftpart" : "bluebg_leftpart");
         }
-        if ((bool)this.BGRight)
+        if (this.BGRight)
         {
             this.BGRight.spriteName = ((!flag3) ? "bluebg_disabled_rightpart" : "bluebg_rightpart");
         }
-        if ((bool)this.Image)
+        if (this.Image)
         {
             this.Image.color = ((!flag3) ? Color.gray : Color.white);
         }

@@ -346,7 +346,7 @@ public class BuildingBaseData
 				}
 				BuildingRequirement buildingRequirement = new BuildingRequirement();
 				JALROTIA_JSONObject requirementType = requirementJson.GetField("requirement_type");
-				if ((bool)requirementType && requirementType.IsString)
+				if (requirementType && requirementType.IsString)
 				{
 					eBuildingRequirementType parsedType = eBuildingRequirementType.NONE;
 					if (!ToolKit.TryParseEnum(out parsedType, requirementType.str))

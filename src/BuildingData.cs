@@ -209,7 +209,7 @@ public class BuildingData
 		this.activeRaidMission.data = mission;
 		this.activeRaidMission.id = mission.Id;
 		this.activeRaidMission.missionEndTime = NetworkManager.Now.AddHours(mission.Duration);
-		if ((bool)BuildingManager.Instance)
+		if (BuildingManager.Instance)
 		{
 			BuildingManager.Instance.SetBuildingData(this);
 		}
@@ -218,7 +218,7 @@ public class BuildingData
 	public void CancelRaidMission()
 	{
 		this.activeRaidMission = null;
-		if ((bool)BuildingManager.Instance)
+		if (BuildingManager.Instance)
 		{
 			BuildingManager.Instance.SetBuildingData(this);
 		}
@@ -241,7 +241,7 @@ public class BuildingData
 			PirateEventCreator.SkullSpecific(PirateEventCreator.SkullUseTarget.RaidCampRaid, num, true, this.activeRaidMission.data.Name);
 			GameManager.Instance.Skulls -= num;
 			this.activeRaidMission.missionEndTime = NetworkManager.Now;
-			if ((bool)BuildingManager.Instance)
+			if (BuildingManager.Instance)
 			{
 				BuildingManager.Instance.SetBuildingData(this);
 			}
@@ -368,7 +368,7 @@ public class BuildingData
 		{
 			// The HUD animation and error are shown only when GameErrors exists. The refusal
 			// happens either way.
-			if ((bool)GameErrors.Instance)
+			if (GameErrors.Instance)
 			{
 				GUIManager.Instance.PlayHudAnimation("Stronghold_Population_Cap_Full");
 				GameErrors.Instance.SetError(eGameError.ERROR_POPULATION_CAP_UNITS);

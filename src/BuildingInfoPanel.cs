@@ -148,7 +148,7 @@ public class BuildingInfoPanel : MonoBehaviour
             return;
         
         Panel = inGameBuildings.GetComponent<BuildingPanel>();
-        if ((bool)Panel)
+        if (Panel)
         {
             ParentBuilding = Panel.ParentBuilding;
         }
@@ -216,7 +216,7 @@ public class BuildingInfoPanel : MonoBehaviour
             } else {
                 Debug.LogError("Missing GameObjectImage generator texture!");
             }
-        }else if ((bool)ParentBuilding)
+        }else if (ParentBuilding)
         {
             buildingImageGenerator.BackgroundColor = new Color(69.0f/255.0f, 101.0f/255.0f, 123.0f/255.0f);
             buildingImageGenerator.SetBuilding(ParentBuilding);
@@ -449,7 +449,7 @@ public class BuildingInfoPanel : MonoBehaviour
 
     public void UpdateBuilding()
     {
-        if ((bool)Panel)
+        if (Panel)
             Panel.SetTitle(Language.Get(BuildingLocalization.GetBuildingName(building.buildingType, true), "Buildings"));
         if (Info)
             Info.text = Language.Get(BuildingLocalization.GetBuildingDescription(building.buildingType), "Buildings");

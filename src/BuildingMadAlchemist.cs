@@ -239,26 +239,26 @@ public class BuildingMadAlchemist : MonoBehaviour
 	/// </summary>
 	private void OnDestroy()
 	{
-		if ((bool)RequestDonationButton)
+		if (RequestDonationButton)
 		{
 			UIEventListener component = RequestDonationButton.GetComponent<UIEventListener>();
-			if ((bool)component)
+			if (component)
 			{
 				component.onClick -= OnRequestDonationClicked;
 			}
 		}
-		if ((bool)JoinGangButton)
+		if (JoinGangButton)
 		{
 			UIEventListener component2 = JoinGangButton.GetComponent<UIEventListener>();
-			if ((bool)component2)
+			if (component2)
 			{
 				component2.onClick -= OnJoinGangClicked;
 			}
 		}
-		if ((bool)CreateGangButton)
+		if (CreateGangButton)
 		{
 			UIEventListener component3 = CreateGangButton.GetComponent<UIEventListener>();
-			if ((bool)component3)
+			if (component3)
 			{
 				component3.onClick -= OnCreateGangClicked;
 			}
@@ -296,7 +296,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 		if (!(BuildingManager.Instance == null) && !(GUIManager.Instance == null))
 		{
 			GUIManager.Instance.ShowInGamePanel(PanelContainer.ContainerID.SOCIAL_HUB);
-			if ((bool)SocialHubMenu.Instance)
+			if (SocialHubMenu.Instance)
 			{
 				SocialHubMenu.Instance.SearchGang(go);
 			}
@@ -330,44 +330,44 @@ public class BuildingMadAlchemist : MonoBehaviour
 				HideGangTopPanel();
 				// The icon, fill colour and cancel button are set only when the progress panel
 				// switches from hidden to shown, not on every tick.
-				if ((bool)ProgressGO && !ProgressGO.activeSelf)
+				if (ProgressGO && !ProgressGO.activeSelf)
 				{
 					NGUITools.SetActive(ProgressGO, state: true);
 					// Cancel is offered only for upgrades. Brews show the red fill and no upgrade
 					// icon.
 					if (UnitManager.Instance.IsAnyConsumableBeingUpgraded())
 					{
-						if ((bool)ProgressUpgradedIcon)
+						if (ProgressUpgradedIcon)
 						{
 							NGUITools.SetActive(ProgressUpgradedIcon.cachedGameObject, state: true);
 							ProgressUpgradedIcon.spriteName = UnitManager.Instance.GetConsumableSprite(UnitManager.Instance.GetUpgradedConsumable());
 						}
-						if ((bool)ProgressFillSprite)
+						if (ProgressFillSprite)
 						{
 							ProgressFillSprite.spriteName = "radial_bar_greenfill";
 						}
-						if ((bool)ProgressCancel)
+						if (ProgressCancel)
 						{
 							NGUITools.SetActive(ProgressCancel, state: true);
 						}
 					}
 					else
 					{
-						if ((bool)ProgressUpgradedIcon)
+						if (ProgressUpgradedIcon)
 						{
 							NGUITools.SetActive(ProgressUpgradedIcon.cachedGameObject, state: false);
 						}
-						if ((bool)ProgressFillSprite)
+						if (ProgressFillSprite)
 						{
 							ProgressFillSprite.spriteName = "radial_bar_redfill";
 						}
-						if ((bool)ProgressCancel)
+						if (ProgressCancel)
 						{
 							NGUITools.SetActive(ProgressCancel, state: false);
 						}
 					}
 				}
-				if ((bool)TopHeaderLbl && TopHeaderLbl.cachedGameObject.activeSelf)
+				if (TopHeaderLbl && TopHeaderLbl.cachedGameObject.activeSelf)
 				{
 					NGUITools.SetActive(TopHeaderLbl.cachedGameObject, state: false);
 				}
@@ -375,7 +375,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			}
 			else
 			{
-				if ((bool)ProgressGO && ProgressGO.activeSelf)
+				if (ProgressGO && ProgressGO.activeSelf)
 				{
 					NGUITools.SetActive(ProgressGO, state: false);
 				}
@@ -390,7 +390,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 					// countdown to the next request stays current.
 					SetRequestButtonState();
 				}
-				if ((bool)TopHeaderLbl)
+				if (TopHeaderLbl)
 				{
 					NGUITools.SetActive(TopHeaderLbl.cachedGameObject, !_gangConsumablesActive);
 				}
@@ -406,7 +406,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			return;
 		}
 		TimeSpan timeUntilNextRequest = UnitManager.Instance.GetTimeUntilNextRequest();
-		if ((bool)RequestButtonLabel)
+		if (RequestButtonLabel)
 		{
 			// A positive wait shows the remaining hours and minutes. Zero or less shows the plain
 			// request text.
@@ -419,29 +419,29 @@ public class BuildingMadAlchemist : MonoBehaviour
 				RequestButtonLabel.text = Language.Get("UI_BUTTON_REQUEST", "Text");
 			}
 		}
-		if ((bool)RequestButtonSprite)
+		if (RequestButtonSprite)
 		{
 			// The reply may come after this object is gone, so each widget is checked again inside
 			// the callback.
 			UnitManager.Instance.CanRequestConsumable(false, (bool canRequest) => {
 				if (canRequest)
 				{
-					if ((bool)RequestButtonSprite)
+					if (RequestButtonSprite)
 					{
 						RequestButtonSprite.color = Color.white;
 					}
-					if ((bool)RequestButtonLabel)
+					if (RequestButtonLabel)
 					{
 						RequestButtonLabel.color = Color.white;
 					}
 				}
 				else
 				{
-					if ((bool)RequestButtonSprite)
+					if (RequestButtonSprite)
 					{
 						RequestButtonSprite.color = Color.gray;
 					}
-					if ((bool)RequestButtonLabel)
+					if (RequestButtonLabel)
 					{
 						RequestButtonLabel.color = Color.gray;
 					}
@@ -644,11 +644,11 @@ public class BuildingMadAlchemist : MonoBehaviour
 			data.category = category;
 			PowerupMap[category] = data;
 		}
-		if ((bool)LeftUIGrid)
+		if (LeftUIGrid)
 		{
 			LeftUIGrid.repositionNow = true;
 			UIDraggablePanel uIDraggablePanel = NGUITools.FindInParents<UIDraggablePanel>(LeftUIGrid.gameObject);
-			if ((bool)uIDraggablePanel)
+			if (uIDraggablePanel)
 			{
 				uIDraggablePanel.ResetPosition();
 			}
@@ -657,7 +657,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 
 	public void SelectCategory(PowerupCategory category)
 	{
-		if ((bool)Rudder)
+		if (Rudder)
 		{
 			Rudder.SetActive(false);
 		}
@@ -708,7 +708,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			panel.transform.localPosition = Vector3.zero;
 			panel.transform.localScale = Vector3.one;
 			BuyPowerupPanel component = panel.GetComponent<BuyPowerupPanel>();
-			if ((bool)component)
+			if (component)
 			{
 				component.powerupType = type;
 				component.Init();
@@ -716,7 +716,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 			}
 			PowerupList.Add(panel);
 		}
-		if ((bool)RightUIGrid)
+		if (RightUIGrid)
 		{
 			// The upgrade panels use a 550 row height, and the gang slots use 320.
 			RightUIGrid.cellHeight = 550f;
@@ -727,10 +727,10 @@ public class BuildingMadAlchemist : MonoBehaviour
 
 	private IEnumerator LateReposition()
 	{
-		if ((bool)RightUIGrid)
+		if (RightUIGrid)
 		{
 			UIDraggablePanel drag = NGUITools.FindInParents<UIDraggablePanel>(RightUIGrid.gameObject);
-			if ((bool)drag)
+			if (drag)
 			{
 				// Two frames pass before ResetPosition so the repositionNow request above has laid
 				// out the new panels. Resetting earlier would measure the old layout.
@@ -738,7 +738,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 				yield return null;
 				drag.ResetPosition();
 				SpringPanel component = drag.GetComponent<SpringPanel>();
-				if ((bool)component)
+				if (component)
 				{
 					component.enabled = true;
 				}
@@ -800,12 +800,12 @@ public class BuildingMadAlchemist : MonoBehaviour
 			GangConsumablePanel gangConsumablePanel2 = AddGangConsumable(gangConsumableRes);
 			gangConsumablePanel2.ShowEmpty();
 		}
-		if ((bool)RightUIGrid)
+		if (RightUIGrid)
 		{
 			RightUIGrid.cellHeight = 320f;
 			RightUIGrid.repositionNow = true;
 			UIDraggablePanel uIDraggablePanel = NGUITools.FindInParents<UIDraggablePanel>(RightUIGrid.gameObject);
-			if ((bool)uIDraggablePanel)
+			if (uIDraggablePanel)
 			{
 				uIDraggablePanel.ResetPosition();
 			}
@@ -826,7 +826,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 
 	private void ShowGangTopPanel()
 	{
-		if ((bool)GangTopObject)
+		if (GangTopObject)
 		{
 			NGUITools.SetActive(GangTopObject, state: true);
 		}
@@ -834,7 +834,7 @@ public class BuildingMadAlchemist : MonoBehaviour
 
 	private void HideGangTopPanel()
 	{
-		if ((bool)GangTopObject)
+		if (GangTopObject)
 		{
 			NGUITools.SetActive(GangTopObject, state: false);
 		}

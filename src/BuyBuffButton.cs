@@ -215,7 +215,7 @@ public class BuyBuffButton : MonoBehaviour
     {
         NGUITools.SetActive(_bought, true);
         NGUITools.SetActive(_available, false);
-        if ((bool)BuffManager.Instance)
+        if (BuffManager.Instance)
         {
             BuffManager.Instance.AddNewBuff(_buffID);
         }

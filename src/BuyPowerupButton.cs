@@ -21,7 +21,7 @@ public class BuyPowerupButton : UIButton
             this.ParentPanel = transform.parent.parent.gameObject.GetComponent<BuyPowerupPanel>();
         }
         this.Label = base.GetComponentInChildren<UILabel>();
-        if ((bool)this.Label)
+        if (this.Label)
         {
             this.Label.text = Language.Get("UI_BREW", "Text");
         }

@@ -104,7 +104,7 @@ public class GangConsumableIndicatorHandler : MonoBehaviour
             gci.Init(powerUp, name);
         }
 
-        if ((bool)GCDonationIndicator)
+        if (GCDonationIndicator)
         {
             NGUITools.SetActive(GCDonationIndicator, true);
             TweenScale ts = null;

@@ -1221,29 +1221,29 @@ public class GangSearch : BaseTribePanel
 		playerText.text = playerName;
 		playerLevel.text = Language.Get("UI_LVL", "Text").Replace("{X}", GetInt(json, "xplevel").ToString());
 		playerNotoriety.text = GetInt(json, "notoriety").ToString();
-		if ((bool)visitButton)
+		if (visitButton)
 		{
 			UIButton button = visitButton.GetComponent<UIButton>();
 			// Visiting one's own stronghold is disabled. Only other players get the loader data.
 			if (!GameManager.Instance.IsCurrentPlayer(selectedPlayer))
 			{
-				if ((bool)button)
+				if (button)
 				{
 					button.isEnabled = true;
 				}
 				LoadFriendStronghold strongholdLoader = visitButton.GetComponent<LoadFriendStronghold>();
-				if ((bool)strongholdLoader)
+				if (strongholdLoader)
 				{
 					strongholdLoader.SetData(selectedPlayer, playerName, false);
 					strongholdLoader.SetSource(PirateEventCreator.VisitSource.PlayerInfo);
 				}
 			}
-			else if ((bool)button)
+			else if (button)
 			{
 				button.isEnabled = false;
 			}
 		}
-		if ((bool)leaderIcon)
+		if (leaderIcon)
 		{
 			// A missing or empty "leader" shows a half-transparent grey icon. Any unrecognized
 			// leader value falls back to the last portrait.
@@ -1382,13 +1382,13 @@ public class GangSearch : BaseTribePanel
 				}
 			}
 			bool showButtons = !isSelf && isApplicant && canManage;
-			if ((bool)approveButton)
+			if (approveButton)
 			{
 				// Approve is hidden once the gang has more than 50 members. Decline stays
 				// available so applications can still be cleared.
 				NGUITools.SetActive(approveButton, showButtons && !(memberCount > 50));
 			}
-			if ((bool)declineButton)
+			if (declineButton)
 			{
 				NGUITools.SetActive(declineButton, showButtons);
 			}

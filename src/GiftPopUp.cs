@@ -178,7 +178,7 @@ public class GiftPopUp : MonoBehaviour
         }
 
         JALROTIA_JSONObject json = new JALROTIA_JSONObject(data, -2, false, false);
-        if ((bool)json && json.HasField("available"))
+        if (json && json.HasField("available"))
         {
             // Only the string "1" enables gifting back. A missing field or unparsable reply leaves
             // _canGiftBack false, so the button is greyed only when the field is present, but

@@ -481,7 +481,7 @@ public class LeaderSkillUseButton : Item
 			RaidManager.Instance.BulletTime(false);
 			SquadManager.Instance.cancelTouch = false;
 			SquadManager.Instance.m_bIgnoreRelease = false;
-			if ((bool)Item.referencePlane)
+			if (Item.referencePlane)
 			{
 				Item.referencePlane.SetActive(false);
 			}
@@ -518,7 +518,7 @@ public class LeaderSkillUseButton : Item
 	private void StopTracking(GameObject obj)
 	{
 		this.m_Leader = SquadManager.Instance.GetLeader();
-		if ((bool)this.m_Leader)
+		if (this.m_Leader)
 		{
 			this.m_Leader.HideSpecialRange();
 		}
@@ -546,7 +546,7 @@ public class LeaderSkillUseButton : Item
 		// The release point is snapped to the ground so the distance check and the effect use
 		// ground height.
 		ToolKit.DropToGround(ref hitPointOnRelease);
-		if ((bool)this.m_Leader)
+		if (this.m_Leader)
 		{
 			float num = (this.m_Leader.transform.position - hitPointOnRelease).magnitude;
 			Debug.LogWarning(this.m_ActiveTalent + " " + this.m_Leader.unitType, null);
@@ -561,7 +561,7 @@ public class LeaderSkillUseButton : Item
 				{
 					ReplayManager.Instance.RecordEvent(new LeaderSpecialAttackEvent(this.m_Leader.gameObject, hitPointOnRelease, this.leaderTalentValues));
 				}
-				if ((bool)this._activeTalentEffect)
+				if (this._activeTalentEffect)
 				{
 					this._activeTalentEffect.ActualAction(this.m_Leader.cachedGameObject, hitPointOnRelease, this.leaderTalentValues);
 				}

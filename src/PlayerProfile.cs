@@ -276,7 +276,7 @@ public class PlayerProfile : BaseTribePanel
 	private void UpdatePlayerInviteButton()
 	{
 		NGUITools.SetActive(playerInviteButton, false);
-		if ((bool)GameManager.Instance && (bool)NetworkManager.Instance && !string.IsNullOrEmpty(GameManager.Instance.TribeId))
+		if (GameManager.Instance && NetworkManager.Instance && !string.IsNullOrEmpty(GameManager.Instance.TribeId))
 		{
 			if (myRole != TribeRole.LEADER && myRole != TribeRole.OFFICER && myGangMembersCount <= 50)
 			{
@@ -366,7 +366,7 @@ public class PlayerProfile : BaseTribePanel
 		// anchor chosen the first time.
 		if (mainRudderScript != null && !mainRudderInitDone)
 		{
-			if ((bool)mainRudderPosition)
+			if (mainRudderPosition)
 			{
 				mainRudderScript.Init(mainRudderPosition);
 			}
@@ -377,20 +377,20 @@ public class PlayerProfile : BaseTribePanel
 			mainRudderInitDone = true;
 		}
 		SetRudder(true);
-		if ((bool)hiddableGroup)
+		if (hiddableGroup)
 		{
 			NGUITools.SetActive(hiddableGroup, false);
 			NGUITools.SetActive(noAlligienceTxt.gameObject, true);
 		}
-		if ((bool)playerTribe)
+		if (playerTribe)
 		{
 			NGUITools.SetActive(playerTribe, false);
 		}
-		if ((bool)playerClanName)
+		if (playerClanName)
 		{
 			playerClanName.text = string.Empty;
 		}
-		if ((bool)_changePlayerName)
+		if (_changePlayerName)
 		{
 			NGUITools.SetActive(_changePlayerName, false);
 		}
@@ -428,7 +428,7 @@ public class PlayerProfile : BaseTribePanel
 				}
 				// The XPNext > 0 guard keeps max level, where XPNext is not positive, out of the
 				// width calculation.
-				if ((bool)XPBar && GameManager.Instance.XPNext > 0)
+				if (XPBar && GameManager.Instance.XPNext > 0)
 				{
 					// The full bar width is captured from the prefab the first time, because later
 					// widths are overwritten by the scaled value. A width of zero is read as not
@@ -448,7 +448,7 @@ public class PlayerProfile : BaseTribePanel
 					}
 				}
 			}
-			if ((bool)_changePlayerName)
+			if (_changePlayerName)
 			{
 				NGUITools.SetActive(_changePlayerName, true);
 			}
@@ -464,7 +464,7 @@ public class PlayerProfile : BaseTribePanel
 				removeFriendScript.init(playerId);
 			}
 		}
-		if ((bool)playerInviteButton)
+		if (playerInviteButton)
 		{
 			NGUITools.SetActive(playerInviteButton, false);
 		}
@@ -510,9 +510,9 @@ public class PlayerProfile : BaseTribePanel
 		NetworkManager.Instance.SecureRequest(new GetPlayerInfoRequest(playerId, true, OnPlayerReceived));
 		// Only in-game friends can be removed from here. Facebook, Game Center and unknown
 		// friendships hide the remove button, overriding the friend check above.
-		if ((bool)removeFriendScript)
+		if (removeFriendScript)
 		{
-			if ((bool)GameManager.Instance)
+			if (GameManager.Instance)
 			{
 				switch (GameManager.Instance.GetFriendInfo(playerId).friendType)
 				{
@@ -543,7 +543,7 @@ public class PlayerProfile : BaseTribePanel
 		{
 			MSGButtonIcon.color = color;
 		}
-		if ((bool)MSGButtonBack)
+		if (MSGButtonBack)
 		{
 			MSGButtonBack.color = color;
 		}
@@ -592,10 +592,10 @@ public class PlayerProfile : BaseTribePanel
 	private void OnMyTribeReceived(string data)
 	{
 		JALROTIA_JSONObject json = new JALROTIA_JSONObject(data);
-		if ((bool)json && json.HasField("members"))
+		if (json && json.HasField("members"))
 		{
 			JALROTIA_JSONObject me = Enumerable.First(json["members"].list, (JALROTIA_JSONObject m) => m.HasField("id") && m["id"].str == GameManager.Instance.PlayerId);
-			if ((bool)me && me.HasField("role"))
+			if (me && me.HasField("role"))
 			{
 				myRole = (TribeRole)Enum.Parse(typeof(TribeRole), me["role"].str);
 				UpdatePlayerInviteButton();
@@ -623,13 +623,13 @@ public class PlayerProfile : BaseTribePanel
 				// In every other case the OpenTribeInfo component is removed, so Back just closes.
 				if (GUIManager.Instance.previousPanel != 0 && fromGangProfile)
 				{
-					if ((bool)tribeInfo && !string.IsNullOrEmpty(playerTribeID))
+					if (tribeInfo && !string.IsNullOrEmpty(playerTribeID))
 					{
 						tribeInfo.TribeId = playerTribeID;
 						playerBackButton.GetComponent<CloseButton>().enabled = false;
 					}
 				}
-				else if ((bool)tribeInfo)
+				else if (tribeInfo)
 				{
 					UnityEngine.Object.Destroy(tribeInfo);
 				}
@@ -656,23 +656,23 @@ public class PlayerProfile : BaseTribePanel
 			{
 				playerNotoriety.text = GetInt(json, "notoriety").ToString();
 			}
-			if ((bool)enterButton)
+			if (enterButton)
 			{
 				UIButton enterUIButton = enterButton.GetComponent<UIButton>();
 				if (!GameManager.Instance.IsCurrentPlayer(selectedPlayer))
 				{
-					if ((bool)enterUIButton)
+					if (enterUIButton)
 					{
 						enterUIButton.isEnabled = true;
 					}
 					LoadFriendStronghold loadStronghold = enterButton.GetComponent<LoadFriendStronghold>();
-					if ((bool)loadStronghold)
+					if (loadStronghold)
 					{
 						loadStronghold.SetData(selectedPlayer, playerName);
 						loadStronghold.SetSource(PirateEventCreator.VisitSource.PlayerInfo);
 					}
 				}
-				else if ((bool)enterUIButton)
+				else if (enterUIButton)
 				{
 					enterUIButton.isEnabled = false;
 				}
@@ -691,7 +691,7 @@ public class PlayerProfile : BaseTribePanel
 			if (!isSelf)
 			{
 				JALROTIA_JSONObject leaderField = json.GetField("leader");
-				if ((bool)leaderField && leaderField.IsString)
+				if (leaderField && leaderField.IsString)
 				{
 					UnitTypes leaderType = UnitTypes.NONE;
 					if (ToolKit.TryParseEnum(ref leaderType, leaderField.str))
@@ -867,7 +867,7 @@ public class PlayerProfile : BaseTribePanel
 		}
 		string tribeId = GetString(json, "_id");
 		OpenTribeInfo openTribeInfo = null;
-		if ((bool)playerTribe)
+		if (playerTribe)
 		{
 			NGUITools.SetActive(playerTribe, true);
 			openTribeInfo = playerTribe.GetComponent<OpenTribeInfo>();
@@ -912,7 +912,7 @@ public class PlayerProfile : BaseTribePanel
 		memberCountLabel.text = playerGangMembersCount + " / 50";
 		notorietyAmountLabel.text = tribeNotoriety.ToString();
 		playerRankLabel.text = Language.Get(selectedRole.ToString());
-		if ((bool)playerInviteButton)
+		if (playerInviteButton)
 		{
 			NGUITools.SetActive(playerInviteButton, false);
 		}
@@ -925,10 +925,10 @@ public class PlayerProfile : BaseTribePanel
 		// arithmetic assumes adjacent enum values are neighbouring ranks.
 		if (GameManager.Instance != null && tribeId == GameManager.Instance.TribeId && !isSelf)
 		{
-			if ((bool)promoteButton)
+			if (promoteButton)
 			{
 				bool canPromote = CanPromote(myRole, selectedRole);
-				if (canPromote && (bool)promoteScript)
+				if (canPromote && promoteScript)
 				{
 					promoteScript.ParentPanel = this;
 					promoteScript.PlayerId = selectedPlayer;
@@ -936,10 +936,10 @@ public class PlayerProfile : BaseTribePanel
 					promoteScript.nextRank = selectedRole + 1;
 				}
 			}
-			if ((bool)demoteButton)
+			if (demoteButton)
 			{
 				bool canDemote = CanDemote(myRole, selectedRole);
-				if (canDemote && (bool)demoteScript)
+				if (canDemote && demoteScript)
 				{
 					demoteScript.ParentPanel = this;
 					demoteScript.PlayerId = selectedPlayer;
@@ -947,11 +947,11 @@ public class PlayerProfile : BaseTribePanel
 					demoteScript.nextRank = (selectedRole - 1).ToString();
 				}
 			}
-			if ((bool)kickButton)
+			if (kickButton)
 			{
 				bool canKick = CanKick(myRole, selectedRole);
 				NGUITools.SetActive(kickButton, canKick);
-				if (canKick && (bool)kickScript)
+				if (canKick && kickScript)
 				{
 					kickScript.ParentPanel = this;
 					kickScript.PlayerId = selectedPlayer;
@@ -961,15 +961,15 @@ public class PlayerProfile : BaseTribePanel
 		}
 		if (tribeId != GameManager.Instance.TribeId || isSelf)
 		{
-			if ((bool)promoteButton)
+			if (promoteButton)
 			{
 				NGUITools.SetActive(promoteButton, false);
 			}
-			if ((bool)demoteButton)
+			if (demoteButton)
 			{
 				NGUITools.SetActive(demoteButton, false);
 			}
-			if ((bool)kickButton)
+			if (kickButton)
 			{
 				NGUITools.SetActive(kickButton, false);
 			}
@@ -994,7 +994,7 @@ public class PlayerProfile : BaseTribePanel
 
 	internal void SetRudder(bool visible)
 	{
-		if ((bool)mainRudderScript)
+		if (mainRudderScript)
 		{
 			mainRudderScript.SetActive(visible, -10);
 		}
@@ -1076,10 +1076,10 @@ public class PlayerProfile : BaseTribePanel
 			string title = Language.Get("INVITE_SEND_TITLE");
 			string inviteText = Language.Get("INVITE_SEND_TEXT").Replace("{X}", InvitedPlayerName).Replace("{Y}", ownTribeName);
 			string btnText = Language.Get("INVITE_SEND_BUTTON");
-			if ((bool)playerInviteButton)
+			if (playerInviteButton)
 			{
 				InviteMessage inviteMessage = playerInviteButton.GetComponent<InviteMessage>();
-				if ((bool)inviteMessage)
+				if (inviteMessage)
 				{
 					PirateEventCreator.GangAction(PirateEventCreator.GangActionType.Invite, tribeId);
 					inviteMessage.title = title;
@@ -1103,10 +1103,10 @@ public class PlayerProfile : BaseTribePanel
 			string title2 = Language.Get("INVITE_NOT_ENOUGH_NOTORIETY_TITLE");
 			string notEnoughText = Language.Get("INVITE_NOT_ENOUGH_NOTORIETY_TEXT").Replace("{X}", InvitedPlayerName);
 			string btnText2 = Language.Get("INVITE_NOT_ENOUGH_NOTORIETY_BUTTON");
-			if ((bool)playerInviteButton)
+			if (playerInviteButton)
 			{
 				InviteMessage notEnoughMessage = playerInviteButton.GetComponent<InviteMessage>();
-				if ((bool)notEnoughMessage)
+				if (notEnoughMessage)
 				{
 					notEnoughMessage.title = title2;
 					notEnoughMessage.text = notEnoughText;
@@ -1140,7 +1140,7 @@ public class PlayerProfile : BaseTribePanel
 
 	private void SendMSG(GameObject o)
 	{
-		if ((bool)GUIManager.Instance)
+		if (GUIManager.Instance)
 		{
 			if (!_canSenMessage)
 			{
@@ -1156,7 +1156,7 @@ public class PlayerProfile : BaseTribePanel
 
 	internal void GiftClicked(GameObject o)
 	{
-		if ((bool)GUIManager.Instance && GameManager.Instance != null && selectedPlayer != GameManager.Instance.PlayerId)
+		if (GUIManager.Instance && GameManager.Instance != null && selectedPlayer != GameManager.Instance.PlayerId)
 		{
 			GUIManager.Instance.ShowSendGiftDialog(selectedPlayer);
 		}

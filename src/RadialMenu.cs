@@ -52,19 +52,19 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     private void Awake()
     {
         RadialMenu.current = this;
-        if ((bool) this.cancelButton)
+        if (this.cancelButton)
         {
             UIEventListener.Get(this.cancelButton).onClick += this.OnCancelClicked;
         }
-        if ((bool) this.barIcon)
+        if (this.barIcon)
         {
             UIEventListener.Get(this.barIcon).onClick += this.OpenCardGame;
         }
-        if ((bool) this.TavernUnits && this.TavernUnits.activeInHierarchy)
+        if (this.TavernUnits && this.TavernUnits.activeInHierarchy)
         {
             NGUITools.SetActive(this.TavernUnits, false);
         }
-        if ((bool) this.adButton)
+        if (this.adButton)
         {
             NGUITools.SetActive(this.adButton, false);
         }
@@ -114,7 +114,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         RadialMenu.current = null;
         // If the menu is destroyed without Close, the building's bars are restored here instead,
         // so they come back only once.
-        if (!this.closed && (bool) this._building)
+        if (!this.closed && this._building)
         {
             this._building.SetConstructionBarVisible(true);
             this._building.SetTrainingBarVisible(true);
@@ -122,15 +122,15 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             this._building.CloseRadialMenu();
         }
         AdController._radialMenu = null;
-        if ((bool) this.cancelButton)
+        if (this.cancelButton)
         {
             UIEventListener.Get(this.cancelButton).onClick -= this.OnCancelClicked;
         }
-        if ((bool) this.barIcon)
+        if (this.barIcon)
         {
             UIEventListener.Get(this.barIcon).onClick -= this.OpenCardGame;
         }
-        if ((bool) QualitySetter.Instance && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.DeviceScreenSize.SMALL && (bool) this.transform.parent)
+        if (QualitySetter.Instance && QualitySetter.Instance.GetDeviceScreenSize() == QualitySetter.DeviceScreenSize.SMALL && this.transform.parent)
         {
             GameObject.Destroy(this.transform.parent.gameObject);
         }
@@ -143,7 +143,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         this._building = building;
         FinishConstruction component = base.GetComponentInChildren<FinishConstruction>();
-        if ((bool) component)
+        if (component)
         {
             component._building = this._building;
         }
@@ -152,7 +152,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     public void Initialize()
     {
-        if ((bool) this.timeTitleLabel && this.timeTitleLabel.cachedGameObject.activeInHierarchy)
+        if (this.timeTitleLabel && this.timeTitleLabel.cachedGameObject.activeInHierarchy)
         {
             NGUITools.SetActive(this.timeTitleLabel.cachedGameObject, false);
         }
@@ -205,7 +205,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                 this.levelLabel.text = Language.Get("LEVEL_X", "Buildings").Replace("{X}", this._building.Level.ToString());
             }
         }
-        if ((bool) this.cancelButton)
+        if (this.cancelButton)
         {
             if (GameManager.Instance != null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
@@ -233,7 +233,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitTavernUnits()
     {
-        if ((bool) this.TavernUnits)
+        if (this.TavernUnits)
         {
             if (this._building != (UnityEngine.Object) null && BuildingManager.IsTavern(this._building.buildingType) && GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
@@ -285,7 +285,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitInfoButton()
     {
-        if ((bool) this.infoButton)
+        if (this.infoButton)
         {
             if (GameManager.Instance != (UnityEngine.Object) null && GameManager.Instance.CurrentLevel != null && GameManager.Instance.CurrentLevel.LevelType == LevelType.PLAYER_STRONGHOLD)
             {
@@ -339,7 +339,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                     }
                     component3.EnableInfoButton(bool2);
                 }
-                if (this._building.buildingType == eBuildingType.BUFF_SHOP && (bool) this.veteranHallButton)
+                if (this._building.buildingType == eBuildingType.BUFF_SHOP && this.veteranHallButton)
                 {
                     bool2 = !this._building.m_bConstructing;
                     this.veteranHallButton.GetComponent<OpenBuildingInfo>().EnableInfoButton(bool2);
@@ -363,7 +363,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
             var component = this.info2Button.GetComponentInChildren<UISprite>();
 
-            if ((bool) component)
+            if (component)
             {
                 switch (this._building.buildingType)
                 {
@@ -393,7 +393,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                         break;
                 }
             }
-            if ((bool) this.buffs)
+            if (this.buffs)
             {
                 NGUITools.SetActive(this.buffs.gameObject, false);
             }
@@ -404,7 +404,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             NGUITools.SetActive(this.specialShopButton, false);
             NGUITools.SetActive(this.veteranHallButton, false);
             NGUITools.SetActive(this.info2Button, false);
-            if ((bool) this.buffs)
+            if (this.buffs)
             {
                 NGUITools.SetActive(this.buffs.gameObject, BuildingManager.IsBuffShop(this._building.buildingType));
             }
@@ -415,7 +415,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             NGUITools.SetActive(this.specialShopButton, false);
             NGUITools.SetActive(this.veteranHallButton, false);
             NGUITools.SetActive(this.info2Button, false);
-            if ((bool) this.buffs)
+            if (this.buffs)
             {
                 NGUITools.SetActive(this.buffs.gameObject, false);
             }
@@ -496,7 +496,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                 if (this._building.Data != null && this._building.Data.ActiveRaidMission != null)
                 {
                     this.upgradeBtnBG.color = Color.gray;
-                    if ((bool) component1)
+                    if (component1)
                     {
                         component1.isEnabled = true;
                     }
@@ -518,7 +518,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                     // with a pulsing "free" label. A TweenScale is added only the first time this runs.
                     if (valueGold < 1 && valueRum < 1 && valueSkulls < 1)
                     {
-                        if ((bool) this.upgradePriceLabel)
+                        if (this.upgradePriceLabel)
                         {
                             this.upgradePriceLabel.text = Language.Get("LEADER_SELECT_FREE", "Text");
                             TweenScale tweenScale = this.upgradePriceLabel.cachedGameObject.GetComponent<TweenScale>();
@@ -535,49 +535,49 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                                 tweenScale.PlayForward();
                             }
                         }
-                        if ((bool) this.upgradeIcon)
+                        if (this.upgradeIcon)
                         {
                             NGUITools.SetActive(this.upgradeIcon.gameObject, false);
                         }
-                        if ((bool) this.upgradePriceLabel_2)
+                        if (this.upgradePriceLabel_2)
                         {
                             NGUITools.SetActive(this.upgradePriceLabel_2.gameObject, false);
                         }
-                        if ((bool) this.upgradeIcon_2)
+                        if (this.upgradeIcon_2)
                         {
                             NGUITools.SetActive(this.upgradeIcon_2.gameObject, false);
                         }
                     }
                     else if (valueSkulls > 0)
                     {
-                        if ((bool) this.upgradePriceLabel)
+                        if (this.upgradePriceLabel)
                         {
                             stringBuilder.Length = 0;
                             stringBuilder.Append(NumberFormat.ToThousandFormat(valueSkulls));
                             this.upgradePriceLabel.text = stringBuilder.ToString();
                         }
-                        if ((bool) this.upgradeIcon)
+                        if (this.upgradeIcon)
                         {
                             this.upgradeIcon.spriteName = "Skulls_128px";
                         }
-                        if ((bool) this.upgradePriceLabel_2)
+                        if (this.upgradePriceLabel_2)
                         {
                             NGUITools.SetActive(this.upgradePriceLabel_2.gameObject, false);
                         }
-                        if ((bool) this.upgradeIcon_2)
+                        if (this.upgradeIcon_2)
                         {
                             NGUITools.SetActive(this.upgradeIcon_2.gameObject, false);
                         }
                     }
                     else if (valueRum > 0)
                     {
-                        if ((bool) this.upgradePriceLabel)
+                        if (this.upgradePriceLabel)
                         {
                             stringBuilder.Length = 0;
                             stringBuilder.Append(NumberFormat.ToThousandFormat(valueRum));
                             this.upgradePriceLabel.text = stringBuilder.ToString();
                         }
-                        if ((bool) this.upgradeIcon)
+                        if (this.upgradeIcon)
                         {
                             this.upgradeIcon.spriteName = "Rum_128px";
                         }
@@ -586,22 +586,22 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                         {
                             stringBuilder.Length = 0;
                             stringBuilder.Append(NumberFormat.ToThousandFormat(valueGold));
-                            if ((bool) this.upgradePriceLabel_2)
+                            if (this.upgradePriceLabel_2)
                             {
                                 this.upgradePriceLabel_2.text = stringBuilder.ToString();
                             }
-                            if ((bool) this.upgradeIcon_2)
+                            if (this.upgradeIcon_2)
                             {
                                 this.upgradeIcon_2.spriteName = "Gold_128px";
                             }
                         }
                         else
                         {
-                            if ((bool) this.upgradePriceLabel_2)
+                            if (this.upgradePriceLabel_2)
                             {
                                 NGUITools.SetActive(this.upgradePriceLabel_2.gameObject, false);
                             }
-                            if ((bool) this.upgradeIcon_2)
+                            if (this.upgradeIcon_2)
                             {
                                 NGUITools.SetActive(this.upgradeIcon_2.gameObject, false);
                             }
@@ -611,24 +611,24 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                     {
                         stringBuilder.Length = 0;
                         stringBuilder.Append(NumberFormat.ToThousandFormat(valueGold));
-                        if ((bool) this.upgradePriceLabel)
+                        if (this.upgradePriceLabel)
                         {
                             this.upgradePriceLabel.text = stringBuilder.ToString();
                         }
-                        if ((bool) this.upgradeIcon)
+                        if (this.upgradeIcon)
                         {
                             this.upgradeIcon.spriteName = "Gold_128px";
                         }
-                        if ((bool) this.upgradePriceLabel_2)
+                        if (this.upgradePriceLabel_2)
                         {
                             NGUITools.SetActive(this.upgradePriceLabel_2.gameObject, false);
                         }
-                        if ((bool) this.upgradeIcon_2)
+                        if (this.upgradeIcon_2)
                         {
                             NGUITools.SetActive(this.upgradeIcon_2.gameObject, false);
                         }
                     }
-                    if ((bool) component1)
+                    if (component1)
                     {
                         // While an upgrade is running, the button stays visible but is disabled.
                         bool isEnabled = !this._building.Upgrading;
@@ -646,11 +646,11 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     private void InitProgressBar()
     {
-        if (!(bool) this.bar)
+        if (!this.bar)
         {
             return;
         }
-        if (!(bool) this.barLabel || !(bool) this.barFill)
+        if (!this.barLabel || !this.barFill)
         {
             NGUITools.SetActive(this.bar, false);
             NGUITools.SetActive(this.finishButton, false);
@@ -731,13 +731,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         while (this._building.Upgrading)
         {
-            if ((bool) this.upgradeButton)
+            if (this.upgradeButton)
             {
                 NGUITools.SetActive(this.upgradeButton, false);
             }
             NGUITools.SetActive(this.bar, true);
             NGUITools.SetActive(this.finishButton, true);
-            if ((bool) this.cancelButton)
+            if (this.cancelButton)
             {
                 if (TutorialsManager.Instance != (UnityEngine.Object) null)
                 {
@@ -786,7 +786,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             var fTimeTotal = (float) this.timeTotal.TotalSeconds;
             var perCent = Mathf.Clamp01(1f - Mathf.Max(fTimeLeft, 0f) / fTimeTotal);
             this.SetBar(perCent);
-            if ((bool) this.barLabel)
+            if (this.barLabel)
             {
                 this.barLabel.text = ToolKit.GetTimeAsString(timeLeftTotal);
             }
@@ -803,7 +803,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         {
             NGUITools.SetActive(this.bar, true);
             NGUITools.SetActive(this.finishButton, true);
-            if ((bool) this.cancelButton && TutorialsManager.Instance != (UnityEngine.Object) null)
+            if (this.cancelButton && TutorialsManager.Instance != (UnityEngine.Object) null)
             {
                 NGUITools.SetActive(this.cancelButton, !(TutorialsManager.Instance.AnyMainTutorialsLeftToDo() || TutorialsManager.Instance.GetCurrentRunningTutorial() == TutorialsManager.Tutorial.TipBlacksmith));
             }
@@ -814,7 +814,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             // needed for the next level. With 30 min left of 120 the bar is 0.75 full.
             var percent = Mathf.Clamp01(1f - Mathf.Max(remainingMins, 0f) / totalMins);
             this.SetBar(percent);
-            if ((bool) this.barLabel)
+            if (this.barLabel)
             {
                 this.barLabel.text = ToolKit.GetTimeAsString(duration);
             }
@@ -866,15 +866,15 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             }
             if (GameManager.Instance.IsCardGameEnabled() && GameManager.Instance.HasDraws())
             {
-                if ((bool) this.barFill)
+                if (this.barFill)
                 {
                     this.SetBar(1f);
                 }
-                if ((bool) this.barLabel)
+                if (this.barLabel)
                 {
                     this.barLabel.text = string.Empty;
                 }
-                if ((bool) this.cardSprite)
+                if (this.cardSprite)
                 {
                     this.cardSprite.color = Color.white;
                 }
@@ -896,11 +896,11 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                 // 86400 is the number of seconds in a day, so the bar fills as the day passes.
                 // With 8h 40m left the bar is about 0.64 full.
                 this.SetBar(Mathf.Clamp(1f - Mathf.Max(fTimeLeft, 0f) / 86400f, 0f, 1f));
-                if ((bool) this.barLabel)
+                if (this.barLabel)
                 {
                     this.barLabel.text = ToolKit.GetTimeAsString(timeLeft);
                 }
-                if ((bool) this.cardSprite)
+                if (this.cardSprite)
                 {
                     this.cardSprite.color = Color.grey;
                 }
@@ -928,7 +928,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         {
             NGUITools.SetActive(this.bar, true);
             NGUITools.SetActive(this.finishButton, true);
-            if ((bool) this.cancelButton && TutorialsManager.Instance != (UnityEngine.Object) null)
+            if (this.cancelButton && TutorialsManager.Instance != (UnityEngine.Object) null)
             {
                 NGUITools.SetActive(this.cancelButton, false);
             }
@@ -943,7 +943,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                 percent = Mathf.Clamp01(1f - Mathf.Max(remainingSecs, 0f) / totalSecs);
             }
             this.SetBar(percent);
-            if ((bool) this.barLabel)
+            if (this.barLabel)
             {
                 this.barLabel.text = ToolKit.GetTimeAsString(duration);
             }
@@ -988,7 +988,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             // hour, minute or second count differs from the one last shown in TBUpdateCheck.
             if (this.firstDisplay || Math.Abs(dDiff) >= 1.0)
             {
-                if ((bool) this.barLabel)
+                if (this.barLabel)
                 {
                     this.barLabel.text = ToolKit.GetTimeAsString(timeLeftTotal);
                 }
@@ -1013,7 +1013,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     {
         // This flag tells OnDestroy that the building bars were already restored.
         this.closed = true;
-        if ((bool) this._building)
+        if (this._building)
         {
             this._building.SetConstructionBarVisible(true);
             this._building.SetTrainingBarVisible(true);
@@ -1087,25 +1087,25 @@ public class RadialMenu : UnityEngine.MonoBehaviour
     private void SetUnit(UnitTypes type, GameObject buttonObject, bool available)
     {
         var component = buttonObject.GetComponent<TrainUnit>();
-        if ((bool) component)
+        if (component)
         {
             component.type = type;
-            if ((bool) component.unitImage)
+            if (component.unitImage)
             {
                 component.unitImage.spriteName = UnitManager.Instance.GetRadialUnitSprite(type);
                 component.unitImage.color = !available ? Color.gray : Color.white;
             }
-            if ((bool) component.priceLabel)
+            if (component.priceLabel)
             {
                 NGUITools.SetActive(component.priceLabel.gameObject, available);
             }
-            if ((bool) component.currencyIcon)
+            if (component.currencyIcon)
             {
                 NGUITools.SetActive(component.currencyIcon.gameObject, available);
             }
         }
         var component2 = buttonObject.GetComponent<UIButton>();
-        if ((bool) component2)
+        if (component2)
         {
             component2.isEnabled = true;
         }
@@ -1140,7 +1140,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         this.timeTotal = BuildingManager.mainBarracks.Data.GetTotalQueueTime();
         // Training starts only when the bar is hidden, so two training coroutines are not started
         // on the same bar.
-        if (!(bool) this.bar || this.bar.activeSelf)
+        if (!this.bar || this.bar.activeSelf)
         {
             return;
         }
@@ -1157,15 +1157,15 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     internal void SetUpgradeInfoVisible(bool p)
     {
-        if ((bool) this.unitButton1)
+        if (this.unitButton1)
         {
             NGUITools.SetActive(this.unitButton1, !p);
         }
-        if ((bool) this.unitButton2)
+        if (this.unitButton2)
         {
             NGUITools.SetActive(this.unitButton2, !p);
         }
-        if ((bool) this.unitButton3)
+        if (this.unitButton3)
         {
             NGUITools.SetActive(this.unitButton3, !p);
         }
@@ -1173,7 +1173,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         // screen.
         foreach (var current in this.upgradeInfos)
         {
-            if ((bool) current)
+            if (current)
             {
                 NGUITools.SetActive(current.CachedGameObject, false);
             }
@@ -1232,10 +1232,10 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             // index is one past the last filled slot. The background's bottom is anchored to that
             // slot's icon or label, half its height lower.
             var upgradeInfoObject = this.upgradeInfos[index - 1];
-            if ((bool) this.upgradeBG && (bool) upgradeInfoObject)
+            if (this.upgradeBG && upgradeInfoObject)
             {
                 var transform = (!(upgradeInfoObject.CurrencyIcon != (UnityEngine.Object) null)) ? ((!(upgradeInfoObject.PriceLabel != (UnityEngine.Object) null)) ? null : upgradeInfoObject.PriceLabel.transform) : upgradeInfoObject.CurrencyIcon.transform;
-                if ((bool) upgradeInfoObject.CurrencyIcon && (bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.CurrencyIcon && upgradeInfoObject.PriceLabel)
                 {
                     int height = (!(upgradeInfoObject.CurrencyIcon != (UnityEngine.Object) null)) ? ((!(upgradeInfoObject.PriceLabel != (UnityEngine.Object) null)) ? 0 : upgradeInfoObject.PriceLabel.height) : upgradeInfoObject.CurrencyIcon.height;
                     this.upgradeBG.bottomAnchor.target = transform;
@@ -1245,7 +1245,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
                     this.upgradeBG.UpdateAnchors();
                 }
             }
-            if ((bool) this.upgradeLabel)
+            if (this.upgradeLabel)
             {
                 this.upgradeLabel.text = Language.Get("NEXT_LEVEL_X", "Buildings").Replace("{X}", (this._building.Level + 1).ToString());
             }
@@ -1278,13 +1278,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             {
                 index++;
                 NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-                if ((bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.PriceLabel)
                 {
                     upgradeInfoObject.PriceLabel.text = Language.Get("MANSION_UPGRADE_01", "Buildings").Replace("{X}", count.ToString());
                     upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                     upgradeInfoObject.PriceLabel.fontSize = 64;
                 }
-                if ((bool) upgradeInfoObject.CurrencyIcon)
+                if (upgradeInfoObject.CurrencyIcon)
                 {
                     NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, false);
                 }
@@ -1307,13 +1307,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             {
                 index++;
                 NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-                if ((bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.PriceLabel)
                 {
                     upgradeInfoObject.PriceLabel.text = Language.Get("BARRACKS_UPGRADE_01", "Buildings");
                     upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                     upgradeInfoObject.PriceLabel.fontSize = 64;
                 }
-                if ((bool) upgradeInfoObject.CurrencyIcon)
+                if (upgradeInfoObject.CurrencyIcon)
                 {
                     NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, true);
                     upgradeInfoObject.CurrencyIcon.spriteName = UnitManager.Instance.GetRadialUnitSprite(list2[0]);
@@ -1328,13 +1328,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             {
                 index++;
                 NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-                if ((bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.PriceLabel)
                 {
                     upgradeInfoObject.PriceLabel.text = Language.Get("MAD_ALCHEMIST_UPGRADE_01", "Buildings");
                     upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                     upgradeInfoObject.PriceLabel.fontSize = 64;
                 }
-                if ((bool) upgradeInfoObject.CurrencyIcon)
+                if (upgradeInfoObject.CurrencyIcon)
                 {
                     NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, false);
                 }
@@ -1347,13 +1347,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             {
                 index++;
                 NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-                if ((bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.PriceLabel)
                 {
                     upgradeInfoObject.PriceLabel.text = Language.Get("BLACKSMITH_UPGRADE_01", "Buildings");
                     upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                     upgradeInfoObject.PriceLabel.fontSize = 64;
                 }
-                if ((bool) upgradeInfoObject.CurrencyIcon)
+                if (upgradeInfoObject.CurrencyIcon)
                 {
                     NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, false);
                 }
@@ -1366,13 +1366,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             {
                 index++;
                 NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-                if ((bool) upgradeInfoObject.PriceLabel)
+                if (upgradeInfoObject.PriceLabel)
                 {
                     upgradeInfoObject.PriceLabel.text = Language.Get("RAID_CAMP_UPGRADE_01", "Buildings");
                     upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                     upgradeInfoObject.PriceLabel.fontSize = 64;
                 }
-                if ((bool) upgradeInfoObject.CurrencyIcon)
+                if (upgradeInfoObject.CurrencyIcon)
                 {
                     NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, false);
                 }
@@ -1383,13 +1383,13 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             // The carpenter always adds an unlock line, whatever the level.
             index++;
             NGUITools.SetActive(upgradeInfoObject.CachedGameObject, true);
-            if ((bool) upgradeInfoObject.PriceLabel)
+            if (upgradeInfoObject.PriceLabel)
             {
                 upgradeInfoObject.PriceLabel.text = Language.Get("CARPENTER_UPGRADE_01", "Buildings");
                 upgradeInfoObject.PriceLabel.color = new Color(0.95294118f, 0.99607843f, 0.29019608f);
                 upgradeInfoObject.PriceLabel.fontSize = 48;
             }
-            if ((bool) upgradeInfoObject.CurrencyIcon)
+            if (upgradeInfoObject.CurrencyIcon)
             {
                 NGUITools.SetActive(upgradeInfoObject.CurrencyIcon.gameObject, false);
             }
@@ -1418,7 +1418,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             index++;
         }
         NGUITools.SetActive(upgradeInfoObject.CachedGameObject, upgradeValue > 0);
-        if ((bool) upgradeInfoObject.PriceLabel)
+        if (upgradeInfoObject.PriceLabel)
         {
             if (type == UpgradeValueType.RumProduction || type == UpgradeValueType.GoldProduction)
             {
@@ -1431,7 +1431,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             upgradeInfoObject.PriceLabel.fontSize = 57;
             upgradeInfoObject.PriceLabel.color = new Color(0.50980395f, 0.9843137f, 0.12156863f);
         }
-        if ((bool) upgradeInfoObject.CurrencyIcon)
+        if (upgradeInfoObject.CurrencyIcon)
         {
             upgradeInfoObject.CurrencyIcon.width = width;
             upgradeInfoObject.CurrencyIcon.height = height;
@@ -1540,7 +1540,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
 
     internal void ShowUpgradeTime(bool visible)
     {
-        if ((bool) this.cancelButton)
+        if (this.cancelButton)
         {
             NGUITools.SetActive(this.cancelButton, false);
         }
@@ -1549,7 +1549,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             NGUITools.SetActive(this.timeTitleLabel.gameObject, visible);
             this.timeTitleLabel.text = Language.Get("UI_TIME", "Text");
         }
-        if ((bool) this.bar)
+        if (this.bar)
         {
             NGUITools.SetActive(this.bar, visible);
         }
@@ -1557,7 +1557,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         {
             return;
         }
-        if ((bool) this.barLabel)
+        if (this.barLabel)
         {
             BuildingLevel buildingLevelDataFor = BuildingManager.Instance.GetBuildingLevelDataFor(this._building.buildingType, this._building.Level + 1);
             if (buildingLevelDataFor != null)
@@ -1701,7 +1701,7 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             return;
         }
         var populationCap = BuildingManager.Instance.GetPopulationCap();
-        if ((bool) this.ExtraLabel)
+        if (this.ExtraLabel)
         {
             this.ExtraLabel.text = BuildingManager.mainBarracks.Data.GetUnitQueueCount() + "/" + populationCap;
         }
@@ -1717,10 +1717,10 @@ public class RadialMenu : UnityEngine.MonoBehaviour
         // After a 0.4 s delay the unit buttons pulse one by one, 0.2 s apart.
         yield return new WaitForSeconds(0.4f);
         TweenScale tween = null;
-        if ((bool) unitButton1)
+        if (unitButton1)
         {
             tween = unitButton1.GetComponent<TweenScale>();
-            if ((bool) tween)
+            if (tween)
             {
                 tween.enabled = true;
                 tween.PlayForward();
@@ -1728,10 +1728,10 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             }
         }
         tween = null;
-        if ((bool) unitButton2)
+        if (unitButton2)
         {
             tween = unitButton2.GetComponent<TweenScale>();
-            if ((bool) tween)
+            if (tween)
             {
                 tween.enabled = true;
                 tween.PlayForward();
@@ -1739,10 +1739,10 @@ public class RadialMenu : UnityEngine.MonoBehaviour
             }
         }
         tween = null;
-        if ((bool) this.unitButton3)
+        if (this.unitButton3)
         {
             tween = this.unitButton3.GetComponent<TweenScale>();
-            if ((bool) tween)
+            if (tween)
             {
                 tween.enabled = true;
                 tween.PlayForward();

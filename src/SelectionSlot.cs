@@ -54,7 +54,7 @@ public class SelectionSlot : DragTarget
 		{
 			widget = GetComponent<UIWidget>();
 		}
-		if ((bool)widget)
+		if (widget)
 		{
 			widgetDepth = widget.depth;
 		}
@@ -62,7 +62,7 @@ public class SelectionSlot : DragTarget
 		{
 			parentSlot = NGUITools.FindInParents<SelectionSlots>(base.transform);
 		}
-		if ((bool)removeButton)
+		if (removeButton)
 		{
 			UIEventListener.Get(removeButton).onClick = OnRemoveButtonClicked;
 		}
@@ -157,7 +157,7 @@ public class SelectionSlot : DragTarget
 			cardName = eCardName.NONE;
 		}
 		ProductItem componentInChildren = GetComponentInChildren<ProductItem>();
-		if ((bool)componentInChildren && !select)
+		if (componentInChildren && !select)
 		{
 			Object.Destroy(componentInChildren.gameObject);
 		}
