@@ -583,13 +583,6 @@ public class BattleControl : MonoBehaviour
                 // Make the card spawnable button a child of the placeable item, to select it later
                 itemPrefab.transform.parent = buttonGo.transform;
                 itemPrefab.transform.localPosition = Vector3.zero;
-                
-                if (deleteCard)
-                {
-                    Debug.LogError("Failed BC init #8");
-                    GameObject.Destroy(buttonGo);
-                    continue;
-                }
             }
             
             Transform t = buttonGo.transform;            
