@@ -74,11 +74,8 @@ public class BuffShopItem : MonoBehaviour
 	private void OnDestroy()
 	{
 		BuffManager.OnRefresh -= OnBuffRefresh;
-		if (_barRoutine != null)
-		{
-			StopCoroutine(_barRoutine);
-			_barRoutine = null;
-		}
+		// StopCoroutine with a new enumerator instance may not stop the one started earlier.
+		StopCoroutine(UpdateBarProgress());
 	}
 
 	internal void Init(BuffID buffID)
