@@ -249,8 +249,9 @@ public class ProgressJobTests
 			Assert.Equal(skulls + 5, GameManager.Instance.Skulls);
 
 			// The result panel's button, or its reward section's, takes the player home.
-			EngineCollection.StepUntil(() => (Taps.Find("Panel - Conquered/button") ?? Taps.Find("RewardButton")) != null);
-			Taps.Tap(Taps.Find("Panel - Conquered/button") ?? Taps.Find("RewardButton"));
+			Func<GameObject> homeButton = () => Taps.Find("Panel - Conquered/button") ?? Taps.Find("RewardButton");
+			EngineCollection.StepUntil(() => homeButton() != null);
+			Taps.Tap(homeButton());
 			TapWhenShown("Level_Up/CloseButton");
 			EngineCollection.StepUntil(() => GUIManager.Instance.CurrentInGamePanelID == PanelContainer.ContainerID.NONE);
 			Assert.Equal(skulls + 5, GameManager.Instance.Skulls);
