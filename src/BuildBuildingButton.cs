@@ -44,7 +44,7 @@ public class BuildBuildingButton : MonoBehaviour
             }
             else if (BuildingManager.Instance.CanBuild(this.buildingType, 0))
             {
-                if (BuildingManager.Instance.CanAfford(this.buildingType, 1))
+                if (!BuildingManager.Instance.CanAfford(this.buildingType, 1))
                 {
                     component.enabled = false;
                     component.UpdateColor(true);

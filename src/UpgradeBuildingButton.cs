@@ -44,8 +44,8 @@ public class UpgradeBuildingButton : MonoBehaviour {
 		if (BuildingManager.Instance.CanBuild(buildingType, level)) 
 		{
 			// The button is enabled only when building is allowed and CanAfford(buildingType, 1)
-			// returns false.
-			if (BuildingManager.Instance.CanAfford(buildingType, 1))
+			// returns true.
+			if (!BuildingManager.Instance.CanAfford(buildingType, 1))
 			{
 				button.enabled = false;
 				button.UpdateColor(true);								
