@@ -262,7 +262,9 @@ public class BuildingBaseCreater : MonoBehaviour
         int reference = 0;
         // The strip alternates its winding through the reference flag, so neighbouring triangles
         // in the strip face the same way.
-        for (int i = 0; i < vertexList.Vertices.Count - offset - iRounding; i++)
+        // A strip of n vertices has n - 2 triangles, whatever the rounding; offset sits one below
+        // the first vertex, hence the 3.
+        for (int i = 0; i < vertexList.Vertices.Count - offset - 3; i++)
         {
             if (reference == 0)
             {
@@ -323,7 +325,7 @@ public class BuildingBaseCreater : MonoBehaviour
             }
         }
         reference = 0;
-        for (int i = 0; i < vertexList.Vertices.Count - offset - iRounding; i++)
+        for (int i = 0; i < vertexList.Vertices.Count - offset - 3; i++)
         {
             if (reference == 0)
             {
@@ -379,7 +381,7 @@ public class BuildingBaseCreater : MonoBehaviour
         }
 
         reference = 0;
-        for (int i = 0; i < vertexList.Vertices.Count - offset - iRounding; i++)
+        for (int i = 0; i < vertexList.Vertices.Count - offset - 3; i++)
         {
             if (reference == 0)
             {
@@ -405,8 +407,8 @@ public class BuildingBaseCreater : MonoBehaviour
         vertexList.Indices.Add(1 + offset);
         #endregion
 
-        // Every normal is fixed at +Z instead of being recalculated, so lighting does not follow
-        // the real surface directions.
+        // The +Z normals are only a start; RecalculateNormals below replaces them with the real
+        // surface directions.
         var normals = new Vector3[vertexList.Vertices.Count];
         var normal = new Vector3(0, 0, 1f);
         for (int i = 0; i < vertexList.Vertices.Count; i++)
@@ -418,6 +420,7 @@ public class BuildingBaseCreater : MonoBehaviour
         mesh.uv = vertexList.UVs.ToArray();
         mesh.SetIndices(vertexList.Indices.ToArray(), MeshTopology.Triangles, 0);
         mesh.normals = normals;
+        mesh.RecalculateNormals();
         return mesh;
     }
 
