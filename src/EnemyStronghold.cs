@@ -46,11 +46,11 @@ public class EnemyStronghold : MonoBehaviour
 		{
 			PlayerPrefs.SetInt("FTUE_LEVEL7_TIP", 1);
 			var text = "HUMANS_LEVEL7_TIP";
-			// Tip text falls back to the human version when GameManager is missing.
+			// Tip text and guide fall back to the human version when GameManager is missing.
 			if (GameManager.Instance != null && GameManager.Instance.Faction == Faction.ALIENS)
 				text = "ALIENS_LEVEL7_TIP";
 
-			TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, text);
+			TutorialsManager.Instance.ShowTutorialGuide(GameManager.Instance != null && GameManager.Instance.IsAlien() ? eTutorialGuide.ALIEN_FACTION : eTutorialGuide.HUMAN_FACTION, text);
 		}
 	}
 
