@@ -302,10 +302,10 @@ public class HealingGroundUnitAI : SquadMemberAI
                 if (ProjectileEvent[j] != null)
                 {
                     ProjectileEvent[j].SetValues(currentTarget.TargetGameObject, this.gameObject, 0, attackLambda, area, duration);
+                    // The heal is applied once per filled projectile event slot, as each of an
+                    // attacker's projectile events carries its own hit.
+                    memberAI.Heal(damage, cachedGameObject, false);
                 }
-                // The heal is applied once per projectile event slot, including empty ones, so N
-                // slots heal N times.
-                memberAI.Heal(damage, cachedGameObject, false);
             }
         }
 
