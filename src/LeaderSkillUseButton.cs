@@ -288,11 +288,6 @@ public class LeaderSkillUseButton : Item
 		{
 			this.InjectIronbeardValues();
 		}
-		if (ReplayManager.Instance.IsRecording())
-		{
-			LeaderSpecialAttackEvent e = new LeaderSpecialAttackEvent(this.m_Leader.gameObject, Vector3.zero, this.leaderTalentValues);
-			ReplayManager.Instance.RecordEvent(e);
-		}
 		// SMASH and TRUE_SHOT need the squad's current target to be a building or soldier within
 		// the leader's attack range. Otherwise they show an error and start no cooldown.
 		if (this.m_ActiveTalent == TalentTypes.SMASH || this.m_ActiveTalent == TalentTypes.TRUE_SHOT)
@@ -312,6 +307,12 @@ public class LeaderSkillUseButton : Item
 				this.SetSelected(false);
 				return;
 			}
+		}
+		// Recorded only once the checks above pass, so a replay holds no refused attack.
+		if (ReplayManager.Instance.IsRecording())
+		{
+			LeaderSpecialAttackEvent e = new LeaderSpecialAttackEvent(this.m_Leader.gameObject, Vector3.zero, this.leaderTalentValues);
+			ReplayManager.Instance.RecordEvent(e);
 		}
 		bool isFirstActive = this.m_ActiveTalent == LeaderManager.Instance.Active_Talent_1;
 		this.m_Leader.StartSpecialAttack(isFirstActive);
