@@ -128,7 +128,7 @@ public class LeaderSpecialAttackEvent : ReplayEvent
 	{
 		JALROTIA_JSONObject obj = base.Save();
 
-		// Only the caster key and the target position are written here.
+		// The caster key, the target position and the talent's values are written here.
 		obj.AddField("K", m_ObjectKey);
 
 		JALROTIA_JSONObject posObj = new JALROTIA_JSONObject(JALROTIA_JSONObject.Type.OBJECT);
@@ -136,6 +136,22 @@ public class LeaderSpecialAttackEvent : ReplayEvent
 		posObj.AddField("y", m_TargetPos.y);
 		posObj.AddField("z", m_TargetPos.z);
 		obj.AddField("P", posObj);
+
+		JALROTIA_JSONObject valuesObj = new JALROTIA_JSONObject(JALROTIA_JSONObject.Type.OBJECT);
+		valuesObj.AddField("talent", m_values.talent.ToString());
+		valuesObj.AddField("baseDamage", m_values.baseDamage);
+		valuesObj.AddField("heal", m_values.heal);
+		valuesObj.AddField("receivedDamage", m_values.receivedDamage);
+		valuesObj.AddField("area", m_values.area);
+		valuesObj.AddField("cooldown", m_values.cooldown);
+		valuesObj.AddField("damage", m_values.damage);
+		valuesObj.AddField("duration", m_values.duration);
+		valuesObj.AddField("range", m_values.range);
+		valuesObj.AddField("speedUp", m_values.speedUp);
+		valuesObj.AddField("hitpoints", m_values.hitpoints);
+		valuesObj.AddField("amount", m_values.amount);
+		valuesObj.AddField("finalDamage", m_values.finalDamage);
+		obj.AddField("V", valuesObj);
 
 		return obj;
 	}
@@ -154,6 +170,25 @@ public class LeaderSpecialAttackEvent : ReplayEvent
 			m_TargetPos.x = (float)obj["P"]["x"].n;
 			m_TargetPos.y = (float)obj["P"]["y"].n;
 			m_TargetPos.z = (float)obj["P"]["z"].n;
+		}
+
+		// Without "V" the values stay at their defaults, and Execute logs that there is no talent.
+		if (obj.HasField("V"))
+		{
+			JALROTIA_JSONObject valuesObj = obj["V"];
+			valuesObj.GetFieldEnum(ref m_values.talent, "talent");
+			valuesObj.GetField(ref m_values.baseDamage, "baseDamage");
+			valuesObj.GetField(ref m_values.heal, "heal");
+			valuesObj.GetField(ref m_values.receivedDamage, "receivedDamage");
+			valuesObj.GetField(ref m_values.area, "area");
+			valuesObj.GetField(ref m_values.cooldown, "cooldown");
+			valuesObj.GetField(ref m_values.damage, "damage");
+			valuesObj.GetField(ref m_values.duration, "duration");
+			valuesObj.GetField(ref m_values.range, "range");
+			valuesObj.GetField(ref m_values.speedUp, "speedUp");
+			valuesObj.GetField(ref m_values.hitpoints, "hitpoints");
+			valuesObj.GetField(ref m_values.amount, "amount");
+			valuesObj.GetField(ref m_values.finalDamage, "finalDamage");
 		}
 
 		return true;
