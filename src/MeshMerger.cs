@@ -255,8 +255,8 @@ public class MeshMerger : MonoBehaviour
 			// Each Combine call appends to MergedMeshRenderers and MergedGameObjects at the same
 			// time, so the two lists stay index-aligned; RemoveMesh and SetVisible depend on that.
 			Combine(list2, typeofunit, typeofbuilding);
-			// This compares the suffix-stripped name with a name that keeps the suffix.
-			if (text2 == "Construction Visualizer Plane Material (Instance)")
+			// text2 is the material name without its " (Instance)" suffix.
+			if (text2 == "Construction Visualizer Plane Material")
 			{
 				// Takes the last renderer added, which belongs to the group just combined, only
 				// when Combine added one for it.
@@ -550,6 +550,11 @@ public class MeshMerger : MonoBehaviour
 			}
 			if (hasNormal)
 			{
+				// Normals are turned into world space like the vertices above.
+				for (int j = 0; j < _sourceNormals.Length; j++)
+				{
+					_sourceNormals[j] = transform.TransformDirection(_sourceNormals[j]);
+				}
 				normals.AddRange(_sourceNormals);
 
 				var _deltaCount = _sourceCoordinates.Length - _sourceNormals.Length;
@@ -1040,9 +1045,11 @@ public class MeshMerger : MonoBehaviour
 		{
 			RootScript _rootScript = SMRs[i].transform.parent.GetComponentInChildren<RootScript>();
 			// Child objects of each source renderer are moved to the RootScript object or the
-			// parent before the renderer object is destroyed, so they survive it.
-			foreach (Transform transform in SMRs[i].transform)
+			// parent before the renderer object is destroyed, so they survive it. The children are
+			// taken from the last, as each one moved leaves the list.
+			for (int c = SMRs[i].transform.childCount - 1; c >= 0; c--)
 			{
+				Transform transform = SMRs[i].transform.GetChild(c);
 				if (_rootScript != null)
 				{
 					transform.transform.parent = _rootScript.transform;
