@@ -92,9 +92,16 @@ public class MolotovArea : MonoBehaviour
 		// gives a limit of 16.
 		float SQRrange = radius * radius;
 		float step = 0.25f;
+		// Fractions of a point are carried to the next tick, so a rate below four per second
+		// still hurts.
+		float owed = 0f;
 
 		while (Time.time < timer)
 		{
+			owed += damagePerSec * step;
+			int tickDamage = (int)owed;
+			owed -= tickDamage;
+
 			if (targetAI)
 			{
 				// The loop runs backwards and skips null entries, so entries removed or destroyed
@@ -105,7 +112,7 @@ public class MolotovArea : MonoBehaviour
 						continue;
 
 					if (ToolKit.SqrDistance2D(m_targetPos, units[i].cachedTransform.position) <= SQRrange)
-						units[i].Takehit( (int)(damagePerSec * step), eWeaponTypes.NONE, m_instigator, true );
+						units[i].Takehit( tickDamage, eWeaponTypes.NONE, m_instigator, true );
 				}
 			}
 
@@ -117,7 +124,7 @@ public class MolotovArea : MonoBehaviour
 						continue;
 
 					if (ToolKit.SqrDistance2D(m_targetPos, buildings[i].cachedTransform.position) <= SQRrange)
-						buildings[i].Takehit( (int)(2.0f * damagePerSec * step), m_instigator, eWeaponTypes.NONE );
+						buildings[i].Takehit( 2 * tickDamage, m_instigator, eWeaponTypes.NONE );
 				}
 			}
 
