@@ -73,7 +73,7 @@ public class NextButton : MonoBehaviour
 			GUIManager.Instance.ShowImportantMessage(msg, ShowMeHowManager.ShowMeHow.NONE, eBuildingType.NONE);
 			return;
 		}
-		// Both buttons are disabled until the search fails, which prevents double payment from
+		// Both buttons are disabled until the search fails, which prevents a second search from
 		// repeated clicks.
 		UIButton component = base.GetComponent<UIButton>();
 		if (component != null)
@@ -125,7 +125,8 @@ public class NextButton : MonoBehaviour
 			}
 		}
 		iAmount = GameManager.Instance.GetRumAmount();
-		// The recheck after the dialog decides between paying and re-enabling the buttons.
+		// The recheck after the dialog decides between searching and re-enabling the buttons. The
+		// price is paid once, in LoadScene, when a base is found.
 		if (iAmount < this.priceForNext)
 		{
 			string msg = Language.Get("ERROR_OUT_OF_PLASMA", "Errors");
@@ -135,7 +136,6 @@ public class NextButton : MonoBehaviour
 		}
 		else
 		{
-			GameManager.Instance.RemoveRum(this.priceForNext);
 			this.GetNewTarget();
 			yield break;
 		}
@@ -158,10 +158,14 @@ public class NextButton : MonoBehaviour
 	private void CombatEnabledChecked(string data)
 	{
 		JALROTIA_JSONObject json = new JALROTIA_JSONObject(data);
-		// When combat is disabled no request is sent, and the buttons stay disabled.
+		// When combat is disabled no request is sent, and the buttons are enabled again.
 		if (json["value"].b)
 		{
 			this._targetReqId = NetworkManager.Instance.SecureRequest(new GetLeagueTarget(new Action<string>(this.OnRandomTargetReceived), null));
+		}
+		else
+		{
+			this.UpdateNextButtonState();
 		}
 	}
 
