@@ -703,9 +703,10 @@ public class PlayerProfile : BaseTribePanel
 				}
 			}
 			string countryBuff = GetString(json, "country_buff");
-			// Enum.Parse throws if country_buff is empty or unknown, and the rest of this handler
-			// would not run.
-			COUNTRY country = (COUNTRY)Enum.Parse(typeof(COUNTRY), countryBuff, true);
+			// An empty or unknown country_buff gives NONE, which has no flag, so the country row is
+			// hidden and the rest of this handler still runs.
+			COUNTRY country;
+			ToolKit.TryParseEnum(out country, countryBuff, true);
 			string flagSprite = CountryBuffPanel.GetFlagSprite(country);
 			if (!string.IsNullOrEmpty(flagSprite))
 			{
