@@ -45,12 +45,13 @@ public class TribeColorSelection : MonoBehaviour {
             return;
         }
 
-        // Cleared sprite name; symbols draw untinted and simple, colour swatches draw sliced and
-        // tinted.
+        // Cleared sprite name; symbols draw their emblem untinted and simple, colour swatches draw
+        // sliced and tinted.
         sprite.spriteName = string.Empty;
 
         if (type == Type.Symbol)
         {
+            sprite.spriteName = "Emblem_symbol_" + emblem;
             sprite.type = UIBasicSprite.Type.Simple;
             sprite.color = Color.white;
         }

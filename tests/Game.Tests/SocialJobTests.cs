@@ -227,7 +227,9 @@ public class SocialJobTests
 			hub = OpenHub(s);
 			Tap(s, hub._profilePanel._modifyButton);
 			CreateGang create = hub._creationPanel;
-			Tap(s, Array.Find(create.symbolGrid.GetComponentsInChildren<TribeColorSelection>(), c => c.emblem == 5).gameObject);
+			TribeColorSelection emblem = Array.Find(create.symbolGrid.GetComponentsInChildren<TribeColorSelection>(), c => c.emblem == 5);
+			Assert.Equal("Emblem_symbol_5", emblem.GetComponent<UISprite>().spriteName);
+			Tap(s, emblem.gameObject);
 			Taps.Type("_creationPanel/DescriptionInput", "We sail far");
 			Tap(s, create.applyButton);
 
