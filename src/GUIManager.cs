@@ -3282,6 +3282,7 @@ public class GUIManager : MonoBehaviour
 		// Only the dialog component is destroyed here, not its game object.
 		Destroy(dialog);
 		_BuySkullsDialogOpen = false;
+		_NotEnoughDialogOpen = false;
 	}
 
 	public UIPanel ShowFinishConsumableBrew()
@@ -3333,6 +3334,8 @@ public class GUIManager : MonoBehaviour
 					useSkullsDialog.SetText(Language.Get("UI_UPGRADE_IN_PROGRESS", "Text"));
 					useSkullsDialog.SetInstruction(Language.Get("UI_INSTA_FINISH_UPGRADE2", "Text"));
 					useSkullsDialog.Init(0, 0, UnitManager.Instance.GetUpgradeTimeLeft().TotalMinutes);
+				// UnitManager adds its own handler that finishes the upgrade; this one closes the flag.
+				useSkullsDialog.OnClicked += dialog => _NotEnoughDialogOpen = false;
 
 				_NotEnoughDialogOpen = true;
 			}

@@ -591,6 +591,7 @@ public class ArmyJobTests
 			Assert.False(UnitManager.Instance.IsUpgrading(UnitTypes.SCALLYWAG, UpgradeType.Level));
 			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));
 			Assert.True(GameManager.Instance.Skulls < skulls);
+			Assert.False(GUIManager.Instance.NotEnoughDialogOpen);
 
 			Reopen(s);
 			Assert.Equal(level + 1, UnitManager.Instance.GetUnitLevel(UnitTypes.SCALLYWAG));

@@ -287,6 +287,7 @@ public class BaseJobTests
 			Taps.Tap("BuySkullsDialog/CloseButton");
 			s.Settle();
 
+			Assert.False(GUIManager.Instance.NotEnoughDialogOpen);
 			Assert.True(mansion.Upgrading);
 			Assert.Equal(1, mansion.Level);
 			Assert.Equal(0, Game.Skulls);
