@@ -334,14 +334,15 @@ public class TutorialElement : MonoBehaviour
 					TutorialElement descTE = highlight.Second != null ? GetElement(highlight.Second) : null;
 					GameObject desc = descTE != null ? descTE.gameObject : null;
 					
-					// No 2D highlight is added while FTUE_Narrative runs.
+					// No 2D highlight is added while FTUE_Narrative runs, nor when show2dHightLight is
+					// off, as in the added-event path.
 					if(TutorialsManager.Instance != null && TutorialsManager.Instance.GetCurrentRunningTutorial() != TutorialsManager.Tutorial.FTUE_Narrative)
 					{
 						if (show2dHightLight)
 						{
 							SetOnlyClickHighLight();
+							GUIManager.Instance.AddTutorialHighlight(gameObject, desc, descriptor.DestroyOnDisable, descriptor.hlBehaviour, amount);
 						}
-						GUIManager.Instance.AddTutorialHighlight(gameObject, desc, descriptor.DestroyOnDisable, descriptor.hlBehaviour, amount);
 					}
 					
 					if (descriptor.element == eHLElement.HIRE_UNIT_BUTTON) 
