@@ -649,8 +649,8 @@ public class CreateGang : BaseTribePanel
 	}
 	void UpdateGangType()
 	{
-		// The sprites are swapped only when gangTypeText is assigned. The Crown sprite marks the
-		// type that is currently selected.
+		// The sprites are swapped only when gangTypeText is assigned. The selected type gets the
+		// blue button sprite, as in GroupButton, and the other the crown sprite.
 		if (gangTypeText != null)
 		{
 			switch(GangType)
