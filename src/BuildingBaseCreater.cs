@@ -407,19 +407,11 @@ public class BuildingBaseCreater : MonoBehaviour
         vertexList.Indices.Add(1 + offset);
         #endregion
 
-        // The +Z normals are only a start; RecalculateNormals below replaces them with the real
-        // surface directions.
-        var normals = new Vector3[vertexList.Vertices.Count];
-        var normal = new Vector3(0, 0, 1f);
-        for (int i = 0; i < vertexList.Vertices.Count; i++)
-            normals[i] = normal;
-
-
         mesh = new Mesh();
         mesh.vertices = vertexList.Vertices.ToArray();
         mesh.uv = vertexList.UVs.ToArray();
         mesh.SetIndices(vertexList.Indices.ToArray(), MeshTopology.Triangles, 0);
-        mesh.normals = normals;
+        // The normals follow the triangles, so each surface is lit by the way it faces.
         mesh.RecalculateNormals();
         return mesh;
     }

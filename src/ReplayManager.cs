@@ -384,11 +384,11 @@ public class ReplayManager : MonoBehaviour
 		
 		int idx = 0;
 		ReplayEvent currentEvent = m_ReplayRecord.GetEvent(idx);
-        // These counts last the whole playback, so the loaded callback fires once the last building
-        // spawn is reached, however many frames the spawns take.
-        int buildingCount = 0;
-        bool buildingsSpawned = false;
-        bool buildingsSpawningNotified = false;
+		// These counts last the whole playback, so the loaded callback fires once the last building
+		// spawn is reached, however many frames the spawns take.
+		int buildingCount = 0;
+		bool buildingsSpawned = false;
+		bool buildingsSpawningNotified = false;
 		while(true)
 		{
 			fTime = Time.time - fStartTime;
@@ -396,7 +396,6 @@ public class ReplayManager : MonoBehaviour
 			// truncates toward zero.
 			m_PlaybackTimeLeft = (int)(m_ReplayRecord.m_Duration - fTime);
 			
-
 			// Every event whose time has passed runs in the same frame, so a slow frame catches up
 			// in one burst instead of skipping events. Clearing m_Replaying stops the batch
 			// partway through.
