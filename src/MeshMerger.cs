@@ -203,10 +203,13 @@ public class MeshMerger : MonoBehaviour
 				gameObject.transform.parent = transform;
 			}
 			
-			// Taken after reparenting so the objects just moved in, and any earlier merge results
-			// still under this object, are included.
+			// Taken after reparenting so the objects just moved in are included.
 			array = transform.GetComponentsInChildren<SkinnedMeshRenderer>();
 		}
+		// Renderers that an earlier call of this merger built or grouped stay out, so the groups
+		// that point at them keep working.
+		if (MergedMeshRenderers != null)
+			array = Array.FindAll(array, r => !MergedMeshRenderers.Contains(r));
 
 		List<string> list = new List<string>();
 		foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
