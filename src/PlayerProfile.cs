@@ -879,9 +879,9 @@ public class PlayerProfile : BaseTribePanel
 			}
 		}
 		// Uses the server's gang notoriety when it is given; otherwise it sums the members'
-		// values. tribeNotoriety is never reset, so a repeated load keeps adding to the earlier
-		// total.
+		// values, from zero on each load.
 		bool sumNotoriety = true;
+		tribeNotoriety = 0;
 		if (json.HasField("notoriety"))
 		{
 			tribeNotoriety = GetInt(json, "notoriety");
