@@ -828,7 +828,8 @@ public class FTUE_FirstAttack : TutorialBase
                 }
             }
         }
-        // Only the human mansion type is checked here, whatever the player's faction.
+        // isBuildingDestroyed turns the player-side type into the enemy's, so this is the other
+        // faction's mansion, the one highlighted as the drag target.
         if (TutorialsManager.Instance.isBuildingDestroyed(eBuildingType.MANSION))
         {
             PirateEventCreator.RecordFTUE("50 - Attack mansion dialog end");
